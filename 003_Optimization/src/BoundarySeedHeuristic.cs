@@ -1,0 +1,176 @@
+using com.qualavan.optquest;
+
+namespace Optimization
+{
+/// <summary>
+/// Simple heuristics are included in the seed solution set to give the method
+/// something to work with in certain cases. For example, the middle of the variable
+/// ranges is tried as a seed value for the real valued variables, to simulate trial
+/// solutions an engineer might make.
+/// </summary>
+internal class BoundarySeedHeuristic : SolutionGenerator
+{
+  /// <summary>
+  /// Creates a new seed heuristic instance. </summary>
+  /// <param name="varPrecision">
+  ///          is the distance between two variable values for the variable to
+  ///          be considered different </param>
+  internal BoundarySeedHeuristic(SearchEngine def, double varPrecision) : base(def, varPrecision)
+  {
+  }
+
+  protected internal override bool TryGenerate()
+  {
+    return true;
+  }
+
+  public override void Generate()
+  {
+    if (!TryGenerate())
+    {
+      return;
+    }
+
+    Solution sol;
+    SolutionInfo solInfo = null;
+
+    AddMidpointSolution(0.5);
+
+    AddLowerBoundSolution();
+    AddUpperBoundSolution();
+
+    if (definition.HasRequirements())
+    {
+      AddMidpointSolution(0.25);
+      AddMidpointSolution(0.75);
+    }
+
+    if (definition.HasConstraints() && !definition.UseSelectionHeuristic)
+    {
+      BinaryTester cLP = new BinaryTester(definition, "Binary");
+      cLP.Initialize();
+
+      sol = new Solution(definition);
+      foreach (COptQuestVariable varOpt in variables)
+      {
+        sol.setVariableValue(varOpt, varOpt.GetLowerBound());
+      }
+      if (problemVariables.dat())
+      {
+        SolutionOperators.AssignAscending(definition, sol);
+      }
+      cLP.hr(true);
+      if (cLP.TryMapSolution(sol, null))
+      {
+        solInfo = new SolutionInfo(4, definition.TimeoutSeconds, solutionPool.ckp());
+        sol.setSolutionInfo(solInfo);
+        if (problemVariables.dat())
+        {
+          solInfo.SetParentAlgorithm(1002);
+        }
+        TryAddSolution(sol);
+      }
+      cLP.hr(false);
+
+      sol = new Solution(definition);
+      foreach (COptQuestVariable varOpt in variables)
+      {
+        sol.setVariableValue(varOpt, varOpt.GetLowerBound());
+      }
+
+      if (problemVariables.dat())
+      {
+        SolutionOperators.AssignAscending(definition, sol);
+      }
+      if (cLP.TryMapSolution(sol, null))
+      {
+        solInfo = new SolutionInfo(1, definition.TimeoutSeconds, solutionPool.ckp());
+        sol.setSolutionInfo(solInfo);
+        if (problemVariables.dat())
+        {
+          solInfo.SetParentAlgorithm(1002);
+        }
+        TryAddSolution(sol);
+      }
+    }
+  }
+
+  /// <summary>
+  /// Adds a solution with all the variables at their lower bounds. </summary>
+  internal virtual void AddLowerBoundSolution()
+  {
+    if (!TryGenerate())
+    {
+      return;
+    }
+
+    Solution newSol = new Solution(definition);
+    foreach (COptQuestVariable varOpt in variables)
+    {
+      newSol.setVariableValue(varOpt, varOpt.GetLowerBound());
+    }
+
+    SolutionInfo solInfo = new SolutionInfo(4, definition.TimeoutSeconds, solutionPool.ckp());
+    newSol.setSolutionInfo(solInfo);
+
+    if (problemVariables.dat())
+    {
+      solInfo.SetParentAlgorithm(1002);
+      SolutionOperators.AssignAscending(definition, newSol);
+    }
+
+    TryAddSolution(newSol);
+  }
+
+  internal virtual void AddUpperBoundSolution()
+  {
+    if (!TryGenerate())
+    {
+      return;
+    }
+
+    Solution newSol = new Solution(definition);
+    foreach (COptQuestVariable varOpt in variables)
+    {
+      newSol.setVariableValue(varOpt, varOpt.GetUpperBound());
+    }
+
+    SolutionInfo solInfo = new SolutionInfo(1, definition.TimeoutSeconds, solutionPool.ckp());
+    newSol.setSolutionInfo(solInfo);
+
+    if (problemVariables.dat())
+    {
+      solInfo.SetParentAlgorithm(1001);
+      SolutionOperators.AssignDescending(definition, newSol);
+    }
+
+    TryAddSolution(newSol);
+  }
+
+  internal virtual void AddMidpointSolution(double mid)
+  {
+    if (!TryGenerate())
+    {
+      return;
+    }
+
+    Solution newSol = new Solution(definition);
+    foreach (COptQuestVariable varOpt in variables)
+    {
+      double val = varOpt.GetLowerBound() + (varOpt.GetUpperBound() - varOpt.GetLowerBound()) * mid;
+      newSol.setVariableValue(varOpt, val);
+    }
+
+    SolutionInfo solInfo = new SolutionInfo(2, definition.TimeoutSeconds, solutionPool.ckp());
+    newSol.setSolutionInfo(solInfo);
+
+    if (problemVariables.dat())
+    {
+      solInfo.SetParentAlgorithm(1003);
+      SolutionOperators.AssignZigzag(definition, newSol);
+    }
+
+    TryAddSolution(newSol);
+  }
+}
+}

@@ -1,0 +1,166 @@
+using com.qualavan.optquest;
+
+namespace Optimization
+{
+	internal class DiscreteMoveSearch:SolutionGenerator
+	{
+		
+		internal DiscreteMoveSearch(SearchEngine def, double varPrecision) : base(def, varPrecision)
+		{
+		}
+		
+		override protected internal bool TryGenerate()
+		{
+			if (!searchParameters.bDISCRETEMOVE)
+			{
+				return false;
+            }
+			if (definition.AllBinary && searchParameters.bBINARYIMPROVEMENTALGORITHMS)
+            {
+				return true;
+            }
+			return false;
+		}
+		
+		override public void Generate()
+		{
+			if (!TryGenerate())
+            {
+				return ;
+            }
+			Solution bestSolution = historyPool.GetEliteBest();
+			if (bestSolution == null)
+            {
+				return ;
+            }
+			SetHeadMode(true);
+			RunSearch(bestSolution);
+		}
+		
+		internal virtual void RunSearch(Solution bestSolution)
+		{
+			if (definition.UseSelectionHeuristic || (definition.AllBinary && searchParameters.bBINARYIMPROVEMENTALGORITHMS))
+			{
+				FlipBinaryVariables(bestSolution);
+				return ;
+			}
+			MoveDiscreteVariables(bestSolution);
+        }
+		
+		private void FlipBinaryVariables(Solution bestSolution)
+		{
+			SeededPermutation X = new SeededPermutation(23156 * definition.TimeoutSeconds);
+			for (int ii = 0; ii < searchParameters.DISCRETEMOVE_NUMBER; ii++)
+			{
+				Solution newSol = new Solution(definition, bestSolution);
+				X.Reset(0, variables.Count - 1);
+				int varToMove = X.DrawRandom();
+				if (varToMove >= 0)
+				{
+                    COptQuestVariable var = (COptQuestVariable)variables[varToMove];
+					double val = newSol.getVariableValue(var);
+					if (SearchEngine.IsNear(val, 0.0))
+                    {
+						newSol.setVariableValue(var, 1.0);
+                    }
+					if (SearchEngine.IsNear(val, 1.0))
+                    {
+						newSol.setVariableValue(var, 0.0);
+                    }
+                }
+				AddMovedSolution(bestSolution, newSol, null);
+            }
+		}
+		
+		private void MoveDiscreteVariables(Solution bestSolution)
+		{
+			SeededPermutation X = new SeededPermutation(23156 * definition.TimeoutSeconds);
+			X.Reset(0, variables.Count - 1);
+			int count = 0;
+			while (count < searchParameters.DISCRETEMOVE_NUMBER)
+			{
+                Solution newSol = new Solution(definition, bestSolution);
+                Solution newSol2 = new Solution(definition, bestSolution);
+                int varToMove = X.DrawRandom();
+                if (varToMove < 0)
+                {
+                    break;
+                }
+                COptQuestVariable var = (COptQuestVariable)variables[varToMove];
+                if (var is COptQuestDesignVariable)
+                {
+                    double currVal = bestSolution.getVariableValue(var);
+                    SeededPermutation X_ = new SeededPermutation(25346 * definition.TimeoutSeconds);
+                    X_.Reset((int)var.GetLowerBound(), (int)var.GetUpperBound());
+                    int newVal;
+                    while ((newVal = X_.DrawRandom()) >= var.GetLowerBound())
+                    {
+                        if (!SearchEngine.IsNear(currVal, newVal))
+                        {
+                            newSol.setVariableValue(var, newVal);
+                            break;
+                        }
+                    }
+                    currVal = bestSolution.getVariableValue(var);
+                    SeededPermutation X__ = new SeededPermutation(25226 * definition.TimeoutSeconds);
+                    X__.Reset((int)var.GetLowerBound(), (int)var.GetUpperBound());
+                    while ((newVal = X__.DrawRandom()) >= var.GetLowerBound())
+                    {
+                        if (!SearchEngine.IsNear(currVal, newVal))
+                        {
+                            newSol2.setVariableValue(var, newVal);
+                            break;
+                        }
+                    }
+                    AddMovedSolution(bestSolution, newSol, var);
+                    AddMovedSolution(bestSolution, newSol2, var);
+                    count++;
+                }
+                else if (var is COptQuestDiscreteVariable)
+                {
+                    double val = bestSolution.getVariableValue(var);
+                    newSol.setVariableValue(var, val + var.GetStepSize());
+                    newSol2.setVariableValue(var, val - var.GetStepSize());
+                    AddMovedSolution(bestSolution, newSol, var);
+                    AddMovedSolution(bestSolution, newSol2, var);
+                    count++;
+                }
+            }
+        }
+		
+		private void AddMovedSolution(Solution bestSolution, Solution newSol, COptQuestVariable var)
+		{
+			if (var != null && definition.HasConstraints() && !definition.UseSelectionHeuristic)
+			{
+				int repairCount = 1;
+                int num;
+				while (true)
+				{
+					if (newSol.isValidSolution())
+					{
+                        SolutionInfo info = new SolutionInfo(28);
+                        info.AddPathIteration(bestSolution.getIteration());
+						newSol.setSolutionInfo(info);
+						TryAddSolution(newSol);
+						return ;
+                    }
+					repairCount++;
+					if (repairCount > 100 * definition.GetVariableCount())
+                    {
+						return ;
+                    }
+					num = (RepairConstraint(newSol, repairCount, var)) ? 1 : 0;
+                    if (num == 0)
+                    {
+                        break;
+                    }
+                }
+				return ;
+            }
+			SolutionInfo info2 = new SolutionInfo(28);
+			info2.AddPathIteration(bestSolution.getIteration());
+			newSol.setSolutionInfo(info2);
+			TryAddSolution(newSol);
+		}
+	}
+}

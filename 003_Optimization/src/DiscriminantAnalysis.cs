@@ -1,0 +1,436 @@
+using System;
+using System.Collections.Generic;
+
+using COptQuestConstraint = com.qualavan.optquest.COptQuestConstraint;
+using COptQuestLEConstraint = com.qualavan.optquest.COptQuestLEConstraint;
+using COptQuestVariable = com.qualavan.optquest.COptQuestVariable;
+
+//
+//     This module defines the Discriminant Analysis Meta-Heuristic.
+//
+
+namespace Optimization {
+	internal class DiscriminantAnalysis : SimplexSolver {
+		/// <summary>
+		/// Good solutions
+		/// </summary>
+		private List<Solution> goodGroup;
+
+		/// <summary>
+		/// Bad solutions
+		/// </summary>
+		private List<Solution> badGroup;
+
+		/// <summary>
+		/// Associated opt quest def
+		/// </summary>
+		private SearchEngine definition;
+
+		/// <summary>
+		/// Best solution on run
+		/// </summary>
+		private Solution bestSoFar;
+
+		/// <summary>
+		/// List of variables optimized
+		/// </summary>
+		private IList<COptQuestVariable> variables;
+
+		/// <summary>
+		/// Maximum number of solutions taken into the good and bad groups
+		/// </summary>
+		internal int MaxSampleSize = 200;
+
+		// Start and end of each variable section
+		// all violations
+		// violation
+		// all slack
+		// bad group
+		// good group
+		// original variables
+		// B
+		/// <summary>
+		/// All violation constraints
+		/// </summary>
+		internal List<com.qualavan.optquest.COptQuestConstraint> Constraints = new List<com.qualavan.optquest.COptQuestConstraint>();
+		internal int GoodSlackStart;
+		internal int BadSlackStart;
+		internal int AllSlackStart;
+		internal int ViolationStart;
+		internal int AllViolationStart;
+		internal int RhsColumn;
+		internal int ColumnCount;
+
+		internal DiscriminantAnalysis(SearchEngine def, Solution bestSolution) : base(def.RandomSource, "DiscriminantAnalysis") {
+			// optquest def
+			// best sol so far
+			definition = def;
+			bestSoFar = bestSolution;
+			variables = def.GetVariablesByType(1);
+		}
+
+		/// <summary>
+		/// Can discriminant analysis solve this model?
+		/// </summary>
+		/// <returns> whether or not DA can solve this model </returns>
+		protected internal static bool IsEnabled(SearchEngine def) {
+			return def.SearchParameters.aqx;
+		}
+
+		/// <summary>
+		/// Runs discriminant analysis </summary>
+		internal virtual void Execute() {
+			goodGroup = null;
+			// Do this process three times
+			for (int i = 0; i < 3; i++) {
+				SelectGroups();
+				BuildSubproblem();
+				Solve();
+				if (!afh()) {
+					return;
+				}
+				AddDiscriminantConstraint();
+			}
+		}
+
+		internal virtual void ClearDefinition() {
+			definition.RemoveTemporaryConstraints();
+			definition.FinalizeModel();
+		}
+
+		/// <summary>
+		/// Prints all violation sets </summary>
+		internal virtual void PrintConstraints() {
+			for (int i = 0; i < Constraints.Count; i++) {
+				com.qualavan.optquest.COptQuestConstraint c = Constraints[i];
+				double scale = 1;
+				Console.WriteLine();
+				for (int j = 0; j < variables.Count; j++) {
+					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j) / scale, 14) + " ");
+				}
+				Console.Write("<=");
+				Console.Write(Formatter.FormatEightDecimalsSpaced(c.GetRHS() / scale, 14));
+				Console.WriteLine();
+				scale = c.getNetlipScale();
+				for (int j = 0; j < variables.Count; j++) {
+					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j) / scale, 14) + " ");
+				}
+				Console.Write("<=");
+				Console.Write(Formatter.FormatEightDecimalsSpaced(c.GetRHS() / scale, 14));
+				Console.WriteLine();
+			}
+		}
+
+		/// <summary>
+		/// Prints out the current bad and good groups </summary>
+		internal virtual void PrintGoodBad() {
+			Console.WriteLine("Good");
+			// Print out good solutions
+			for (int i = 0; i < goodGroup.Count; i++) {
+				PrintSolution(goodGroup[i], true);
+			}
+
+			Console.WriteLine("Bad");
+			// Print out bad solutions
+			for (int i = 0; i < badGroup.Count; i++) {
+				PrintSolution(badGroup[i], true);
+			}
+		}
+
+		/// <summary>
+		/// Converts the best violation fit into a set of constraints </summary>
+		private void AddDiscriminantConstraint() {
+			com.qualavan.optquest.COptQuestLEConstraint c = new com.qualavan.optquest.COptQuestLEConstraint();
+			for (int i = 0; i < variables.Count; i++) {
+				COptQuestVariable var = variables[i];
+				// Convert the best violation to constraints
+				double coeff = afl(i);
+				c.AddVariable(var, coeff);
+			}
+			c.SetRHS(afl(RhsColumn));
+			c.setTemporary(true);
+			// Calculate scale for this constraint when comparing it to others
+			c.calculateNetlipScale();
+			Constraints.Add(c);
+
+			definition.AddConstraint(c);
+			definition.FinalizeModel();
+			// restore original constraints
+			if (bestSoFar != null) {
+				if (!bestSoFar.isValidSolution()) {
+					definition.RemoveTemporaryConstraints();
+					definition.FinalizeModel();
+					return;
+				}
+				// map sol back to the model
+				NetlipBoundTightener eval = new NetlipBoundTightener(definition,"DiscriminantMapper");
+				eval.Initialize();
+				if (!eval.IsConstraintFeasible()) {
+					definition.RemoveTemporaryConstraints();
+					definition.FinalizeModel();
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Whether or not good constraints binding, feasible for the given constraint </summary>
+		/// <param name="sol"> The solution to evaluate </param>
+		/// <param name="good"> whether or not this is a good constraint </param>
+		private void PrintSolution(Solution sol, bool good) {
+			bool binding = true;
+			// check each constraint in the DA subproblem
+			int i;
+			for (i = 0; i < Constraints.Count; i++) {
+				com.qualavan.optquest.COptQuestConstraint c = Constraints[i];
+				double lhs = c.getLHSValue(sol);
+				double rhs = c.GetRHS();
+				bool feasible = ((lhs <= rhs || SearchEngine.IsNear(lhs, rhs))) & good;
+				Console.Write(feasible + " " + lhs + " <= " + rhs + " ");
+				if (!feasible) {
+					binding = false;
+				}
+			}
+			Console.WriteLine("(" + binding + ")");
+		}
+
+		internal virtual void PrintHeader() {
+			int i;
+			for (i = 1; i <= ColumnCount; i++) {
+				if (i < GoodSlackStart) {
+					Console.Write("       Original");
+				}
+				if (i >= GoodSlackStart && i < BadSlackStart) {
+					Console.Write("     Good Slack");
+				}
+				if (i >= BadSlackStart && i < AllSlackStart) {
+					Console.Write("      Bad Slack");
+				}
+				if (i >= AllSlackStart && i < ViolationStart) {
+					Console.Write("      All Slack");
+				}
+				if (i >= ViolationStart && i < AllViolationStart) {
+					Console.Write("      Violation");
+				}
+				if (i >= AllViolationStart && i < RhsColumn) {
+					Console.Write("  All Violation");
+				}
+				if (i >= RhsColumn) {
+					Console.Write("          B");
+				}
+			}
+			Console.WriteLine();
+			aer();
+		}
+
+		private void Solve() {
+			agg("Discriminant Analysis");
+		}
+
+		private void SelectGroups() {
+			// reuse bad solutions for subsequent runs
+			if (goodGroup == null) {
+				goodGroup = new List<Solution>();
+				badGroup = new List<Solution>();
+				// Get all of the feasible solutions from previous runs.
+				int feasCount = definition.GetElitePool().GetCount();
+				if (feasCount > MaxSampleSize) {
+					feasCount = MaxSampleSize;
+				}
+
+				// Total solutions * GoodGroupPercent, Rounded size of good group
+				int goodCount = (int)(feasCount * (definition.SearchParameters.DA_GOOD / 100.0));
+				// Repeat for bad group
+				int badCount = (int)(feasCount * (definition.SearchParameters.DA_BAD / 100.0));
+				// Add the solution to our list until we get the number in our sublist
+				for (int i = 1; i <= goodCount; i++) {
+					goodGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i));
+				}
+				for (int i = ((feasCount - badCount) + 1); i <= feasCount; i++) {
+					badGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i));
+				}
+			} else {
+				List<Solution> newBad = new List<Solution>();
+				for (int i = 0; i < badGroup.Count; i++) {
+					Solution s = badGroup[i];
+					bool binding = true;
+					for (int j = 0; j < Constraints.Count; j++) {
+						com.qualavan.optquest.COptQuestConstraint c = Constraints[j];
+						double lhs = c.getLHSValue(s);
+						double rhs = c.GetRHS();
+						// Check that this solution "bounds" the constraints
+						if ((lhs <= rhs || SearchEngine.IsNear(lhs, rhs))) {
+							binding = false;
+						}
+					}
+					if (!binding) {
+						newBad.Add(s);
+					}
+				}
+				badGroup = newBad;
+			}
+		}
+
+		private void BuildSubproblem() {
+			// Number of different variations for the da subproblem
+
+			// var assignment for each variable times each
+			int nvar = variables.Count;
+			// good group, need to minimize old constraint err, violations all good
+			int ng = goodGroup.Count;
+			// bad group, maximize old constraint err, at least one bad violation
+			int nb = badGroup.Count;
+
+			// need to maximize old constraint err
+			int onc = 1;
+
+			// need to maximize new constraint err s.t. violations for each bad solution and old constraint err
+			int ne1 = badGroup.Count;
+
+			// At least one bad violation
+			int na = 1;
+			// At least one good slack
+			int nsl = 1;
+
+			ColumnCount = nvar + ng + nb + nsl + ne1 + na + onc;
+
+			aeu(ColumnCount);
+
+			GoodSlackStart = nvar + 1;
+			BadSlackStart = GoodSlackStart + ng;
+			AllSlackStart = BadSlackStart + nb;
+			ViolationStart = AllSlackStart + na;
+			AllViolationStart = ViolationStart + ne1;
+			RhsColumn = AllViolationStart + na;
+			int j = 1;
+			int i;
+			for (i = 0; i < nvar; i++) {
+				afa(j, false);
+				aez(j, -999999);
+				aey(j, 999999);
+				j++;
+			}
+
+			for (i = 0; i < ((ng + nb) + nsl); i++) {
+				afa(j, false);
+				aez(j, 0);
+				aey(j, 999999);
+				j++;
+			}
+
+			for (i = 0; i < (ne1 + na); i++) {
+				afa(j, false);
+				aez(j, 0);
+				aey(j, 999999);
+				j++;
+			}
+
+			afa(j, false);
+			aez(j, -999999);
+			aey(j, 999999);
+
+			j++;
+			aev(goodGroup.Count + badGroup.Count + 1);
+
+			// Add the Constraints for the good and bad solution groups
+			int cons_cnt = GoodSlackStart;
+			// Actual Constraint
+			int e1_cons_cnt = ViolationStart;
+			int rrow = 1;
+
+			// Set up a constraint for each good solution
+			for (i = 0; i < goodGroup.Count; i++) {
+				Solution sol = goodGroup[i];
+				int colno = 0;
+				// Set the variable coefficients
+				for (j = 0; j < variables.Count; j++) {
+					COptQuestVariable var = variables[j];
+					colno++;
+					double coeff = sol.getVariableValue(var);
+					// Coefficient
+					aff(rrow, colno, coeff);
+				}
+				// Set the Good constraint slack variable
+				aff(rrow, cons_cnt, 1);
+				cons_cnt++;
+				aff(rrow, AllSlackStart, 1);
+				aff(rrow, RhsColumn, -1);
+				afd(rrow, 0);
+				afb(rrow, 1);
+				rrow++;
+			}
+
+			// Set up a constraint for each bad solution
+			int ocons_cnt = BadSlackStart;
+			e1_cons_cnt = ViolationStart;
+			for (i = 0; i < badGroup.Count; i++) {
+				Solution sol = badGroup[i];
+				int colno = 0;
+				// Set the variable coefficients
+				for (j = 0; j < variables.Count; j++) {
+					COptQuestVariable var = variables[j];
+					colno++;
+					double coeff = sol.getVariableValue(var);
+					// Coefficient
+					aff(rrow, colno, coeff);
+				}
+				// Set the Bad constraint slack variable
+				aff(rrow, ocons_cnt, -1);
+				ocons_cnt++;
+				aff(rrow, e1_cons_cnt, 1);
+				e1_cons_cnt++;
+				aff(rrow, AllSlackStart, -1);
+				aff(rrow, AllViolationStart, 1);
+				aff(rrow, RhsColumn, -1);
+				// Set Violation constraint, need at least one violation
+				afd(rrow, 0);
+				afb(rrow, 1);
+				rrow++;
+			}
+
+			// Constraint for the old constraint error and the constraint violation equality
+			int tn1 = goodGroup.Count;
+			int tn2 = badGroup.Count;
+			cons_cnt = GoodSlackStart;
+			for (i = 0; i < tn1; i++) {
+				aff(rrow, cons_cnt, tn1);
+				cons_cnt++;
+			}
+			ocons_cnt = BadSlackStart;
+			e1_cons_cnt = ViolationStart;
+			for (i = 0; i < tn2; i++) {
+				aff(rrow, ocons_cnt, tn2);
+				ocons_cnt++;
+				aff(rrow, e1_cons_cnt, -tn2);
+				e1_cons_cnt++;
+			}
+			// Set the old constraint error value
+			aff(rrow, AllViolationStart, -tn2);
+			aff(rrow, AllSlackStart, tn1 + tn2);
+			// Set the old constraint error and the constraint violation equality
+			afd(rrow, 1);
+			afb(rrow, 1);
+
+			int bG = 10;
+			int bB = 1;
+			int big_m = 10 * (goodGroup.Count + badGroup.Count);
+			int big_m2 = 10 * (goodGroup.Count + badGroup.Count) - 1;
+			// Set the violation and constraint slack multipliers
+			ocons_cnt = BadSlackStart;
+			cons_cnt = GoodSlackStart;
+			e1_cons_cnt = ViolationStart;
+			for (i = 0; i < goodGroup.Count; i++) {
+				afe(cons_cnt, -bB);
+				cons_cnt++;
+			}
+			for (i = 0; i < badGroup.Count; i++) {
+				afe(ocons_cnt, -bB);
+				ocons_cnt++;
+				afe(e1_cons_cnt, bG);
+				e1_cons_cnt++;
+			}
+			afe(AllSlackStart, -big_m2);
+			afe(AllViolationStart, big_m);
+		}
+	}
+}

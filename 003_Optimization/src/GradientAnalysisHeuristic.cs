@@ -1,0 +1,135 @@
+using System;
+using com.qualavan.optquest;
+
+namespace Optimization
+{
+/// <summary>
+/// A local search method aimed at exploring the gradient between solutions.
+/// A selection operator is used to choose an additional solution in addition to the best current
+/// solution, and a new candidate is generated in a promising direction
+/// based on the gradient between these two solutions.
+/// </summary>
+internal class GradientAnalysisHeuristic : SolutionGenerator
+{
+  /// <summary>
+  /// Creates a new gradient analysis instance. </summary>
+  /// <param name="varPrecision">
+  ///          is the distance between two variable values for the variable to
+  ///          be considered different </param>
+  internal GradientAnalysisHeuristic(SearchEngine def, double varPrecision) : base(def, varPrecision)
+  {
+  }
+
+  /// <summary>
+  /// This method returns true if the gradient analysis is allowed to run. </summary>
+  protected internal override bool TryGenerate()
+  {
+    if (!searchParameters.bGRADIENTANALYSIS)
+    {
+      return false;
+    }
+
+    return true;
+  }
+
+  public override void Generate()
+  {
+    if (!TryGenerate())
+    {
+      return;
+    }
+
+    long thisTimer = Clock.gm();
+
+    int numberNonDom = definition.GetEffectiveIterations();
+    numberNonDom = (int)(numberNonDom * searchParameters.GRADIENT_START);
+    if (definition.TimeoutSeconds < numberNonDom)
+    {
+      return;
+    }
+
+    if (isRestricted)
+    {
+      DebugLog.WriteText("\nGradient Analysis ===========================================\n");
+    }
+
+    Solution bestSolution = historyPool.GetBest();
+    if (bestSolution == null)
+    {
+      return;
+    }
+
+    CreateGradientSolution(bestSolution);
+
+    definition.Config.StepTimings[21] = definition.Config.StepTimings[21] + (Clock.gm() - thisTimer);
+  }
+
+  /// <summary>
+  /// Interpolates based on selection operator 1 or 2. </summary>
+  internal virtual void CreateGradientSolution(Solution bestSolution)
+  {
+    Solution otherSolution = null;
+    double distance = 1e+25;
+
+    if (searchParameters.aqw == 2)
+    {
+      foreach (Solution sol in historyPool.ki())
+      {
+        if ((object) bestSolution != (object) sol)
+        {
+          double dist = 0;
+          foreach (COptQuestVariable var in variables)
+          {
+            double delta = bestSolution.getVariableValue(var) - sol.getVariableValue(var);
+            dist += delta * delta;
+          }
+          if (dist < distance)
+          {
+            distance = dist;
+            otherSolution = sol;
+          }
+        }
+      }
+    }
+
+    if (searchParameters.aqw == 1)
+    {
+      foreach (Solution sol in historyPool.ki())
+      {
+        if ((object) bestSolution != (object) sol)
+        {
+          double dist = Math.Abs(bestSolution.getObjectiveValue() - sol.getObjectiveValue());
+          if (dist < distance)
+          {
+            distance = dist;
+            otherSolution = sol;
+          }
+        }
+      }
+    }
+
+    if (otherSolution != null)
+    {
+      Solution newSol = new Solution(definition, bestSolution);
+      SolutionDirection del = new SolutionDirection(definition, otherSolution, bestSolution);
+
+      del.MoveSolution(newSol, searchParameters.GRADIENT_INCREMENT);
+
+      if (problemVariables.daw())
+      {
+        CopyDesignVariables(newSol);
+      }
+
+      // Add solution info type Gradient Analysis
+      SolutionInfo solInfo = new SolutionInfo(21);
+      solInfo.AddPathIteration(bestSolution.getIteration());
+      solInfo.AddPathIteration(otherSolution.getIteration());
+
+      newSol.setSolutionInfo(solInfo);
+
+      SetHeadMode(true);
+      TryAddSolution(newSol);
+    }
+  }
+}
+}

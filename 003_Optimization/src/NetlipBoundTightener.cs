@@ -1,0 +1,404 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+
+namespace Optimization
+{
+    using com.qualavan.optquest;
+
+    internal class NetlipBoundTightener : SolutionMapper
+    {
+        private System.Nullable<double> modelUpperBound = new System.Nullable<double>(double.NaN);
+
+        private System.Nullable<double> modelLowerBound = new System.Nullable<double>(double.NaN);
+
+        internal NetlipBoundTightener(SearchEngine def, string mapperName)
+            : base(def, mapperName)
+        {
+            problem = def;
+        }
+
+        /// <summary>
+        /// Sets the lower bound and the upper bound to the range bound as done
+        /// before the region reduction procedure.
+        /// </summary>
+        override internal void Initialize()
+        {
+            foreach (COptQuestVariable var in problem.GetVariablesByType(1))
+            {
+                var.SetLowerBound(var.aoi());
+                var.SetUpperBound(var.aoj());
+                var.ams(false);
+            }
+            base.Initialize();
+        }
+
+        /// <summary>
+        /// Basic region reduction procedure.
+        /// </summary>
+        internal virtual void TightenBounds()
+        {
+            IList<COptQuestVariable> vars = problem.GetVariablesByType(1);
+
+            double[] newLowerBound = new double[vars.Count + 1];
+            double[] newUpperBound = new double[vars.Count + 1];
+            bool isRangeOpen;
+
+            for (int i = 0; i < vars.Count + 1; i++)
+            {
+                newLowerBound[i] = System.Double.NaN;
+                newUpperBound[i] = System.Double.NaN;
+            }
+
+            // Basic region reduction algorithm
+            // First, for the all the user controlled variables
+            foreach (COptQuestVariable variable in vars)
+            {
+                /* Initialize the algorithm */
+                Initialize();
+
+                /* Second, solve the region equation for the upper bounds*/
+                aex();
+
+                int variableNumberX = variable.auo();
+                CheckVariableBound(variableNumberX, variable, variable.GetUpperBound(), vars, newLowerBound, newUpperBound, BoundType.Upper);
+            }
+
+            /* Now do the same to get the lower bounds*/
+            foreach (COptQuestVariable variable in vars)
+            {
+                /* Initialize the algorithm */
+                Initialize();
+
+                /* Second, solve the region equation */
+                aew();
+
+                int variableNumberX = variable.auo();
+                CheckVariableBound(variableNumberX, variable, variable.GetLowerBound(), vars, newLowerBound, newUpperBound, BoundType.Lower);
+            }
+
+            ApplyBounds(vars, newLowerBound, newUpperBound);
+            isRangeOpen = false;
+            foreach (COptQuestVariable variable in vars)
+            {
+                if (!SearchEngine.IsNear(newLowerBound[variable.auo()], newUpperBound[variable.auo()]))
+                {
+                    isRangeOpen = true;
+                    break;
+                }
+            }
+
+            if (!isRangeOpen)
+            {
+                Solution newSolution = new Solution(problem);
+                foreach (COptQuestVariable var in vars)
+                {
+                    newSolution.setVariableValue(var, newLowerBound[var.auo()]);
+                }
+                if (!newSolution.areConstraintsValid(false))
+                {
+                    problem.SetTerminationReason(12);
+                    throw new com.qualavan.optquest.COptQuestException(-1201);
+                }
+            }
+        }
+
+        private void CheckVariableBound(int varID, COptQuestVariable theVar, double currentBound,
+           IList<COptQuestVariable> vars, double[] newLowerBound, double[] newUpperBound, BoundType boundType)
+        {
+            /* If it's enumeration or this bound has been checked before, don't check it*/
+            if ((System.Object)theVar is COptQuestEnumerationVariable)
+            {
+                if (boundType == BoundType.Upper)
+                {
+                    newUpperBound[varID] = currentBound;
+                }
+                else
+                {
+                    newLowerBound[varID] = currentBound;
+                }
+                return;
+            }
+            else if ((boundType == BoundType.Upper && SearchEngine.IsNear(newUpperBound[varID], currentBound)) || (boundType == BoundType.Lower && SearchEngine.IsNear(newLowerBound[varID], currentBound)))
+            {
+                return;
+            }
+
+            /* now set a 0 for all variables and a 1 for this one */
+            for (int i = 1; i <= vars.Count; i++)
+            {
+                afe(i, 0.0);
+            }
+            afe(varID, 1.0);
+
+            double tmpBound;
+            agg("Netlip Init Check Variable Bounds Upper");
+            if (afh())
+            {
+                /* Save it in case it was changed in the loop below*/
+                tmpBound = afl(varID);
+
+                /* Feasible region */
+                problem.Config.bkc++;
+                foreach (COptQuestVariable tempVar in vars)
+                {
+                    if ((System.Object)theVar != (System.Object)tempVar)
+                    {
+                        int varNumberY = tempVar.auo();
+                        double value = afl(varNumberY);
+
+                        /* Make sure we're only dealing in continuous space */
+                        if ((System.Object)tempVar is COptQuestDiscreteVariable)
+                        {
+                            value = value * tempVar.GetStepSize() + tempVar.GetLowerBound();
+                        }
+
+                        /* if the solution is at a bound, we can't learn anything!*/
+                        if (SearchEngine.IsNear(value, tempVar.GetLowerBound()))
+                        {
+                            newLowerBound[varNumberY] = tempVar.GetLowerBound();
+                        }
+                        if (SearchEngine.IsNear(value, tempVar.GetUpperBound()))
+                        {
+                            newUpperBound[varNumberY] = tempVar.GetUpperBound();
+                        }
+                    }
+                }
+            }
+            else
+            {
+                if (afi())
+                {
+                    problem.Config.bkc++;
+                    if (boundType == BoundType.Upper)
+                    {
+                        newUpperBound[varID] = currentBound;
+                    }
+                    else
+                    {
+                        newLowerBound[varID] = currentBound;
+                    }
+                    return;
+                }
+                else
+                {
+                    problem.Config.bkd++;
+                    /* Infeasible solution */
+                    if (boundType == BoundType.Upper)
+                    {
+                        newUpperBound[varID] = currentBound;
+                    }
+                    else
+                    {
+                        newLowerBound[varID] = currentBound;
+                    }
+                    return;
+                }
+            }
+            if (boundType == BoundType.Upper)
+            {
+                newUpperBound[varID] = ToUpperBound(theVar, tmpBound);
+            }
+            else
+            {
+                newLowerBound[varID] = ToLowerBound(theVar, tmpBound);
+            }
+        }
+
+        private void ApplyBounds(IList<COptQuestVariable> vars, double[] newLowerBound, double[] newUpperBound)
+        {
+            /* now set the ranges to the new bounds */
+            foreach (COptQuestVariable variable in vars)
+            {
+                int varNumberZ = variable.auo();
+                if (newUpperBound[varNumberZ] < newLowerBound[varNumberZ])
+                {
+                    problem.Config.bke++;
+                }
+                else
+                {
+                    /* Check for 'exclusive' ranges - and change to upper or lower bound as appropriate */
+                    if (variable.GetNumberOfExclusiveRanges() > 0)
+                    {
+                        double lowBound, highBound;
+                        for (int i = 0; i < variable.GetNumberOfExclusiveRanges(); i++)
+                        {
+                            lowBound = variable.GetExclusiveLowerBoundAt(i);
+                            highBound = variable.GetExclusiveUpperBoundAt(i);
+
+                            /* Original low bound in the 'exclusive' range? */
+                            if (SearchEngine.IsNear(newLowerBound[varNumberZ], lowBound))
+                            {
+                                newLowerBound[varNumberZ] = lowBound;
+                            }
+                            if (SearchEngine.IsNear(newLowerBound[varNumberZ], highBound))
+                            {
+                                newLowerBound[varNumberZ] = highBound;
+                            }
+
+                            /* Original upper bound in the 'exclusive' range? */
+                            if (SearchEngine.IsNear(newUpperBound[varNumberZ], lowBound))
+                            {
+                                newUpperBound[varNumberZ] = lowBound;
+                            }
+                            if (SearchEngine.IsNear(newUpperBound[varNumberZ], highBound))
+                            {
+                                newUpperBound[varNumberZ] = highBound;
+                            }
+
+                            /* Lower region bound in the 'exclusive' range? */
+                            if ((newLowerBound[varNumberZ] > (lowBound + 1e-05))
+                               && (newLowerBound[varNumberZ] < (highBound - 1e-05)))
+                            {
+                                newLowerBound[varNumberZ] = highBound;
+                            }
+
+                            /* Upper region bound in the 'exclusive' range? */
+                            if ((newUpperBound[varNumberZ] > (lowBound + 1e-05))
+                               && (newUpperBound[varNumberZ] < (highBound - 1e-05)))
+                            {
+                                newUpperBound[varNumberZ] = lowBound;
+                            }
+                        }
+
+                        if (newLowerBound[varNumberZ] > newUpperBound[varNumberZ] + 1e-05)
+                        {
+                            throw new COptQuestException(-1202);
+                        }
+                    }
+
+                    variable.auh(newLowerBound[varNumberZ]);
+                    variable.aui(newUpperBound[varNumberZ]);
+                }
+            }
+        }
+
+        private double ToLowerBound(COptQuestVariable variable, double currentValue)
+        {
+            double newLower = currentValue;
+            if ((System.Object)variable is COptQuestDiscreteVariable)
+            {
+                newLower = newLower * variable.GetStepSize() + variable.GetLowerBound();
+            }
+            if (SearchEngine.IsNear(newLower, variable.GetLowerBound()))
+            {
+                newLower = variable.GetLowerBound();
+            }
+            newLower = System.Math.Max(variable.GetLowerBound(), newLower);
+            return newLower;
+        }
+
+        private double ToUpperBound(COptQuestVariable variable, double currentValue)
+        {
+            double newUpper = currentValue;
+            if ((System.Object)variable is COptQuestDiscreteVariable)
+            {
+                newUpper = newUpper * variable.GetStepSize() + variable.GetLowerBound();
+            }
+            if (SearchEngine.IsNear(newUpper, variable.GetUpperBound()))
+            {
+                newUpper = variable.GetUpperBound();
+            }
+            newUpper = System.Math.Min(variable.GetUpperBound(), newUpper);
+            return newUpper;
+        }
+
+        /// <summary>
+        /// Uses a numerical method to determine whether the constraints are feasible.
+        /// </summary>
+        /// <returns> true if it is feasible</returns>
+        internal virtual bool IsConstraintFeasible()
+        {
+            if (!problem.HasConstraints())
+            {
+                return true;
+            }
+
+            /* Solve for the minimum contraint value*/
+            aew();
+            foreach (COptQuestVariable var in variables)//' This needs to be set every time because the constraint changes 
+            {
+                afe(var.auo(), 1.0);
+            }
+            agi("Netlip Init Is Constraint Feasible");
+            return afh();
+        }
+
+        internal virtual void TightenBoundsFromSum()
+        {
+            ComputeModelBounds();
+            if (System.Double.IsNaN(modelUpperBound.Value) || System.Double.IsNaN(modelLowerBound.Value))
+            {
+                return;
+            }
+
+            IList<COptQuestVariable> vars = problem.GetVariablesByType(1);
+
+            double[] newLowerBound = new double[vars.Count + 1];
+            double[] newUpperBound = new double[vars.Count + 1];
+
+            foreach (COptQuestVariable variable in vars)
+            {
+                int vNum = variable.auo();
+                newLowerBound[vNum] = variable.GetLowerBound();
+                if (variable.isZeroOne() || (System.Object)variable is COptQuestEnumerationVariable)
+                {
+                    /* Just use the upper bound because it's feasible (we checked it in order for this to be feasible) */
+                    newUpperBound[vNum] = variable.GetUpperBound();
+                }
+                else
+                {
+                    double tBound = ToUpperBound(variable, modelUpperBound.Value + modelLowerBound.Value);
+                    newUpperBound[vNum] = System.Math.Min(variable.GetUpperBound(), tBound);
+                }
+            }
+
+            ApplyBounds(vars, newLowerBound, newUpperBound);
+        }
+
+        private void ComputeModelBounds()
+        {
+            if (!problem.HasConstraints())
+            {
+                return;
+            }
+
+            modelLowerBound = 0.0;
+
+            aex();
+            foreach (COptQuestVariable var in variables)//' This needs to be set every time because the constraint changes 
+            {
+                afe(var.auo(), 1.0);
+                if (var.GetLowerBound() < 0)
+                {
+                    modelLowerBound = modelLowerBound + var.GetLowerBound();
+                }
+            }
+            agg("Netlip Init Sum Upper Bound");
+            modelLowerBound = modelLowerBound * -1;
+
+            /* Upper bound is sum of the returned value of all variables at upper bounds */
+            if (afh() && !afi())
+            {
+                modelUpperBound = SumVariableValues();
+            }
+        }
+
+        private System.Nullable<double> SumVariableValues()
+        {
+            double tSol = 0;
+            foreach (COptQuestVariable var in variables)
+            {
+                tSol = tSol + afl(var.auo());
+            }
+            return new System.Nullable<double>(tSol);
+        }
+
+        private enum BoundType : int
+        {
+            Upper = 0,
+            Lower = 1,
+        }
+    }
+}

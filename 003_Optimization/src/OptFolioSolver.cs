@@ -1,0 +1,46 @@
+using C=com.qualavan.optquest;
+using O=OQConfig;
+
+namespace Optimization {
+	internal class OptFolioSolver : SolutionMapper {
+		
+		internal OptFolioSolver(SearchEngine def) : base(def, "OptFolio Solver") {
+		}
+		
+		internal virtual void ConfigureProblem(int extraVars, int extraCons) {
+			SetVariableCount(this.variables.Count + extraVars);
+			int numCons = this.problem.GetConstraintCount();
+			int numObjs = this.problem.GetOrConstraintCount();
+			SetConstraintCount(numCons + numObjs + extraCons);
+			SetVariableRanges();
+			SetConstraintCoefficients();
+		}
+		
+		internal override void ApplyObjectiveAndCoefficients(Solution theSolution, double[] coefficients) {
+			
+			// set the optimization direction
+			if (this.problem.GetObjective().IsMaximize()) {
+				SetMaximize();
+			}
+			else {
+				SetMinimize();
+			}
+			
+			// set the constraint rows of the or-constraint variables from the solution
+			if (this.constraintLinks != null) {
+				foreach(OrConstraintVariable i in this.constraintLinks) {
+					
+					// clear the variable's constraint row
+					ClearConstraintRow(i.GetNetlipId());
+					
+					// fill in the row of the constraint chosen by the solution
+					if (coefficients == null) {
+						int index = (int)theSolution.getVariableValue(i);
+						C.COptQuestConstraint value = i.GetConstraint(index);
+						SetConstraintRow(value);
+					}
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+
+namespace Optimization
+{
+	/// <summary>
+	/// Data shared by the population methods.
+	/// </summary>
+	internal class PopulationData
+	{
+		internal RandomSource BinaryData;
+		/// <summary>
+		/// sequence of sample points </summary>
+		public RecurrenceSequence Sampler;
+		internal IList<Solution> Solutions = new List<Solution>();
+
+		internal PopulationData(RandomSource binaryData)
+		{
+			this.BinaryData = binaryData;
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using System;
+
+namespace Optimization
+{
+	using com.qualavan.optquest;
+
+	internal class RecurrenceSequence : RandomSequenceBase
+	{
+		private int dimension;
+		private double[] increments;
+		private double[] current;
+
+		public RecurrenceSequence(int ndim)
+		{
+			dimension = ndim;
+			double sum = 2.0;
+			for (int i = 0; i < 100; i++)
+			{
+				sum = System.Math.Pow(1.0 + sum, 1.0 / (dimension + 1));
+			}
+			sum = 1.0 / sum;
+
+			increments = new double[dimension];
+			current = new double[dimension];
+			for (int i = 0; i < dimension; i++)
+			{
+				increments[i] = System.Math.Pow(sum, i + 1) % 1.0;
+				current[i] = 0.5 - increments[i];
+			}
+
+		}
+		public virtual double[] NextPoint()
+		{
+			for (int i = 0; i < dimension; i++)
+			{
+				current[i] = (current[i] + increments[i]) % 1.0;
+			}
+			return (double[])current.Clone();
+		}
+
+		public virtual double[][] NextPoint(int m)
+		{
+			double[][] res = new double[m][];
+			for (int i = 0; i < m; i++)
+			{
+				res[i] = NextPoint();
+			}
+			return res;
+		}
+
+	}
+
+}

@@ -1,0 +1,2281 @@
+using System;
+
+namespace Optimization
+{
+	internal partial class SimplexSolver
+	{
+		private void SolveMip()
+		{
+			bool backtrackDone=false;
+			int nearZeroCount=0,degeneracyLimit=0,lateSearch=0,lateThreshold=0,pivotLimit=0,
+				maxLoops=0,loopState=0,pass=0,innerPass=0,tightenFirst=0,branchCount=0,
+				postOptCount=0,varIdx=0,temp=0,iter=0,intPart=0,swapVar=0,lastReoptPivot=0,
+				direction=0,pos=0,canImprove=0,chunkSize=0,chunkStart=0,candidateLimit=0,
+				rowIdx=0,weightPos=0,insertPos=0,count=0,chunkEnd=0,valueEnd=0,entry=0,
+				basisRow=0,candidates=0,rescuePivot=0,chosenVar=0,upFixed=0,tallyIdx=0,
+				tableStart=0,skippedCount=0,candidate=0,rounded=0,lpCount=0,prevPivot=0,
+				pivotDelta=0,maxDepth=0,candidateCount=0,downSteps=0,upSteps=0,overflowCount=0,
+				objectiveCell=0,overflowLimit=0,checkPivot=0,tightRows=0,rankedCount=0,
+				strongLimit=0,backtrackCount=0,mismatchCount=0,downLimit=0,rowBase=0,
+				positiveCount=0,negativeCount=0,stride=0,rowOffset=0,colOffset=0,
+				fractionalSeen=0,pseudoCostRounds=0,tableRounds=0,reductionPasses=0,
+				reducedRows=0,fixedIntegers=0,reoptEnabled=0,droppedColumns=0,fixedInPass=0,
+				switchPivot=0,integralCount=0,integralLimit=0;
+			int restoreMode=0;
+			int[] tableBounds = new int[17];
+			int[] tableVars = new int[17];
+			int[] probeA = new int[21];
+			int[] probeB = new int[21];
+			int[] probeC = new int[21];
+			bool primalFeasible=false,found=false,placed=false,stopBranch=false,branched=false,finished=false;
+			int[] integralVars = new int[65];
+			double check=0.0,value=0.0,boundMax=0.0,ratio=0.0,range=0.0,firstObjective=0.0,
+				scaledGap=0.0,bestTally=0.0,upperBound=0.0,nodeBound=0.0,gapScale=0.0,step=0.0,
+				factor=0.0,pivotInterval=0.0,savedGap=0.0,downFraction=0.0,fraction=0.0,
+				degradation=0.0,downRatio=0.0,upRatio=0.0,downPenalty=0.0,upPenalty=0.0,
+				maxPenalty=0.0,downBound=0.0,upShift=0.0,bestDown=0.0,bestUp=0.0,spread=0.0,
+				bestScore=0.0,infeasibility=0.0,minRanked=0.0,offset=0.0,upCost=0.0,downCost=0.0,
+				deviation=0.0,smallerPenalty=0.0,largerPenalty=0.0,tieBreak=0.0,downEstimate=0.0,
+				upEstimate=0.0,bestEstimate=0.0,shift=0.0,objectiveScale=0.0,savedValue=0.0,
+				fractionCutoff=0.0,costDamping=0.0,downPivot=0.0,upPivot=0.0;
+			double[] rankScores = new double[34];
+			abz=0; aca=0; degeneracyLimit=riskLimit; varIdx=1;
+			for(;varIdx<=tableauStride;varIdx++){rowPrices[varIdx]=0.0;}
+			if (traceAll)
+			{
+				Console.WriteLine();
+				Console.WriteLine( " %%%% LAUNCH NEWIPSUB %%%% ");
+			}
+			lateSearch=0;
+			if (lowerIndex>0){lateThreshold=lowerIndex-10;}else{lateThreshold=aco;}
+			pivotLimit=aco;
+			restoreMode=1; costDamping=0.0;
+			pivotRowSave=1;
+			if (solveMode==0 && useAuxColumns==1){pivotRowSave=0;}
+			integralLimit=64;
+			costScale=negativeTolerance;
+			overflowLimit=iterationCap-tieCount;
+			rankScores[0]=PositiveInfinity;
+			basisIndex[1]=0;
+			stride=tableauStride;
+			objectiveCell=stride+1;
+			tolDual=-PositiveInfinity;
+			sumValue=-ObjectiveThreshold;
+			tightenFirst=0;
+			gapScale=-pivotScale;
+			pendingCount=0;
+			stepTargetIndex=0;
+			markedPivots[maxIterations]=0;
+			markedColumns[maxIterations]=0;
+			objectiveSlack=0;
+			lastPivotIndex=boundCheckIndex;
+			varIdx=1;
+			for(;varIdx<=numConstraints;varIdx++){orderPriority[varIdx]=0;}
+			rescuePivot=0;
+			reoptEnabled=useAuxColumns;
+			switchPivot=limitPivot+1;
+			if (hasUpperBounds==1){checkPivot=6000;}else{checkPivot=200000;}
+			pivotInterval=checkPivot;
+			savedGap=bestObjective;
+			ratioValue=0.0;
+			swapCount=0;
+			shiftCount=0;
+			loopCounter=0;
+			aas=0.0;
+			markCount=0;
+			scaleFactor=1.0;
+			noProgressCount=0;
+			zeroPivotCount=0;
+			recoveryCount=0;
+			largestSkippedA=0.0;
+			basisSwapCount=0;
+			largestSkippedB=0.0;
+			innerLoopCounter=0;
+			largestSkippedC=0.0;
+			aaw=0.0;
+			sweepCount=0;
+			reductionPasses=0;reducedRows=0;fixedIntegers=0;droppedColumns=0;fixedInPass=0;
+			pseudoCostRounds=1;tableRounds=1;lpCount=0;
+			iter=1;
+			for(;iter<=20;iter++){probeB[iter]=0;probeC[iter]=0;probeA[iter]=0;}
+			mismatchCount=0;
+			rowTally=0;tableStart=1;maxDepth=0;refactorCount=0;primalSteps=0;isFixedRun=false;boundCheckIndex=0;prevPivot=0;
+			backtrackCount=0;branchCount=0;upperBound=PositiveInfinity;columnTally=0;enteringColumn=0;leavingRow2=0;
+			if (hasRetried)
+			{
+				agz();
+			}
+			else if (hasUpperBounds<=0)
+			{
+				ags();
+			}
+			else
+			{
+				agx();
+			}
+			varIdx=1;
+			for(;varIdx<=auxRowCount+1;varIdx++){leavingRow[varIdx]=0;enteringRow[varIdx]=0;}
+			skipRowCheck=true; useAuxPath=true;
+			if (useDualPath)
+			{
+				phase=2;
+				if (verbose)
+				{
+					agu();
+				}
+				if (traceAll)
+				{
+					Console.WriteLine( "WRAPUP CALLED INSIDE NEWIPSUB");
+					Console.WriteLine();
+				}
+				isRestarted=false;
+			}
+			if (boundCheckIndex>=lowerIndex && boundCheckIndex<=stopRow && replayIndex==0)
+			{
+				return;
+			}
+			colSweep=200; auxLimit=40;
+			abi=0.5;
+			rowSweep=pivotStep; auxSweep=riskThreshold;abh=abg;
+			if (riskCount<=auxRiskIndex){riskFlag=1;}
+			loopState=1; maxLoops=2000000000;acb=boundCheckIndex; riskCount=1;
+			while(riskCount<=maxLoops)
+			{
+				if (riskCount>rp)
+				{
+					return;
+				}
+				backtrackDone=false;
+				if (boundCheckIndex>checkPivot && primalSteps>0)
+				{
+					ratio=boundCheckIndex/pivotInterval;
+					value=ratio*0.02*Math.Abs(tolDual);
+					value=Math.Max(value,0.005*ratio);
+					bestObjective+=value;
+					if (ado)
+					{
+						if (vq==1)
+						{
+							bestObjective=Math.Max(adp-adq,bestObjective);
+						}
+						else
+						{
+							bestObjective=Math.Max(adp/2.0,bestObjective);
+						}
+					}
+					if (aei || (verbose && ado))
+					{
+						Console.WriteLine();
+						Console.Write(" *** WITHIN NEWIPSUB: X0GAP= "+bestObjective);
+						Console.Write(  "   IPURE = "+vq);
+						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						Console.WriteLine( "   CHECKPIV = "+checkPivot);
+					}
+					tolPrimal=tolDual+bestObjective;
+					if (vq==1)
+					{
+						iter=(int)(Math.Abs(tolPrimal)+0.99999);
+						if (tolPrimal<0.0){iter=-iter;} tolPrimal=iter;
+					}
+					sumValue=tolPrimal;
+					checkPivot+=6000;
+				}
+				riskFlag=0;
+				if (riskCount>1)
+				{
+					pivotStep=colSweep;
+					riskThreshold=auxLimit;
+					abg=abi;
+				}
+				finished=false; branched=false; stopBranch=false; placed=false; found=false;
+				if (loopState==3 && reoptEnabled==0)
+				{
+					loopState=1;
+				}
+				if (loopState==3)
+				{
+					if (aek)
+					{
+						Console.WriteLine();
+						Console.Write(" TRACE (3a) START LP_REOPT: NFEAS = "+phase);
+						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+					}
+					agw();
+					if (aek)
+					{
+						Console.WriteLine();
+						Console.Write(" TRACE (3b) END LP_REOPT: NFEAS = "+phase);
+						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+					}
+					columnTally=0; enteringColumn=0;
+					postOptCount=0;lastReoptPivot=boundCheckIndex;lastPivotIndex=boundCheckIndex;loopState=2;
+				}
+				if (loopState==1)
+				{
+					if (riskCount>1)
+					{
+						if (hasUpperBounds==0 && targetCount==0)
+						{
+							if (aek)
+							{
+								Console.WriteLine();
+								Console.WriteLine(
+									" TRACE (5a) FOR LOOPSTATE = 1 & LOOP > 1, CALL RESET");
+								Console.WriteLine();
+							}
+							agt();
+						}
+						else
+						{
+							if (aek)
+							{
+								Console.WriteLine();
+								Console.WriteLine(
+									" TRACE (5b) FOR LOOPSTATE = 1 & LOOP > 1, CALL NEWREMAP");
+								Console.WriteLine();
+							}
+							agy();
+						}
+					}
+					columnTally=0; enteringColumn=0;
+					if (dualSteps!=1 || degeneracyLimit<100)
+					{
+						dualSteps=1;
+						nearZeroCount=0;
+						rowCounter=2;
+						while (rowCounter <= colLimitPlusOne)
+						{
+							value=reducedCosts[stride+rowCounter];
+							if (Math.Abs(value)<feasTolerance){nearZeroCount++;}
+							if (value< -feasTolerance){dualSteps=0;break;}
+							rowCounter++;
+						}
+						if (nearZeroCount>degeneracyLimit){dualSteps=0;}
+					}
+					if (dualSteps==1)
+					{
+						if (aek || traceRisk)
+						{
+							Console.WriteLine();
+							Console.Write("MIP - FROM SCRATCH - START DUALA: NFEAS = "+phase);
+							Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						}
+						agl();
+						if (aek || traceRisk)
+						{
+							Console.Write("MIP - FROM SCRATCH - END DUALA: NFEAS = "+phase);
+							Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						}
+						if (riskFlag==1 && riskCount<=auxRiskIndex)
+						{
+							if (aek || traceRisk)
+							{
+								Console.WriteLine( " *** CALL (5ab) NEWINVERT2 ***");
+							}
+							agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+						}
+					}
+					else
+					{
+						rowOffset=stride;
+						primalFeasible=true;
+						iter=2;
+						for(;iter<=rowLimitPlusOne;iter++)
+						{
+							rowOffset+=stride;
+							value=reducedCosts[rowOffset+1];
+							temp=basisIndex[iter];
+							if (value < -boundTolerance || value>(limitValues[temp]+boundTolerance))
+							{
+								primalFeasible=false;
+								break;
+							}
+						}
+						if (primalFeasible)
+						{
+							if (aek || traceRisk)
+							{
+								Console.WriteLine();
+								Console.WriteLine( " TRACE (6) solve by Primal0C");
+								Console.WriteLine();
+							}
+							agn();
+							if (riskFlag==1 && riskCount<=auxRiskIndex)
+							{
+								if (aek || traceRisk)
+								{
+									Console.WriteLine(" *** Trace (7) NEWINVERT2 ***");
+								}
+								agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+							}
+						}
+						else
+						{
+							if (aek || traceRisk)
+							{
+								Console.WriteLine();
+								Console.WriteLine( " TRACE (7a) solve by DualB");
+								Console.WriteLine();
+							}
+							enteringColumn=0;
+							agm();
+							if (riskFlag==1 && riskCount<=auxRiskIndex)
+							{
+								if (aek || traceRisk)
+								{
+									Console.WriteLine( " *** Trace (7ab) NEWINVERT2 ***");
+								}
+								agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+							}
+							if (phase!=0 && riskFlag!=2)
+							{
+								if (aek || traceRisk)
+								{
+									Console.WriteLine();
+									Console.WriteLine( " TRACE (7b) solve by Primal0C");
+									Console.WriteLine();
+								}
+								agn();
+								if (riskFlag==1 && riskCount<=auxRiskIndex)
+								{
+									if (aek || traceRisk)
+									{
+										Console.WriteLine( " *** Trace (7bb) NEWINVERT2 ***");
+									}
+									agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+								}
+							}
+						}
+					}
+					if (riskFlag==0 && objectiveSlack>riskThreshold && riskCount<=auxRiskIndex)
+					{
+						if (aek || traceRisk)
+						{
+							Console.WriteLine( " *** Trace (5-7) NEWINVERT2 ***");
+						}
+						agp();
+					}
+					riskFlag=0;columnTally=0;
+				}
+				else if (loopState==2)
+				{
+					pivotDelta=boundCheckIndex;
+					enteringColumn=columnTally;
+					if (aek)
+					{
+						Console.WriteLine();
+						Console.WriteLine( "           LOOPSTATE = 2 - TRACE (8)");
+						Console.Write("MIP - POST-OPT - START DUALA: NFEAS = "+phase);
+						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+					}
+					agl();
+					if (aek)
+					{
+						Console.Write("MIP - POST-OPT - END DUALA:  NFEAS = "+phase);
+						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+					}
+					columnTally=0; enteringColumn=0;leavingRow2=0;
+					if (riskFlag==1)
+					{
+						if (aek)
+						{
+							Console.WriteLine( " TRACE (9) - POST-OPTIMIZE - CALL NEWINVERT2 ***");
+						}
+						agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+					}
+				}
+				if (skipRowCheck)
+				{
+					if (phase==0)
+					{
+						if (aek)
+						{
+							Console.WriteLine();
+							Console.WriteLine(
+								" TRACE (10) DON'T STORE OPTIMIZED INITIAL TABLEAU IN A2 BECAUSES INFEAS");
+							Console.WriteLine();
+						}
+						return;
+					}
+					if (aek)
+					{
+						Console.WriteLine();
+						Console.WriteLine( " TRACE (11) STORE CURRENT OPTIMIZED LP TABLEAU IN A2 MATRIX");
+						Console.WriteLine();
+					}
+					skipRowCheck=false; printLimit=colLimitPlusOne; rowOffset=0;
+					iter=1;
+					for(;iter<=rowLimitPlusOne;iter++)
+					{
+						rowOffset+=stride;
+						columnCost[iter]=basisIndex[iter];
+						varIdx=1;
+						for(;varIdx<=colLimitPlusOne;varIdx++)
+						{
+							pivotScores[rowOffset+varIdx]=reducedCosts[rowOffset+varIdx];
+						}
+					}
+					varIdx=2;
+					for(;varIdx<=colLimitPlusOne;varIdx++)
+					{
+						rowBasicCount[varIdx]=columnIndex[varIdx];
+					}
+					varIdx=1;
+					for(;varIdx<=auxRowCount;varIdx++)
+					{
+						cycleGuard[varIdx]=rowState[varIdx];
+					}
+					if (boundCheckIndex<lowerIndex || boundCheckIndex>stopRow)
+					{
+						if (lastColumnIndex<3 && boundCheckIndex>=replayIndex)
+						{
+							return;
+						}
+					}
+				}
+				riskFlag=0;
+				if (boundCheckIndex>=pivotLimit)
+				{
+					return;
+				}
+				if (phase<20)
+				{
+					aah=reducedCosts[objectiveCell];
+					pivotDelta=boundCheckIndex-prevPivot;
+					if (refactorCount==0)
+					{
+						acb=boundCheckIndex;
+						if (aek)
+						{
+							Console.WriteLine();
+							Console.WriteLine( " TRACE (15) NUMLP = 0");
+							Console.WriteLine();
+						}
+						switchPivot=boundCheckIndex+limitPivot;
+					}
+					else if (pivotDelta>switchPivot && postOptCount==0 && useAuxColumns==1)
+					{
+						reoptEnabled=1-reoptEnabled;
+						if (phase==20 || phase==30)
+						{
+							limitPivot=boundCheckIndex-1;
+						}
+					}
+					if (lastColumnIndex>=1 && boundCheckIndex>=checkPivot)
+					{
+						if (boundCheckIndex<10000){checkPivot+=5000;}else{checkPivot+=20000;}
+						pivotDelta=boundCheckIndex-prevPivot;
+						iter=0;
+						temp=shiftCount+swapCount+zeroPivotCount+loopCounter;
+						if (temp>=1){iter=1;}
+						if (auxStepIndex>=1)
+						{
+							temp=recoveryCount+basisSwapCount+innerLoopCounter+sweepCount;
+							if (temp>=1){iter=1;}
+						}
+					}
+					lpCount+=1; auxPointer=Math.Max(auxPointer,1);
+					if (lpCount>auxPointer){boundCount=Math.Max(boundCount,5);}
+					if (tableRounds>bestRow && pseudoCostRounds>bestColumn){boundCount=Math.Max(5,boundCount);}
+					if (pseudoCostRounds>bestColumn && bestColumn>0){boundCount=Math.Max(boundCount,2);}
+					if (boundCount<=4)
+					{
+						if (pseudoCostRounds<=bestColumn || bestColumn==0)
+						{
+							lateSearch=0;
+							if (boundCheckIndex>lateThreshold)
+							{
+								lateSearch=1;
+							}
+						}
+					}
+					prevPivot=boundCheckIndex;
+					if (refactorCount==0)
+					{
+						acb=boundCheckIndex;
+						if (aek)
+						{
+							Console.WriteLine();
+							Console.WriteLine(
+								" TRACE (16): RECORD FIRST LP:  NUMLP = 0, IPIV= "+boundCheckIndex);
+							Console.WriteLine();
+						}
+						firstObjective=aah;
+						value=Math.Abs(firstObjective);
+						if (tightenFirst==1)
+						{
+							isFixedRun=true;
+							if (firstObjective>=0.0)
+							{
+								sumValue=Math.Min(0.9*firstObjective,firstObjective-12.0);
+							}
+							else
+							{
+								sumValue=Math.Min(1.1*firstObjective,firstObjective-12.0);
+							}
+						}
+						objectiveScale=1.0;
+						ratio=value/aae;
+						if (boundCount<=2)
+						{
+							found=false;
+							factor=1.0;
+							if (ratio>5000.0)
+							{
+								iter=1;
+								for(;iter<=4;iter++)
+								{
+									factor/=10.0;
+									if (ratio*factor<5000.0)
+									{
+										objectiveScale=factor;
+										found=true;
+										break;
+									}
+								}
+								if (!found){objectiveScale=factor/10.0;}
+							}
+							else if (ratio<50.0 && ratio>0.001)
+							{
+								iter=1;
+								for(;iter<=4;iter++)
+								{
+									factor*=10.0;
+									if (ratio*factor>50.0)
+									{
+										objectiveScale=factor;
+										found=true;
+										break;
+									}
+								}
+								if (!found){objectiveScale=factor*10.0;}
+							}
+						}
+						objectiveScale/=aae;
+						if (vq==0)
+						{
+							upperBound=firstObjective;
+						}
+						else
+						{
+							intPart=(int)(Math.Abs(firstObjective)+bestBound);
+							if (firstObjective<0.0)
+							{
+								intPart = -intPart;
+								value = intPart;
+								if (Math.Abs(firstObjective - value) > bestBound){intPart--;}
+							}
+							upperBound=intPart;
+						}
+						if (aei)
+						{
+							Console.WriteLine();
+							Console.Write(" *** WITHIN NEWIPSUB: X0XUP= "+upperBound);
+							Console.Write(  "   IPURE = "+vq);
+							Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						}
+						if (phase==0)
+						{
+							if (aek)
+							{
+								Console.WriteLine();
+								Console.WriteLine( " %%%% NFEAS = 0 - end NEWIPSUB - 1st LP not feasible %%%% ");
+							}
+							return;
+						}
+						if (phase==1)
+						{
+							if (aek)
+							{
+								Console.WriteLine();
+								Console.WriteLine(" TRACE (19) BRANCH NFEAS == 1, BREAK TO JUMP OUT OF MAIN LOOP");
+								Console.WriteLine();
+							}
+							if (!stopRequested){break;}
+							phase=2;
+							break;
+						}
+						limitIndex=Math.Max(limitIndex,pivotDelta+pivotDelta/3);
+						if (boundCount<=6)
+						{
+							tolRatio=0.0;
+							varIdx=1;
+							for(;varIdx<=numConstraints;varIdx++)
+							{
+								if (rowState[varIdx]<=100)
+								{
+									basisRow=artificialIndex[varIdx];
+									value=0.0;
+									if (basisRow>0)
+									{
+										value=reducedCosts[basisRow*stride+1];
+										if (Math.Abs(value)<boundTolerance){value=0.0;}
+										if (Math.Abs(value-limitValues[varIdx])<boundTolerance){value=limitValues[varIdx];}
+									}
+									if (rowState[varIdx]<0){value=limitValues[varIdx]-value;}
+									tolRatio+=value;
+								}
+							}
+						}
+					}
+					if (refactorCount>0 && boundCheckIndex-acb>50)
+					{
+						aek=false; traceRisk=false;
+					}
+					refactorCount+=1;
+					if (aah<sumValue || phase==0)
+					{
+						if (aek)
+						{
+							Console.WriteLine();
+							Console.WriteLine(
+								" TRACE (21) NO IMPROVED SOL POSSIBLE SET IFEAS=0 TO BACKTRACK");
+							Console.WriteLine();
+						}
+						canImprove=0;
+						if (aah<sumValue)
+						{
+							upperBound=Math.Max(upperBound,aah);
+						}
+					}
+					else
+					{
+						canImprove=1;
+					}
+					if (boundCheckIndex>limitPivot)
+					{
+						bestTally=Math.Max(aah,upperBound);
+						if (rowTally<=0)
+						{
+							break;
+						}
+						tallyIdx=1;
+						for(;tallyIdx<=rowTally;tallyIdx++)
+						{
+							bestTally=Math.Max(bestTally,slackValues[tallyIdx]);
+						}
+						upperBound=bestTally;
+						break;
+					}
+					pass=1;
+					for(;pass<=1;pass++)
+					{
+						if (canImprove==0)
+						{
+							if (aek)
+							{
+								Console.WriteLine();
+								Console.WriteLine( " TRACE (21A) GO BACKTRACK FOR IFEAS == 0");
+								Console.WriteLine();
+							}
+							continue;
+						}
+						rankedCount=0;
+						stopBranch=false;
+						if (unboundedCount!=0)
+						{
+							if (colLimitPlusOne<2)
+							{
+								pos=1;
+								for(;pos<=unboundedCount;pos++)
+								{
+									varIdx=auxPivotIndex[pos];
+									basisRow=artificialIndex[varIdx];
+									if (basisRow>0)
+									{
+										rowOffset=basisRow*stride;
+										value=reducedCosts[rowOffset+1];
+										intPart=(int)(value+bestBound);
+										fraction=value-intPart;
+										if (fraction>bestBound)
+										{
+											stopBranch=true;
+											break;
+										}
+									}
+								}
+							}
+							else
+							{
+								fixedInPass=0;
+								if (boundCheckIndex< -100)
+								{
+									reductionPasses+=1;
+									rowOffset=stride; tightRows=0; found=false;
+									temp=2;
+									for(;temp<=rowLimitPlusOne;temp++)
+									{
+										rowOffset+=stride;
+										iter=basisIndex[temp];
+										if (limitValues[iter]<aaj)
+										{
+											tightRows+=1;
+											positiveCount=0; negativeCount=0;
+											rowCounter=2;
+											while (rowCounter <= colLimitPlusOne)
+											{
+												value=reducedCosts[rowOffset+rowCounter];
+												if (value< -negativeTolerance)
+												{
+													if (positiveCount>0){found=true;break;}
+													negativeCount+=1;
+												}
+												else if (value>negativeTolerance)
+												{
+													if (negativeCount>0){found=true;break;}
+													positiveCount+=1;
+												}
+												rowCounter++;
+											}
+											if (!found)
+											{
+												reducedRows+=1;
+												if (iter>numConstraints)
+												{
+													limitValues[iter]=PositiveInfinity;
+												}
+												reducedCosts[rowOffset+1]=0.0;
+												rowCounter=colLimitPlusOne;
+												while (rowCounter >= 2)
+												{
+													if (Math.Abs(reducedCosts[rowOffset+rowCounter])>negativeTolerance)
+													{
+														varIdx=columnIndex[rowCounter];
+														if (Math.Abs(rowState[varIdx])==2)
+														{
+															fixedIntegers+=1;
+															fixedInPass+=1;
+															reducedCosts[stride+rowCounter]=PositiveInfinity;
+														}
+														else
+														{
+															droppedColumns+=1;
+															if (rowCounter<colLimitPlusOne)
+															{
+																colOffset=0;
+																rowIdx=1;
+																for(;rowIdx<=rowLimitPlusOne;rowIdx++)
+																{
+																	colOffset+=stride;
+																	reducedCosts[colOffset+basisRow]=reducedCosts[colOffset+colLimitPlusOne];
+																}
+																swapVar=columnIndex[colLimitPlusOne];
+																artificialIndex[swapVar]= -basisRow;
+																columnIndex[basisRow]=swapVar;
+															}
+															artificialIndex[varIdx]=0;
+															colLimitPlusOne-=1;
+														}
+													}
+													else
+													{
+														reducedCosts[rowOffset+rowCounter]=0.0;
+													}
+													rowCounter--;
+												}
+											}
+										}
+									}
+								}
+								aam=aah-sumValue;
+								if (aam>ObjectiveThreshold){aam=ObjectiveThreshold;}
+								candidates=0; infeasibleCount=0; checkObjective=true; columnTally=0; bestScore=-PositiveInfinity; chosenVar=0; rankedCount=0;
+								minRanked=0.0; overflowCount=0; integralCount=0; skippedCount=0; fractionalSeen=0; finished=false; stopBranch=false;
+								pos=1;
+								for(;pos<=unboundedCount;pos++)
+								{
+									varIdx=auxPivotIndex[pos];
+									basisRow=artificialIndex[varIdx];
+									if (basisRow>0)
+									{
+										fractionalSeen+=1;
+										rowOffset=basisRow*stride;
+										value=reducedCosts[rowOffset+1];
+										intPart=(int)(value+bestBound);
+										fraction=value-intPart;
+										if (fraction<bestBound)
+										{
+											if (integralCount<integralLimit){integralCount+=1;integralVars[integralCount]=varIdx;}
+										}
+										else
+										{
+											infeasibility=Math.Min(fraction,1.0-fraction);
+											if (auxFlagA)
+											{
+												ratio=Math.Min(thresholds[varIdx]-basicValues[varIdx],20.0);
+												range=Math.Min(limitValues[varIdx],20.0);
+												if (ratio<1.0+bestBound)
+												{
+													ratio=1.0;
+												}
+												else
+												{
+													ratio=(ratio+range)/2.0;
+												}
+												infeasibility/=ratio;
+											}
+											if (infeasibility>minRanked)
+											{
+												found=false;
+												if (rankedCount<tieCount)
+												{
+													temp=rankedCount;
+													rankedCount+=1;
+													insertPos=rankedCount;
+													iter=temp;
+													for(;iter>=0;iter--)
+													{
+														if (infeasibility>rankScores[iter])
+														{
+															rankScores[insertPos]=rankScores[iter];
+															integerVariables[insertPos]=integerVariables[iter];
+															insertPos=iter;
+														}
+														else
+														{
+															rankScores[insertPos]=infeasibility;
+															integerVariables[insertPos]=varIdx;
+															if (rankedCount==tieCount){minRanked=rankScores[tieCount];}
+															found=true;
+															break;
+														}
+													}
+												}
+												else
+												{
+													placed=false;
+													overflowCount=Math.Min(overflowCount+1,overflowLimit);
+													skippedCount+=1;
+													stackCounts[overflowCount]=integerVariables[rankedCount];
+													insertPos=rankedCount;
+													iter=temp;
+													for(;iter>=0;iter--)
+													{
+														if (infeasibility>rankScores[iter])
+														{
+															rankScores[insertPos]=rankScores[iter];
+															integerVariables[insertPos]=integerVariables[iter];
+															insertPos=iter;
+														}
+														else
+														{
+															rankScores[insertPos]=infeasibility;
+															integerVariables[insertPos]=varIdx;
+															minRanked=rankScores[tieCount];
+															placed=true;
+															break;
+														}
+													}
+												}
+											}
+											else
+											{
+												overflowCount=Math.Min(overflowCount+1,overflowLimit);
+												skippedCount+=1;
+												stackCounts[overflowCount]=varIdx;
+											}
+										}
+									}
+									else if (basisRow<0)
+									{
+										basisRow=Math.Abs(basisRow);
+										downRatio=reducedCosts[stride+basisRow];
+										if (downRatio>aam)
+										{
+											candidates+=1;
+											downBound=0.0;
+											if (residuals[varIdx]<0.0)
+											{
+												rounded=(int)(residuals[varIdx]-abs);
+											}
+											else
+											{
+												rounded=(int)(residuals[varIdx]+abs);
+											}
+											markedColumns[rowTally+1]=rounded;
+											markedPivots[rowTally+1]=(int)(limitValues[varIdx]+abs);
+											nodeBound=aah-downRatio*(downBound+1.0);
+											upperBound=Math.Max(upperBound,nodeBound);
+											infeasibleCount+=1; checkObjective=false; rowPrices[varIdx]=1.0; fixedInPass=-1;
+											if (rowState[varIdx]>0)
+											{
+												aaz=downBound-limitValues[varIdx];
+											}
+											else
+											{
+												aaz=limitValues[varIdx]-downBound;residuals[varIdx]+=aaz;
+											}
+											rounded=(int)(downBound+bestBound); limitValues[varIdx]=rounded;
+											rowTally+=1; maxDepth=Math.Max(maxDepth,rowTally);
+											if (rowTally>=maxIterations)
+											{
+												finished=true;
+												break;
+											}
+											pivotHistory[rowTally]=-varIdx;slackValues[rowTally]=nodeBound;
+										}
+									}
+								}
+							}
+						}
+						if (!stopBranch && !finished)
+						{
+							if (rankedCount==0)
+							{
+								if (ratioCount==1 && primalSteps==0)
+								{
+									boundCount=0; bestRow=1;
+								}
+								primalSteps+=1; checkPivot=Math.Max(checkPivot,boundCheckIndex+500);pivotInterval=checkPivot;
+								bestObjective=savedGap;
+								if (ado)
+								{
+									if (vq==1)
+									{
+										bestObjective=Math.Max(adp-adq,bestObjective);
+									}
+									else
+									{
+										bestObjective=Math.Max(adp/2.0,bestObjective);
+									}
+								}
+								if (aei || (verbose && ado))
+								{
+									Console.WriteLine();
+									Console.Write(" *** WITHIN NEWIPSUB (after 5.0): X0GAP= "+bestObjective);
+									Console.WriteLine(  " RETURNS TO PREVIOUS VALUE FOR  IPIV = "+boundCheckIndex);
+								}
+								savedGap=bestObjective;
+								isFixedRun=true;aca=abz;
+								if (vq==1)
+								{
+									iter=(int)(Math.Abs(aah)+0.5);
+									if (aah<0.0){iter=-iter;}aah=iter;
+									tolDual=aah;
+									value=bestObjective+1.0;
+									intPart=(int)(value+0.5);
+									tolPrimal=iter+intPart;
+								}
+								else
+								{
+									tolDual=aah;tolPrimal=tolDual+bestObjective;
+								}
+								upperBound=tolDual;
+								if (vq==0)
+								{
+									sumValue=Math.Max(tolDual+100.0*boundTolerance,tolPrimal-tolPivot);
+								}
+								else
+								{
+									sumValue=tolPrimal-tolPivot;
+								}
+								if (aei)
+								{
+									Console.WriteLine();
+									Console.Write(" *** WITHIN NEWIPSUB AFTER (5.1): X0XUP= "+upperBound);
+									Console.Write(  "   IPURE = "+vq);
+									Console.WriteLine( "   IPIV = "+boundCheckIndex);
+									Console.WriteLine( "   X0MEET = "+sumValue);
+								}
+								if (tolPrimal==-PositiveInfinity+1.0 || primalSteps==0)
+								{
+									aaf=gapScale*tolPrimal;
+								}
+								else
+								{
+									aaf=gapScale*tolPrimal/aae;
+								}
+								varIdx=1;
+								for(;varIdx<=baseColumns;varIdx++)
+								{
+									basisRow=artificialIndex[varIdx];
+									if (basisRow>0)
+									{
+										value=reducedCosts[basisRow*stride+1];
+										if (Math.Abs(value)<boundTolerance){value=0.0;}
+										if (Math.Abs(value-limitValues[varIdx])<boundTolerance){value=limitValues[varIdx];}
+									}
+									else
+									{
+										value=0.0;
+									}
+									offset=0.0;
+									if (rowState[varIdx]<0){value=limitValues[varIdx]-value;}
+									if (hasInfeasibility==1)
+									{
+										offset=residuals[varIdx];
+									}
+									else
+									{
+										offset=basicValues[varIdx];
+									}
+									value+=offset;
+									if (Math.Abs(rowState[varIdx])==2 || Math.Abs(rowState[varIdx])==3)
+									{
+										if (value>smallValueTolerance)
+										{
+											intPart=(int)(value+abs);
+											check=intPart;
+											if (Math.Abs(check-value)>abu && traceAll)
+											{
+												Console.WriteLine();
+												Console.WriteLine( " %%%% ROUNDING ERROR %%%%  X = "+value);
+												Console.WriteLine( "   XCHECK = "+check);
+											}
+											value=intPart;
+										}
+										else
+										{
+											intPart=(int)(-value+abs);
+											check= -intPart;
+											if (Math.Abs(check-value)>abu && traceAll)
+											{
+												Console.WriteLine();
+												Console.WriteLine( " %%%% ROUNDING ERROR %%%%  X = "+value);
+												Console.WriteLine( "   XCHECK = "+check);
+											}
+											value= -intPart;
+										}
+									}
+									ur=sideTags[varIdx];
+									if (ur>0)
+									{
+										basisRow=artificialIndex[ur];
+										if (basisRow>0)
+										{
+											ratio=reducedCosts[basisRow*stride+1];
+											if (Math.Abs(ratio)<boundTolerance){ratio=0.0;}
+											if (Math.Abs(ratio-limitValues[ur])<boundTolerance){ratio=limitValues[ur];}
+										}
+										else
+										{
+											ratio=0.0;
+										}
+										if (rowState[ur]<0){ratio=limitValues[ur]-ratio;}
+										offset=0.0;
+										if (hasInfeasibility==1){offset=residuals[ur];}
+										ratio=offset+ratio;
+										if (Math.Abs(rowState[varIdx])==2 || Math.Abs(rowState[varIdx])==3)
+										{
+											if (ratio>smallValueTolerance)
+											{
+												intPart=(int)(ratio+abs);
+												check=intPart;
+												if (Math.Abs(check-ratio)>abu && traceAll)
+												{
+													Console.WriteLine();
+													Console.WriteLine(" %%%% ROUNDING ERROR %%%%  XX = "+ratio);
+													Console.WriteLine( "   XCHECK = "+check);
+												}
+												ratio=intPart;
+											}
+											else
+											{
+												intPart=(int)(-ratio+abs);
+												check= -intPart;
+												if (Math.Abs(check-ratio)>abu && traceAll)
+												{
+													Console.WriteLine();
+													Console.WriteLine(" %%%% ROUNDING ERROR %%%%  XX = "+ratio);
+													Console.WriteLine( "   XCHECK = "+check);
+												}
+												ratio= -intPart;
+											}
+										}
+										value+=ratio;
+									}
+									lowerBounds[varIdx]=value;
+									upperBounds[varIdx]=value;
+								}
+								stopRequested=true;isBounded=true;
+								if (traceAll)
+								{
+									Console.WriteLine();
+									Console.WriteLine( " ##### NEW MIP SOLUTION OBTAINED: IPIV = "+boundCheckIndex);
+									Console.WriteLine();
+								}
+								if (boundCount<=3 && primalSteps<5)
+								{
+									rowIdx=0;
+									varIdx=1;
+									for(;varIdx<=numConstraints;varIdx++)
+									{
+										if (Math.Abs(rowState[varIdx])==2)
+										{
+											rowIdx+=1;
+											if (rowIdx>20){break;}
+										}
+									}
+									bestTally=Math.Max(aah,upperBound);
+									if (rowTally>0)
+									{
+										tallyIdx=1;
+										for(;tallyIdx<=rowTally;tallyIdx++)
+										{
+											bestTally=Math.Max(bestTally,slackValues[tallyIdx]);
+										}
+									}
+								}
+								if (refactorCount==1)
+								{
+									tolPrimal=tolDual;
+									finished=true;
+								}
+								else if (tolPrimal>=firstObjective)
+								{
+									finished=true;
+								}
+								else if (primalSteps!=boundIndex)
+								{
+									canImprove=0;
+								}
+							}
+							else if (colLimitPlusOne>=2)
+							{
+								candidates=0; infeasibleCount=0; checkObjective=true; columnTally=0;
+								candidateCount=rankedCount+overflowCount;
+								if (overflowCount>0)
+								{
+									iter=rankedCount+1;
+									for(;iter<=candidateCount;iter++)
+									{
+										integerVariables[iter]=stackCounts[iter-rankedCount];
+									}
+								}
+								strongLimit=colRefIndex; strongLimit=Math.Max(strongLimit,4); strongLimit=Math.Min(strongLimit,rankedCount);
+								colTargetIndex = Math.Min(strongLimit,30);
+								varIdx=integerVariables[1];
+								basisRow=artificialIndex[varIdx];
+								rowOffset=basisRow*stride;
+								value=reducedCosts[rowOffset+1];
+								intPart=(int)(value+bestBound);
+								fraction=value-intPart;
+								infeasibility=Math.Min(fraction,1.0-fraction);
+								if (auxFlagA)
+								{
+									ratio=Math.Min(thresholds[varIdx]-basicValues[varIdx],20.0);
+									range=Math.Min(limitValues[varIdx],20.0);
+									if (ratio<1.0+bestBound)
+									{
+										ratio=1.0;
+									}
+									else
+									{
+										ratio=(ratio+range)/2.0;
+									}
+									infeasibility/=ratio;
+								}
+								fractionCutoff=0.35*infeasibility;
+								if (fractionCutoff<0.1/ratio)
+								{
+									fractionCutoff=Math.Min(0.1/ratio,0.40*infeasibility);
+								}
+								if (fractionCutoff<0.08/ratio)
+								{
+									fractionCutoff=Math.Min(0.08/ratio,0.45*infeasibility);
+								}
+								if (fractionCutoff < 0.06 / ratio)
+								{
+									fractionCutoff = Math.Min(0.06 / ratio, 0.50 * infeasibility);
+								}
+								if (boundCheckIndex<lowerIndex || boundCheckIndex>stopRow)
+								{
+									if (boundCheckIndex>=replayIndex){return;}
+								}
+								maxPenalty=0.0;
+								bestEstimate=PositiveInfinity; candidate=1;
+								for(;candidate<=candidateCount;candidate++)
+								{
+									varIdx=integerVariables[candidate];
+									downRatio=PositiveInfinity;
+									upRatio=PositiveInfinity;
+									basisRow=artificialIndex[varIdx];
+									rowOffset=basisRow*stride;
+									value=reducedCosts[rowOffset+1];
+									intPart=(int)(value+bestBound);
+									fraction=value-intPart;
+									upFixed=0;
+									downBound=PositiveInfinity;
+									if (boundCount<=3)
+									{
+										if (rowState[varIdx]>0)
+										{
+											rowPrices[varIdx]=value+residuals[varIdx];
+										}
+										else
+										{
+											rowPrices[varIdx]=limitValues[varIdx]-value+residuals[varIdx];
+										}
+									}
+									downPivot=0.0;upPivot=0.0;placed=false;stopBranch=false;
+									if (value<limitValues[varIdx]-bestBound && value>bestBound)
+									{
+										rowCounter=2;
+										while (rowCounter <= colLimitPlusOne)
+										{
+											swapVar=columnIndex[rowCounter];
+											if (limitValues[swapVar]>basisThreshold)
+											{
+												ratio=reducedCosts[rowOffset+rowCounter];
+												if (ratio< -negativeTolerance)
+												{
+													step=-Math.Abs(reducedCosts[stride+rowCounter])/ratio;
+													if (step < downRatio + baseObjective)
+													{
+														if (step < downRatio - baseObjective)
+														{
+															downRatio=step; downPivot=ratio;
+														}
+														else if (ratio < downPivot)
+														{
+															downPivot = ratio;
+														}
+													}
+												}
+												else if (lastColumnIndex >= 1 && ratio < -dualTolerance)
+												{
+													ratioValue = Math.Max(Math.Abs(ratio), ratioValue);
+													swapCount += 1;
+												}
+												else if (ratio > negativeTolerance)
+												{
+													step = Math.Abs(reducedCosts[stride + rowCounter]) / ratio;
+													if (step < upRatio + baseObjective)
+													{
+														if (step < upRatio - baseObjective)
+														{
+															upRatio = step; upPivot = ratio;
+														}
+														else if (ratio > upPivot) { upPivot = ratio; }
+													}
+												}
+												else if (lastColumnIndex >= 1 && ratio > dualTolerance)
+												{
+													ratioValue = Math.Max(ratio, ratioValue); swapCount += 1;
+												}
+											}
+											rowCounter++;
+										}
+									}
+									else if (value<limitValues[varIdx]-bestBound)
+									{
+										rowCounter=2;
+										while (rowCounter <= colLimitPlusOne)
+										{
+											swapVar=columnIndex[rowCounter];
+											if (limitValues[swapVar]>basisThreshold)
+											{
+												ratio=reducedCosts[rowOffset+rowCounter];
+												if (ratio< -negativeTolerance)
+												{
+													step=-Math.Abs(reducedCosts[stride+rowCounter])/ratio;
+													if (step < downRatio + baseObjective)
+													{
+														if (step < downRatio - baseObjective)
+														{
+															downRatio=step; downPivot=ratio;
+														}
+														else if (ratio < downPivot)
+														{
+															downPivot = ratio;
+														}
+													}
+												}
+												else if (lastColumnIndex >= 1 && ratio < -dualTolerance)
+												{
+													ratioValue = Math.Max(Math.Abs(ratio), ratioValue);
+													swapCount += 1;
+												}
+											}
+											rowCounter++;
+										}
+									}
+									else if (value>bestBound)
+									{
+										rowCounter=2;
+										while (rowCounter <= colLimitPlusOne)
+										{
+											swapVar=columnIndex[rowCounter];
+											if (limitValues[swapVar]>basisThreshold)
+											{
+												ratio=reducedCosts[rowOffset+rowCounter];
+												if (ratio>negativeTolerance)
+												{
+													step=Math.Abs(reducedCosts[stride+rowCounter])/ratio;
+													if (step < upRatio + baseObjective)
+													{
+														if (step < upRatio - baseObjective)
+														{
+															upRatio=step; upPivot=ratio;
+														}
+														else if (ratio > upPivot)
+														{
+															upPivot=ratio;
+														}
+													}
+												}
+												else if (lastColumnIndex >= 1 && ratio > dualTolerance)
+												{
+													ratioValue = Math.Max(ratio, ratioValue); swapCount += 1;
+												}
+											}
+											rowCounter++;
+										}
+									}
+									upShift=0.0;
+									if (fraction>bestBound)
+									{
+										if (isContinuous)
+										{
+											rowBase=rowOffset;
+											savedValue=reducedCosts[rowBase+1];
+											shift=intPart+1;
+											reducedCosts[rowBase+1]=savedValue-shift;
+											costBase=limitValues[varIdx];
+											downLimit=(int)(costBase-shift+bestBound);
+											limitValues[varIdx]=downLimit;
+											enteringColumn=basisRow;
+											leavingRow2= -10;
+											if (candidate<=stallCount)
+											{
+												auxTargetIndex=20;
+											}
+											else
+											{
+												if (candidate <= pivotRiskIndex)
+												{
+													auxTargetIndex = scanLimit;
+												}
+												else if (candidate>pivotRiskIndex)
+												{
+													auxTargetIndex = 3;
+												}
+												SolveBounded();
+											}
+											value=act+costShift;
+											if (value < boundTolerance)
+											{
+												downEstimate = -ObjectiveThreshold + objectiveValue;
+											}
+											else if (value<50.0)
+											{
+												if (downLimit<=20 && downLimit+3<intPart)
+												{
+													pos=Math.Min(intPart-downLimit,20);
+													downEstimate=downLimit+pos;
+												}
+												else
+												{
+													downEstimate=100.0+abm*act+abn*costShift+abo*objectiveValue;
+												}
+											}
+											else
+											{
+												downEstimate=100.0+abm*act+abn*costShift+abo*objectiveValue;
+											}
+											enteringColumn=0;leavingRow2=0;
+											reducedCosts[rowBase+1]=savedValue;
+											rounded=(int)(costBase+bestBound);limitValues[varIdx]=rounded;downPenalty=objectiveValue;
+										}
+										else
+										{
+											downFraction=1.0-fraction;
+											if (downRatio>acl)
+											{
+												downPenalty=PositiveInfinity;
+											}
+											else
+											{
+												downPenalty=downRatio*downFraction;
+											}
+										}
+										if (auxStepIndex>=1 && stallCount==0)
+										{
+											rowBase=rowOffset;
+											savedValue=reducedCosts[rowBase+1];
+											shift=intPart+1;
+											reducedCosts[rowBase+1]=savedValue-shift;
+											costBase=limitValues[varIdx];
+											rounded=(int)(costBase-shift+bestBound);limitValues[varIdx]=rounded;
+											enteringColumn = basisRow;ago(probeA,probeB);
+											if (boundCheckIndex== -100){auxStepIndex=0;}
+											enteringColumn=0;leavingRow2=0;
+											reducedCosts[rowBase+1]=savedValue;
+											rounded=(int)(costBase+bestBound);limitValues[varIdx]=rounded;
+											if (tolCheckA[completedIterations]<previousObjective-boundTolerance || tolCheckA[completedIterations]>previousObjective+boundTolerance)
+											{
+												iter=1;mismatchCount+=1;
+												if (mismatchCount==5){baseObjective=0.0;rescuePivot=boundCheckIndex;}
+												if (mismatchCount>20 && boundCheckIndex>rescuePivot){return;}
+											}
+										}
+										tempCosts[varIdx]=downPenalty;
+										if (downPenalty>aam)
+										{
+											infeasibleCount+=1;checkObjective=false;upFixed=1;downBound=intPart;degradation=downPenalty;
+										}
+										else if (downRatio*(aai+downFraction)>aam)
+										{
+											downSteps=(int)(aam/downRatio-downFraction+abe);
+											downBound=intPart+1+downSteps;
+											degradation=downPenalty+(downSteps+1)*downRatio;
+										}
+									}
+									else
+									{
+										fraction=0.0;downFraction=0.0;value=intPart;
+										if (downRatio>acl)
+										{
+											downBound=intPart;degradation=downRatio;
+										}
+										else if (downRatio*(aai+1.0)>aam)
+										{
+											downSteps=(int)(aam/downRatio+abe);
+											downBound=downSteps+intPart;
+											degradation=downRatio*(downSteps+1);
+										}
+										tempCosts[varIdx]=downRatio;
+									}
+									innerPass=1;
+									for(;innerPass<=1;innerPass++)
+									{
+										if (downBound<limitValues[varIdx]+smallValueTolerance)
+										{
+											candidates+=1;
+											if (restoreMode==1)
+											{
+												if (residuals[varIdx]<0.0)
+												{
+													rounded=(int)(residuals[varIdx]-bestBound);
+												}
+												else
+												{
+													rounded=(int)(residuals[varIdx]+bestBound);
+												}
+												markedColumns[rowTally+1]=rounded;
+												markedPivots[rowTally+1]=(int)(limitValues[varIdx]+bestBound);
+											}
+											if (upFixed==1)
+											{
+												columnTally=artificialIndex[varIdx];
+											}
+											if (rowState[varIdx]>0)
+											{
+												rounded=(int)(limitValues[varIdx]-downBound+bestBound);aaz= -rounded;
+												if (boundCount<=0 || lateSearch==1)
+												{
+													iter=(int)(residuals[varIdx]+downBound);
+												}
+											}
+											else
+											{
+												rounded=(int)(limitValues[varIdx]-downBound+bestBound);aaz=rounded;
+												residuals[varIdx]+=aaz;
+												if (boundCount<=0 || lateSearch>=1)
+												{
+													iter=(int)residuals[varIdx];
+												}
+											}
+											limitValues[varIdx]=downBound;
+											if (degradation>acl)
+											{
+												nodeBound= -PositiveInfinity;
+											}
+											else
+											{
+												nodeBound=aah-degradation;
+												upperBound=Math.Max(upperBound,nodeBound);
+											}
+											rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
+											if (rowTally>=maxIterations)
+											{
+												finished=true;
+												continue;
+											}
+											iter = 2; pivotHistory[rowTally] = -varIdx;
+											slackValues[rowTally] = nodeBound;
+											if (restoreMode == 0)
+											{
+												if (aaz > smallValueTolerance)
+												{
+													rounded = (int)(aaz + bestBound);
+													permutationA[rowTally] = rounded;
+												}
+												else
+												{
+													rounded = (int)(Math.Abs(aaz) + bestBound);
+													permutationA[rowTally] = -rounded;
+												}
+											}
+											columnMap[rowTally] = (int)residuals[varIdx];
+											permutationB[rowTally] = (int)(residuals[varIdx] + limitValues[varIdx]);
+											if (rowTally < auxIndex)
+											{
+												if (residuals[varIdx] > weightRow[varIdx] ||
+													residuals[varIdx] + limitValues[varIdx] < weightRow[varIdx])
+												{
+													iter = 2;
+													boundCount = 0;
+													tableRounds = -100;
+													tableStart = 1;
+													stopBranch = true;
+													continue;
+												}
+											}
+										}
+										downBound = PositiveInfinity;
+										if (fraction > bestBound)
+										{
+											if (isContinuous)
+											{
+												costBase = limitValues[varIdx];
+												limitValues[varIdx] = intPart;
+												enteringColumn = basisRow;
+												leavingRow2 = -20;
+												if (candidate <= stallCount)
+												{
+													auxTargetIndex = 20;
+												}
+												else
+												{
+													if (candidate <= pivotRiskIndex)
+													{
+														auxTargetIndex = scanLimit;
+													}
+													else if (candidate > pivotRiskIndex)
+													{
+														auxTargetIndex = 3;
+													}
+													SolveBounded();
+												}
+												value = act + costShift;
+												if (value < boundTolerance)
+												{
+													upEstimate = -ObjectiveThreshold + objectiveValue;
+												}
+												else if (value < 50.0)
+												{
+													if (intPart<=20 && intPart + 3 < downLimit)
+													{
+														pos=Math.Min(downLimit-intPart,20);
+														upEstimate = intPart + pos;
+													}
+													else
+													{
+														upEstimate = 100.0+abm*act+abn*costShift+abo*objectiveValue;
+													}
+												}
+												else
+												{
+													upEstimate = 100.0+abm*act+abn*costShift+abo*objectiveValue;
+												}
+												rounded = (int)(costBase + bestBound);
+												limitValues[varIdx] = rounded;
+												enteringColumn = 0;
+												leavingRow2 = 0;
+												upPenalty = objectiveValue;
+											}
+											else if (upRatio>acl)
+											{
+												upPenalty = PositiveInfinity;
+											}
+											else
+											{
+												upPenalty=upRatio*fraction;
+											}
+											if (auxStepIndex >= 1 && stallCount == 0)
+											{
+												costBase = limitValues[varIdx];limitValues[varIdx] = intPart;
+												enteringColumn = basisRow;ago(probeA,probeB);rounded = (int)(costBase + bestBound);
+												limitValues[varIdx] = rounded;enteringColumn = 0;leavingRow2 = 0;
+												if (tolCheckA[completedIterations]<previousObjective-boundTolerance || tolCheckA[completedIterations]>previousObjective+boundTolerance)
+												{
+													iter=1; mismatchCount+=1;
+													if (mismatchCount==5){baseObjective=0.0;rescuePivot=boundCheckIndex;}
+													if (mismatchCount>20 && boundCheckIndex>rescuePivot)
+													{return;}
+												}
+											}
+											scaledCosts[varIdx]=upPenalty;
+											if (upPenalty>aam)
+											{
+												nodeBound=aah-upPenalty;
+												upperBound=Math.Max(upperBound,nodeBound);
+												if (upFixed==1)
+												{
+													if (auxStepIndex==4){return;}
+													stopBranch=true;
+												}
+												else
+												{
+													upFixed=1;
+													infeasibleCount+=1;
+													checkObjective=false ;
+													upShift=intPart+1;degradation=upPenalty;
+													if (auxStepIndex==4){return;}
+												}
+											}
+											else if (upRatio*(aai+fraction)>aam)
+											{
+												upSteps=(int)(aam/upRatio-fraction+abe);
+												upShift=intPart-upSteps;
+												degradation=upPenalty+(upSteps+1)*upRatio;
+											}
+										}
+										else
+										{
+											if (upRatio>acl)
+											{
+												upShift=intPart;degradation=upRatio;
+											}
+											else if (upRatio*(aai+1.0)>aam)
+											{
+												candidates+=1;
+												upSteps=(int)(aam/upRatio+abe);
+												upShift=intPart-upSteps;
+												degradation=upRatio*(upSteps+1);
+											}
+											scaledCosts[varIdx]=upRatio;
+										}
+									}
+									if (stopBranch || finished){break;}
+									if (upShift>aaj)
+									{
+										candidates+=1;
+										if (restoreMode==1)
+										{
+											if (residuals[varIdx]<0.0)
+											{
+												rounded=(int)(residuals[varIdx]-bestBound);
+											}
+											else
+											{
+												rounded=(int)(residuals[varIdx]+bestBound);
+											}
+											markedColumns[rowTally+1]=rounded;
+											markedPivots[rowTally+1]=(int)(limitValues[varIdx]+bestBound);
+										}
+										if (upFixed==1)
+										{
+											columnTally=artificialIndex[varIdx];
+										}
+										if (rowState[varIdx]>0)
+										{
+											aaz=upShift;
+											residuals[varIdx]+=upShift;
+											rounded=(int)(limitValues[varIdx]-upShift+bestBound);limitValues[varIdx]=rounded;
+											if (boundCount<=0 || lateSearch==1)
+											{
+												iter=(int)residuals[varIdx];
+											}
+										}
+										else
+										{
+											aaz= -upShift;
+											rounded=(int)(limitValues[varIdx]-upShift+bestBound);limitValues[varIdx]=rounded;
+											if (boundCount<=0 || lateSearch==1)
+											{
+												iter=(int)(residuals[varIdx]+limitValues[varIdx]);
+											}
+										}
+										reducedCosts[rowOffset+1]=reducedCosts[rowOffset+1]-upShift;
+										if (degradation>acl)
+										{
+											nodeBound= -PositiveInfinity;
+										}
+										else
+										{
+											nodeBound=aah-degradation;
+											upperBound=Math.Max(upperBound,nodeBound);
+										}
+										if (upFixed==0){abz+=1;}
+										rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
+										if (rowTally>=maxIterations)
+										{
+											finished=true;
+											break;
+										}
+										iter=3;pivotHistory[rowTally]= -varIdx;
+										if (restoreMode==0)
+										{
+											if (aaz>smallValueTolerance)
+											{
+												rounded=(int)(aaz+bestBound);
+											}
+											else
+											{
+												rounded=(int)(Math.Abs(aaz)+bestBound);rounded= -rounded;
+											}
+											permutationA[rowTally]=rounded;
+										}
+										slackValues[rowTally]=nodeBound;
+										columnMap[rowTally]=(int)residuals[varIdx];permutationB[rowTally]=(int)(residuals[varIdx]+limitValues[varIdx]);
+										if (rowTally<auxIndex)
+										{
+											if (residuals[varIdx]>weightRow[varIdx] ||
+												residuals[varIdx]+limitValues[varIdx]<weightRow[varIdx])
+											{
+												iter=3;boundCount=0;tableRounds= -100;tableStart=1;stopBranch=true;
+												break;
+											}
+										}
+									}
+									if (infeasibleCount<= 0)
+									{
+										degradation=Math.Min(downPenalty,upPenalty);maxPenalty=Math.Max(maxPenalty,degradation);
+										if (candidate <= strongLimit)
+										{
+											if (auxFlagB)
+											{
+												infeasibility=Math.Min(fraction,1.0-fraction);
+												if (auxFlagA)
+												{
+													ratio=Math.Min(thresholds[varIdx]-basicValues[varIdx],20.0);
+													range=Math.Min(limitValues[varIdx],20.0);
+													if (ratio<1.0+bestBound)
+													{
+														ratio=1.0;
+													}
+													else
+													{
+														ratio=(ratio+range)/2.0;
+													}
+													infeasibility/=ratio;
+												}
+												if (infeasibility < fractionCutoff) { strongLimit = candidate; continue; }
+											}
+											if (refactorCount < 20)
+											{
+												costScale = Math.Max(costScale, maxPenalty * 0.005);
+											}
+											largerPenalty = Math.Max(upPenalty, downPenalty);
+											tieBreak = largerPenalty / Math.Pow(2.0, 10.0);
+											smallerPenalty = Math.Min(upPenalty, downPenalty);
+											spread = largerPenalty - smallerPenalty;
+											if (basicCount == 0)
+											{
+												ratio = Math.Min(upEstimate, downEstimate);
+												if (ratio <= bestEstimate)
+												{
+													bestEstimate = ratio; chosenVar = varIdx;bestDown = downPenalty;bestUp = upPenalty;
+													if (upEstimate < downEstimate) { chosenVar = -chosenVar; }
+												}
+											}
+											else
+											{
+												if (basicCount == 1) { ratio = 1.3 * largerPenalty - smallerPenalty; }
+												if (basicCount == 2) { ratio = largerPenalty - 0.01 * smallerPenalty; }
+												if (basicCount == 3) { ratio = largerPenalty*spread; }
+												if (basicCount == 4) { ratio = largerPenalty*(smallerPenalty+1.0); }
+												if (basicCount == 5) { ratio = (largerPenalty+smallerPenalty)*spread; }
+												if (basicCount == 6) { ratio = Math.Pow(largerPenalty+smallerPenalty,1.5)*spread; }
+												if (basicCount == 7) { ratio = Math.Pow(smallerPenalty,0.3)*(smallerPenalty+largerPenalty);}
+												if (basicCount == 8) { ratio = Math.Pow(smallerPenalty,0.5)*(smallerPenalty+largerPenalty);}
+												ratio+=tieBreak;
+												if (ratio > bestScore)
+												{
+													bestScore = ratio;chosenVar = varIdx;bestDown = downPenalty;bestUp = upPenalty;
+												}
+											}
+										}
+									}
+								}
+								if (!stopBranch && !finished)
+								{
+									if (boundCount<=1 && pseudoCostRounds<=bestColumn)
+									{
+										candidateLimit = Math.Min(candidateCount, cutCount);
+										pseudoCostRounds+=1;
+										if (costDamping < aaj)
+										{
+											costDamping = 1.0;largerPenalty = 1.0;candidate = 1;
+											for(;candidate<=candidateLimit;candidate++)
+											{
+												varIdx = integerVariables[candidate];
+												if (artificialIndex[varIdx] == 0) { continue; }
+												upCost = scaledCosts[varIdx];downCost = tempCosts[varIdx];
+												value = rowPrices[varIdx] + 100000.0;
+												intPart = (int)(value+bestBound);
+												fraction = value - intPart;
+												if (fraction <= bestBound) { continue; }
+												downFraction = 1.0 - fraction;
+												fraction = Math.Max(fraction, 0.15);
+												downFraction = Math.Max(downFraction, 0.15);
+												if (upCost<ObjectiveThreshold)
+												{
+													upRatio = upCost/fraction;
+													largerPenalty = Math.Max(largerPenalty, upRatio);
+												}
+												if (downCost < ObjectiveThreshold)
+												{
+													downRatio = downCost / downFraction;
+													largerPenalty = Math.Max(largerPenalty, downRatio);
+												}
+											}
+											if (largerPenalty >= 1000000.0) { costDamping = 0.01;}
+											else if (largerPenalty >= 100000.0) { costDamping = 0.1; }
+										}
+										candidate = 1;
+										for (; candidate <= candidateLimit; candidate++)
+										{
+											varIdx = integerVariables[candidate];
+											factor = Math.Min(residuals[varIdx]+limitValues[varIdx],99999.99);
+											ratio = Math.Min(thresholds[varIdx],99999.99);
+											step = 1.0;
+											if (artificialIndex[varIdx] == 0)
+											{
+												upCost = 99999.99;downCost = 99999.99;
+												rowPrices[varIdx] = factor;fraction = 0.0;
+											}
+											else if (rowState[varIdx] > 0)
+											{
+												upCost = scaledCosts[varIdx]*costDamping;downCost = tempCosts[varIdx]*costDamping;
+												value = rowPrices[varIdx] + 100000.0;
+												intPart = (int)(value + bestBound);fraction = value - intPart;
+												if (fraction > bestBound)
+												{
+													if (upCost < ObjectiveThreshold)
+													{
+														upRatio = Math.Min(99999.98, upCost/fraction);
+													}
+													else { upRatio = 99999.99; }
+													if (downCost < ObjectiveThreshold)
+													{
+														downRatio = Math.Min(99999.98, downCost/(1.0-fraction));
+													}
+													else { downRatio = 99999.99; }
+												}
+											}
+											else
+											{
+												downCost = costDamping*scaledCosts[varIdx];upCost = costDamping*tempCosts[varIdx];
+												value = rowPrices[varIdx] + 100000.0;
+												intPart = (int)(value + bestBound);fraction = value - intPart;
+												if (fraction > bestBound)
+												{
+													if (downCost < ObjectiveThreshold)
+													{
+														downRatio = Math.Min(99999.98, downCost/fraction);
+													}
+													else { downRatio = 99999.99; }
+													if (upCost < ObjectiveThreshold)
+													{
+														upRatio = Math.Min(99999.98,upCost/(1.0-fraction));
+													}
+													else { upRatio = 99999.99; }
+												}
+											}
+											if (upCost < ObjectiveThreshold) { upCost = Math.Min(99999.98, upCost*step); }
+											else { upCost = 99999.99; }
+											if (downCost < ObjectiveThreshold) { downCost = Math.Min(99999.98, downCost*step); }
+											else { downCost = 99999.99; }
+										}
+									}
+									if (infeasibleCount>0)
+									{
+										if (boundCheckIndex>lastReoptPivot+limitIndex)
+										{
+											loopState=3;
+										}
+										else
+										{
+											postOptCount+=1;
+											if (postOptCount>columnSearchPos)
+											{
+												loopState=3;
+											}
+											else
+											{
+												loopState=2;
+											}
+										}
+										branched=true;
+									}
+									else
+									{
+										branchCount+=1; varIdx=Math.Abs(chosenVar); columnTally=artificialIndex[varIdx];
+										if (restoreMode==1)
+										{
+											if (residuals[varIdx]<0.0)
+											{
+												rounded=(int)(residuals[varIdx]-bestBound);
+											}
+											else
+											{
+												rounded=(int)(residuals[varIdx]+bestBound);
+											}
+											markedColumns[rowTally+1]=rounded;
+											markedPivots[rowTally+1]=(int)(limitValues[varIdx]+bestBound);
+										}
+										leavingRow2= 0; rowOffset=columnTally*stride; value=reducedCosts[rowOffset+1];intPart=(int)(value+bestBound);
+										if (basicCount==0)
+										{
+											if (chosenVar<0){direction= -1;}else{direction=1;}
+											chosenVar=Math.Abs(chosenVar);
+										}
+										else if (bestUp>=bestDown)
+										{
+											direction=1;
+										}
+										else
+										{
+											direction= -1;
+										}
+										if (direction>0)
+										{
+											upShift=intPart+1;degradation=Math.Max(bestUp,maxPenalty);
+											if (rowState[varIdx]>0)
+											{
+												aaz=upShift;
+												residuals[varIdx]+=upShift; rounded=(int)(limitValues[varIdx]-upShift+bestBound);
+												limitValues[varIdx]=rounded;
+												if (boundCount<=1 || lateSearch==1)
+												{
+													iter=(int)residuals[varIdx];
+												}
+											}
+											else
+											{
+												aaz= -upShift;
+												rounded=(int)(limitValues[varIdx]-upShift+bestBound);limitValues[varIdx]=rounded;
+												if (boundCount<=1 || lateSearch==1)
+												{
+													iter=(int)(residuals[varIdx]+limitValues[varIdx]);
+												}
+											}
+											reducedCosts[rowOffset+1]=reducedCosts[rowOffset+1]-upShift;
+										}
+										else
+										{
+											downBound=intPart;degradation=Math.Max(bestDown,maxPenalty);
+											if (rowState[varIdx]>0)
+											{
+												aaz=downBound-limitValues[varIdx];
+												if (boundCount<=1 || lateSearch==1)
+												{
+													iter=(int)(residuals[varIdx]+downBound);
+												}
+											}
+											else
+											{
+												aaz=limitValues[varIdx]-downBound;residuals[varIdx]+=aaz;
+												if (boundCount<=1 || lateSearch==1)
+												{
+													iter=(int)residuals[varIdx];
+												}
+											}
+											rounded=(int)(downBound+bestBound);limitValues[varIdx]=rounded;
+										}
+										if (upFixed==0){abz+=1;}
+										rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
+										if (rowTally>=maxIterations)
+										{
+											finished=true;
+										}
+										else
+										{
+											pivotHistory[rowTally]=varIdx;
+											if (restoreMode==0)
+											{
+												if (aaz>smallValueTolerance)
+												{
+													rounded=(int)(aaz+bestBound);
+												}
+												else
+												{
+													rounded=(int)(Math.Abs(aaz)+bestBound);
+													rounded= -rounded;
+												}
+												permutationA[rowTally]=rounded;
+											}
+											slackValues[rowTally]=aah-degradation;
+											columnMap[rowTally]=(int)residuals[varIdx];permutationB[rowTally]=(int)(residuals[varIdx]+limitValues[varIdx]);
+											if (rowTally<auxIndex)
+											{
+												if (residuals[varIdx]>weightRow[varIdx] ||
+													residuals[varIdx]+limitValues[varIdx]<weightRow[varIdx])
+												{
+													auxIndex=rowTally;ratio=slackValues[rowTally];
+													if (ratio<abf || ratio<sumValue)
+													{
+														boundCount=0;tableRounds= -100;tableStart=1;continue;
+													}
+												}
+											}
+											if (boundCheckIndex>lastReoptPivot+limitIndex)
+											{
+												loopState=1;
+											}
+											else
+											{
+												postOptCount+=1;
+												if (postOptCount>columnSearchPos)
+												{
+													loopState=1;
+												}
+												else
+												{
+													loopState=2;
+												}
+											}
+											branched=true;
+										}
+									}
+								}
+							}
+						}
+					}
+					if (!branched)
+					{
+						if (finished){break;}
+						if (boundCount<=2 && tableRounds<=bestRow)
+						{
+							tableRounds+=1;
+							if (ratioCount==1)
+							{
+								bestRow=0;boundCount=0;tableRounds=1;
+							}
+							chunkSize=9;scaledGap=Math.Max(aaf,-99999.99);scaledGap=Math.Min(scaledGap,99999.99);
+							chunkStart=tableStart;
+							if (chunkStart==1)
+							{
+								value=firstObjective*objectiveScale;
+								if (value< -9999.99)
+								{
+									if (value < -ObjectiveThreshold)
+									{
+										value = -9999.99;
+									}
+									else
+									{
+										value = -9999.98;
+									}
+								}
+								if (value > 99999.99)
+								{
+									if (value>ObjectiveThreshold)
+									{
+										value=99999.99;
+									}
+									else
+									{
+										value=99999.98;
+									}
+								}
+								rowWeights[1]=value;
+								tableVars[1]=0;
+								tableBounds[1]=(int)scaledGap;
+								rowCounter=1;
+								chunkEnd=Math.Min(rowTally,chunkSize-1);
+								valueEnd=chunkEnd+1;
+							}
+							else
+							{
+								chunkEnd=Math.Min(tableStart+chunkSize-1,rowTally);
+								valueEnd=chunkEnd;
+								rowCounter=0;
+							}
+							pass=1;
+							for(;pass<=999999;pass++)
+							{
+								if (rowTally>0 || chunkStart>1)
+								{
+									pos=chunkStart;
+									for(;pos<=chunkEnd;pos++)
+									{
+										rowCounter+=1;
+										entry=pivotHistory[pos];
+										tableVars[rowCounter]=Math.Abs(entry);
+										tableBounds[rowCounter]=permutationB[pos];
+										bool useLower;
+										if (restoreMode==0)
+										{
+											useLower=permutationA[pos]>=0;
+										}
+										else
+										{
+											useLower=!(restoreMode==1 && (entry==0 || residuals[Math.Abs(entry)]<markedColumns[pos]+0.5));
+										}
+										if (useLower)
+										{
+											tableBounds[rowCounter]=columnMap[pos];
+										}
+									}
+								}
+								candidateLimit=8+9*(rowCounter-1);iter=0;temp=valueEnd-1;
+								count=valueEnd+1-chunkStart;weightPos=0;
+								if (chunkStart==1){weightPos=1;}
+								rowIdx=chunkStart;
+								for(;rowIdx<=valueEnd;rowIdx++)
+								{
+									value=slackValues[rowIdx];
+									if (Math.Abs(value)<ObjectiveThreshold){value*=objectiveScale;}
+									if (value< -9999.99)
+									{
+										if (value<-ObjectiveThreshold)
+										{
+											value= -9999.99;
+										}
+										else
+										{
+											value= -9999.98;
+										}
+									}
+									if (value>9999.99)
+									{
+										if (value>ObjectiveThreshold)
+										{
+											value=9999.99;
+										}
+										else
+										{
+											value=9999.98;
+										}
+									}
+									weightPos+=1;
+									rowWeights[weightPos]=value;
+								}
+								if (chunkEnd >= rowTally){break;}
+								chunkStart=chunkEnd+1;
+								valueEnd=Math.Min(rowTally,chunkEnd+chunkSize);
+								chunkEnd=valueEnd;
+								rowCounter=0;
+							}
+						}
+						if (tableRounds==-99){return;}
+						if (rowTally==0 || primalSteps==boundIndex){break;}
+						count=rowTally;
+						insertPos=1;
+						for(;insertPos<=count;insertPos++)
+						{
+							varIdx=pivotHistory[rowTally];
+							if (restoreMode==0)
+							{
+								aaz=permutationA[rowTally];
+							}
+							if (varIdx>0 && slackValues[rowTally]>=sumValue)
+							{
+								break;
+							}
+							if (rowTally==auxIndex)
+							{
+								iter=1;
+								boundCount=0;tableRounds= -100;tableStart=1;
+								break;
+							}
+							varIdx=Math.Abs(varIdx);
+							if (restoreMode==0)
+							{
+								if (aaz>0.0)
+								{
+									rounded=(int)(limitValues[varIdx]+aaz+bestBound);limitValues[varIdx]=rounded;residuals[varIdx]-=aaz;
+								}
+								else
+								{
+									rounded=(int)(limitValues[varIdx]-aaz+bestBound);limitValues[varIdx]=rounded;
+								}
+							}
+							else if (restoreMode==1)
+							{
+								residuals[varIdx]=markedColumns[rowTally];limitValues[varIdx]=markedPivots[rowTally];
+							}
+							rowTally-=1;
+							if (rowTally==0){backtrackDone=true;break;}
+						}
+						if (backtrackDone)
+						{
+							break;
+						}
+						if (restoreMode == 0)
+						{
+							if (aaz>0.0)
+							{
+								permutationA[rowTally] = (int)(-(limitValues[varIdx]+1.0));
+								rounded=(int)(aaz-1.0+bestBound);limitValues[varIdx]=rounded;
+								residuals[varIdx]-=aaz;
+							}
+							else
+							{
+								permutationA[rowTally] = (int)(limitValues[varIdx] + 1.0);
+								residuals[varIdx] += limitValues[varIdx]+1.0;
+								rounded=(int)(-(aaz+1.0)+bestBound);limitValues[varIdx]=rounded;
+							}
+						}
+						else if (restoreMode == 1)
+						{
+							if (residuals[varIdx] > markedColumns[rowTally]+0.5)
+							{
+								rounded = (int)(residuals[varIdx] - markedColumns[rowTally] - 1.0 + bestBound);
+								limitValues[varIdx] = rounded;
+								residuals[varIdx] = markedColumns[rowTally];
+							}
+							else
+							{
+								rounded = (int)(limitValues[varIdx] + 1.0 + bestBound);
+								residuals[varIdx] = markedColumns[rowTally] + rounded;
+								limitValues[varIdx] = markedPivots[rowTally] - rounded;
+							}
+						}
+						pivotHistory[rowTally] = -varIdx;
+						slackValues[rowTally] = -PositiveInfinity;
+						columnMap[rowTally] = (int)residuals[varIdx];
+						permutationB[rowTally] = (int)(residuals[varIdx] + limitValues[varIdx]);
+						tableStart = rowTally;
+						backtrackCount += 1;
+						if (rowTally == auxIndex)
+						{
+							auxIndex = aco;
+						}
+						else if (rowTally < auxIndex && tolDual < abf - tolPivot)
+						{
+							iter = 2;
+							boundCount = 0;
+							tableRounds = -100;
+							tableStart = 1;
+							break;
+						}
+						loopState = 3;
+					}
+				}
+				riskCount+=1;
+			}
+			if (aek)
+			{
+				Console.WriteLine();
+				Console.WriteLine( "      %%%% end NEWIPSUB solution completed %%%% ");
+			}
+			if (boundCount >= 7){return;}
+			if (boundCount<=6)
+			{
+				if (lastColumnIndex>=1 || lastColumnIndex<0)
+				{
+					temp=shiftCount+swapCount+zeroPivotCount+loopCounter;
+					if (auxStepIndex>=1 && stallCount==0){temp=recoveryCount+basisSwapCount+innerLoopCounter+sweepCount;}
+				}
+			}
+			if (primalSteps>0){phase=2;}else{phase=0;}
+			if (refactorCount==1){return;}
+			boundMax=upperBound;
+			if (boundMax>firstObjective && vq==0){boundMax=firstObjective;}
+			if (primalSteps==boundIndex){boundMax=bestTally;}
+			if (vq==1)
+			{
+				if (boundMax<0.0){intPart=(int)(boundMax-1.0+tolPivot/2.0);}else{intPart=(int)(boundMax+tolPivot/2.0);}
+				boundMax=intPart;
+			}
+			deviation=(boundMax-tolDual)/aae;
+			if (aei)
+			{
+				Console.Write(" *** WITHIN NEWIPSUB AFTER (11.0): X0DEV= "+deviation);
+				Console.Write(  "   IPURE = "+vq);
+				Console.WriteLine( "   IPIV = "+boundCheckIndex);
+				Console.WriteLine( "   BNDMAX = "+boundMax);
+			}
+			if (deviation>boundTolerance*100.0){phase=3;}ratio=bestObjective/aae;
+			if (boundCount<=6)
+			{
+				if (lastColumnIndex>=3 || auxStepIndex>=2 || boundCount<=0){temp=maxDepth+1;}
+			}
+		}
+	}
+}

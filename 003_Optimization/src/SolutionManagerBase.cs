@@ -1,0 +1,831 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Text;
+using com.qualavan.optquest;
+
+namespace Optimization
+{
+	internal class SolutionManagerBase
+	{
+		protected internal bool traceEnabled;
+		protected internal IList<Solution> evaluatingSolutions;
+		protected internal IList<Solution> completedSolutions;
+		protected internal int lowestIteration;
+		protected internal int upperIteration = int.MaxValue;
+		protected internal int nextSlot;
+		protected internal SearchEngine definition;
+		private bool finalized;
+		protected internal bool staggeredReplication;
+		protected internal int maxParallel = -1;
+		protected internal OptimizationWrapper.RunPhase searchMode;
+		protected internal IDictionary<int, Solution> replicatingSolutions;
+		protected internal int replicationCount;
+		protected internal bool debugging;
+		private bool finishRequested;
+
+		internal SolutionManagerBase(SearchEngine oqDefinition)
+		{
+			definition = oqDefinition;
+			int num = definition.GetEvaluatorCount();
+			finalized = definition.IsEvaluatorCountSet();
+			maxParallel = System.Math.Max(1, num);
+			if (maxParallel > 1)
+			{
+				staggeredReplication = definition.IsSemaphoreDisabled();
+			}
+
+			completedSolutions = new List<Solution>(maxParallel);
+			evaluatingSolutions = new List<Solution>(maxParallel);
+			for (int i = 0; i < maxParallel; i++)
+			{
+				completedSolutions.Add(null);
+				evaluatingSolutions.Add(null);
+			}
+
+			if (staggeredReplication)
+			{
+				lowestIteration = 1;
+				upperIteration = maxParallel;
+			}
+
+			searchMode = OptimizationWrapper.RunPhase.One_solution_at_a_time;
+			replicatingSolutions = new ConcurrentDictionary<int, Solution>();
+			if (definition.IsFreshSearch)
+			{
+				replicationCount = definition.GetSearchStatistics().GetMinReplications();
+			}
+			else
+			{
+				replicationCount = 1;
+			}
+		}
+
+		internal virtual OptimizationWrapper.RunPhase GetSearchMode()
+		{
+			return searchMode;
+		}
+
+		internal virtual void ExpandSlots(int numEvals)
+		{
+			int count = evaluatingSolutions.Count;
+			if (numEvals > count)
+			{
+				nextSlot = 0;
+				for (int i = count + 1; i <= numEvals; i++)
+				{
+					evaluatingSolutions.Add(null);
+					completedSolutions.Add(null);
+				}
+			}
+			else if (numEvals < count)
+			{
+				throw new COptQuestException(-11103, 0, "");
+			}
+		}
+
+		internal virtual bool IsFinalized()
+		{
+			return finalized;
+		}
+
+		internal virtual void MarkFinalized()
+		{
+			finalized = true;
+		}
+
+		internal virtual int GetSlotCount()
+		{
+			return evaluatingSolutions.Count;
+		}
+
+		internal virtual bool IsLargeParallel()
+		{
+			if (evaluatingSolutions.Count >= definition.SearchParameters.LARGEPARALLEL)
+			{
+				return true;
+			}
+
+			return false;
+		}
+
+		internal virtual bool HasOpenSlots()
+		{
+			if (definition.IsStopFlagSet())
+			{
+				return replicatingSolutions.Count == 0;
+			}
+
+			if (HasActiveSolutions())
+			{
+				return false;
+			}
+
+			if (definition.IsPauseFlagSet() && staggeredReplication)
+			{
+				foreach (Solution item in completedSolutions)
+				{
+					if (item != null)
+					{
+						return false;
+					}
+				}
+			}
+
+			return true;
+		}
+
+		internal virtual com.qualavan.optquest.COptQuestSolution GetNewSolution()
+		{
+			if (definition.IsStopFlagSet())
+			{
+				return null;
+			}
+
+			int? num = NextFreeIndex();
+			if (!num.HasValue)
+			{
+				return null;
+			}
+
+			Solution candidate = NextSolutionToEvaluate();
+			if (candidate == null)
+			{
+				return null;
+			}
+
+			if (candidate.getReplicationId() == 0)
+			{
+				if (IsIterationLimitReached() || definition.TimeoutSeconds + 1 > upperIteration)
+				{
+					QueueSolution(candidate);
+					return null;
+				}
+
+				definition.TimeoutSeconds++;
+				candidate.setReplicationId(1);
+				candidate.setIteration(definition.TimeoutSeconds);
+				for (int num2 = replicationCount; num2 >= 2; num2--)
+				{
+					Solution solution = CreateReplication(candidate, num2);
+					QueueSolution(solution);
+				}
+			}
+			else if (candidate.getIteration() > definition.TimeoutSeconds)
+			{
+				definition.TimeoutSeconds = candidate.getIteration();
+			}
+
+			candidate.setEvaluationIndex(num);
+			evaluatingSolutions[num.Value] = candidate;
+			com.qualavan.optquest.COptQuestSolution oQSolution = new com.qualavan.optquest.COptQuestSolution(candidate);
+			LogState("getNewSolution():");
+			return oQSolution;
+		}
+
+		internal virtual void ReceiveEvaluatedSolution(com.qualavan.optquest.COptQuestSolution oqSol, OptimizationWrapper optQuest)
+		{
+			Solution solution = oqSol.Arc;
+			solution.setEvaluated();
+
+			if (solution.isRejected())
+			{
+				RejectSolution(solution);
+				optQuest.ReportStatus(oqSol);
+				return;
+			}
+
+			evaluatingSolutions[solution.getParallelIndex().Value] = null;
+			solution.completeEvaluation();
+			Solution val = null;
+			replicatingSolutions.TryGetValue(solution.getIteration(), out val);
+			if (val == null)
+			{
+				replicatingSolutions.Add(solution.getIteration(), solution);
+				val = solution;
+			}
+
+			val.aggregrateReplicationSolutions(solution);
+			com.qualavan.optquest.COptQuestSolution oQSolution;
+			if (AllReplicationsDone(val))
+			{
+				if (IsReplicationComplete(val))
+				{
+					val.setEvaluated();
+					val.setReplicationId(val.replicationCount());
+					StoreCompleted(val);
+					AddToBest(val);
+					CheckCompleted(val);
+					replicatingSolutions.Remove(val.getIteration());
+					if (definition.GetObjective() is COptQuestFrontierMultiObjective)
+					{
+						((COptQuestFrontierMultiObjective)definition.GetObjective()).UpdateFrontier(val);
+					}
+
+					ReleaseCompleted();
+					LogState("completeEvaluation(): ");
+				}
+				else
+				{
+					Solution value = CreateReplication(val, val.replicationCount() + 1);
+					QueueSolution(value);
+				}
+			}
+
+			val.setReplicationId(solution.getReplicationId());
+			oQSolution = new com.qualavan.optquest.COptQuestSolution(val);
+			optQuest.ReportStatus(oQSolution);
+		}
+
+		protected internal virtual void RejectSolution(Solution sol)
+		{
+			sol.setEvaluated();
+			RemoveRejected(sol);
+			AddToBest(sol);
+			ReleaseCompleted();
+		}
+
+		private Solution CreateReplication(Solution originalSol, int replicationId)
+		{
+			Solution replication = new Solution(definition, originalSol);
+			replication.setIteration(originalSol.getIteration());
+			replication.setReplicationId(replicationId);
+			return replication;
+		}
+
+		private void PrintMonitorStatus(com.qualavan.optquest.COptQuestSolution sol)
+		{
+			StringBuilder stringBuilder = new StringBuilder();
+			stringBuilder.Append("MonitorStatus: iteration " + sol.GetIteration());
+			stringBuilder.Append("(" + sol.GetReplication() + ")");
+			if (sol.IsLastReplication())
+			{
+				stringBuilder.Append(" is last replication");
+			}
+
+			stringBuilder.Append(" <");
+			foreach (double item in sol.GetReplicationValues((COptQuestSingleObjective)definition.GetObjective()))
+			{
+				stringBuilder.Append(item + ", ");
+			}
+
+			stringBuilder.Append(">");
+			Console.WriteLine(stringBuilder.ToString());
+		}
+
+		protected internal virtual bool IsReplicationComplete(Solution repSol)
+		{
+			return repSol.replicationsComplete();
+		}
+
+		protected internal virtual void RemoveRejected(Solution sol)
+		{
+			RemoveFromQueues(sol);
+			List<int> list = new List<int>();
+			foreach (Solution item in evaluatingSolutions)
+			{
+				if (item == null)
+				{
+					continue;
+				}
+
+				if (item.getIteration() == sol.getIteration())
+				{
+					if (item.getReplicationId() == sol.getReplicationId())
+					{
+						list.Add(sol.getParallelIndex().Value);
+					}
+					else
+					{
+						item.setUserRejected();
+					}
+				}
+			}
+
+			foreach (int item2 in list)
+			{
+				evaluatingSolutions[item2] = null;
+			}
+
+			Solution val = null;
+			replicatingSolutions.TryGetValue(sol.getIteration(), out val);
+			if (val != null)
+			{
+				replicatingSolutions.Remove(sol.getIteration());
+				val.setEvaluated();
+				StoreCompleted(val);
+			}
+			else
+			{
+				sol.setEvaluated();
+				StoreCompleted(sol);
+			}
+		}
+
+		private void RemoveFromQueues(Solution sol)
+		{
+			RemoveFromQueues(definition.GetUnevaluatedSolutions(), sol);
+			RemoveFromQueues(definition.GetSuggestedSolutions(), sol);
+		}
+
+		private void RemoveFromQueues(SolutionManager2 queue, Solution sol)
+		{
+			IList<Solution> val = queue.solutions.GetSolutions();
+			IList<Solution> list = new List<Solution>();
+			foreach (Solution item in val)
+			{
+				if (item.getIteration() == sol.getIteration())
+				{
+					list.Add(item);
+				}
+			}
+
+			if (list.Count > 0)
+			{
+				CollectionUtil.RemoveAll<Solution>(val, list);
+			}
+		}
+
+		protected internal virtual void ResetSolutions()
+		{
+			for (int i = 0; i < evaluatingSolutions.Count; i++)
+			{
+				Solution val = evaluatingSolutions[i];
+				if (val != null)
+				{
+					definition.GetUnevaluatedSolutions().Remove(val);
+					evaluatingSolutions[i] = null;
+				}
+			}
+
+			definition.TimeoutSeconds = definition.GetElitePool().GetSolutionCount();
+			if (staggeredReplication)
+			{
+				lowestIteration = upperIteration + 1;
+				upperIteration = lowestIteration + maxParallel;
+			}
+
+			ClearCompleted();
+		}
+
+		protected internal virtual void CheckCompleted(Solution sol)
+		{
+			if (!debugging)
+			{
+				return;
+			}
+
+			if (sol.getIteration() < lowestIteration || sol.getIteration() > upperIteration)
+			{
+				Console.WriteLine("addToCompleted() Solution does not belong in set. " + sol.getIteration());
+			}
+
+			if (!sol.isEvaluated())
+			{
+				Console.WriteLine("sanityCheck: ERROR: isEvaluated() is false");
+			}
+
+			if (sol.getTerminationReason() == 0)
+			{
+				Console.WriteLine("sanityCheck: ERROR: termination reason is wrong.");
+			}
+		}
+
+		protected internal virtual bool AllReplicationsDone(Solution sol)
+		{
+			Solution val = null;
+			replicatingSolutions.TryGetValue(sol.getIteration(), out val);
+			if (val == null)
+			{
+				if (debugging)
+				{
+					Console.WriteLine("ERROR - solution is not in replicatingSolutions");
+				}
+
+				return false;
+			}
+
+			return val.replicationCount() >= replicationCount;
+		}
+
+		internal virtual Solution FindDuplicate(Solution newSol, double precision)
+		{
+			if (!definition.SearchParameters.bDUPLICATESALLOWED)
+			{
+				return null;
+			}
+
+			foreach (Solution item in evaluatingSolutions)
+			{
+				if (item != null && definition.AreSolutionsEqual(item, newSol, precision))
+				{
+					return item;
+				}
+			}
+
+			foreach (Solution item2 in completedSolutions)
+			{
+				if (item2 != null && definition.AreSolutionsEqual(item2, newSol, precision))
+				{
+					return item2;
+				}
+			}
+
+			foreach (Solution value in replicatingSolutions.Values)
+			{
+				if (definition.AreSolutionsEqual(value, newSol, precision))
+				{
+					return value;
+				}
+			}
+
+			return null;
+		}
+
+		internal virtual int CountMatching(Solution sol)
+		{
+			int num = 0;
+			foreach (Solution item in evaluatingSolutions)
+			{
+				if (item != null && definition.AreSolutionsEqual(item, sol, 0d))
+				{
+					num++;
+				}
+			}
+
+			foreach (Solution item2 in completedSolutions)
+			{
+				if (item2 != null && definition.AreSolutionsEqual(item2, sol, 0d) && definition.AreSolutionsEqual(item2, sol, 0d))
+				{
+					num++;
+				}
+			}
+
+			foreach (Solution value in replicatingSolutions.Values)
+			{
+				if (definition.AreSolutionsEqual(value, sol, 0d))
+				{
+					num += value.replicationCount();
+				}
+			}
+
+			return num;
+		}
+
+		internal virtual bool HasActiveSolutions()
+		{
+			foreach (Solution item in evaluatingSolutions)
+			{
+				if (item != null)
+				{
+					return true;
+				}
+			}
+
+			if (replicatingSolutions.Count > 0)
+			{
+				return true;
+			}
+
+			return false;
+		}
+
+		protected internal virtual int? NextFreeIndex()
+		{
+			for (int i = nextSlot; i < evaluatingSolutions.Count; i++)
+			{
+				if (evaluatingSolutions[i] == null)
+				{
+					nextSlot = i;
+					return i;
+				}
+			}
+
+			for (int j = 0; j < nextSlot; j++)
+			{
+				if (evaluatingSolutions[j] == null)
+				{
+					nextSlot = j;
+					return j;
+				}
+			}
+
+			return null;
+		}
+
+		protected internal virtual Solution NextSolutionToEvaluate()
+		{
+			if (definition.GetSuggestedSolutions().Size() > 0)
+			{
+				return definition.GetSuggestedSolutions().GetBest();
+			}
+
+			if (definition.GetUnevaluatedSolutions().Size() > 0)
+			{
+				Solution val = definition.GetUnevaluatedSolutions().GetWorst();
+				if (val != null)
+				{
+					return val;
+				}
+
+				return definition.GetUnevaluatedSolutions().GetBest();
+			}
+
+			return null;
+		}
+
+		protected internal virtual bool IsIterationLimitReached()
+		{
+			if (definition.IsPauseFlagSet())
+			{
+				if (!staggeredReplication || definition.TimeoutSeconds + 1 > upperIteration)
+				{
+					return true;
+				}
+
+				return false;
+			}
+
+			if (definition.TimeoutSeconds + 1 > definition.GetIterationLimit())
+			{
+				return true;
+			}
+
+			return false;
+		}
+
+		protected internal virtual void QueueSolution(Solution sol)
+		{
+			if (sol.getSolutionInfo() != null)
+			{
+				if (sol.getSolutionInfo().GetAlgorithm() == 27)
+				{
+					if (!definition.GetSuggestedSolutions().ContainsIteration(sol))
+					{
+						definition.GetSuggestedSolutions().Remove(sol);
+					}
+
+					return;
+				}
+			}
+
+			definition.GetUnevaluatedSolutions().Remove(sol);
+		}
+
+		protected internal virtual void StoreCompleted(Solution sol)
+		{
+			for (int i = 0; i < completedSolutions.Count; i++)
+			{
+				if (completedSolutions[i] == null)
+				{
+					completedSolutions[i] = sol;
+					break;
+				}
+			}
+		}
+
+		protected internal virtual void AddToBest(Solution sol)
+		{
+			definition.GetElitePool().AddSolution(sol);
+		}
+
+		internal virtual bool HasMoreIterations()
+		{
+			if (definition.GetSuggestedSolutions().Size() > 0)
+			{
+				return false;
+			}
+
+			if (definition.GetUnevaluatedSolutions().Size() > 0)
+			{
+				return false;
+			}
+
+			if (!staggeredReplication)
+			{
+				return true;
+			}
+
+			if (definition.TimeoutSeconds >= upperIteration)
+			{
+				return false;
+			}
+
+			return true;
+		}
+
+		internal virtual void FlushCompleted()
+		{
+			IList<Solution> val = CollectCompletedInOrder(completedSolutions);
+			foreach (Solution item in val)
+			{
+				if (ShouldReport(item))
+				{
+					definition.GetWorkerFactory().ProcessSolution(item);
+				}
+			}
+
+			ClearCompleted();
+		}
+
+		protected internal virtual bool ShouldReport(Solution theSolution)
+		{
+			return !definition.IsFreshSearch || theSolution.getTerminationReason() != 0;
+		}
+
+		protected internal virtual void ReleaseCompleted()
+		{
+			if (staggeredReplication)
+			{
+				if (AllEvaluationsCompleted())
+				{
+					foreach (Solution item in CollectCompletedInOrder(completedSolutions))
+					{
+						definition.GetWorkerFactory().ProcessSolution(item);
+					}
+
+					ClearCompleted();
+					lowestIteration += maxParallel;
+					upperIteration += maxParallel;
+					if (finishRequested)
+					{
+						definition.GetWorkerFactory().OnCleanup();
+						finishRequested = false;
+					}
+				}
+
+				return;
+			}
+
+			for (int i = 0; i < completedSolutions.Count; i++)
+			{
+				Solution val = completedSolutions[i];
+				if (val != null)
+				{
+					definition.GetWorkerFactory().ProcessSolution(val);
+					completedSolutions[i] = null;
+				}
+			}
+		}
+
+		private IList<Solution> CollectCompletedInOrder(IList<Solution> completedSolutions2)
+		{
+			IList<Solution> list = new List<Solution>(completedSolutions2.Count);
+			int num = lowestIteration;
+			Solution val = FindCompleted(num);
+			while (val != null)
+			{
+				list.Add(val);
+				num++;
+				val = FindCompleted(num);
+			}
+
+			return list;
+		}
+
+		private Solution FindCompleted(int iteration)
+		{
+			foreach (Solution item in completedSolutions)
+			{
+				if (item != null && item.getIteration() == iteration)
+				{
+					return item;
+				}
+			}
+
+			return null;
+		}
+
+		internal virtual int CountDistinctIterations()
+		{
+			ISet<int> set = new HashSet<int>();
+			foreach (Solution item in evaluatingSolutions)
+			{
+				if (item != null)
+				{
+					set.Add(item.getIteration());
+				}
+			}
+
+			return set.Count;
+		}
+
+		protected internal virtual void ClearCompleted()
+		{
+			for (int i = 0; i < completedSolutions.Count; i++)
+			{
+				completedSolutions[i] = null;
+			}
+		}
+
+		internal virtual bool AllEvaluationsCompleted()
+		{
+			LogDebugState("allEvalsCompleted()");
+			int num = CountCompleted();
+			int num2 = definition.GetIterationLimit() - definition.GetWorkerFactory().GetHistoryPool().GetSolutionCount();
+			if (num >= num2 || num == completedSolutions.Count)
+			{
+				return true;
+			}
+
+			return false;
+		}
+
+		internal virtual bool IsStaggered()
+		{
+			return staggeredReplication;
+		}
+
+		private int CountCompleted()
+		{
+			int num = 0;
+			foreach (Solution item in completedSolutions)
+			{
+				if (item != null)
+				{
+					num++;
+				}
+			}
+
+			return num;
+		}
+
+		internal virtual void RequestFinish()
+		{
+			finishRequested = true;
+		}
+
+		internal virtual int GetRemainingIterations()
+		{
+			return upperIteration - definition.TimeoutSeconds;
+		}
+
+		protected internal virtual void LogState(string methodName)
+		{
+			if (!debugging)
+			{
+				return;
+			}
+
+			if (definition.TimeoutSeconds >= 30)
+			{
+				if (definition.TimeoutSeconds <= 50)
+				{
+					StringBuilder stringBuilder = new StringBuilder();
+					stringBuilder.Append("evaluatingSolutions = ");
+					foreach (Solution item in evaluatingSolutions)
+					{
+						if (item != null)
+						{
+							stringBuilder.Append(item.getIteration() + "(" + item.getReplicationId() + "), ");
+						}
+					}
+
+					Console.WriteLine("ParallelReplicationsSolutionsManager:" + methodName + stringBuilder.ToString());
+					stringBuilder = new StringBuilder();
+					stringBuilder.Append("completedSolutions = ");
+					foreach (Solution item2 in completedSolutions)
+					{
+						if (item2 != null)
+						{
+							stringBuilder.Append(item2.getIteration() + ", ");
+						}
+					}
+
+					Console.WriteLine("ParallelReplicationsSolutionsManager:" + methodName + stringBuilder.ToString());
+				}
+			}
+		}
+
+		internal virtual void LogDebugState(string methodName)
+		{
+			if (!traceEnabled)
+			{
+				return;
+			}
+
+			StringBuilder stringBuilder = new StringBuilder();
+			stringBuilder.Append("evaluatingSolutions = ");
+			foreach (Solution item in evaluatingSolutions)
+			{
+				if (item != null)
+				{
+					stringBuilder.Append(item.getIteration() + ", ");
+				}
+			}
+
+			Console.WriteLine("ParallelSolutionsManager:" + methodName + stringBuilder.ToString());
+			stringBuilder = new StringBuilder();
+			stringBuilder.Append("completedSolutions = ");
+			foreach (Solution item2 in completedSolutions)
+			{
+				if (item2 != null)
+				{
+					stringBuilder.Append(item2.getIteration() + ", ");
+				}
+			}
+
+			Console.WriteLine("ParallelSolutionsManager:" + methodName + stringBuilder.ToString());
+		}
+	}
+}
