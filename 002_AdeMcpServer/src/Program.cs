@@ -1,5 +1,8 @@
 using ModelContextProtocol.Server;
 using System.ComponentModel;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 
 namespace AdeMcpServer;
 
@@ -302,5 +305,18 @@ public class AdeTools
         {
             return $"Exception getting result table: {ex.Message}";
         }
+    }
+}
+
+public static class Program
+{
+    public static async Task Main(string[] args)
+    {
+        var builder = Host.CreateApplicationBuilder(args);
+        // stdout carries the protocol
+        builder.Logging.AddConsole(options => options.LogToStandardErrorThreshold = LogLevel.Trace);
+        builder.Services.AddSingleton<AdeWrapper>();
+        builder.Services.AddMcpServer().WithStdioServerTransport().WithToolsFromAssembly();
+        await builder.Build().RunAsync();
     }
 }
