@@ -6,7 +6,6 @@ using com.qualavan.optquest;
 
 using System.Runtime.CompilerServices;
 using System.Timers;
-using com.qualavan.optquest.application.notifications;
 
 namespace Optimization
 {
@@ -44,7 +43,7 @@ namespace Optimization
 			file.Close();
 		}
 
-		internal virtual void LogSolution(Solution sol)
+		internal virtual void bhx(Solution sol)
 		{
 			lock (this)
 			{
@@ -109,7 +108,7 @@ namespace Optimization
 					buffer.Append(Convert.ToString(sol.getObjectiveValue())).Append(",");
 				}
 
-				using (List<COptQuestRequirement>.Enumerator definitionEnumerator = engine.GetRequirements().GetEnumerator())
+				using (IEnumerator<COptQuestRequirement> definitionEnumerator = engine.GetRequirements().GetEnumerator())
 				{
 					COptQuestRequirement requirement;
 					while (definitionEnumerator.MoveNext())
@@ -118,7 +117,7 @@ namespace Optimization
 						buffer.Append(Convert.ToString(sol.getRequirementValue(requirement))).Append(",");
 					}
 				}
-				using (List<COptQuestConstraint>.Enumerator definitionEnumerator = engine.GetConstraints().GetEnumerator())
+				using (IEnumerator<COptQuestConstraint> definitionEnumerator = engine.GetConstraints().GetEnumerator())
 				{
 					COptQuestConstraint constraint;
 					while (definitionEnumerator.MoveNext())
@@ -232,7 +231,7 @@ namespace Optimization
 			}
 
 			count = 1;
-			using (List<COptQuestRequirement>.Enumerator definitionEnumerator = engine.GetRequirements().GetEnumerator())
+			using (IEnumerator<COptQuestRequirement> definitionEnumerator = engine.GetRequirements().GetEnumerator())
 			{
 				COptQuestRequirement requirement;
 				while (definitionEnumerator.MoveNext())
@@ -248,7 +247,7 @@ namespace Optimization
 				}
 			}
 			count = 1;
-			using (List<COptQuestConstraint>.Enumerator definitionEnumerator = engine.GetConstraints().GetEnumerator())
+			using (IEnumerator<COptQuestConstraint> definitionEnumerator = engine.GetConstraints().GetEnumerator())
 			{
 				COptQuestConstraint constraint;
 				while (definitionEnumerator.MoveNext())

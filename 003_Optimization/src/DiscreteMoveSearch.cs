@@ -28,7 +28,7 @@ namespace Optimization
             {
 				return ;
             }
-			Solution bestSolution = historyPool.GetEliteBest();
+			Solution bestSolution = historyPool.GetBestSolution();
 			if (bestSolution == null)
             {
 				return ;

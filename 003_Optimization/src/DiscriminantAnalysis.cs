@@ -144,7 +144,7 @@ namespace Optimization {
 			for (int i = 0; i < variables.Count; i++) {
 				COptQuestVariable var = variables[i];
 				// Convert the best violation to constraints
-				double coeff = afl(i);
+				double coeff = afl(i + 1);
 				c.AddVariable(var, coeff);
 			}
 			c.SetRHS(afl(RhsColumn));

@@ -170,12 +170,12 @@ namespace Optimization
                         m_data.Values[i][k] = avec[k];
                     }
                 }
-                else if (var.isBinary())
+                else if (var.allowsOnlyZeroes())
                 {
                     m_data.Values[i] = new double[1];
                     m_data.Values[i][0] = var.GetLowerBound();
                 }
-                else if (var.allowsOnlyZeroes())
+                else if (var.isBinary())
                 {
                     m_data.Values[i] = new double[2];
                     m_data.Values[i][0] = var.GetLowerBound();
@@ -283,14 +283,14 @@ namespace Optimization
             }
 
             // Only check feasibility before evaluation when asked.
-            if (problemVariables.CheckFeasibilityBeforeEvaluation() && !SolutionOperators.IsFeasiblePermutation(definition, decision))
+            if (problemVariables.HasPermutationVariables() && !SolutionOperators.IsFeasiblePermutation(definition, decision))
             {
                 // Do not evaluate
                 return false;
             }
 
             SolutionInfo solutionInfo = new SolutionInfo(
-                9, definition.TimeoutSeconds, solutionPool.NextSequenceNumber());
+                9, definition.TimeoutSeconds, solutionPool.ckp());
 
             decision.setSolutionInfo(solutionInfo);
 
@@ -408,7 +408,7 @@ namespace Optimization
 
                 SolutionInfo solutionInfo = new SolutionInfo(
                     9,
-                    definition.TimeoutSeconds, solutionPool.NextSequenceNumber());
+                    definition.TimeoutSeconds, solutionPool.ckp());
 
                 decision.setSolutionInfo(solutionInfo);
 
@@ -510,7 +510,7 @@ namespace Optimization
                     }
 
                     SolutionInfo solutionInfo = new SolutionInfo(
-                        25, definition.TimeoutSeconds, solutionPool.NextSequenceNumber());
+                        25, definition.TimeoutSeconds, solutionPool.ckp());
 
                     decision.setSolutionInfo(solutionInfo);
 

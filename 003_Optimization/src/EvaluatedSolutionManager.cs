@@ -42,7 +42,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void AddRejected(Solution sol)
+  internal virtual void ReleaseSolution(Solution sol)
   {
     lock (this)
     {
@@ -61,6 +61,8 @@ internal class EvaluatedSolutionManager
       return FeasibleSolutions.CountSolutions() + InfeasibleSolutions.CountSolutions();
     }
   }
+
+  internal virtual int GetSize() { return GetCount(); }
 
   /// <summary>
   /// Returns number of feasible solutions.
@@ -87,7 +89,7 @@ internal class EvaluatedSolutionManager
   /// <summary>
   /// Returns number of rejected solutions.
   /// </summary>
-  internal virtual int GetRejectedCount()
+  internal virtual int bha()
   {
     lock (this)
     {
@@ -98,7 +100,7 @@ internal class EvaluatedSolutionManager
   /// <summary>
   /// Returns number of feasible + infeasible + rejected solutions.
   /// </summary>
-  internal virtual int GetTotalCount()
+  internal virtual int bhb()
   {
     lock (this)
     {
@@ -159,6 +161,8 @@ internal class EvaluatedSolutionManager
     }
   }
 
+  internal virtual Solution GetAt(int index) { return GetSolutionAt(index); }
+
   /// <summary>
   /// Return the best feasible or infeasible solution.
   /// </summary>
@@ -209,7 +213,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual int GetReplicationCount(Solution sol)
+  internal virtual int ma(Solution sol)
   {
     lock (this)
     {
@@ -222,7 +226,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual bool ContainsSimilar(Solution newSol, double precision)
+  internal virtual bool ContainsDuplicate(Solution newSol, double precision)
   {
     lock (this)
     {
@@ -238,7 +242,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void PushFeasibleToFrontier()
+  internal virtual void bhf()
   {
     lock (this)
     {
@@ -255,7 +259,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void Revalidate()
+  internal virtual void bhg()
   {
     lock (this)
     {
@@ -385,7 +389,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void ResetFlags()
+  internal virtual void bhi()
   {
     lock (this)
     {

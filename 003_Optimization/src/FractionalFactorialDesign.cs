@@ -77,7 +77,7 @@ namespace Optimization {
 			int[] cntUpperObj = new int[varCount];
 			double[] avgLowerObj = new double[varCount];
 			int[] cntLowerObj = new int[varCount];
-			for (int i = 0; i < historyPool.GetCount(); i++) {
+			for (int i = 0; i < historyPool.GetSolutionCount(); i++) {
 				Solution sol = historyPool.GetSolutionAt(i);
 				SolutionInfo solInfo = sol.getSolutionInfo();
 				if (solInfo == null) {

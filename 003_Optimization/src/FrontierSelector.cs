@@ -5,7 +5,6 @@ using com;
 
 
 using System.Collections;
-using com.qualavan.optquest.application.notifications;
 using Timer = System.Timers.Timer;
 
 namespace Optimization
@@ -224,7 +223,7 @@ namespace Optimization
 			// replace a solution if needed
 			if (leftSolution == null || rightSolution == null)
 			{
-				foreach (Solution sol in engine.GetWorkerFactory().cpr().ki())
+				foreach (Solution sol in engine.GetWorkerFactory().GetHistoryPool().ki())
 				{
 					if (!sol.isFeasible() || !IsWithinBounds(multiObjective, sol))
 					{
@@ -266,8 +265,8 @@ namespace Optimization
 		private void SelectRandom()
 		{
 			System.Collections.Generic.List<Solution> solutions = (System.Collections.Generic.List<Solution>)frontier.GetSolutionList();
-			int indexA = engine.RandomSource.brg(0, solutions.Count - 1);
-			int indexB = engine.RandomSource.brg(0, solutions.Count - 1);
+			int indexA = engine.RandomSource.NextUniformInt(0, solutions.Count - 1);
+			int indexB = engine.RandomSource.NextUniformInt(0, solutions.Count - 1);
 
 			SetSelection(MakePair(solutions[indexA], solutions[indexB]));
 

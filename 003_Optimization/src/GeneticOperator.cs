@@ -662,7 +662,7 @@ namespace Optimization
             }
 			TryAddSolution(newSol1);
 			TryAddSolution(newSol2);
-			definition.Config.bje[14] += Clock.gm() - beginTime;
+			definition.Config.StepTimings[14] += Clock.gm() - beginTime;
 		}
 		
 		internal virtual void MutateLimit(Solution s)

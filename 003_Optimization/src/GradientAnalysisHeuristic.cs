@@ -53,7 +53,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
       DebugLog.WriteText("\nGradient Analysis ===========================================\n");
     }
 
-    Solution bestSolution = historyPool.GetBest();
+    Solution bestSolution = historyPool.GetBestSolution();
     if (bestSolution == null)
     {
       return;

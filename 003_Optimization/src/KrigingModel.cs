@@ -13,7 +13,7 @@ namespace Optimization
 		private int count;
 		private int dimension;
 		private Matrix covariance;
-		private LinearSolver solver;
+		private LUDecomposition solver;
 		private double[] weights;
 
 		internal KrigingModel(double[][] xin, double[] yin, double[] errin, IVariogram variogramin)
@@ -48,7 +48,7 @@ namespace Optimization
 
 			// solve Kriging equations
 			rhsAsMatrix = (new Matrix(new double[][] { rhs })).dgy();
-			solver = new LinearSolver(covariance);
+			solver = new LUDecomposition(covariance);
 			weights = (solver.dgo(rhsAsMatrix)).dgy().dgt()[0];
 
 			for (int i = 0; i < count; i++)

@@ -4,7 +4,6 @@ using com;
 
 using System.Runtime.CompilerServices;
 using System.Timers;
-using com.qualavan.optquest.application.notifications;
 namespace Optimization
 {
 	internal class LinearProgramSearch : SolutionGenerator

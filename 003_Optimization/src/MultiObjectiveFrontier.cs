@@ -438,7 +438,7 @@ namespace Optimization
 			optQuestDef.GetElitePool().bhg();
 			for (int i = 1; i < numRemainInRefSet + 1; i++)
 			{
-				Solution solToAdd = history.GetHistoryPool().kj(i);
+				Solution solToAdd = history.GetHistoryPool().GetSolutionAt(i);
 
 				history.AddToPool(solToAdd);
 			}

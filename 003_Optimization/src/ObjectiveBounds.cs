@@ -3,7 +3,6 @@ using com;
 using com.qualavan.optquest;
 using System.Timers;
 
-using com.qualavan.optquest.application.notifications;
 
 
 namespace Optimization

@@ -199,7 +199,7 @@ private void ValidateObjective(Objective obj)
 	}
 }
 
-internal virtual void SetRequirementValues(Solution sol)
+internal virtual void cje(Solution sol)
 {
 	double val;
 	PortfolioRequirement pr;
@@ -229,7 +229,7 @@ internal virtual void SetRequirementValues(Solution sol)
 	}
 }
 
-internal virtual double[] GetValues(Solution sol, int measure)
+internal virtual double[] cjf(Solution sol, int measure)
 {
 	switch (measure)
 	{

@@ -48,11 +48,11 @@ namespace Optimization
 		{
 			try
 			{
-				dh optSettings;
+				SolutionStatistics optSettings;
 
 				if (Logger != null)
 				{
-					Logger.bmx();
+					Logger.LogProblem();
 				}
 
 				// Validate all settings.
@@ -142,13 +142,13 @@ namespace Optimization
 	
 			FinishPendingSolutions();
 	
-			if (Context.GetSolutionSource().mi())
+			if (Context.GetSolutionSource().HasMoreIterations())
 			{
 				// No solution found
 				EnsureSolutionAvailable();
 			}
 			// return current solution
-			return Context.GetSolutionSource().kp();
+			return Context.GetSolutionSource().GetNewSolution();
 		}
 	}
 }

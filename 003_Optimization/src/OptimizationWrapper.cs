@@ -543,7 +543,7 @@ namespace Optimization
 		
 		private int GetQueuedSolutionCount()
 		{
-			return Context.GetUnevaluatedSolutions().cyw() + Context.GetSuggestedSolutions().cyw();
+			return Context.GetUnevaluatedSolutions().Size() + Context.GetSuggestedSolutions().Size();
 		}
 		
 		protected internal virtual bool EnsureSolutionAvailable()
@@ -932,7 +932,7 @@ namespace Optimization
 		private void  RunLoop()
 		{
 			optimization.testMonitorInitialization();
-			Context.Config.AllocateArrays();
+			Context.Config.bla();
 			Context.SetTerminationReason(1);
 			while (ShouldContinue())
 			{
@@ -1334,22 +1334,22 @@ namespace Optimization
 		
 		internal virtual void SetMinReplications(int minimum)
 		{
-			Context.GetSearchStatistics().bvw(minimum);
+			Context.GetSearchStatistics().SetMinReplications(minimum);
 		}
 		
 		internal virtual int GetMinReplications()
 		{
-			return Context.GetSearchStatistics().bvx();
+			return Context.GetSearchStatistics().GetMinReplications();
 		}
 		
 		internal virtual void SetMaxReplications(int maximum)
 		{
-			Context.GetSearchStatistics().bvy(maximum);
+			Context.GetSearchStatistics().SetMaxReplications(maximum);
 		}
 		
 		internal virtual int GetMaxReplications()
 		{
-			return Context.GetSearchStatistics().bvz();
+			return Context.GetSearchStatistics().GetMaxReplications();
 		}
 		
 		internal virtual void SetMinPrecisionReplications(int minimum)
@@ -1384,13 +1384,13 @@ namespace Optimization
 			if (!Context.IsFreshSearch)
 				throw new COptQuestException(-11092);
 
-			if (Context.GetElitePool().kk(iteration) == null)
+			if (Context.GetElitePool().GetByIteration(iteration) == null)
 				throw new COptQuestException(-13107);
 		}
 		
 		internal virtual bool IsReplicationFinished()
 		{
-			return Context.GetSearchStatistics().cly();
+			return Context.GetSearchStatistics().IsComplete();
 		}
 		
 		internal virtual void ResetCounters()
@@ -1432,7 +1432,7 @@ namespace Optimization
 				}
 				Context.ClearTerminationReason();
 				ValidateBestSolution();
-				if (Context.GetSearchStatistics().clv() > 0)
+				if (Context.GetSearchStatistics().GetReplicationCount() > 0)
 				{
 					PrepareAdditionalReplications();
 					RunLoop();
@@ -1630,7 +1630,7 @@ namespace Optimization
 			if (nth > Context.GetElitePool().bhb() || nth < 1)
 				return null;
 			
-			Solution iBest = this.Context.GetElitePool().bhc(nth);
+			Solution iBest = this.Context.GetElitePool().GetNthBest(nth);
 			if (iBest == null)
 				return null;
 			return new COptQuestSolution(iBest);
@@ -1640,7 +1640,7 @@ namespace Optimization
 		{
 			try
 			{
-				Solution soln = Context.GetElitePool().kk(iteration);
+				Solution soln = Context.GetElitePool().GetByIteration(iteration);
 				if (soln == null)
 					throw new COptQuestException(-12001);
 				return new COptQuestSolution(soln);
@@ -1653,12 +1653,12 @@ namespace Optimization
 		
 		internal virtual int GetFeasibleCount()
 		{
-			return Context.GetElitePool().bgy();
+			return Context.GetElitePool().GetFeasibleCount();
 		}
 		
 		internal virtual int GetInfeasibleCount()
 		{
-			return Context.GetElitePool().bgz();
+			return Context.GetElitePool().GetInfeasibleCount();
 		}
 		
 		internal virtual int GetPendingCount()
@@ -1922,7 +1922,11 @@ namespace Optimization
 		{
 			Search = 0,
 			Replications = 1,
-			AdditionalReplications = 2
+			AdditionalReplications = 2,
+			// the names the solution managers and SearchEngine use for the same phases
+			NONE = Search, One_solution_at_a_time = Search,
+			CDB_ONLY = Replications,
+			NSD_ONLY = AdditionalReplications, Parallel_Replication = AdditionalReplications
 		}
 	}
 }

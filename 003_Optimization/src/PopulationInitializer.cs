@@ -100,7 +100,7 @@ namespace Optimization
 				int counter = 0;
 				SolutionInfo solutionInformation;
 
-				foreach (COptQuestVariable var in definition.GetUserModel().GetVariables())
+				foreach (COptQuestVariable var in definition.GetUserModel().GetDecisionVariables())
 				{
 					 double LB = var.GetLowerBound();
 					double UB = var.GetUpperBound();
@@ -108,10 +108,10 @@ namespace Optimization
 					newSol.setVariableValue(var, value);
 				}
 
-				solutionInformation = new SolutionInfo(6, definition.TimeoutSeconds, solutionPool.NextSolutionId());
+				solutionInformation = new SolutionInfo(6, definition.TimeoutSeconds, solutionPool.ckp());
 				newSol.setSolutionInfo(solutionInformation);
 
-				if (problemVariables.HasSwitchVariables())
+				if (problemVariables.HasNonStandardReal())
 				{
 					FixSwitchVariables(newSol);
 				}
@@ -134,7 +134,7 @@ namespace Optimization
 				}
 			}
 			// accumulate the time spent
-			definition.Config.PhaseTimes[6] += Clock.CurrentTimeMillis() - startTime;
+			definition.Config.StepTimings[6] += Clock.CurrentTimeMillis() - startTime;
 		}
 	}
 }

@@ -343,7 +343,7 @@ namespace Optimization
 			{
 				if (variable is com.qualavan.optquest.COptQuestDesignVariable)
 				{
-					newSol.setVariableValue(variable, definition.RandomSource.Uniform(variable.GetLowerBound(), variable.GetUpperBound()));
+					newSol.setVariableValue(variable, definition.RandomSource.NextDoubleInRange(variable.GetLowerBound(), variable.GetUpperBound()));
 				}
 			}
 		}
@@ -359,7 +359,7 @@ namespace Optimization
 				}
 				else
 				{
-					solution.setVariableValue(variable, definition.RandomSource.Uniform(variable.GetLowerBound(), variable.GetUpperBound()));
+					solution.setVariableValue(variable, definition.RandomSource.NextDoubleInRange(variable.GetLowerBound(), variable.GetUpperBound()));
 				}
 			}
 			solution.mapToFeasibleWithoutMIP();

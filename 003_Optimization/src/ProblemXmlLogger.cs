@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Timers;
-using com.qualavan.optquest.application.notifications;
 
 namespace Optimization
 {
@@ -270,8 +269,8 @@ namespace Optimization
 			if (engine.IsFreshSearch)
 			{
 				sb.Append(XmlHelper.OpenTag("ReplicationSettings"));
-				sb.Append(XmlHelper.ElementWithValue("MinimumReplications", Convert.ToString(engine.GetSearchStatistics().bvx())));
-				sb.Append(XmlHelper.ElementWithValue("MaximumReplications", Convert.ToString(engine.GetSearchStatistics().bvz())));
+				sb.Append(XmlHelper.ElementWithValue("MinimumReplications", Convert.ToString(engine.GetSearchStatistics().GetMinReplications())));
+				sb.Append(XmlHelper.ElementWithValue("MaximumReplications", Convert.ToString(engine.GetSearchStatistics().GetMaxReplications())));
 				sb.Append(XmlHelper.CloseTag("ReplicationSettings"));
 			}
 
@@ -456,7 +455,7 @@ namespace Optimization
 				this.LogVariable(engine.DiscountRateVariable);
 			}
 
-			using (List<COptQuestConstraint>.Enumerator definitionEnumerator = engine.GetConstraints().GetEnumerator())
+			using (IEnumerator<COptQuestConstraint> definitionEnumerator = engine.GetConstraints().GetEnumerator())
 			{
 				com.qualavan.optquest.COptQuestConstraint theConstraint;
 				while (definitionEnumerator.MoveNext())
@@ -466,7 +465,7 @@ namespace Optimization
 				}
 			}
 
-			using (List<COptQuestStringConstraint>.Enumerator scenEnum = engine.StringConstraints.GetEnumerator())
+			using (IEnumerator<COptQuestStringConstraint> scenEnum = engine.StringConstraints.GetEnumerator())
 			{
 				com.qualavan.optquest.COptQuestStringConstraint constraint;
 				while (scenEnum.MoveNext())
@@ -476,7 +475,7 @@ namespace Optimization
 				}
 			}
 
-			using (List<COptQuestOrConstraint>.Enumerator definitionEnumerator = engine.GetOrConstraints().GetEnumerator())
+			using (IEnumerator<COptQuestOrConstraint> definitionEnumerator = engine.GetOrConstraints().GetEnumerator())
 			{
 				com.qualavan.optquest.COptQuestOrConstraint orConstraint;
 				while (definitionEnumerator.MoveNext())
@@ -486,7 +485,7 @@ namespace Optimization
 				}
 			}
 
-			using (List<COptQuestRequirement>.Enumerator enumerator = engine.GetRequirements().GetEnumerator())
+			using (IEnumerator<COptQuestRequirement> enumerator = engine.GetRequirements().GetEnumerator())
 			{
 				com.qualavan.optquest.COptQuestRequirement req;
 				while (enumerator.MoveNext())
@@ -496,7 +495,7 @@ namespace Optimization
 				}
 			}
 
-			using (List<COptQuestOrRequirement>.Enumerator enumerator = engine.GetOrRequirements().GetEnumerator())
+			using (IEnumerator<COptQuestOrRequirement> enumerator = engine.GetOrRequirements().GetEnumerator())
 			{
 				com.qualavan.optquest.COptQuestOrRequirement orReq;
 				while (enumerator.MoveNext())
@@ -507,7 +506,7 @@ namespace Optimization
 			}
 
 			this.LogObjective(engine.GetObjective());
-			using (List<Solution>.Enumerator iterator = engine.Solutions.GetEnumerator())
+			using (IEnumerator<Solution> iterator = engine.Solutions.GetEnumerator())
 			{
 				Solution suggested;
 				while (iterator.MoveNext())

@@ -81,6 +81,8 @@ namespace Optimization
 
         #region Non-Standard API
 
+        internal virtual double bre() { return NextGaussian(); }
+
         /// <summary>
         /// Retreives a standard normally distributed double
         /// </summary>
@@ -203,7 +205,7 @@ namespace Optimization
         /// <param name="rangeProb"> the probabilities to set targets </param>
         /// <param name="rangeCount"> #of of the probabilities associated for the ranges </param>
         /// <returns> index value based off their probability </returns>
-        internal virtual int NextWeightedIndex(double[] rangeProb, int rangeCount)
+        internal virtual int PickIndex(double[] rangeProb, int rangeCount)
         {
             double[] rangeLow = new double[rangeCount];
             double[] rangeHigh = new double[rangeCount];

@@ -4,7 +4,7 @@ namespace Optimization
 {
 	using com.qualavan.optquest;
 
-	internal class RecurrenceSequence : RandomSequenceBase
+	internal class RecurrenceSequence : RandomGenerator
 	{
 		private int dimension;
 		private double[] increments;

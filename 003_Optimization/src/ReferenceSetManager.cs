@@ -132,7 +132,7 @@ namespace Optimization
 			return bestSolution;
 		}
 
-		internal virtual IList<Solution> GetSolutionList()
+		internal virtual IList<Solution> ckp()
 		{
 			return new List<Solution>(referenceSet.GetSolutions());
 		}
@@ -278,7 +278,7 @@ namespace Optimization
 			}
 		}
 
-		public virtual SolutionManager GetReferenceSet()
+		public virtual SolutionManager ckx()
 		{
 			return referenceSet;
 		}

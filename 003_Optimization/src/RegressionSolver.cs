@@ -64,7 +64,7 @@ namespace Optimization
 			}
 
 			int solutionBegin = 0;
-			int solutionCount = historyPool.GetCount();
+			int solutionCount = historyPool.GetSolutionCount();
 			if (solutionCount > sampleSize)
 			{
 				solutionBegin = solutionCount - sampleSize;
@@ -103,7 +103,7 @@ namespace Optimization
 				// if unique and feasible
 				if (definition.SolutionMapper.TryMapSolution(sol, coefficients))
 				{
-					sol.setSolutionInfo(new SolutionInfo(23, definition.TimeoutSeconds, solutionPool.GetSolutionList()));
+					sol.setSolutionInfo(new SolutionInfo(23, definition.TimeoutSeconds, solutionPool.ckp()));
 					TryAddSolution(sol);
 					if (isRestricted)
 					{

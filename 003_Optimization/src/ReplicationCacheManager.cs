@@ -87,7 +87,7 @@ namespace Optimization
 
 			if (IsExtraReplication(solution))
 			{
-				Solution dup = definition.GetElitePool().GetSolutionByIteration(solution.getIteration());
+				Solution dup = definition.GetElitePool().GetByIteration(solution.getIteration());
 				if (dup != null)
 				{
 					dup.unlock();

@@ -24,7 +24,7 @@ namespace Optimization
 			definition = def;
 		}
 
-		internal virtual void SetEnabled(bool onOff)
+		internal virtual void clq(bool onOff)
 		{
 			useReplicationRange = onOff;
 			if (useReplicationRange)
@@ -34,7 +34,7 @@ namespace Optimization
 			}
 		}
 
-		internal virtual void Validate()
+		internal virtual void clr()
 		{
 			if (useReplicationRange)
 			{
@@ -116,7 +116,7 @@ namespace Optimization
 			return minReplications;
 		}
 
-		internal virtual void SetReplicationMinimum(int minimum)
+		internal virtual void bwa(int minimum)
 		{
 			if (minimum < 1)
 			{
@@ -126,7 +126,7 @@ namespace Optimization
 			replicationMinimum = minimum;
 		}
 
-		internal virtual void SetReplicationMaximum(int maximum)
+		internal virtual void bwc(int maximum)
 		{
 			if (maximum < 1)
 			{
@@ -136,12 +136,12 @@ namespace Optimization
 			replicationMaximum = maximum;
 		}
 
-		internal virtual int GetReplicationMinimum()
+		internal virtual int bwb()
 		{
 			return replicationMinimum;
 		}
 
-		internal virtual int GetReplicationMaximum()
+		internal virtual int bwd()
 		{
 			return replicationMaximum;
 		}
@@ -179,7 +179,7 @@ namespace Optimization
 			return true;
 		}
 
-		internal virtual void SetReplicationCount(int replications)
+		internal virtual void clu(int replications)
 		{
 			replicationCount = replications;
 		}
@@ -189,7 +189,7 @@ namespace Optimization
 			return replicationCount;
 		}
 
-		internal virtual void SetBestNSolutions(int bestNSolutions)
+		internal virtual void clw(int bestNSolutions)
 		{
 			this.bestNSolutions = bestNSolutions;
 		}
@@ -204,7 +204,7 @@ namespace Optimization
 			return isComplete;
 		}
 
-		internal virtual void Reset()
+		internal virtual void clz()
 		{
 			isComplete = false; // reset adding
 			replicationCount = 0;
@@ -215,7 +215,7 @@ namespace Optimization
 			return batchSize;
 		}
 
-		public virtual void SetBatchSize(int replicationBatchSize)
+		public virtual void bxn(int replicationBatchSize)
 		{
 			this.batchSize = replicationBatchSize;
 		}

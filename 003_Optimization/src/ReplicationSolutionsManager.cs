@@ -20,12 +20,12 @@ namespace Optimization
 			int num = solutionSet.GetBestNSolutions();
 			if (num <= 0)
 			{
-				num = definition.GetElitePool().GetSolutionCount();
+				num = definition.GetElitePool().bhb();
 			}
 
 			for (int i = 1; i <= num; i++)
 			{
-				Solution solution = definition.GetElitePool().GetNthSolution(i);
+				Solution solution = definition.GetElitePool().GetNthBest(i);
 				int existingReplications = solution.replicationCount();
 				solution.setTerminationReason(0);
 				solution.clearEvaluated();

@@ -301,7 +301,7 @@ namespace Optimization
             {
                 if (sol.isRejected())
                 {
-                    if (definition.GetElitePool().FindByIteration(sol.getIteration()) == null) // Haven't saved this one yet
+                    if (definition.GetElitePool().GetByIteration(sol.getIteration()) == null) // Haven't saved this one yet
                     {
                         definition.Heuristic.bhx(sol);
                     }
@@ -366,16 +366,16 @@ namespace Optimization
                     algorithm = 0;
                 }
 
-                if (algorithm < definition.Config.bjf.Length)
+                if (algorithm < definition.Config.StepCountsA.Length)
                 {
-                    definition.Config.bjf[algorithm]++;
+                    definition.Config.StepCountsA[algorithm]++;
                     if (info.position >= 0)
                     {
-                        definition.Config.bjg[algorithm]++;
+                        definition.Config.StepCountsB[algorithm]++;
                     }
                     if (isNewBest)
                     {
-                        definition.Config.bjh[algorithm]++;
+                        definition.Config.StepCountsC[algorithm]++;
                     }
                 }
 
@@ -384,16 +384,16 @@ namespace Optimization
                 {
                     partialAlgorithm = 0;
                 }
-                if ((partialAlgorithm > 0) && (partialAlgorithm < definition.Config.bji.Length))
+                if ((partialAlgorithm > 0) && (partialAlgorithm < definition.Config.SlotCountsA.Length))
                 {
-                    definition.Config.bji[partialAlgorithm]++;
+                    definition.Config.SlotCountsA[partialAlgorithm]++;
                     if (info.position >= 0)
                     {
-                        definition.Config.bjj[partialAlgorithm]++;
+                        definition.Config.SlotCountsB[partialAlgorithm]++;
                     }
                     if (isNewBest)
                     {
-                        definition.Config.bjk[partialAlgorithm]++;
+                        definition.Config.SlotCountsC[partialAlgorithm]++;
                     }
                 }
             }

@@ -2414,6 +2414,9 @@ namespace Optimization {
 			Standard = 0,
 			Extended = 1,
 			Custom = 2,
+			// the names Solution (nonlinear repair) and KrigingSearch use: back to normal, and inside a sub-search
+			bya = Standard, bzb = Standard,
+			byc = Extended, bzc = Custom,
 		}
 	}
 }

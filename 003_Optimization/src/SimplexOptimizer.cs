@@ -109,6 +109,7 @@ namespace Optimization
                 solInfo.AddPathIteration(searchParameters.BaseSolution.getIteration());
                 newSolution.setSolutionInfo(solInfo);
                 searchParameters.IterationCount++;
+                searchParameters.CurrentSolution = newSolution;
             }
             while (TryAddSolution(newSolution) && searchParameters.CurrentSolution != null && searchParameters.CurrentSolution.isEvaluated());
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 
 namespace Optimization
 {
@@ -42,6 +43,7 @@ namespace Optimization
 	{
 
 		internal readonly SearchEngine engine;
+		internal SearchEngine cmj { get { return engine; } } // the SearchEngine this solution belongs to
 
 		private readonly bool useInfeasibilityIndex;
 
@@ -80,7 +82,7 @@ namespace Optimization
 
 		private int processId = -1; // process id corresponding to this solution
 
-		private long identity = ab.gu(); // identity used for hashing and equality
+		private long identity = IdSource.NextId(); // identity used for hashing and equality
 
 		private static bool strictEvaluation;
 		private static bool logInfeasibleSolutions;
@@ -910,7 +912,7 @@ namespace Optimization
 						mapToFeasibleWithoutMIP();
 						if (isValidSolution())
 						{
-							engine.Config.bka++;
+							engine.Config.SampleCount++;
 							engine.StartTicks += Clock.gm() - kt;
 							return true;
 						}
@@ -1262,12 +1264,12 @@ namespace Optimization
 			// if still not valid, fall back to rounding and the solution mapper
 			if (isValidSolution())
 			{
-				engine.Config.bjy++;
+				engine.Config.BoundaryCount++;
 			}
 			else
 			{
 				isValidSolution();
-				engine.Config.bjz++;
+				engine.Config.BoundaryHits++;
 				returnResult = repairByRounding(varPrecision);
 
 			}
@@ -1967,7 +1969,7 @@ namespace Optimization
 				return true;
 			}
 
-			engine.Config.bjv++;
+			engine.Config.ExpansionHits++;
 			return false;
 		}
 

@@ -439,7 +439,7 @@ namespace Optimization
             {
                 return s;
             }
-            if ((s = definition.GetElitePool().FindDuplicate(newSol, variablePrecision)) != null)
+            if ((s = definition.GetElitePool().FindSimilar(newSol, variablePrecision)) != null)
             {
                 return s;
             }
@@ -476,13 +476,13 @@ namespace Optimization
         {
             if (addAtHead)
             {
-                definition.GetUnevaluatedSolutions().InsertSolutionAtHead(sol); // Add it at the start
+                definition.GetUnevaluatedSolutions().Remove(sol); // Add it at the start
             }
             else
             {
                 definition.GetUnevaluatedSolutions().AddSolution(sol);
             }
-            definition.Config.bkg++;
+            definition.Config.FinalizeCount++;
             generatedSolutions.Add(sol);
         }
 

@@ -44,7 +44,7 @@ namespace Optimization
 			return GetSolutionAt(0);
 		}
 
-		internal virtual IList<Solution> GetSolutions()
+		internal virtual IList<Solution> ki()
 		{
 			lock (this)
 			{
@@ -60,7 +60,7 @@ namespace Optimization
 			}
 		}
 
-		internal virtual Solution GetSolutionByIteration(int iteration)
+		internal virtual Solution kk(int iteration)
 		{
 			lock (this)
 			{

@@ -40,7 +40,7 @@ namespace Optimization
 		/// <summary>
 		/// Get the solution count </summary>
 		/// <returns> The number of solutions </returns>
-		public virtual int Count()
+		public virtual int GetCount()
 		{
 			lock (this)
 			{
@@ -51,7 +51,7 @@ namespace Optimization
 		/// <summary>
 		/// Append a solution into the solution view </summary>
 		/// <param name="sol"> Solution that needs to be appended </param>
-		public virtual void Add(Solution sol)
+		public virtual void AddSolution(Solution sol)
 		{
 			lock (this)
 			{
@@ -148,7 +148,7 @@ namespace Optimization
 		/// <param name="newSol"> Solution that need to be queried for </param>
 		/// <param name="precision"> Precision level </param>
 		/// <returns> True if a solution was found; false otherwise </returns>
-		internal virtual bool TryAdd(Solution newSol, double precision)
+		internal virtual bool ContainsDuplicate(Solution newSol, double precision)
 		{
 			lock (this)
 			{
@@ -169,7 +169,7 @@ namespace Optimization
 		/// <param name="newSol"> New solution that needs to be inserted if it is unique </param>
 		/// <param name="precision"> Precision level </param>
 		/// <returns> The existing solution found within the precision; null otherwise </returns>
-		internal virtual Solution Insert(Solution newSol, double precision)
+		internal virtual Solution FindDuplicate(Solution newSol, double precision)
 		{
 			lock (this)
 			{
@@ -187,7 +187,7 @@ namespace Optimization
 		/// Get number of solutions that are equal to some solution </summary>
 		/// <param name="sol"> Solution to be queried with </param>
 		/// <returns> Count of solutions that are equal to it </returns>
-		internal virtual int CountSimilar(Solution sol)
+		internal virtual int ma(Solution sol)
 		{
 			lock (this)
 			{
@@ -207,11 +207,11 @@ namespace Optimization
 
 		/// <summary>
 		/// Remove invalid solutions from the definition's unevaluated solutions </summary>
-		internal virtual void RemoveInvalid()
+		internal virtual void bhg()
 		{
 			lock (this)
 			{
-				for (int i = definition.GetUnevaluatedSolutions().Count() - 1;i >= 0;i--)
+				for (int i = definition.GetUnevaluatedSolutions().GetCount() - 1;i >= 0;i--)
 				{
 					if (!definition.GetUnevaluatedSolutions().Get(i).isValidSolution())
 					{

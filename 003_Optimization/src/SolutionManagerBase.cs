@@ -358,7 +358,7 @@ namespace Optimization
 				}
 			}
 
-			definition.TimeoutSeconds = definition.GetElitePool().GetSolutionCount();
+			definition.TimeoutSeconds = definition.GetElitePool().bhb();
 			if (staggeredReplication)
 			{
 				lowestIteration = upperIteration + 1;

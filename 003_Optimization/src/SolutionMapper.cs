@@ -115,6 +115,8 @@ namespace Optimization
 			return ReadSolutionFromModel(theSolution);
 		}
 
+		internal bool cqy(Solution theSolution, double[] coefficients) { return TryMapSolution(theSolution, coefficients); }
+
 		/// <summary>
 		/// Sets the netlip objective from the solution, or from the given
 		/// coefficients when they are supplied.

@@ -29,34 +29,34 @@ internal class SolutionStatistics
   internal int[] SlotCountsA = null;
   internal int[] SlotCountsB = null;
   internal int[] SlotCountsC = null;
-  internal int ProbeCount = 0;
-  internal int ProbeHits = 0;
-  internal int ProbeMisses = 0;
+  internal int bjl = 0;
+  internal int bjm = 0;
+  internal int bjn = 0;
   internal int ShiftCount = 0;
   internal int ShiftHits = 0;
   internal int SwapCount = 0;
   internal int SwapHits = 0;
   internal int RestartCount = 0;
   internal int RestartHits = 0;
-  internal int ExpansionCount = 0;
+  internal int bju = 0;
   internal int ExpansionHits = 0;
-  internal int RejectCount = 0;
+  internal int bjw = 0;
   internal int RejectHits = 0;
   internal int BoundaryCount = 0;
   internal int BoundaryHits = 0;
   internal int SampleCount = 0;
-  internal int SampleHits = 0;
-  internal int ScanCount = 0;
-  internal int ScanHits = 0;
-  internal int MergeCount = 0;
-  internal int MergeHits = 0;
+  internal int bkb = 0;
+  internal int bkc = 0;
+  internal int bkd = 0;
+  internal int bke = 0;
+  internal int bkf = 0;
   internal int FinalizeCount = 0;
 
   internal SolutionStatistics()
   {
   }
 
-  internal virtual void Initialize(Dictionary<int, HashBucket> theHashMap, SearchEngine theDef)
+  internal virtual void bkh(Dictionary<int, HashBucket> theHashMap, SearchEngine theDef)
   {
     totalSize = 0;
     bucketCount = -1;
@@ -202,7 +202,7 @@ internal class SolutionStatistics
     return SlotCountsC;
   }
 
-  internal virtual void AllocateArrays()
+  internal virtual void bla()
   {
     if (StepTimings == null)
     {
@@ -236,17 +236,17 @@ internal class SolutionStatistics
 
   public virtual int GetProbeCount()
   {
-    return ProbeCount;
+    return bjl;
   }
 
   public virtual int GetProbeHits()
   {
-    return ProbeHits;
+    return bjm;
   }
 
   public virtual int GetProbeMisses()
   {
-    return ProbeMisses;
+    return bjn;
   }
 
   public virtual int GetShiftCount()
@@ -281,7 +281,7 @@ internal class SolutionStatistics
 
   public virtual int GetExpansionCount()
   {
-    return ExpansionCount;
+    return bju;
   }
 
   public virtual int GetExpansionHits()
@@ -301,7 +301,7 @@ internal class SolutionStatistics
 
   public virtual int GetRejectCount()
   {
-    return RejectCount;
+    return bjw;
   }
 
   public virtual int GetRejectHits()
@@ -316,27 +316,27 @@ internal class SolutionStatistics
 
   public virtual int GetSampleHits()
   {
-    return SampleHits;
+    return bkb;
   }
 
   public virtual int GetScanCount()
   {
-    return ScanCount;
+    return bkc;
   }
 
   public virtual int GetScanHits()
   {
-    return ScanHits;
+    return bkd;
   }
 
   public virtual int GetMergeCount()
   {
-    return MergeCount;
+    return bke;
   }
 
   public virtual int GetMergeHits()
   {
-    return MergeHits;
+    return bkf;
   }
 
   public virtual int GetFinalizeCount()

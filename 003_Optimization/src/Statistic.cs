@@ -68,6 +68,11 @@ namespace Optimization
 			return statisticKind;
 		}
 
+		internal virtual int cjs()
+		{
+			return GetStatistic();
+		}
+
 		internal virtual double GetStatisticValue()
 		{
 			return statisticParameter;

@@ -41,7 +41,7 @@ namespace Optimization
 			}
 
 			// call interchange method with best solution if avail.
-			CreateSwappedSolution(historyPool.kh());
+			CreateSwappedSolution(historyPool.GetBestSolution());
 		}
 
 		/// <summary>
@@ -121,11 +121,11 @@ namespace Optimization
 				}
 				else if (size >= 2)
 				{
-					int id1 = definition.RandomSource.brd(0,size);
-					int id2 = definition.RandomSource.brd(0,size);
+					int id1 = definition.RandomSource.NextInt(0,size);
+					int id2 = definition.RandomSource.NextInt(0,size);
 					while (id2 == id1)
 					{
-						id2 = definition.RandomSource.brd(0,size);
+						id2 = definition.RandomSource.NextInt(0,size);
 					}
 
 					tVar1 = variables[id1];

@@ -256,6 +256,8 @@ namespace Optimization
 			return hasExclusiveVariables;
 		}
 
+		internal virtual bool dat() { return hasPermutationVariables; }
+
 		/// <summary>
 		/// Find out if permutation variables exist </summary>
 		/// <returns> true, if they exist; false, otherwise. </returns>
@@ -279,6 +281,8 @@ namespace Optimization
 		{
 			return hasEnumerationVariables;
 		}
+
+		internal virtual bool daw() { return hasDesignVariables; }
 
 		/// <summary>
 		/// Find out if design variables exist </summary>

@@ -54,6 +54,16 @@ namespace com.qualavan.optquest
             Arc.setObjectiveValue(obj, objValue);
         }
 
+        public virtual void SetObjectiveValue(COptQuestObjective obj, double objValue)
+        {
+            Arc.setObjectiveValue(obj, objValue);
+        }
+
+        public virtual double GetObjectiveValue(COptQuestObjective obj)
+        {
+            return Arc.getObjectiveValue(obj);
+        }
+
         public virtual double GetObjectiveValue(COptQuestSingleObjective singleObj)
         {
             return Arc.getObjectiveValue((COptQuestObjective) singleObj);
@@ -220,7 +230,7 @@ namespace com.qualavan.optquest
 
         public virtual double CalculateStatisticOnMeasure(int measure, int statistic, double statisticValue)
         {
-            return ((double) this.Arc.cmj.Evaluator.cjg(this.Arc, measure, statistic, statisticValue));
+            return ((double) this.Arc.cmj.Evaluator.ComputeStatistic(this.Arc, measure, statistic, statisticValue));
         }
 	
         public virtual double[] CalculateObservationsOnMeasure(int measure)
@@ -368,6 +378,27 @@ namespace com.qualavan.optquest
         public virtual IList<double> GetReplicationValues(COptQuestUserControlledVariable userVar)
         {
             return Arc.getReplicationValues(userVar);
+        }
+
+        public virtual double GetReplicationStandardDeviation()
+        {
+            if (Arc.cmj.IsFrontierMultiObjective())
+            {
+                throw new COptQuestException(-16000);
+            }
+            return GetReplicationStandardDeviation(Arc.cmj.GetObjective());
+        }
+
+        public virtual double GetReplicationStandardDeviation(COptQuestObjective objective)
+        {
+            if (Arc.cmj.IsFreshSearch == false)
+            {
+                throw new COptQuestException(- 11092);
+            }
+            IList<double> values = objective is COptQuestWeightedMultiObjective
+                ? Arc.getReplicationValues((COptQuestWeightedMultiObjective) objective)
+                : Arc.getReplicationValues((COptQuestSingleObjective) objective);
+            return Optimization.Statistics.StandardDeviation(new List<double>(values).ToArray());
         }
 
         internal virtual Optimization.Solution GetRawSolution()

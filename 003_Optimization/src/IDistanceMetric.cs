@@ -1,0 +1,7 @@
+namespace Optimization
+{
+	internal interface IDistanceMetric
+	{
+		double getDistance(double[] v1, double[] v2);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Optimization
+{
+	internal interface IVariogram
+	{
+		double GetCovariance(double[] v1, double[] v2);
+	}
+}

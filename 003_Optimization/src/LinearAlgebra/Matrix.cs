@@ -1,0 +1,93 @@
+namespace LinearAlgebra
+{
+	/// <summary>
+	/// A dense matrix held in a jagged array.
+	/// </summary>
+	internal class Matrix
+	{
+		private double[][] data;
+		private int rows;
+		private int columns;
+
+		/// <summary>
+		/// Wraps the array itself, not a copy. </summary>
+		internal Matrix(double[][] array)
+		{
+			data = array;
+			rows = array.Length;
+			columns = array[0].Length;
+		}
+
+		internal virtual double[][] dgt()
+		{
+			return data;
+		}
+
+		internal virtual int dgv()
+		{
+			return rows;
+		}
+
+		internal virtual int dgw()
+		{
+			return columns;
+		}
+
+		/// <summary>
+		/// The transpose. </summary>
+		internal virtual Matrix dgy()
+		{
+			double[][] t = MathUtil.gn(columns, rows);
+			for (int i = 0; i < rows; i++)
+			{
+				for (int j = 0; j < columns; j++)
+				{
+					t[j][i] = data[i][j];
+				}
+			}
+			return new Matrix(t);
+		}
+
+		/// <summary>
+		/// Solves this * X = B: exactly when this is square, in the least squares sense
+		/// (normal equations) otherwise. </summary>
+		internal virtual Matrix dhf(Matrix B)
+		{
+			if (rows == columns)
+			{
+				return new LUDecomposition(this).dgo(B);
+			}
+			Matrix t = dgy();
+			return new LUDecomposition(t.Times(this)).dgo(t.Times(B));
+		}
+
+		/// <summary>
+		/// The inverse of a square matrix. </summary>
+		internal virtual Matrix dhg()
+		{
+			double[][] identity = MathUtil.gn(rows, rows);
+			for (int i = 0; i < rows; i++)
+			{
+				identity[i][i] = 1;
+			}
+			return dhf(new Matrix(identity));
+		}
+
+		private Matrix Times(Matrix B)
+		{
+			double[][] b = B.dgt();
+			double[][] product = MathUtil.gn(rows, B.dgw());
+			for (int i = 0; i < rows; i++)
+			{
+				for (int k = 0; k < columns; k++)
+				{
+					for (int j = 0; j < B.dgw(); j++)
+					{
+						product[i][j] += data[i][k] * b[k][j];
+					}
+				}
+			}
+			return new Matrix(product);
+		}
+	}
+}

@@ -1,0 +1,24 @@
+namespace Optimization
+{
+	/// <summary>
+	/// Working arrays of the pick-n and selection repairs of a solution, kept for the run.
+	/// </summary>
+	internal class SearchState
+	{
+		/// <summary>
+		/// variable indices, sorted by value </summary>
+		internal int[] counts;
+		/// <summary>
+		/// whether each variable is zero-one </summary>
+		internal bool[] flags;
+		/// <summary>
+		/// whether each variable was set to one by the current repair </summary>
+		internal bool[] active;
+		/// <summary>
+		/// per variable, the candidate sets of its selection constraints </summary>
+		internal int[][][] tables;
+		/// <summary>
+		/// seed of the next tie-breaking permutation </summary>
+		internal int seed;
+	}
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.Text;
+using Optimization;
+
+namespace com.qualavan.optquest
+{
+    /// <summary>
+    /// A group of linear constraints under one name; the subclass says how the group holds.
+    /// </summary>
+    public abstract class COptQuestCompoundConstraint
+    {
+        private string name = "";
+        internal List<COptQuestConstraint> aqo = new List<COptQuestConstraint>();
+
+        protected COptQuestCompoundConstraint(string name)
+        {
+            this.name = name;
+        }
+
+        public virtual string GetName()
+        {
+            return name;
+        }
+
+        public virtual void AddConstraint(COptQuestConstraint constraint)
+        {
+            aqo.Add(constraint);
+        }
+
+        public virtual int GetNumberOfConstraints()
+        {
+            return aqo.Count;
+        }
+
+        public virtual COptQuestConstraint GetConstraintAt(int index)
+        {
+            return aqo[index];
+        }
+
+        internal abstract string XmlTag();
+
+        internal virtual string aih()
+        {
+            StringBuilder xml = new StringBuilder(256);
+            xml.Append(XmlHelper.OpenTag(XmlTag()));
+            xml.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(name)));
+            foreach (COptQuestConstraint constraint in aqo)
+            {
+                xml.Append(constraint.toXML());
+            }
+            xml.Append(XmlHelper.CloseTag(XmlTag()));
+            return xml.ToString();
+        }
+    }
+}

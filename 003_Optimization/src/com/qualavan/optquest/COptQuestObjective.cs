@@ -1,0 +1,173 @@
+using System;
+using System.Text;
+using Optimization;
+
+namespace com.qualavan.optquest
+{
+    /// <summary>
+    /// What the optimization minimizes or maximizes. Minimizes unless told otherwise.
+    /// </summary>
+    public abstract class COptQuestObjective
+    {
+        private string name = "";
+        private bool minimize = true;
+        private bool changed;
+        internal SearchEngine engine;
+        private Statistic statistic = new Statistic();
+        private bj interval;
+        private int confidenceType;
+        private int confidenceLevel;
+        private double confidenceErrorPercent;
+
+        protected COptQuestObjective(string name)
+        {
+            this.name = name;
+        }
+
+        public virtual string GetName()
+        {
+            return name;
+        }
+
+        public virtual void SetName(string name)
+        {
+            this.name = name;
+        }
+
+        public virtual void SetMaximize()
+        {
+            minimize = false;
+        }
+
+        public virtual void SetMinimize()
+        {
+            minimize = true;
+        }
+
+        public virtual bool IsMaximize()
+        {
+            return !minimize;
+        }
+
+        public virtual bool IsMinimize()
+        {
+            return minimize;
+        }
+
+        /// <summary> True if the objective is a linear function of the decision variables. </summary>
+        public virtual bool IsLinear()
+        {
+            return false;
+        }
+
+        internal virtual bool anf()
+        {
+            return changed;
+        }
+
+        internal virtual void setChanged(bool changed)
+        {
+            this.changed = changed;
+        }
+
+        /// <summary> Attaches the objective to the engine of the optimization it is added to. </summary>
+        internal virtual void ane(SearchEngine engine)
+        {
+            this.engine = engine;
+        }
+
+        /// <summary> Readies the objective when the optimization starts (all variables are known then). </summary>
+        internal virtual void amu(SearchEngine engine)
+        {
+            ane(engine);
+        }
+
+        /// <summary> Computes the objective value of an evaluated solution, where the engine can; the user sets the others. </summary>
+        internal virtual void nw(Solution sol)
+        {
+        }
+
+        /// <summary> Recomputes the objective value after the model changed. </summary>
+        internal virtual void anc(Solution sol)
+        {
+            nw(sol);
+        }
+
+        // replications
+
+        public virtual void SetReplicationStatistic(int statistic, double statisticValue)
+        {
+            if (!Statistic.IsSupportedStatistic(statistic) || !Statistic.IsValidStatisticValue(statistic, statisticValue))
+                throw new COptQuestException(-15006);
+            this.statistic = new Statistic(statistic, statisticValue);
+        }
+
+        public virtual int GetReplicationStatistic()
+        {
+            return statistic.GetStatistic();
+        }
+
+        public virtual void SetReplicationConfidence(int type, int level, double errorPercent)
+        {
+            interval = new bj(type, level, errorPercent);
+            confidenceType = type;
+            confidenceLevel = level;
+            confidenceErrorPercent = errorPercent;
+        }
+
+        internal virtual Statistic it()
+        {
+            return statistic;
+        }
+
+        internal virtual bj iv()
+        {
+            return interval;
+        }
+
+        internal virtual bool ir()
+        {
+            return interval != null;
+        }
+
+        /// <summary> An objective tested for confidence is replicated on the mean, unless set otherwise. </summary>
+        internal virtual void iu()
+        {
+            if (statistic.GetStatistic() == 0)
+                statistic = new Statistic(1, 0.0);
+        }
+
+        internal abstract string TypeName();
+
+        /// <summary> The elements particular to the kind of objective. </summary>
+        internal virtual string ExtraXml()
+        {
+            return "";
+        }
+
+        internal virtual string toXML()
+        {
+            StringBuilder xml = new StringBuilder(256);
+            xml.Append(XmlHelper.OpenTag(XmlTags.Objective));
+            xml.Append(XmlHelper.ElementWithValue(XmlTags.Type, TypeName()));
+            xml.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(name)));
+            xml.Append(XmlHelper.ElementWithValue(XmlTags.ObjectiveDirection, minimize ? "Minimize" : "Maximize"));
+            xml.Append(ExtraXml());
+            if (statistic.GetStatistic() != 0)
+            {
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.Statistic, Convert.ToString(statistic.GetStatistic())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(statistic.GetStatisticValue())));
+            }
+            if (interval != null)
+            {
+                xml.Append(XmlHelper.OpenTag(XmlTags.ConfidenceSettings));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceType, Convert.ToString(confidenceType)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceLevel, Convert.ToString(confidenceLevel)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceErrorPercent, Convert.ToString(confidenceErrorPercent)));
+                xml.Append(XmlHelper.CloseTag(XmlTags.ConfidenceSettings));
+            }
+            xml.Append(XmlHelper.CloseTag(XmlTags.Objective));
+            return xml.ToString();
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Optimization;
+
+namespace com.qualavan.optquest
+{
+    /// <summary> A linear objective: the sum of coefficient * variable. </summary>
+    public class COptQuestObjectiveFunction : COptQuestSingleObjective
+    {
+        private List<ConstraintTerm> terms = new List<ConstraintTerm>();
+
+        public COptQuestObjectiveFunction(string name) : base(name)
+        {
+        }
+
+        public virtual void AddVariable(COptQuestVariable var, double coefficient)
+        {
+            terms.Add(new ConstraintTerm(var, coefficient));
+            setChanged(true);
+        }
+
+        public virtual int GetNumCoefficients()
+        {
+            return terms.Count;
+        }
+
+        public virtual double GetCoefficientAt(int index)
+        {
+            return terms[index].ig();
+        }
+
+        public virtual COptQuestVariable GetVariableAt(int index)
+        {
+            return terms[index].ii();
+        }
+
+        public override bool IsLinear()
+        {
+            return true;
+        }
+
+        internal override void nw(Solution sol)
+        {
+            double value = 0.0;
+            foreach (ConstraintTerm t in terms)
+            {
+                value += t.ig() * sol.getVariableValue(t.ii());
+            }
+            sol.setObjectiveValue(this, value);
+        }
+
+        internal override string TypeName()
+        {
+            return "Linear";
+        }
+
+        internal override string ExtraXml()
+        {
+            StringBuilder xml = new StringBuilder();
+            foreach (ConstraintTerm t in terms)
+            {
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(t.ii().getID())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.ig())));
+            }
+            return xml.ToString() + base.ExtraXml();
+        }
+    }
+}

@@ -1,0 +1,501 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Text.RegularExpressions;
+using Optimization;
+
+namespace com.qualavan.optquest
+{
+    /// <summary>
+    /// A constraint written as text, e.g. "x + 2*y &lt;= 10", "1 &lt;= x*y &lt;= 5" or "x &gt;= 3 or y &gt;= 3",
+    /// parsed and evaluated through EquationParser2. When the optimization starts (asl), a linear one
+    /// becomes linear constraints and any other one requirements whose values the engine computes (ast);
+    /// clauses joined by "or" become an Or constraint or an Or requirement. A bound given as a list,
+    /// e.g. "x + y &lt;= (10, 8, 6)", makes a variable constraint: the search moves to the next bound on
+    /// ChangeVariableConstraint, on its schedule over the iterations or the time, or when it runs out of solutions.
+    /// </summary>
+    public class COptQuestStringConstraint
+    {
+        private string name = "";
+        private string equation;
+        private double tolerance = 0.00001;
+        private int id;
+        private bool changed;
+        internal SearchEngine engine;
+        private List<Clause> clauses;
+        private bool linear;
+        private List<COptQuestConstraint> constraints = new List<COptQuestConstraint>();
+        private List<COptQuestRequirement> requirements = new List<COptQuestRequirement>();
+        private COptQuestOrConstraint orConstraint;
+        private COptQuestOrRequirement orRequirement;
+
+        public COptQuestStringConstraint(string name, string equation)
+        {
+            this.name = name;
+            this.equation = equation;
+        }
+
+        public virtual string GetName()
+        {
+            return name;
+        }
+
+        public virtual string GetEquation()
+        {
+            return equation;
+        }
+
+        public virtual void SetTolerance(double tolerance)
+        {
+            this.tolerance = tolerance;
+            foreach (COptQuestConstraint constraint in constraints)
+            {
+                constraint.SetTolerance(tolerance);
+            }
+            foreach (COptQuestRequirement requirement in requirements)
+            {
+                requirement.SetTolerance(tolerance);
+            }
+        }
+
+        /// <summary> Parses the expression; throws COptQuestException -11064 with the parser's error code and fragment if it fails. </summary>
+        public virtual void CheckExpression()
+        {
+            Parse();
+        }
+
+        /// <summary> True if every clause is linear in the decision variables. </summary>
+        public virtual bool IsLinear()
+        {
+            foreach (Clause clause in Clauses())
+            {
+                if (!clause.linear)
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary> True if the expression uses user-controlled variables. </summary>
+        public virtual bool HasUserVariables()
+        {
+            foreach (Clause clause in Clauses())
+            {
+                if (clause.parser.HasUserControlledVariables())
+                    return true;
+            }
+            return false;
+        }
+
+        public virtual bool IsOrClauses()
+        {
+            return SplitClauses().Length > 1;
+        }
+
+        /// <summary> True if a bound is a list of values (a variable constraint). </summary>
+        public virtual bool IsVariable()
+        {
+            foreach (Clause clause in Clauses())
+            {
+                if (clause.IsList())
+                    return true;
+            }
+            return false;
+        }
+
+        private string[] SplitClauses()
+        {
+            return Regex.Split(equation, @"\bor\b", RegexOptions.IgnoreCase);
+        }
+
+        private List<Clause> Parse()
+        {
+            List<Clause> result = new List<Clause>();
+            foreach (string text in SplitClauses())
+            {
+                if (text.Trim().Length == 0)
+                    throw new COptQuestException(-11061);
+                EquationParser2 parser = new EquationParser2(engine);
+                string expression = parser.ParseConstraint(text);
+                if (parser.GetErrorCode() != 0 || expression.Length == 0)
+                    throw new COptQuestException(-11064, parser.GetErrorCode(), text.Trim());
+                bool isLinear = parser.TryLinearize(expression);
+                if (!parser.ParseExpression(expression))
+                    throw new COptQuestException(-11064, parser.GetErrorCode(), parser.GetErrorFragment());
+                result.Add(new Clause(parser, expression, isLinear));
+            }
+            return result;
+        }
+
+        private List<Clause> Clauses()
+        {
+            if (clauses == null)
+                clauses = Parse();
+            return clauses;
+        }
+
+        internal virtual void ane(SearchEngine engine)
+        {
+            this.engine = engine;
+        }
+
+        internal virtual void aqa(int id)
+        {
+            this.id = id;
+        }
+
+        internal virtual int aqb()
+        {
+            return id;
+        }
+
+        internal virtual bool aqg()
+        {
+            return HasUserVariables();
+        }
+
+        /// <summary> Builds the linear constraints, or else the requirements, that stand for the expression in the model. </summary>
+        internal virtual void asl()
+        {
+            clauses = Parse();
+            constraints.Clear();
+            requirements.Clear();
+            orConstraint = null;
+            orRequirement = null;
+
+            // an Or of ranges is no Or of single linear constraints
+            linear = true;
+            foreach (Clause clause in clauses)
+            {
+                if (!clause.linear || (clauses.Count > 1 && clause.IsRange()))
+                    linear = false;
+            }
+
+            foreach (Clause clause in clauses)
+            {
+                if (linear)
+                {
+                    AddLinearConstraints(clause);
+                }
+                else
+                {
+                    int kind = clause.Kind();
+                    if (kind == 0)
+                        clause.requirement = new COptQuestUpperRequirement(name, clause.Upper());
+                    else if (kind == 2)
+                        clause.requirement = new COptQuestLowerRequirement(name, clause.Lower());
+                    else
+                        clause.requirement = new COptQuestDualRequirement(name, clause.Lower(), clause.Upper());
+                    clause.requirement.aqf(false);
+                    clause.requirement.SetTolerance(tolerance);
+                    requirements.Add(clause.requirement);
+                }
+            }
+
+            if (clauses.Count > 1)
+            {
+                if (linear)
+                {
+                    orConstraint = new COptQuestOrConstraint(name);
+                    foreach (COptQuestConstraint constraint in constraints)
+                    {
+                        orConstraint.AddConstraint(constraint);
+                    }
+                }
+                else
+                {
+                    orRequirement = new COptQuestOrRequirement(name);
+                    foreach (COptQuestRequirement requirement in requirements)
+                    {
+                        requirement.aql();
+                        orRequirement.AddRequirement(requirement);
+                    }
+                }
+            }
+        }
+
+        private void AddLinearConstraints(Clause clause)
+        {
+            int kind = clause.Kind();
+            if (kind == 1)
+                clause.constraints.Add(new COptQuestEQConstraint(name, clause.LinearUpper()));
+            if (kind == 0 || kind == 3 || kind == 4)
+                clause.constraints.Add(new COptQuestLEConstraint(name, clause.LinearUpper()));
+            if (kind == 2 || kind == 3 || kind == 4)
+                clause.constraints.Add(new COptQuestGEConstraint(name, clause.LinearLower()));
+
+            foreach (COptQuestConstraint constraint in clause.constraints)
+            {
+                foreach (COptQuestVariable var in engine.GetVariables())
+                {
+                    double coefficient = clause.parser.GetCoefficient(var);
+                    if (!SearchEngine.IsNear(coefficient, 0.0))
+                        constraint.AddVariable(var, coefficient);
+                }
+                constraint.SetTolerance(tolerance);
+                constraint.setID(id);
+                constraints.Add(constraint);
+            }
+        }
+
+        /// <summary> Puts the current bounds of the clauses into the constraints or requirements built from them. </summary>
+        internal virtual void atf()
+        {
+            if (clauses == null)
+                return;
+            foreach (Clause clause in clauses)
+            {
+                if (clause.constraints.Count > 0)
+                {
+                    clause.parser.TryLinearize(clause.expression);
+                    foreach (COptQuestConstraint constraint in clause.constraints)
+                    {
+                        constraint.SetRHS(constraint is COptQuestGEConstraint ? clause.LinearLower() : clause.LinearUpper());
+                    }
+                }
+                if (clause.requirement != null)
+                {
+                    if (clause.Kind() != 0)
+                        clause.requirement.SetLowerBound(clause.Lower());
+                    if (clause.Kind() != 2)
+                        clause.requirement.SetUpperBound(clause.Upper());
+                }
+            }
+        }
+
+        internal virtual int asp()
+        {
+            return constraints.Count;
+        }
+
+        internal virtual COptQuestConstraint asr(int index)
+        {
+            return constraints[index];
+        }
+
+        internal virtual int asq()
+        {
+            return requirements.Count;
+        }
+
+        internal virtual COptQuestRequirement ass(int index)
+        {
+            return requirements[index];
+        }
+
+        internal virtual List<COptQuestRequirement> atk()
+        {
+            return requirements;
+        }
+
+        internal virtual COptQuestOrConstraint ash()
+        {
+            return orConstraint;
+        }
+
+        internal virtual COptQuestOrRequirement asi()
+        {
+            return orRequirement;
+        }
+
+        /// <summary> Sets the values of the requirements built from the expression for the solution. </summary>
+        internal virtual void ast(Solution sol)
+        {
+            foreach (Clause clause in clauses)
+            {
+                if (clause.requirement != null)
+                    sol.setRequirementValue(clause.requirement, clause.parser.Evaluate(sol));
+            }
+        }
+
+        /// <summary> The value of the expression of the clause (1-based) for the solution. </summary>
+        internal virtual double asv(Solution sol, int clause)
+        {
+            return Clauses()[clause - 1].parser.Evaluate(sol);
+        }
+
+        /// <summary> The bound the expression of the clause (1-based) is compared with. </summary>
+        internal virtual double asu(Solution sol, int clause)
+        {
+            return Clauses()[clause - 1].Rhs();
+        }
+
+        /// <summary> True if some clause holds for the solution, give or take the tolerance. </summary>
+        internal virtual bool anz(Solution sol, bool zeroTolerance)
+        {
+            foreach (Clause clause in Clauses())
+            {
+                if (clause.Holds(clause.parser.Evaluate(sol), zeroTolerance ? 0.0 : tolerance))
+                    return true;
+            }
+            return false;
+        }
+
+        // variable constraints
+
+        /// <summary> True if a list bound has values left. </summary>
+        internal virtual bool asx()
+        {
+            foreach (Clause clause in Clauses())
+            {
+                if (clause.HasMoreTerms())
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary> Moves each list bound to its next value; false if none had one left. </summary>
+        internal virtual bool asy()
+        {
+            bool moved = false;
+            foreach (Clause clause in Clauses())
+            {
+                if (clause.HasMoreTerms())
+                {
+                    clause.parser.ReparseSides();
+                    moved = true;
+                }
+            }
+            if (moved)
+            {
+                atf();
+                changed = true;
+            }
+            return moved;
+        }
+
+        internal virtual void asw()
+        {
+            asy();
+        }
+
+        /// <summary> True when the iterations done reach the share of the iteration limit that the current bound had. </summary>
+        internal virtual bool asz(int iteration, int iterationLimit)
+        {
+            return IsDue(iteration, iterationLimit);
+        }
+
+        internal virtual void ata(int iteration, int iterationLimit)
+        {
+            asy();
+        }
+
+        /// <summary> True when the seconds elapsed reach the share of the time limit that the current bound had. </summary>
+        internal virtual bool atb(int seconds, int timeLimit)
+        {
+            return IsDue(seconds, timeLimit);
+        }
+
+        internal virtual void atc(int seconds, int timeLimit)
+        {
+            asy();
+        }
+
+        private bool IsDue(int progress, int limit)
+        {
+            if (limit <= 0)
+                return false;
+            foreach (Clause clause in Clauses())
+            {
+                if (clause.HasMoreTerms() && progress >= (long) limit * clause.parser.GetParsedTermCount() / clause.parser.GetLeftTermCount())
+                    return true;
+            }
+            return false;
+        }
+
+        internal virtual bool atj()
+        {
+            return changed;
+        }
+
+        internal virtual void ati(bool changed)
+        {
+            this.changed = changed;
+        }
+
+        internal virtual string aih()
+        {
+            StringBuilder xml = new StringBuilder(256);
+            xml.Append(XmlHelper.OpenTag(XmlTags.StringConstraint));
+            xml.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(name)));
+            xml.Append(XmlHelper.ElementWithValue(XmlTags.ConstraintID, Convert.ToString(id)));
+            xml.Append(XmlHelper.ElementWithValue(XmlTags.Equation, XmlHelper.EscapeXml(equation)));
+            xml.Append(XmlHelper.CloseTag(XmlTags.StringConstraint));
+            return xml.ToString();
+        }
+
+        /// <summary>
+        /// One clause: its expression and bounds as EquationParser2 parsed them. Kind 0: expression &lt;= upper,
+        /// 1: = upper, 2: &gt;= lower, 3: lower &lt; expression &lt; upper, 4: upper &gt; expression &gt; lower.
+        /// </summary>
+        private class Clause
+        {
+            internal EquationParser2 parser;
+            internal string expression;
+            internal bool linear;
+            internal List<COptQuestConstraint> constraints = new List<COptQuestConstraint>();
+            internal COptQuestRequirement requirement;
+
+            internal Clause(EquationParser2 parser, string expression, bool linear)
+            {
+                this.parser = parser;
+                this.expression = expression;
+                this.linear = linear;
+            }
+
+            internal int Kind()
+            {
+                return parser.GetConstraintKind();
+            }
+
+            internal bool IsRange()
+            {
+                return Kind() == 3 || Kind() == 4;
+            }
+
+            // an equality keeps its value in the upper limit
+            internal double Lower()
+            {
+                return Kind() == 1 ? parser.GetUpperLimit() : parser.GetLowerLimit();
+            }
+
+            internal double Upper()
+            {
+                return parser.GetUpperLimit();
+            }
+
+            internal double LinearLower()
+            {
+                return Kind() == 1 ? parser.GetUpperLinearBound() : parser.GetLowerLinearBound();
+            }
+
+            internal double LinearUpper()
+            {
+                return parser.GetUpperLinearBound();
+            }
+
+            internal double Rhs()
+            {
+                return (Kind() == 2 || Kind() == 4) ? Lower() : Upper();
+            }
+
+            internal bool Holds(double value, double tolerance)
+            {
+                if (Kind() != 0 && value < Lower() - tolerance)
+                    return false;
+                if (Kind() != 2 && value > Upper() + tolerance)
+                    return false;
+                return true;
+            }
+
+            internal bool IsList()
+            {
+                return parser.GetLeftTermCount() > 1;
+            }
+
+            internal bool HasMoreTerms()
+            {
+                return IsList() && parser.GetParsedTermCount() < parser.GetLeftTermCount();
+            }
+        }
+    }
+}

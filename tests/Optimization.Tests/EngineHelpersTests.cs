@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using LinearAlgebra;
+using Xunit;
+
+namespace Optimization.Tests
+{
+	public class EngineHelpersTests
+	{
+		private static double[][] Rows(params double[][] rows)
+		{
+			return rows;
+		}
+
+		[Fact]
+		public void SquareSolveNeedsRowExchangeAndInverseGivesIdentity()
+		{
+			// a zero first pivot forces a row exchange
+			Matrix a = new Matrix(Rows(new double[] { 0, 2, 1 }, new double[] { 1, 1, 1 }, new double[] { 2, 1, 3 }));
+			Matrix b = new Matrix(Rows(new double[] { 7 }, new double[] { 6 }, new double[] { 13 }));
+
+			double[][] x = a.dhf(b).dgt();
+			Assert.Equal(1, x[0][0], 10);
+			Assert.Equal(2, x[1][0], 10);
+			Assert.Equal(3, x[2][0], 10);
+
+			double[][] inverse = a.dhg().dgt();
+			for (int i = 0; i < 3; i++)
+			{
+				for (int j = 0; j < 3; j++)
+				{
+					double sum = 0;
+					for (int k = 0; k < 3; k++)
+					{
+						sum += a.dgt()[i][k] * inverse[k][j];
+					}
+					Assert.Equal(i == j ? 1 : 0, sum, 10);
+				}
+			}
+		}
+
+		[Fact]
+		public void LeastSquaresSetsTheUnknownOfAZeroColumnToZero()
+		{
+			// the regression's layout: an unused column 0, the intercept, one variable; y = 1 + 2x + noise
+			Matrix x = new Matrix(Rows(
+				new double[] { 0, 1, 0 }, new double[] { 0, 1, 1 }, new double[] { 0, 1, 2 }, new double[] { 0, 1, 3 }));
+			Matrix y = new Matrix(Rows(new double[] { 1.1 }, new double[] { 2.9 }, new double[] { 5.1 }, new double[] { 6.9 }));
+
+			double[] fit = x.dhf(y).dgy().dgt()[0];
+			Assert.Equal(0, fit[0]);
+			Assert.Equal(1.06, fit[1], 10);
+			Assert.Equal(1.96, fit[2], 10);
+		}
+
+		[Fact]
+		public void CholeskyFactorsAnSpdMatrixAndFlagsOneThatIsNot()
+		{
+			double[][] spd = Rows(new double[] { 4, 2 }, new double[] { 2, 3 });
+			CholeskyDecomposition chol = new CholeskyDecomposition(new Matrix(spd));
+			double[][] l = (double[][])Field(chol, "factor");
+			Assert.True((bool)Field(chol, "isSymmetricPositiveDefinite"));
+			Assert.Equal(2, l[0][0], 12);
+			Assert.Equal(0, l[0][1]);
+			Assert.Equal(1, l[1][0], 12);
+			Assert.Equal(Math.Sqrt(2), l[1][1], 12);
+
+			CholeskyDecomposition indefinite = new CholeskyDecomposition(new Matrix(Rows(new double[] { 1, 2 }, new double[] { 2, 1 })));
+			Assert.False((bool)Field(indefinite, "isSymmetricPositiveDefinite"));
+			CholeskyDecomposition notSquare = new CholeskyDecomposition(new Matrix(Rows(new double[] { 1, 0, 0 }, new double[] { 0, 1, 0 })));
+			Assert.False((bool)Field(notSquare, "isSymmetricPositiveDefinite"));
+		}
+
+		private static object Field(object target, string name)
+		{
+			return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+		}
+
+		[Fact]
+		public void KrigingInterpolatesItsDataThroughTheIndefiniteSystem()
+		{
+			double[][] points = Rows(new double[] { 0.0 }, new double[] { 0.5 }, new double[] { 1.0 });
+			double[] values = { 1, 3, 2 };
+			IVariogram variogram = new PowerVariogram(points, values, new EuclideanDistance(), 1.5, 0);
+			KrigingModel model = new KrigingModel(points, values, new double[3], variogram);
+
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Equal(values[i], model.Predict(points[i]), 8);
+				Assert.Equal(0, model.PredictWithError(points[i]).GetError(), 4);
+			}
+		}
+
+		[Fact]
+		public void RandomSourceRepeatsItsStreamWithinRange()
+		{
+			RandomSource first = new RandomSource();
+			RandomSource second = new RandomSource();
+			for (int i = 0; i < 1000; i++)
+			{
+				double value = first.NextDouble();
+				Assert.Equal(value, second.NextDouble());
+				Assert.InRange(value, 0.0, 0.9999999999);
+			}
+		}
+
+		[Fact]
+		public void RecurrenceSequenceStartsAtTheCentreAndStepsByTheGoldenRatio()
+		{
+			RecurrenceSequence one = new RecurrenceSequence(1);
+			Assert.Equal(0.5, one.NextPoint()[0], 12);
+			Assert.Equal((0.5 + (Math.Sqrt(5) - 1) / 2) % 1.0, one.NextPoint()[0], 12);
+
+			RecurrenceSequence a = new RecurrenceSequence(3);
+			RecurrenceSequence b = new RecurrenceSequence(3);
+			double[][] points = a.NextPoint(200);
+			Assert.All(points[0], coordinate => Assert.Equal(0.5, coordinate, 12));
+			for (int i = 0; i < points.Length; i++)
+			{
+				Assert.Equal(points[i], b.NextPoint());
+				foreach (double coordinate in points[i])
+				{
+					Assert.InRange(coordinate, 0.0, 0.9999999999);
+				}
+			}
+		}
+
+		[Fact]
+		public void CombinatoricsCountsWithNegativesSingletonsAndEmptyArrays()
+		{
+			Assert.Equal(-2, Combinatorics.ArrayMax(new int[] { -5, -2, -9 }));
+			Assert.Equal(4, Combinatorics.ArrayMax(new int[] { 4 }));
+			Assert.Equal(6.5, Combinatorics.ArraySum(new double[] { 1, 2.5, 3 }));
+			Assert.Equal(0, Combinatorics.ArraySum(new double[0]));
+		}
+
+		[Fact]
+		public void ConfidenceWidthUsesStudentT()
+		{
+			bj type1at95 = new bj(1, 3, 70);
+			Assert.Equal(bj.di.byt, type1at95.aib());
+			Assert.Equal(bj.di.byu, new bj(2, 3, 70).aib());
+
+			// two values, one degree of freedom (odd branch): t = 12.7062
+			Assert.Equal(12.7062, type1at95.aif(new List<double> { 0, 2 }), 3);
+			// five values, four degrees of freedom (even branch): t = 2.7764, s = sqrt(2.5)
+			List<double> five = new List<double> { 1, 2, 3, 4, 5 };
+			Assert.Equal(2.7764 * Math.Sqrt(2.5 / 5), type1at95.aif(five), 3);
+			Assert.True(type1at95.aie(five));
+			Assert.False(new bj(1, 3, 50).aie(five));
+
+			Assert.True(double.IsPositiveInfinity(type1at95.aif(new List<double> { 3 })));
+			Assert.False(type1at95.aie(new List<double> { 3 }));
+		}
+	}
+}
