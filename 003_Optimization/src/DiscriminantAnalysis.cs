@@ -244,10 +244,10 @@ namespace Optimization {
 				int badCount = (int)(feasCount * (definition.SearchParameters.DA_BAD / 100.0));
 				// Add the solution to our list until we get the number in our sublist
 				for (int i = 1; i <= goodCount; i++) {
-					goodGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i));
+					goodGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i - 1));
 				}
 				for (int i = ((feasCount - badCount) + 1); i <= feasCount; i++) {
-					badGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i));
+					badGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i - 1));
 				}
 			} else {
 				List<Solution> newBad = new List<Solution>();

@@ -199,6 +199,7 @@ namespace Optimization
 			{
 				discriminant.ClearDefinition();
 				discriminant = null;
+				definition.ClassifyConstraints();
 			}
 			solutionPool.AdvanceIteration();
 			Solution best = historyPool.GetBestSolution();
@@ -206,6 +207,8 @@ namespace Optimization
 			{
 				discriminant = new DiscriminantAnalysis(definition, best);
 				discriminant.Execute();
+				// the mapping heuristics must fit the constraints the cut added
+				definition.ClassifyConstraints();
 			}
 		}
 

@@ -721,7 +721,7 @@ namespace Optimization
 				return ;
 			}
 			
-			if (Context.GetElitePool().bhb() >= Context.GetIterationLimit())
+			if (Context.GetIterationLimit() >= 0 && Context.GetElitePool().bhb() >= Context.GetIterationLimit())    // -1: no iteration limit (additional time only)
 			{
 				this.Context.RequestPause();
 				this.Context.SetTerminationReason(6);
@@ -816,7 +816,7 @@ namespace Optimization
 			Context.ResetFlags();
 			additionalIterations = 0;
 			additionalSeconds = 0;
-			Context.SetTerminationReason(0);
+			Context.ClearTerminationReason();    // the reason of the stopped run would stay (SetTerminationReason keeps it)
 			timer.Resume();
 			UpdateModel();
 		}

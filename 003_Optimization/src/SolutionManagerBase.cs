@@ -546,7 +546,7 @@ namespace Optimization
 				return false;
 			}
 
-			if (definition.TimeoutSeconds + 1 > definition.GetIterationLimit())
+			if (definition.GetIterationLimit() >= 0 && definition.TimeoutSeconds + 1 > definition.GetIterationLimit())
 			{
 				return true;
 			}

@@ -1,44 +1,8 @@
 using System;
-using qualavan.optquest;
 using Xunit;
 
 namespace Optimization.Tests
 {
-	/// <summary>A COM client's part: evaluates each solution with a function of the variable values.</summary>
-	internal class Listener : IOptQuestEvents
-	{
-		internal OptQuestServer Server = new OptQuestServer();
-		internal Func<int, double> Objective;
-		internal int ObjectiveId, Evaluated, Monitored, Frontier;
-
-		internal Listener()
-		{
-			Server.AddListener(this);
-		}
-
-		public void EvaluateEvent(int solutionID)
-		{
-			if (solutionID < 0)
-				return;
-			Evaluated++;
-			Server.SetSolutionObjectiveValue(solutionID, ObjectiveId, Objective(solutionID));
-			Server.EvaluateComplete(solutionID);
-		}
-
-		public void MonitorStatusEvent(int solutionID) { Monitored++; }
-
-		public void EfficientFrontierEvent(int solutionID) { Frontier++; }
-
-		internal double Value(int solutionID, int variableID) => Server.GetSolutionVariableValue(solutionID, variableID);
-
-		internal void Optimize(int iterations)
-		{
-			Server.SetMaximumIterations(iterations);
-			BehindLicence.Begin(Server);
-			Server.Optimize();
-		}
-	}
-
 	public class VariablesJob
 	{
 		[Fact]

@@ -21,7 +21,7 @@ namespace com.qualavan.optquest
         public bool bAUTOSTOPPERCENTIMPROVE = false;
         public int AUTOSTOPNUMSOLUTIONS = 500;
         public double AUTOSTOPPERCENTIMPROVE = 0.0001;
-        public bool bDUPLICATESALLOWED = false;
+        public bool bDUPLICATESALLOWED = true;
         public bool bHANDLE_NONLINEAR = false;
 
         // the generators and heuristics of the default search
@@ -104,7 +104,7 @@ namespace com.qualavan.optquest
         // the partner of the best solution in the gradient analysis: 1 the nearest in objective, 2 the nearest in the variables
         internal int aqw = 2;
         // discriminant analysis is enabled
-        internal bool aqx = true;
+        internal bool aqx = false;
 
         internal virtual void validateSearchParameters()
         {
