@@ -416,8 +416,8 @@ namespace Optimization
 
                 if (optimistic)
                 {
-                    // evaluate this point
-                    feasible = TryAcceptSolution(decision);
+                    // evaluate this point, if its groups are permutations (as in evaluateValues)
+                    feasible = SolutionOperators.IsFeasiblePermutation(definition, decision) && TryAcceptSolution(decision);
                 }
                 else
                 {

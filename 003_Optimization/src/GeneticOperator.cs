@@ -171,8 +171,8 @@ namespace Optimization
 		{
 			valueUsed = new bool[iter.GetVariableCount() + 1];
 			valueMarked = new bool[iter.GetVariableCount() + 1];
-			variableAssigned = new bool[iter.GetVariableCount()];
-			mappedValues = new int[iter.GetVariableCount()];
+			variableAssigned = new bool[definition.GetVariableCount()];
+			mappedValues = new int[definition.GetVariableCount()];
 			for (int i = 0; i < iter.GetVariableCount(); i++)
 			{
 				valueUsed[i] = false;
@@ -819,6 +819,9 @@ namespace Optimization
 				firstPosition = secondPosition;
 				secondPosition = tmp;
             }
+			// from positions in the group to the variables' places in the solution
+			firstPosition = iter.GetVariableAt(firstPosition).getID();
+			secondPosition = iter.GetVariableAt(secondPosition).getID();
 			firstValue = (int) s.getVariableValue(firstPosition);
 			secondValue = (int) s.getVariableValue(secondPosition);
 		}

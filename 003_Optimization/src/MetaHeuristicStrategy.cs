@@ -155,19 +155,26 @@ namespace Optimization
 		private bool Combine()
 		{
 			IList<Solution> refSet = solutionPool.ckp();
+			List<Solution> fresh = new List<Solution>();
+			foreach (Solution sol in refSet)
+			{
+				if (solutionPool.Contains(sol) && IsSupported(sol))
+				{
+					fresh.Add(sol);
+				}
+			}
 			GeneticOperator ga = new GeneticOperator(definition, variablePrecision);
-			bool anyNew = false;
+			bool anyNew = fresh.Count > 0;
 			for (int i = 0; i < refSet.Count; i++)
 			{
-				bool isNew = solutionPool.Contains(refSet[i]);
+				bool isNew = fresh.Contains(refSet[i]);
 				if (isNew)
 				{
-					anyNew = true;
 					ga.Mutate(refSet[i]);
 				}
 				for (int j = i + 1; j < refSet.Count; j++)
 				{
-					if (isNew || solutionPool.Contains(refSet[j]))
+					if (isNew || fresh.Contains(refSet[j]))
 					{
 						ga.CombineByVariableType(refSet[i], refSet[j]);
 					}
@@ -180,6 +187,19 @@ namespace Optimization
 				new RegressionSolver(definition, variablePrecision, resultCache).Generate();
 			}
 			return anyNew;
+		}
+
+		/// <summary>
+		/// Whether a new reference solution joins the pattern frontier search: some weighting of the objectives
+		/// makes it at least as good as every evaluated solution (the linear program's shortfall is zero) </summary>
+		private bool IsSupported(Solution sol)
+		{
+			if (!definition.IsFrontierMultiObjective())
+			{
+				return true;
+			}
+			ParetoFrontSolver pareto = new ParetoFrontSolver(definition);
+			return pareto.Solve(sol) && SearchEngine.IsNear(pareto.GetObjectiveValue(), 0);
 		}
 
 		/// <summary>

@@ -3,11 +3,13 @@ using Optimization;
 namespace Evaluation
 {
 	/// <summary>
-	/// Search algorithm based on kriging. This build provides no search steps
-	/// and reports itself as finished at once.
+	/// Search algorithm based on kriging: an initial design as the diversity search makes it,
+	/// then each new point is the one the kriging model of the evaluated solutions rates best.
 	/// </summary>
 	internal class KrigingOptimizer : SearchAlgorithm
 	{
+		private KrigingEvaluator evaluator;
+
 		/// <summary>
 		/// Constructor. </summary>
 		/// <param name="optQuestDef"> Optimization definition </param>
@@ -19,28 +21,52 @@ namespace Evaluation
 		/// Prepare the algorithm. </summary>
 		public virtual void Initialize()
 		{
+			variablePrecision = searchParameters.ENDING_VARIABLE_PRECISION;
 		}
 
 		/// <summary>
 		/// Called when the algorithm begins. </summary>
 		protected internal override void OnBegin()
 		{
+			if (!isSuspended)
+			{
+				isSuspended = true;
+				new BoundarySeedHeuristic(definition, variablePrecision).Generate();
+				new PopulationInitializer(definition, searchParameters.DIVERSITY_MEGA_INIT, searchParameters.DIVERSITY_NUMSOLUTIONS, variablePrecision, sequenceGenerator).Generate();
+			}
+			else
+			{
+				CreateKrigingEvaluator().Generate();
+			}
+			// the model found nothing new: a diverse solution, or the rest of a small discrete space
+			if (definition.GetUnevaluatedSolutions().GetCount() <= 0)
+			{
+				new PopulationInitializer(definition, searchParameters.DIVERSITY_MEGA_INIT, 1, variablePrecision, sequenceGenerator).Generate();
+			}
+			if (definition.GetUnevaluatedSolutions().GetCount() <= 0 && AreAllVariablesValid())
+			{
+				new EnumerationSearch(definition, variablePrecision, moveTracker).Generate();
+			}
 		}
 
 		/// <summary>
 		/// Whether the algorithm is done. </summary>
-		/// <returns> Always true </returns>
+		/// <returns> Never: it runs until the run's limits </returns>
 		protected internal override bool IsFinished()
 		{
-			return true;
+			return false;
 		}
 
 		/// <summary>
 		/// Create the kriging evaluator. </summary>
-		/// <returns> Always null </returns>
+		/// <returns> The evaluator the algorithm and the replication manager share </returns>
 		public virtual KrigingEvaluator CreateKrigingEvaluator()
 		{
-			return null;
+			if (evaluator == null)
+			{
+				evaluator = new KrigingEvaluator(null, null, null, null, definition, variablePrecision);
+			}
+			return evaluator;
 		}
 	}
 }
