@@ -52,10 +52,7 @@ namespace Optimization
 		private void agx() { ags(); }
 		private void agz() { ags(); }
 
-		/// <summary>
-		/// Inversion: computes the tableau of the current basis afresh from the model, the bounds and the sides
-		/// (rowState) of the variables.
-		/// </summary>
+		/// <summary>Inversion: the tableau of the current basis afresh from the model, the bounds and rowState.</summary>
 		private void agp()
 		{
 			int rows = rowLimitPlusOne - 1, vars = auxRowCount, n = numConstraints, stride = tableauStride;
@@ -133,9 +130,7 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Dual simplex from a basis that is neither primal nor dual feasible (DualB): the negative reduced costs are
-		/// taken as zero until the rows are feasible, then the tableau is inverted again with the true costs
-		/// (phase 1, for the primal simplex to finish) or phase 0 when no feasible point exists.
+		/// Dual simplex (DualB) with the negative reduced costs taken as zero; then phase 1 with the true costs, or phase 0 if infeasible.
 		/// </summary>
 		private void agm()
 		{
@@ -220,10 +215,8 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Probe: the first auxTargetIndex steps of the dual simplex from row enteringColumn, as SolveBounded takes them,
-		/// done on the tableau itself and undone. tolCheckA[k] holds the fall of the objective after k steps
-		/// (PositiveInfinity when the leaving row has no column to enter); probeA[k] and probeB[k] the leaving and the
-		/// entering variable of step k.
+		/// Probe: the first auxTargetIndex dual steps from row enteringColumn, undone afterwards; tolCheckA[k] is the fall of the
+		/// objective after k steps (PositiveInfinity if stuck), probeA[k]/probeB[k] the leaving/entering variable of step k.
 		/// </summary>
 		private void ago(int[] probeA, int[] probeB)
 		{
@@ -255,11 +248,7 @@ namespace Optimization
 			boundCheckIndex = pivots;
 		}
 
-		/// <summary>
-		/// Re-optimization set-up (LP_REOPT): the tableau of the current basis under the current bounds; a nonbasic
-		/// variable whose bounds were widened again and whose reduced cost is negative moves to its other bound,
-		/// so that the dual simplex can go on.
-		/// </summary>
+		/// <summary>Re-optimization set-up (LP_REOPT): the current basis under the current bounds, ready for the dual simplex.</summary>
 		private void agw()
 		{
 			agp();
@@ -298,11 +287,8 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Dual simplex steps: the given row (when it is out of its bounds) or else the row farthest out of its bounds
-		/// leaves, turned to its other side first when it lies above its upper limit; the column with the least reduced
-		/// cost per unit of its negative coefficient enters (ties: the larger coefficient). The last pivot is left in
-		/// enteringColumn (row) and leavingRow2 (column). Returns 2 when every row is within its bounds, 0 when the
-		/// leaving row has no column to enter, 1 after maxSteps steps.
+		/// Dual simplex steps from the given row (else the row farthest out of its bounds); the last pivot is left in enteringColumn
+		/// (row) and leavingRow2 (column). Returns 2 when every row is within bounds, 0 when no column can enter, 1 after maxSteps.
 		/// </summary>
 		private int DualSteps(int row, int maxSteps)
 		{

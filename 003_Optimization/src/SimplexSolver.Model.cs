@@ -16,7 +16,6 @@ namespace Optimization
 
 		// the model, as the API sets it
 		private RandomGenerator random;
-		private string solverName;
 		private int variableCount, constraintCount;
 		private double[] objective = new double[1], lowerLimits = new double[1], upperLimits = new double[1];
 		private double[] targetValues = new double[1], targetWeights = new double[1], rightHandSides = new double[1];
@@ -67,7 +66,6 @@ namespace Optimization
 		internal SimplexSolver(RandomGenerator random, string name)
 		{
 			this.random = random;
-			solverName = name;
 			tolSlack = 1.0e-9;
 		}
 
@@ -176,10 +174,6 @@ namespace Optimization
 			// settings that SolveMip changes while it runs
 			boundCount = 6; limitIndex = 50; dualSteps = 0; baseObjective = 1.0e-9; phase = 0;
 			isBounded = false; unbounded = false; stopRequested = false;
-			if (verbose)
-			{
-				Console.WriteLine(solverName + ": " + name);
-			}
 			SolveMip();
 		}
 

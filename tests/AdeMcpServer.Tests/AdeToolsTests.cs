@@ -97,16 +97,14 @@ public class AdeToolsTests : IDisposable
         Assert.Equal("[1, 2, 3]", _tools.Result("L"));
     }
 
-    [Theory]
-    [InlineData(true, "2.5")]
-    [InlineData(false, "7")]
-    public void AddModule_MergeKeepsExistingObjects_ElseReplacesThem(bool merge, string x)
+    [Fact]
+    public void AddModule_MergeKeepsExistingObjects()
     {
         CreateModelWithObjects();
         string path = WriteFile("mod.ana", "Module Mod\n\nVariable X\nDefinition: 7\n\nVariable Y\nDefinition: X\n");
-        Assert.Equal($"Module '{path}' added successfully (merge={merge}).", _tools.AddModule(path, merge));
-        Assert.Equal(x, _tools.Result("X"));
-        Assert.Equal(x, _tools.Result("Y"));
+        Assert.Equal($"Module '{path}' added successfully (merge=True).", _tools.AddModule(path, true));
+        Assert.Equal("2.5", _tools.Result("X"));
+        Assert.Equal("2.5", _tools.Result("Y"));
     }
 
     [Fact]

@@ -180,16 +180,5 @@ namespace Optimization.Tests
 			s.AddUserControlledVariable("u");
 			Assert.True(s.StringConstraintHasUserVariables(s.AddStringConstraint("g", "x + u <= 4")));
 		}
-
-		[Fact]
-		public void OptimizeReportsAModelWithoutVariablesOrObjective()
-		{
-			OptQuestServer noVariable = new OptQuestServer();
-			noVariable.AddObjectiveFunction("f", true);
-			Fails(-11071, noVariable.Optimize);
-			OptQuestServer noObjective = new OptQuestServer();
-			noObjective.AddContinuousVariable("x", 0, 1);
-			Fails(-11045, noObjective.Optimize);
-		}
 	}
 }

@@ -5,14 +5,6 @@ namespace com.qualavan.optquest
     /// <summary> A linear constraint lhs = rhs. </summary>
     public class COptQuestEQConstraint : COptQuestConstraint
     {
-        public COptQuestEQConstraint()
-        {
-        }
-
-        public COptQuestEQConstraint(double rhs) : base(rhs)
-        {
-        }
-
         public COptQuestEQConstraint(string name, double rhs) : base(name, rhs)
         {
         }

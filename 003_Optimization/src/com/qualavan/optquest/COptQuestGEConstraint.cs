@@ -5,10 +5,6 @@ namespace com.qualavan.optquest
     /// <summary> A linear constraint lhs &gt;= rhs. </summary>
     public class COptQuestGEConstraint : COptQuestConstraint
     {
-        public COptQuestGEConstraint()
-        {
-        }
-
         public COptQuestGEConstraint(double rhs) : base(rhs)
         {
         }

@@ -19,17 +19,6 @@ namespace com.qualavan.optquest
         {
         }
 
-        public virtual void SetObservations(double[] values)
-        {
-            observations = values;
-            observationsFromPeriods = false;
-        }
-
-        public virtual void SetPeriodObservations(int period, double[] values)
-        {
-            periodObservations[period] = values;
-        }
-
         public virtual double[] GetObservations()
         {
             return observations;
@@ -67,14 +56,10 @@ namespace com.qualavan.optquest
             return observationsFromPeriods;
         }
 
-        /// <summary>
-        /// Computes the observations as the net present values of the period observations,
-        /// discounted by the discount rate variable (period 1 is not discounted).
-        /// Observations the user gave are kept.
-        /// </summary>
+        /// <summary> The observations as the net present values of the period observations (period 1 is not discounted). </summary>
         internal virtual void aos(COptQuestDiscountRateVariable discountRate)
         {
-            if (periodObservations.Count == 0 || (observations != null && !observationsFromPeriods))
+            if (periodObservations.Count == 0)
             {
                 return;
             }

@@ -10,18 +10,7 @@ namespace com.qualavan.optquest
     {
         internal COptQuestVariable ara;
         internal List<COptQuestVariable> aqz = new List<COptQuestVariable>();
-        private double offValue;
-
-        public COptQuestSelectionGroup(COptQuestVariable selector, double offValue)
-        {
-            ara = selector;
-            this.offValue = offValue;
-        }
-
-        public virtual void AddVariable(COptQuestVariable variable)
-        {
-            aqz.Add(variable);
-        }
+        internal double offValue;
 
         internal virtual double getValueIndicatingSelectionIsOff()
         {

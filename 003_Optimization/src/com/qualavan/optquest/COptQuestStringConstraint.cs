@@ -7,12 +7,8 @@ using Optimization;
 namespace com.qualavan.optquest
 {
     /// <summary>
-    /// A constraint written as text, e.g. "x + 2*y &lt;= 10", "1 &lt;= x*y &lt;= 5" or "x &gt;= 3 or y &gt;= 3",
-    /// parsed and evaluated through EquationParser2. When the optimization starts (asl), a linear one
-    /// becomes linear constraints and any other one requirements whose values the engine computes (ast);
-    /// clauses joined by "or" become an Or constraint or an Or requirement. A bound given as a list,
-    /// e.g. "x + y &lt;= (10, 8, 6)", makes a variable constraint: the search moves to the next bound on
-    /// ChangeVariableConstraint, on its schedule over the iterations or the time, or when it runs out of solutions.
+    /// A constraint written as text ("x + 2*y &lt;= 10", "x &gt;= 3 or y &gt;= 3", "x + y &lt;= (10, 8, 6)"): at the start (asl) a linear
+    /// one becomes linear constraints, any other requirements the engine computes (ast); a list bound makes a variable constraint.
     /// </summary>
     public class COptQuestStringConstraint
     {
