@@ -24,14 +24,29 @@ namespace Optimization
 		private static readonly double[] confidences = { 0.80, 0.90, 0.95, 0.98, 0.99, 0.999 };
 
 		private di type;
+		private int typeCode;
+		private int level;
 		private double confidence;
 		private double errorPercent;
 
 		internal bj(int type, int level, double errorPercent)
 		{
 			this.type = (type == 2) ? di.byu : di.byt;
+			this.typeCode = type;
+			this.level = level;
 			this.confidence = confidences[level - 1];
 			this.errorPercent = errorPercent;
+		}
+
+		/// <summary>
+		/// The settings as the problem log writes them. </summary>
+		internal virtual string toXML()
+		{
+			return XmlHelper.OpenTag(XmlTags.ConfidenceSettings)
+				+ XmlHelper.ElementWithValue(XmlTags.ConfidenceType, Convert.ToString(typeCode))
+				+ XmlHelper.ElementWithValue(XmlTags.ConfidenceLevel, Convert.ToString(level))
+				+ XmlHelper.ElementWithValue(XmlTags.ConfidenceErrorPercent, Convert.ToString(errorPercent))
+				+ XmlHelper.CloseTag(XmlTags.ConfidenceSettings);
 		}
 
 		internal virtual di aib()

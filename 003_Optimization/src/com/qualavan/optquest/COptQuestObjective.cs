@@ -15,9 +15,6 @@ namespace com.qualavan.optquest
         internal SearchEngine engine;
         private Statistic statistic = new Statistic();
         private bj interval;
-        private int confidenceType;
-        private int confidenceLevel;
-        private double confidenceErrorPercent;
 
         protected COptQuestObjective(string name)
         {
@@ -110,9 +107,6 @@ namespace com.qualavan.optquest
         public virtual void SetReplicationConfidence(int type, int level, double errorPercent)
         {
             interval = new bj(type, level, errorPercent);
-            confidenceType = type;
-            confidenceLevel = level;
-            confidenceErrorPercent = errorPercent;
         }
 
         internal virtual Statistic it()
@@ -159,13 +153,7 @@ namespace com.qualavan.optquest
                 xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(statistic.GetStatisticValue())));
             }
             if (interval != null)
-            {
-                xml.Append(XmlHelper.OpenTag(XmlTags.ConfidenceSettings));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceType, Convert.ToString(confidenceType)));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceLevel, Convert.ToString(confidenceLevel)));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceErrorPercent, Convert.ToString(confidenceErrorPercent)));
-                xml.Append(XmlHelper.CloseTag(XmlTags.ConfidenceSettings));
-            }
+                xml.Append(interval.toXML());
             xml.Append(XmlHelper.CloseTag(XmlTags.Objective));
             return xml.ToString();
         }

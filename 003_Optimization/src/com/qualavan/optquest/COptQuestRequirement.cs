@@ -22,9 +22,6 @@ namespace com.qualavan.optquest
         private double maxValue = double.NegativeInfinity;
         private Statistic statistic = new Statistic();
         private bj interval;
-        private int confidenceType;
-        private int confidenceLevel;
-        private double confidenceErrorPercent;
 
         protected COptQuestRequirement(string name, double lowerBound, double upperBound)
         {
@@ -169,9 +166,6 @@ namespace com.qualavan.optquest
         public virtual void SetReplicationConfidence(int type, int level, double errorPercent)
         {
             interval = new bj(type, level, errorPercent);
-            confidenceType = type;
-            confidenceLevel = level;
-            confidenceErrorPercent = errorPercent;
         }
 
         internal virtual Statistic it()
@@ -215,13 +209,7 @@ namespace com.qualavan.optquest
                 xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(statistic.GetStatisticValue())));
             }
             if (interval != null)
-            {
-                xml.Append(XmlHelper.OpenTag(XmlTags.ConfidenceSettings));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceType, Convert.ToString(confidenceType)));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceLevel, Convert.ToString(confidenceLevel)));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.ConfidenceErrorPercent, Convert.ToString(confidenceErrorPercent)));
-                xml.Append(XmlHelper.CloseTag(XmlTags.ConfidenceSettings));
-            }
+                xml.Append(interval.toXML());
             xml.Append(XmlHelper.CloseTag(XmlTags.Requirement));
             return xml.ToString();
         }
