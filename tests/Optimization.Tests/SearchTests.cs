@@ -102,6 +102,24 @@ namespace Optimization.Tests
 			Assert.Equal(3, best.GetVariableValue(x), 4);
 			Assert.Equal(1.5, best.GetVariableValue(y), 4);
 		}
+
+		[Fact]
+		public void DefaultSearchReachesAnOptimumInsideTheConstraint()
+		{
+			// minimize (x - 1)^2 + (y - 1)^2 s.t. 2x + y <= 10, x in [0, 4], y in [0, 6] -> 0 at (1, 1), strictly inside
+			SearchProblem p = new SearchProblem(0);
+			COptQuestContinuousVariable x = p.Add(new COptQuestContinuousVariable("x", 0, 4));
+			COptQuestContinuousVariable y = p.Add(new COptQuestContinuousVariable("y", 0, 6));
+			p.Set(false, s => Math.Pow(s.GetVariableValue(x) - 1, 2) + Math.Pow(s.GetVariableValue(y) - 1, 2));
+			COptQuestLEConstraint c = new COptQuestLEConstraint("c", 10);
+			c.AddVariable(x, 2);
+			c.AddVariable(y, 1);
+			p.AddConstraint(c);
+			COptQuestSolution best = p.Run(300);
+			Assert.Equal(0, best.GetObjectiveValue(p.Objective), 3);
+			Assert.Equal(1, best.GetVariableValue(x), 2);
+			Assert.Equal(1, best.GetVariableValue(y), 2);
+		}
 	}
 
 	public class KnapsackSearch

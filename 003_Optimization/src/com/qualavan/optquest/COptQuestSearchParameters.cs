@@ -32,7 +32,7 @@ namespace com.qualavan.optquest
         public bool bBINARYDOUBLEREFSET = true;
         public bool bCOMBINEPREMAPPED = true;
         public bool bZEROONEDISCRETE = true;
-        public bool bGREEDY = true;
+        public bool bGREEDY = false;
         public bool bMPICKNHEURISTIC = true;
         public bool bSELECTIONHEURISTIC = true;
         public bool bTABUHEURISTIC = true;
