@@ -124,16 +124,18 @@ namespace Optimization.Tests
 			int x = l.Server.AddIntegerVariable("x", 0, 5);
 			int y = l.Server.AddIntegerVariable("y", 0, 5);
 			int f = l.Server.AddStringObjective("f", "2*x + 3*y", true);
-			l.Server.AddStringConstraint("budget", "x + y <= (10, 8, 6)");
+			int budget = l.Server.AddStringConstraint("budget", "x + y <= (10, 8, 6)");
 			l.Optimize(150);
 			Assert.Equal(3, l.Server.GetNumberEfficientFrontier());
-			double[] points = new double[3];
+			double[] points = new double[3], bounds = new double[3];
 			for (int n = 1; n <= 3; n++)
 			{
 				points[n - 1] = l.Server.GetSolutionObjectiveValue(l.Server.GetNthEfficientFrontier(n), f);
+				bounds[n - 1] = l.Server.GetSolutionConstraintRHSValue(l.Server.GetNthEfficientFrontier(n), budget);
 				Assert.True(l.Server.IsNthEfficientFrontierFeasible(n));
 			}
 			Assert.Equal(new double[] { 25, 21, 17 }, points);
+			Assert.Equal(new double[] { 10, 8, 6 }, bounds);
 			Assert.Equal(new[] { l.Server.GetNthEfficientFrontier(1), l.Server.GetNthEfficientFrontier(2), l.Server.GetNthEfficientFrontier(3) }, l.FrontierIds);
 		}
 	}

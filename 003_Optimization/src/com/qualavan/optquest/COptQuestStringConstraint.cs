@@ -309,10 +309,31 @@ namespace com.qualavan.optquest
             return Clauses()[clause - 1].parser.Evaluate(sol);
         }
 
-        /// <summary> The bound the expression of the clause (1-based) is compared with. </summary>
+        /// <summary>
+        /// The bound of the clause (1-based) the solution was found under: of the bounds in force from its evaluation on,
+        /// the tightest it meets, else the one in force when it was evaluated.
+        /// </summary>
         internal virtual double asu(Solution sol, int clause)
         {
-            return Clauses()[clause - 1].Rhs();
+            Clause c = Clauses()[clause - 1];
+            List<double> bounds = new List<double>();
+            foreach (KeyValuePair<int, double> held in c.heldBounds)
+            {
+                if (sol.getIteration() <= held.Key)
+                    bounds.Add(held.Value);
+            }
+            bounds.Add(c.Rhs());
+            double value = c.parser.Evaluate(sol), rhs = bounds[0], tightest = double.MaxValue;
+            foreach (double bound in bounds)
+            {
+                double slack = (c.Kind() == 2 || c.Kind() == 4) ? value - bound : bound - value;
+                if (slack >= -tolerance && slack < tightest)
+                {
+                    tightest = slack;
+                    rhs = bound;
+                }
+            }
+            return rhs;
         }
 
         /// <summary> True if some clause holds for the solution, give or take the tolerance. </summary>
@@ -347,6 +368,7 @@ namespace com.qualavan.optquest
             {
                 if (clause.HasMoreTerms())
                 {
+                    clause.heldBounds.Add(new KeyValuePair<int, double>(engine.TimeoutSeconds, clause.Rhs()));
                     clause.parser.ReparseSides();
                     moved = true;
                 }
@@ -430,6 +452,8 @@ namespace com.qualavan.optquest
             internal bool linear;
             internal List<COptQuestConstraint> constraints = new List<COptQuestConstraint>();
             internal COptQuestRequirement requirement;
+            // each bound a list bound moved from, with the last iteration it held for
+            internal List<KeyValuePair<int, double>> heldBounds = new List<KeyValuePair<int, double>>();
 
             internal Clause(EquationParser2 parser, string expression, bool linear)
             {
