@@ -309,10 +309,12 @@ namespace qualavan.optquest {
                 COptQuestConstraint cst = (COptQuestConstraint)constraints[constraintID];
                 if (cst != null) {
                     theOpt.RemoveConstraint(cst);
+                    constraints.Remove(constraintID);
                 } else {
                     COptQuestStringConstraint scst = (COptQuestStringConstraint)stringConstraints[constraintID];
                     if (scst != null) {
                         theOpt.RemoveConstraint(scst);
+                        stringConstraints.Remove(constraintID);
                     } else {
                         throw new System.Exception(EXCEPT_BADCONSTRAINTID.ToString());
                     }
@@ -662,6 +664,7 @@ namespace qualavan.optquest {
                 Console.WriteLine("Exception thrown in optquestserver.Optimize()");
                 Console.WriteLine(e.Message);
                 Console.WriteLine(e.StackTrace);
+                throw;
             }
         }
 
@@ -929,7 +932,7 @@ namespace qualavan.optquest {
             try {
                 COptQuestSolution sol = getSolution(iteration);
                 return sol.GetIteration();
-            } catch (com.qualavan.optquest.COptQuestException) {
+            } catch (System.Exception) {
                 return -1;
             }
         }
@@ -1125,6 +1128,8 @@ namespace qualavan.optquest {
                     } else {
                         throw new System.Exception(EXCEPT_BADVARTYPE.ToString());
                     }
+                } else {
+                    throw new System.Exception(EXCEPT_BADVARID.ToString());
                 }
             } else {
                 throw new System.Exception(EXCEPT_NOPERMGROUP.ToString());

@@ -375,7 +375,7 @@ namespace Optimization
 					}
 					else if (theVariable is com.qualavan.optquest.COptQuestDesignVariable)
 					{
-						sb.Append("design ");
+						sb.Append("design (");
 						sb.Append(Convert.ToString(theVariable.GetLowerBound()));
 						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound()));
 

@@ -16,7 +16,7 @@ internal class Formatter
 
   internal static string FormatTwoDecimals(double num, int space)
   {
-    return string.Format("{0:##########0.00}", num);
+    return string.Format("{0:##########0.00}", num).PadLeft(space);
   }
 
   internal static string GetTimestamp()
@@ -26,7 +26,7 @@ internal class Formatter
 
   internal static string FormatEightDecimalsSpaced(double num, int space)
   {
-    return string.Format("{0:#,###,###,###,##0.00000000}", num);
+    return string.Format("{0:#,###,###,###,##0.00000000}", num).PadLeft(space);
   }
 }
 }

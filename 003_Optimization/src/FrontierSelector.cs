@@ -234,13 +234,15 @@ namespace Optimization
 					{
 						leftSolution = sol;
 						leftSolutionDist = System.Math.Abs(pointVal - solVal);
-						break;
+						if (rightSolution != null)
+							break;
 					}
 					else if (rightSolution == null && solVal > pointVal)
 					{
 						rightSolution = sol;
 						rightSolutionDist = System.Math.Abs(pointVal - solVal);
-						break;
+						if (leftSolution != null)
+							break;
 					}
 				}
 			}
@@ -422,7 +424,7 @@ namespace Optimization
 
 		public override string ToString()
 		{
-			return "multiobjective gap: " + selected;
+			return "multiobjective gap: " + string.Join(" ", selected.ConvertAll(s => "S" + s.getIteration()));
 		}
 	}
 }

@@ -207,15 +207,15 @@ namespace Optimization
             }
             if (bLeftToRight && !bPosition)
             {
-                partialAlgorithm = VoteNextUnassigned;
+                partialAlgorithm = VoteLeftToRightUnassigned;
             }
             if (!bLeftToRight & bPosition)
             {
-                partialAlgorithm = VoteLeftToRightUnassigned;
+                partialAlgorithm = VoteNextPosition;
             }
             if (!bLeftToRight && !bPosition)
             {
-                partialAlgorithm = VoteNextPosition;
+                partialAlgorithm = VoteNextUnassigned;
             }
         }
 

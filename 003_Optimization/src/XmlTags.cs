@@ -320,14 +320,14 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Convert the text so there is no &lt; or &gt; symbols in them.  These symbols
+		/// Convert the text so there is no &amp;, &lt; or &gt; symbols in them.  These symbols
 		/// would cause the xml loader problems.
 		/// </summary>
 		/// <param name="text"> text to be converted </param>
-		/// <returns> converted text that has &amp;lt; and &amp;gt; symbols instead of &lt; and &gt; </returns>
+		/// <returns> converted text that has &amp;amp;, &amp;lt; and &amp;gt; symbols instead of &amp;, &lt; and &gt; </returns>
 		internal static string EscapeXml(string text)
 		{
-			return text.Replace("<", "&lt;").Replace(">", "&gt;");
+			return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
 		}
 
 		/// <summary>

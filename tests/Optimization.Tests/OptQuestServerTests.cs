@@ -38,6 +38,31 @@ namespace Optimization.Tests
 		}
 	}
 
+	public class RunOutcomeJob
+	{
+		[Fact]
+		public void ListenersErrorReachesTheCaller()
+		{
+			Listener l = new Listener();
+			l.Server.AddContinuousVariable("x", 0, 1);
+			l.ObjectiveId = l.Server.AddUserControlledObjective("f", false);
+			l.Objective = s => throw new InvalidOperationException("evaluator failed");
+			Assert.Equal("evaluator failed", Assert.Throws<InvalidOperationException>(() => l.Optimize(10)).Message);
+		}
+
+		[Fact]
+		public void IterationNotRunGivesMinusOne()
+		{
+			Listener l = new Listener();
+			int x = l.Server.AddContinuousVariable("x", 0, 1);
+			l.ObjectiveId = l.Server.AddUserControlledObjective("f", false);
+			l.Objective = s => l.Value(s, x);
+			l.Optimize(10);
+			Assert.Equal(10, l.Server.GetIterationSolution(10));
+			Assert.Equal(-1, l.Server.GetIterationSolution(11));
+		}
+	}
+
 	public class PermutationGroupJob
 	{
 		[Fact]

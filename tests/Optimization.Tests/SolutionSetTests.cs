@@ -31,6 +31,11 @@ namespace Optimization.Tests
 			public bool IncludeInSet(COptQuestSolution solution) => solution.GetVariableValue(X) % 2 == 0;
 		}
 
+		class Feasible : ISolutionFilter
+		{
+			public bool IncludeInSet(COptQuestSolution solution) => solution.IsFeasible();
+		}
+
 		[Fact]
 		public void SetsHoldTheRunsSolutionsInEachOrder()
 		{
@@ -68,6 +73,30 @@ namespace Optimization.Tests
 			set.LoadSolutionSet(3, COptQuestSolutionSet.ORDER_ITERATION);
 			Assert.Equal(even.Take(3), set.GetSolutionsInSet().Select(s => s.GetIteration()));
 			Assert.True(even.Count() < 60);
+		}
+
+		[Fact]
+		public void MedianAndSensitivityOfASet()
+		{
+			Grid g = new Grid();
+			g.AddVariable(g.X);
+			g.AddVariable(g.Y);
+			g.F.SetMinimize();
+			g.AddObjective(g.F);
+			g.AddRequirement(g.R);
+			g.SetMaximumIterations(21);
+			BehindLicence.Begin(g);
+			g.Optimize();
+			COptQuestSolutionSet set = g.GetSolutionSet();
+			set.LoadSolutionSet(-1, COptQuestSolutionSet.ORDER_ITERATION);
+			double[] x = set.GetSolutionsInSet().Select(s => s.GetVariableValue(g.X)).OrderBy(v => v).ToArray();
+			Assert.Equal(21, x.Length);
+			Assert.Equal(x[10], set.CalculateStatistic(g.X, 2, 0));
+			Assert.NotEqual(x.Average(), set.CalculateStatistic(g.X, 2, 0));
+			// only the feasible ones: the worst of them, which the range is taken from, is in the set
+			set.SetSolutionFilter(new Feasible());
+			set.LoadSolutionSet(-1, COptQuestSolutionSet.ORDER_NTHBEST);
+			Assert.Equal(-1, set.CalculateSensitivity(g.F));
 		}
 	}
 }

@@ -134,7 +134,7 @@ namespace com.qualavan.optquest
                     break;
 				
                 case 2:
-                    result = Optimization.Statistics.Mean(values);
+                    result = Optimization.Statistics.Median(values);
                     break;
 				
                 case 3:
@@ -272,7 +272,7 @@ namespace com.qualavan.optquest
             }
             COptQuestSolution diffSol = new COptQuestSolution(dsol);
             range = max - diffSol.GetObjectiveValue(obj);
-            if (max == 0.0)
+            if (range == 0.0)
             {
                 return - 1.0;
             }
