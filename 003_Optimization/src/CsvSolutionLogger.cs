@@ -6,6 +6,7 @@ using com.qualavan.optquest;
 
 using System.Runtime.CompilerServices;
 using System.Timers;
+using System.Globalization;
 
 namespace Optimization
 {
@@ -91,21 +92,21 @@ namespace Optimization
 
 				if (engine.GetObjective() is COptQuestMultiObjective)
 				{
-					buffer.Append(Convert.ToString(sol.getObjectiveValue())).Append(",");
+					buffer.Append(Convert.ToString(sol.getObjectiveValue(), CultureInfo.InvariantCulture)).Append(",");
 					using (List<COptQuestSingleObjective>.Enumerator definitionEnumerator = ((COptQuestMultiObjective)engine.GetObjective()).objectives.GetEnumerator())
 					{
 						com.qualavan.optquest.COptQuestSingleObjective objective;
 						while (definitionEnumerator.MoveNext())
 						{
 							objective = (com.qualavan.optquest.COptQuestSingleObjective)definitionEnumerator.Current;
-							buffer.Append(Convert.ToString(sol.getObjectiveValue(objective))).Append(",");
+							buffer.Append(Convert.ToString(sol.getObjectiveValue(objective), CultureInfo.InvariantCulture)).Append(",");
 						}
 					}
 				}
 				else
 
 				{
-					buffer.Append(Convert.ToString(sol.getObjectiveValue())).Append(",");
+					buffer.Append(Convert.ToString(sol.getObjectiveValue(), CultureInfo.InvariantCulture)).Append(",");
 				}
 
 				using (IEnumerator<COptQuestRequirement> definitionEnumerator = engine.GetRequirements().GetEnumerator())
@@ -114,7 +115,7 @@ namespace Optimization
 					while (definitionEnumerator.MoveNext())
 					{
 						requirement = (COptQuestRequirement)definitionEnumerator.Current;
-						buffer.Append(Convert.ToString(sol.getRequirementValue(requirement))).Append(",");
+						buffer.Append(Convert.ToString(sol.getRequirementValue(requirement), CultureInfo.InvariantCulture)).Append(",");
 					}
 				}
 				using (IEnumerator<COptQuestConstraint> definitionEnumerator = engine.GetConstraints().GetEnumerator())
@@ -123,7 +124,7 @@ namespace Optimization
 					while (definitionEnumerator.MoveNext())
 					{
 						constraint = (COptQuestConstraint)definitionEnumerator.Current;
-						buffer.Append(Convert.ToString(constraint.getLHSValue(sol))).Append(",");
+						buffer.Append(Convert.ToString(constraint.getLHSValue(sol), CultureInfo.InvariantCulture)).Append(",");
 					}
 				}
 				using (List<COptQuestVariable>.Enumerator defEenum = engine.GetVariables().GetEnumerator())
@@ -134,7 +135,7 @@ namespace Optimization
 						theVariable = (COptQuestVariable)defEenum.Current;
 						if (theVariable is COptQuestUserControlledVariable)
 						{
-							buffer.Append(Convert.ToString(sol.getVariableValue(theVariable))).Append(",");
+							buffer.Append(Convert.ToString(sol.getVariableValue(theVariable), CultureInfo.InvariantCulture)).Append(",");
 						}
 					}
 				}
@@ -150,7 +151,7 @@ namespace Optimization
 							continue;
 						}
 
-						buffer.Append(Convert.ToString(sol.getVariableValue(theVariable))).Append(",");
+						buffer.Append(Convert.ToString(sol.getVariableValue(theVariable), CultureInfo.InvariantCulture)).Append(",");
 						totalUserControlledValues += sol.getVariableValue(theVariable);
 					}
 				}
@@ -159,7 +160,7 @@ namespace Optimization
 				{
 					if (engine.GetRequirements().Count > 0)
 					{
-						buffer.Append(Convert.ToString(sol.getPenalizedObjectiveValue())).Append(",");
+						buffer.Append(Convert.ToString(sol.getPenalizedObjectiveValue(), CultureInfo.InvariantCulture)).Append(",");
 					}
 
 					if (sol.getSolutionInfo() != null)
@@ -362,34 +363,34 @@ namespace Optimization
 					if (theVariable is com.qualavan.optquest.COptQuestBinaryVariable)
 					{
 						sb.Append("binary (");
-						sb.Append(Convert.ToString(theVariable.GetLowerBound()));
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound()));
+						sb.Append(Convert.ToString(theVariable.GetLowerBound(), CultureInfo.InvariantCulture));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound(), CultureInfo.InvariantCulture));
 						sb.Append("), ");
 					}
 					else if (theVariable is com.qualavan.optquest.COptQuestIntegerVariable)
 					{
 						sb.Append("integer (");
-						sb.Append(Convert.ToString(theVariable.GetLowerBound()));
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound()));
+						sb.Append(Convert.ToString(theVariable.GetLowerBound(), CultureInfo.InvariantCulture));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound(), CultureInfo.InvariantCulture));
 						sb.Append("), ");
 					}
 					else if (theVariable is com.qualavan.optquest.COptQuestDesignVariable)
 					{
 						sb.Append("design (");
-						sb.Append(Convert.ToString(theVariable.GetLowerBound()));
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound()));
+						sb.Append(Convert.ToString(theVariable.GetLowerBound(), CultureInfo.InvariantCulture));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound(), CultureInfo.InvariantCulture));
 
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetStepSize()));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetStepSize(), CultureInfo.InvariantCulture));
 						sb.Append("), ");
 					}
 
 					else if (theVariable is com.qualavan.optquest.COptQuestDiscreteVariable)
 					{
 						sb.Append("discrete (");
-						sb.Append(Convert.ToString(theVariable.GetLowerBound()));
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound()));
+						sb.Append(Convert.ToString(theVariable.GetLowerBound(), CultureInfo.InvariantCulture));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound(), CultureInfo.InvariantCulture));
 
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetStepSize()));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetStepSize(), CultureInfo.InvariantCulture));
 						sb.Append("), ");
 					}
 					else if (theVariable is com.qualavan.optquest.COptQuestEnumerationVariable)
@@ -399,16 +400,16 @@ namespace Optimization
 					else if (theVariable is com.qualavan.optquest.COptQuestProjectVariable)
 					{
 						sb.Append("project (");
-						sb.Append(Convert.ToString(theVariable.GetLowerBound()));
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound()));
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetStepSize()));
+						sb.Append(Convert.ToString(theVariable.GetLowerBound(), CultureInfo.InvariantCulture));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound(), CultureInfo.InvariantCulture));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetStepSize(), CultureInfo.InvariantCulture));
 						sb.Append("), ");
 					}
 					else if (theVariable is com.qualavan.optquest.COptQuestContinuousVariable)
 					{
 						sb.Append("continuous (");
-						sb.Append(Convert.ToString(theVariable.GetLowerBound()));
-						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound()));
+						sb.Append(Convert.ToString(theVariable.GetLowerBound(), CultureInfo.InvariantCulture));
+						sb.Append(" ").Append(Convert.ToString(theVariable.GetUpperBound(), CultureInfo.InvariantCulture));
 						sb.Append("), ");
 					}
 					else if (theVariable is com.qualavan.optquest.COptQuestDiscountRateVariable)

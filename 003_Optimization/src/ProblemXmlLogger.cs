@@ -8,6 +8,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Timers;
+using System.Globalization;
 
 namespace Optimization
 {
@@ -182,7 +183,7 @@ namespace Optimization
 					}
 
 					xmlBuffer.Append(XmlHelper.ElementWithValue("VariableID", Convert.ToString(variable.getID())));
-					xmlBuffer.Append(XmlHelper.ElementWithValue("SuggestedValue", Convert.ToString(suggested.getVariableValue(variable))));
+					xmlBuffer.Append(XmlHelper.ElementWithValue("SuggestedValue", Convert.ToString(suggested.getVariableValue(variable), CultureInfo.InvariantCulture)));
 				}
 			}
 
@@ -243,7 +244,7 @@ namespace Optimization
 			{
 				sb.Append(XmlHelper.ElementWithValue("AutoStopPercentImproveOn", "true"));
 				sb.Append(XmlHelper.ElementWithValue("NumberSolutions", Convert.ToString(engine.SearchParameters.AUTOSTOPNUMSOLUTIONS)));
-				sb.Append(XmlHelper.ElementWithValue("PercentImprove", Convert.ToString(engine.SearchParameters.AUTOSTOPPERCENTIMPROVE)));
+				sb.Append(XmlHelper.ElementWithValue("PercentImprove", Convert.ToString(engine.SearchParameters.AUTOSTOPPERCENTIMPROVE, CultureInfo.InvariantCulture)));
 			}
 
 			if (engine.UseSeedSolution)
@@ -286,15 +287,15 @@ namespace Optimization
 
 			if (0.001 != engine.SearchParameters.STARTING_OBJECTIVE_PRECISION)
 			{
-				sb.Append(XmlHelper.ElementWithValue("ObjectivePrecision", Convert.ToString(engine.SearchParameters.STARTING_OBJECTIVE_PRECISION)));
+				sb.Append(XmlHelper.ElementWithValue("ObjectivePrecision", Convert.ToString(engine.SearchParameters.STARTING_OBJECTIVE_PRECISION, CultureInfo.InvariantCulture)));
 			}
 			if (0.01 != engine.SearchParameters.STARTING_VARIABLE_PRECISION)
 			{
-				sb.Append(XmlHelper.ElementWithValue("StartingVariablePrecision", Convert.ToString(engine.SearchParameters.STARTING_VARIABLE_PRECISION)));
+				sb.Append(XmlHelper.ElementWithValue("StartingVariablePrecision", Convert.ToString(engine.SearchParameters.STARTING_VARIABLE_PRECISION, CultureInfo.InvariantCulture)));
 			}
 			if (1e-08 != engine.SearchParameters.ENDING_VARIABLE_PRECISION)
 			{
-				sb.Append(XmlHelper.ElementWithValue("EndingVariablePrecision", Convert.ToString(engine.SearchParameters.ENDING_VARIABLE_PRECISION)));
+				sb.Append(XmlHelper.ElementWithValue("EndingVariablePrecision", Convert.ToString(engine.SearchParameters.ENDING_VARIABLE_PRECISION, CultureInfo.InvariantCulture)));
 			}
 
 			if (engine.SearchParameters.bPORTFOLIOALGORITHMS)

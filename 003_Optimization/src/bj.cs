@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Optimization
 {
@@ -45,7 +46,7 @@ namespace Optimization
 			return XmlHelper.OpenTag(XmlTags.ConfidenceSettings)
 				+ XmlHelper.ElementWithValue(XmlTags.ConfidenceType, Convert.ToString(typeCode))
 				+ XmlHelper.ElementWithValue(XmlTags.ConfidenceLevel, Convert.ToString(level))
-				+ XmlHelper.ElementWithValue(XmlTags.ConfidenceErrorPercent, Convert.ToString(errorPercent))
+				+ XmlHelper.ElementWithValue(XmlTags.ConfidenceErrorPercent, Convert.ToString(errorPercent, CultureInfo.InvariantCulture))
 				+ XmlHelper.CloseTag(XmlTags.ConfidenceSettings);
 		}
 

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using com.qualavan.optquest;
 using qualavan.optquest;
 using Xunit;
 
@@ -38,6 +40,33 @@ namespace Optimization.Tests
 			Assert.Equal(4, l.Server.GetSolutionObjectiveValue(best, f), 2);
 			Assert.Equal(1, l.Value(best, x), 1);
 			Assert.Equal(-2, l.Value(best, y));
+		}
+	}
+
+	public class ProblemLogNumbers
+	{
+		[Fact]
+		public void ProblemLogWritesNumbersWithAPointUnderACommaCulture()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				COptQuestContinuousVariable x = new COptQuestContinuousVariable("x", -0.5, 1.5);
+				COptQuestLEConstraint c = new COptQuestLEConstraint("c", 2.5);
+				c.AddVariable(x, 0.75);
+				COptQuestObjectiveFunction f = new COptQuestObjectiveFunction("f");
+				f.AddVariable(x, 1.25);
+				new COptQuestWeightedMultiObjective("w").AddObjective(f, 0.5);
+				string xml = x.aih() + c.toXML() + f.toXML();
+				foreach (string number in new[] { "-0.5", "1.5", "2.5", "0.75", "1.25", "0.5" })
+					Assert.Contains(">" + number + "<", xml);
+				Assert.DoesNotContain(",", xml);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -280,11 +281,11 @@ namespace com.qualavan.optquest
             xml.Append(XmlHelper.ElementWithValue(XmlTags.Type, TypeName()));
             xml.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(name)));
             xml.Append(XmlHelper.ElementWithValue(XmlTags.ConstraintID, Convert.ToString(id)));
-            xml.Append(XmlHelper.ElementWithValue(XmlTags.RHSValue, Convert.ToString(rhs)));
+            xml.Append(XmlHelper.ElementWithValue(XmlTags.RHSValue, Convert.ToString(rhs, CultureInfo.InvariantCulture)));
             foreach (ConstraintTerm t in terms)
             {
                 xml.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(t.ii().getID())));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.ig())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.ig(), CultureInfo.InvariantCulture)));
             }
             xml.Append(XmlHelper.CloseTag(XmlTags.Constraint));
             return xml.ToString();

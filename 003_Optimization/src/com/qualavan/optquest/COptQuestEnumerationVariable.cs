@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -132,7 +133,7 @@ namespace com.qualavan.optquest
 
         internal override string XmlBody()
         {
-            return XmlHelper.ElementWithValue(XmlTags.EnumerationValues, string.Join(" ", values));
+            return XmlHelper.ElementWithValue(XmlTags.EnumerationValues, string.Join(" ", values.ConvertAll(v => Convert.ToString(v, CultureInfo.InvariantCulture))));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -150,7 +151,7 @@ namespace com.qualavan.optquest
             if (statistic.GetStatistic() != 0)
             {
                 xml.Append(XmlHelper.ElementWithValue(XmlTags.Statistic, Convert.ToString(statistic.GetStatistic())));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(statistic.GetStatisticValue())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(statistic.GetStatisticValue(), CultureInfo.InvariantCulture)));
             }
             if (interval != null)
                 xml.Append(interval.toXML());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -61,7 +62,7 @@ namespace com.qualavan.optquest
             foreach (ConstraintTerm t in terms)
             {
                 xml.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(t.ii().getID())));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.ig())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.ig(), CultureInfo.InvariantCulture)));
             }
             return xml.ToString() + base.ExtraXml();
         }

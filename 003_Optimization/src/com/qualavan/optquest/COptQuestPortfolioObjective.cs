@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -61,7 +62,7 @@ namespace com.qualavan.optquest
             StringBuilder xml = new StringBuilder();
             xml.Append(XmlHelper.ElementWithValue(XmlTags.Measure, Convert.ToString(spec.GetMeasure())));
             xml.Append(XmlHelper.ElementWithValue(XmlTags.Statistic, Convert.ToString(spec.GetStatistic())));
-            xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(spec.GetStatisticValue())));
+            xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(spec.GetStatisticValue(), CultureInfo.InvariantCulture)));
             return xml.ToString() + base.ExtraXml();
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -199,14 +200,14 @@ namespace com.qualavan.optquest
             xml.Append(XmlHelper.ElementWithValue(XmlTags.Type, TypeName()));
             xml.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(name)));
             if (lowerBound > -double.MaxValue)
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(lowerBound)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(lowerBound, CultureInfo.InvariantCulture)));
             if (upperBound < double.MaxValue)
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(upperBound)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(upperBound, CultureInfo.InvariantCulture)));
             xml.Append(ExtraXml());
             if (statistic.GetStatistic() != 0)
             {
                 xml.Append(XmlHelper.ElementWithValue(XmlTags.Statistic, Convert.ToString(statistic.GetStatistic())));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(statistic.GetStatisticValue())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.StatisticValue, Convert.ToString(statistic.GetStatisticValue(), CultureInfo.InvariantCulture)));
             }
             if (interval != null)
                 xml.Append(interval.toXML());

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -63,13 +64,13 @@ namespace com.qualavan.optquest
             if (!weighted)
                 return "";
             StringBuilder xml = new StringBuilder();
-            xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(weight)));
+            xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(weight, CultureInfo.InvariantCulture)));
             if (goal.HasValue)
-                xml.Append(XmlHelper.ElementWithValue("Goal", Convert.ToString(goal.Value)));
+                xml.Append(XmlHelper.ElementWithValue("Goal", Convert.ToString(goal.Value, CultureInfo.InvariantCulture)));
             if (scaled)
             {
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(minObjective)));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(maxObjective)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(minObjective, CultureInfo.InvariantCulture)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(maxObjective, CultureInfo.InvariantCulture)));
             }
             return xml.ToString();
         }

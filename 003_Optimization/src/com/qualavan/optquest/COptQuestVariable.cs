@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using Optimization;
 
 namespace com.qualavan.optquest
@@ -416,17 +417,17 @@ namespace com.qualavan.optquest
             sb.Append(XmlHelper.ElementWithValue(XmlTags.Type, type));
             sb.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(GetName())));
             sb.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(getID())));
-            sb.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(aoi())));
-            sb.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(aoj())));
+            sb.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(aoi(), CultureInfo.InvariantCulture)));
+            sb.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(aoj(), CultureInfo.InvariantCulture)));
             if (GetStepSize() > 0)
             {
-                sb.Append(XmlHelper.ElementWithValue(XmlTags.StepSize, Convert.ToString(GetStepSize())));
+                sb.Append(XmlHelper.ElementWithValue(XmlTags.StepSize, Convert.ToString(GetStepSize(), CultureInfo.InvariantCulture)));
             }
             foreach (double[] range in exclusiveRanges)
             {
                 sb.Append(XmlHelper.OpenTag(XmlTags.ExclusiveRange));
-                sb.Append(XmlHelper.ElementWithValue(XmlTags.ExclusiveLowerBound, Convert.ToString(range[0])));
-                sb.Append(XmlHelper.ElementWithValue(XmlTags.ExclusiveUpperBound, Convert.ToString(range[1])));
+                sb.Append(XmlHelper.ElementWithValue(XmlTags.ExclusiveLowerBound, Convert.ToString(range[0], CultureInfo.InvariantCulture)));
+                sb.Append(XmlHelper.ElementWithValue(XmlTags.ExclusiveUpperBound, Convert.ToString(range[1], CultureInfo.InvariantCulture)));
                 sb.Append(XmlHelper.CloseTag(XmlTags.ExclusiveRange));
             }
             sb.Append(XmlBody());
