@@ -384,7 +384,7 @@ internal class EvaluatedSolutionManager
     {
       if (obj.anf())
       {
-        engine.GetObjective().anc(theSolution);
+        obj.anc(theSolution);
       }
     }
   }

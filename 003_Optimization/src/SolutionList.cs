@@ -31,7 +31,7 @@ namespace Optimization
 				{
 					Solution val = null;
 					solutionMap.TryGetValue(sol.getIteration(), out val);
-					solutionMap.Add(sol.getIteration(), sol);
+					solutionMap[sol.getIteration()] = sol;
 				}
 				catch (System.Exception)
 				{

@@ -113,7 +113,7 @@ namespace Optimization
 					return;
 				case SortType.SORT_PENALIZEDOBJ: 
 					AddSorted(sol);
-					if (solutions.Count > maxSolutions)
+					if (maxSolutions >= 0 && solutions.Count > maxSolutions)
 					{
 						DiscardWorstPenalizedObjective();
 					}
@@ -173,7 +173,7 @@ namespace Optimization
 				solIndex++;
 			}
 			// see if solution is worth adding to solution list
-			if (solIndex < GetMaxSolutions())
+			if (GetMaxSolutions() < 0 || solIndex < GetMaxSolutions())
 			{
 				// now add new solution, either in front of
 				// larger solution or in front of the first

@@ -72,7 +72,7 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Get the first solution in the view </summary>
+		/// Take the first solution out of the view </summary>
 		/// <returns> The solution object </returns>
 		internal virtual Solution GetBest()
 		{
@@ -83,8 +83,8 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Get the last solution in the view </summary>
-		/// <returns> The solution object </returns>
+		/// Take out the first solution that already has an iteration (a returned candidate or a replication) </summary>
+		/// <returns> The solution object, or null if there is none </returns>
 		internal virtual Solution GetWorst()
 		{
 			lock (this)

@@ -362,7 +362,7 @@ namespace Optimization
 			if (staggeredReplication)
 			{
 				lowestIteration = upperIteration + 1;
-				upperIteration = lowestIteration + maxParallel;
+				upperIteration = lowestIteration + maxParallel - 1;
 			}
 
 			ClearCompleted();

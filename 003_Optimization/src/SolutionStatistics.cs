@@ -63,7 +63,12 @@ internal class SolutionStatistics
     averageSize = -1;
     minSize = int.MaxValue;
     maxSize = int.MinValue;
+    lowerQuartile = 0;
     upperQuartile = 0;
+    largestKey = 0;
+    bucketSizes = null;
+    minValues = null;
+    maxValues = null;
     buckets = theHashMap;
     engine = theDef;
 

@@ -95,7 +95,7 @@ namespace Optimization
 
 		internal static double Compute(int statistic, double statValue, System.Collections.Generic.IList<double> values)
 		{
-			if (values.Count == 1)
+			if (values.Count == 1 && statistic != 4 && statistic != 6 && statistic != 8)
 			{
 				return values[0];
 			}
