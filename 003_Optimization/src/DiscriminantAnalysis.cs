@@ -106,14 +106,14 @@ namespace Optimization {
 				double scale = 1;
 				Console.WriteLine();
 				for (int j = 0; j < variables.Count; j++) {
-					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j) / scale, 14) + " ");
+					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j + 1) / scale, 14) + " ");
 				}
 				Console.Write("<=");
 				Console.Write(Formatter.FormatEightDecimalsSpaced(c.GetRHS() / scale, 14));
 				Console.WriteLine();
 				scale = c.getNetlipScale();
 				for (int j = 0; j < variables.Count; j++) {
-					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j) / scale, 14) + " ");
+					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j + 1) / scale, 14) + " ");
 				}
 				Console.Write("<=");
 				Console.Write(Formatter.FormatEightDecimalsSpaced(c.GetRHS() / scale, 14));

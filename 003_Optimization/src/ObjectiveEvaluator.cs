@@ -481,7 +481,7 @@ private void ComputePaybackPeriod (Solution sol)
 						}
 						break;
 					}
-					pvalue = periodValue;
+					pvalue = value;
 				}
 		}
 }

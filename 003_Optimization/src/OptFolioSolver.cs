@@ -34,11 +34,9 @@ namespace Optimization {
 					ClearConstraintRow(i.GetNetlipId());
 					
 					// fill in the row of the constraint chosen by the solution
-					if (coefficients == null) {
-						int index = (int)theSolution.getVariableValue(i);
-						C.COptQuestConstraint value = i.GetConstraint(index);
-						SetConstraintRow(value);
-					}
+					int index = (int)theSolution.getVariableValue(i);
+					C.COptQuestConstraint value = i.GetConstraint(index);
+					SetConstraintRow(value);
 				}
 			}
 		}

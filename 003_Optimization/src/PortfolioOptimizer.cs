@@ -156,8 +156,7 @@ namespace Optimization
 			{
 				
 				case 0: 
-					count = SolveDefault();
-					break;
+					return SolveDefault();
 				
 				case 1: 
 					if (req != null)
@@ -629,7 +628,7 @@ namespace Optimization
 								break;
 							
 							case 9: 
-								coefficient = projectVariable.GetLowerSemivariance(objective.GetPortfolioStatisticValue());
+								coefficient = projectVariable.GetLowerSemideviationRatio(objective.GetPortfolioStatisticValue());
 								break;
 							
 							case 13: 
@@ -737,7 +736,7 @@ namespace Optimization
 											break;
 										
 										case 7: 
-											value = projectVariable.GetLowerSemivariance(objective.GetPortfolioStatisticValue());
+											value = projectVariable.GetLowerSemivariance(requirement.GetPortfolioStatisticValue());
 											break;
 										
 										case 12: 
@@ -771,7 +770,7 @@ namespace Optimization
 									solver.SetConstraintCoefficient(row, variable.GetIndex(), value);
 								}
 							}
-							int slackColumn = row - definition.GetConstraintCount();
+							int slackColumn = projectVariables.Count + row - definition.GetConstraintCount();
 							if (requirement is com.qualavan.optquest.COptQuestPortfolioLowerRequirement)
 							{
 								solver.SetConstraintCoefficient(row, slackColumn, 1.0);
@@ -842,11 +841,11 @@ namespace Optimization
 									break;
 								
 								case 2: 
-									value = Statistics.Mean(returns);
+									value = Statistics.Median(returns);
 									break;
 								
 								case 3: 
-									value = Statistics.Percentile(returns, objective.GetPortfolioStatisticValue());
+									value = Statistics.Percentile(returns, requirement.GetPortfolioStatisticValue());
 									break;
 								
 								case 4: 
@@ -854,7 +853,7 @@ namespace Optimization
 									break;
 								
 								case 5: 
-									value = Statistics.LowerSemideviation(returns, objective.GetPortfolioStatisticValue());
+									value = Statistics.LowerSemideviation(returns, requirement.GetPortfolioStatisticValue());
 									break;
 								
 								case 11: 
@@ -866,7 +865,7 @@ namespace Optimization
 									break;
 								
 								case 7: 
-									value = Statistics.LowerSemivariance(returns, objective.GetPortfolioStatisticValue());
+									value = Statistics.LowerSemivariance(returns, requirement.GetPortfolioStatisticValue());
 									break;
 								
 								case 12: 
@@ -878,7 +877,7 @@ namespace Optimization
 									break;
 								
 								case 9: 
-									value = Statistics.LowerSemideviationRatio(returns, objective.GetPortfolioStatisticValue());
+									value = Statistics.LowerSemideviationRatio(returns, requirement.GetPortfolioStatisticValue());
 									break;
 								
 								case 13: 
@@ -886,7 +885,7 @@ namespace Optimization
 									break;
 								
 								case 10: 
-									value = Statistics.FractionMeetingTarget(returns, objective.GetPortfolioStatisticValue(), definition.GetObjective().IsMaximize());
+									value = Statistics.FractionMeetingTarget(returns, requirement.GetPortfolioStatisticValue(), definition.GetObjective().IsMaximize());
 									break;
 								
 								default: 
@@ -1184,8 +1183,8 @@ namespace Optimization
 		
 		private int MinStdDevMeanAtMost(double[][] solutions, double stddev, int useStdDevOrVar, int useSemi, double reqGoal)
 		{
-			double[][] candidates = new double[projectVariables.Count + 1][];
-			for (int i = 0; i < projectVariables.Count + 1; i++)
+			double[][] candidates = new double[searchParameters.PORTFOLIO_MAX_SOLUTION][];
+			for (int i = 0; i < searchParameters.PORTFOLIO_MAX_SOLUTION; i++)
 			{
 				candidates[i] = new double[projectVariables.Count + 1];
 			}
@@ -1730,7 +1729,7 @@ namespace Optimization
 		
 		private void ComputeCovariance()
 		{
-			double minAbs = 0.0;
+			double minAbs = double.MaxValue;
 			covariance = new double[variableCount + 1][];
 			for (int i = 0; i < variableCount + 1; i++)
 			{

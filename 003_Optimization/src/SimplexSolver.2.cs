@@ -757,11 +757,11 @@ namespace Optimization
 																for(;rowIdx<=rowLimitPlusOne;rowIdx++)
 																{
 																	colOffset+=stride;
-																	reducedCosts[colOffset+basisRow]=reducedCosts[colOffset+colLimitPlusOne];
+																	reducedCosts[colOffset+rowCounter]=reducedCosts[colOffset+colLimitPlusOne];
 																}
 																swapVar=columnIndex[colLimitPlusOne];
-																artificialIndex[swapVar]= -basisRow;
-																columnIndex[basisRow]=swapVar;
+																artificialIndex[swapVar]= -rowCounter;
+																columnIndex[rowCounter]=swapVar;
 															}
 															artificialIndex[varIdx]=0;
 															colLimitPlusOne-=1;
@@ -1151,6 +1151,7 @@ namespace Optimization
 								intPart=(int)(value+bestBound);
 								fraction=value-intPart;
 								infeasibility=Math.Min(fraction,1.0-fraction);
+								ratio=1.0;
 								if (auxFlagA)
 								{
 									ratio=Math.Min(thresholds[varIdx]-basicValues[varIdx],20.0);
@@ -1350,8 +1351,8 @@ namespace Optimization
 												{
 													auxTargetIndex = 3;
 												}
-												SolveBounded();
 											}
+											SolveBounded();
 											value=act+costShift;
 											if (value < boundTolerance)
 											{
@@ -1546,8 +1547,8 @@ namespace Optimization
 													{
 														auxTargetIndex = 3;
 													}
-													SolveBounded();
 												}
+												SolveBounded();
 												value = act + costShift;
 												if (value < boundTolerance)
 												{
