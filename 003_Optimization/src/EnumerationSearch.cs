@@ -76,7 +76,8 @@ namespace Optimization
                     {
                         if (m_data.SubsetSize < 0)
                         {
-                            m_data.SubsetSize = definition.LowerBound;
+                            // a subset holds at least one One (no index array is empty)
+                            m_data.SubsetSize = Math.Max(definition.LowerBound, 1);
                         }
                         else
                         {
@@ -123,9 +124,9 @@ namespace Optimization
             }
         }
 
-        private static int enumerationSize(int n1, int n2)
+        private static double enumerationSize(int n1, int n2)
         {
-            int product = 1;
+            double product = 1;
 
             for (int i = n2; i <= n1; i++)
             {
@@ -189,10 +190,9 @@ namespace Optimization
                 else
                 {
                     m_data.Values[i] = new double[var.GetValueCount()];
-                    for (double k = var.GetLowerBound(); k <= var.GetUpperBound(); k += var.GetStepSize())
+                    for (j = 0; j < m_data.Values[i].Length; j++)
                     {
-                        m_data.Values[i][j] = k;
-                        j++;
+                        m_data.Values[i][j] = var.GetLowerBound() + j * var.GetStepSize();
                     }
                 }
                 i++;
@@ -479,51 +479,50 @@ namespace Optimization
             m_data.SubsetIndices[varIndex] = varNumber;
             if (varIndex < m_data.SubsetIndices.Length - 1)
             {
-                for (int iVar = m_data.SubsetIndices[varIndex]; iVar < variables.Count; iVar++)
+                // the next index follows this one; a resumed enumeration goes on from the next index it stopped at
+                for (int iVar = Math.Max(m_data.SubsetIndices[varIndex] + 1, m_data.SubsetIndices[varIndex + 1]); iVar < variables.Count; iVar++)
                 {
                     if (!enumerateSubsetNestedLoopsB(varIndex + 1, iVar))
                     {
                         return false;
                     }
                 }
+                m_data.SubsetIndices[varIndex + 1] = 0;
                 return true;
             }
             else
             {
-                for (int iVar = m_data.SubsetIndices[varIndex]; iVar < variables.Count; iVar++)
+                // the loop of the caller gives each last index: one subset here
+                // create decision;
+
+                Solution decision = new Solution(definition);
+                COptQuestVariable var = null;
+
+                for (int i = 0; i < variables.Count; ++i)
                 {
-                    m_data.SubsetIndices[varIndex] = iVar;
-                    // create decision;
+                    var = variables[i];
+                    decision.setVariableValue(var, var.GetLowerBound());
+                }
+                for (int i = 0; i < m_data.SubsetIndices.Length; ++i)
+                {
+                    var = variables[m_data.SubsetIndices[i]];
+                    decision.setVariableValue(var, var.GetUpperBound());
+                }
 
-                    Solution decision = new Solution(definition);
-                    COptQuestVariable var = null;
+                SolutionInfo solutionInfo = new SolutionInfo(
+                    25, definition.TimeoutSeconds, solutionPool.ckp());
 
-                    for (int i = 0; i < variables.Count; ++i)
-                    {
-                        var = variables[i];
-                        decision.setVariableValue(var, var.GetLowerBound());
-                    }
-                    for (int i = 0; i < m_data.SubsetIndices.Length; ++i)
-                    {
-                        var = variables[m_data.SubsetIndices[i]];
-                        decision.setVariableValue(var, var.GetUpperBound());
-                    }
+                decision.setSolutionInfo(solutionInfo);
 
-                    SolutionInfo solutionInfo = new SolutionInfo(
-                        25, definition.TimeoutSeconds, solutionPool.ckp());
+                // evaluate the decision
+                if (TryAcceptSolution(decision))
+                {
+                    m_true++;
+                }
 
-                    decision.setSolutionInfo(solutionInfo);
-
-                    // evaluate the decision
-                    if (TryAcceptSolution(decision))
-                    {
-                        m_true++;
-                    }
-
-                    if (m_true >= searchParameters.ENUM_SUBSET_MAX_TRUE)
-                    {
-                        return false;
-                    }
+                if (m_true >= searchParameters.ENUM_SUBSET_MAX_TRUE)
+                {
+                    return false;
                 }
                 return true;
             }
