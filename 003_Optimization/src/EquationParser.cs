@@ -72,12 +72,6 @@ namespace Optimization {
 				
 				if (found == false) {
 					
-					// check to see if we're looking for this one
-					if (count == which) {
-						first = lastFound;
-						last = index;
-					}
-				
 					// make sure words are separated by a space
 					char charat = ' ';
 					char charnext = ' ';
@@ -88,11 +82,17 @@ namespace Optimization {
 						charnext = equation[index + 2];
 					}
 					if (charat == ' ' && charnext == ' ') {
+						
+						// check to see if we're looking for this one
+						if (count == which) {
+							first = lastFound;
+							last = index;
+						}
 						count++;
+						
+						// set last found to this location
+						lastFound = index + 2;
 					}
-				
-					// set last found to this location
-					lastFound = index + 2;
 				}
 			}
 			

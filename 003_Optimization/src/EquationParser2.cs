@@ -262,6 +262,8 @@ namespace Optimization
 				opcodePointer = - 1;
 				constantPointer = - 1;
 				parenDepth = 0;
+				errorCode = 0;
+				errorFragment = "";
 				if (Equation.Length <= 0)
 				{
 					errorCode = ErrorEmptyEquation;
@@ -376,7 +378,15 @@ namespace Optimization
 			}
 			else
 			{
-				AddConstant(ParseValue(num.ToString()));
+				// a number that does not read as one fails here (ParseValue would read it again, with no end)
+				double value;
+				if (!System.Double.TryParse(num.ToString(), out value))
+				{
+					errorCode = ErrorGrammar;
+					errorFragment = num.ToString();
+					return false;
+				}
+				AddConstant(value);
 				
 				if (Char.IsLetter(ch) || ch == '(' || ch == '[' || ch == '{')
 					remaining = "*" + remaining;
@@ -732,14 +742,16 @@ namespace Optimization
 				if (precedence == 1)
 				{
 					if (remaining.Length > 0 && (remaining[0] == '*' || remaining[0] == '/' || remaining[0] == '^'))
-						ParseTerm(false, precedence);
+						if (!ParseTerm(false, precedence))
+							return false;
 				}
 				else if (precedence == 2)
 				{
 					if (remaining.Length >= 2)
 					{
 						if ((remaining[0] == '*' && remaining[1] == '*') || remaining[0] == '^')
-							ParseTerm(false, precedence);
+							if (!ParseTerm(false, precedence))
+								return false;
 					}
 				}
 			}
@@ -1439,6 +1451,9 @@ namespace Optimization
 						SetConstraintKind(4);
 					}
 					
+					// two list bounds move together: one term for both
+					if (lowerIsList && upperIsList)
+						parsedTermCount--;
 					return constraintExpression;
 				}
 				
@@ -2169,7 +2184,8 @@ namespace Optimization
 			catch (System.Exception)
 			{
 				EquationParser2 b = new EquationParser2(engine);
-				b.ParseExpression(str);
+				if (!b.ParseExpression(str))
+					throw new COptQuestException(- 11064, b.GetErrorCode(), str);
 				return b.Evaluate(null);
 			}
 		}
@@ -2203,7 +2219,11 @@ namespace Optimization
 				{
 					NextUpperValue();
 				}
+				// two list bounds move together: one term for both
 				if (lowerIsList && upperIsList)
+					parsedTermCount--;
+				// an equality keeps its lower limit equal to the upper one
+				if (constraintKind == ConstraintKindEqual)
 				{
 					lowerLimit = upperLimit;
 				}
