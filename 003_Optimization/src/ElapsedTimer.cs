@@ -78,7 +78,7 @@ namespace Optimization
 		/// <returns> Number of milliseconds that have elapsed </returns>
 		internal long GetElapsedMilliseconds()
 		{
-			return (int) (System.DateTime.Now - startTime).TotalMilliseconds;
+			return (int) ((paused ? pauseTime : System.DateTime.Now) - startTime).TotalMilliseconds;
 		}
 	}
 }

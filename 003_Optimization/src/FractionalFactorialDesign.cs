@@ -190,7 +190,7 @@ namespace Optimization {
 			// full factorial designs. Furthermore, we are going to start with all factors at L = 2 levels
 			// (initially the lower and upper level settings). This experiment involves 2^k runs.
 			int i = 0;
-			while (i <= MaxAttempts) {
+			while (i < MaxAttempts) {
 				// Last point, but get next solution in list
 				int point = lastPoint + 1;
 				Solution sol = new Solution(definition);

@@ -39,6 +39,10 @@ namespace Optimization
 				{
 					maxy = y[i];
 				}
+			}
+			// each error from the range of all the values
+			for (int i = 0; i < n; i++)
+			{
 				e[i] = (maxy - miny) * errorEstimate;
 			}
 
@@ -75,7 +79,7 @@ namespace Optimization
 			sol.setObjectiveValue(objective, yout);
 		}
 
-		public virtual void PredictObjective(Solution sol, double? errorRet)
+		public virtual void PredictObjective(Solution sol, out double? errorRet)
 		{
 			int xlen = variables.Count;
 			double[] v1 = new double[xlen];

@@ -49,7 +49,7 @@ namespace Optimization
         ///         of the function call. </returns>
         internal virtual int NextInt(int LowerBound, int UpperBound)
         {
-            return (int)NextDoubleInRange(LowerBound, UpperBound);
+            return (int)System.Math.Floor(NextDoubleInRange(LowerBound, UpperBound));
 
         }
 

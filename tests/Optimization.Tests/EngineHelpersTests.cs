@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using com.qualavan.optquest;
 using LinearAlgebra;
 using Xunit;
 
@@ -70,6 +72,73 @@ namespace Optimization.Tests
 			Assert.False((bool)Field(indefinite, "isSymmetricPositiveDefinite"));
 			CholeskyDecomposition notSquare = new CholeskyDecomposition(new Matrix(Rows(new double[] { 1, 0, 0 }, new double[] { 0, 1, 0 })));
 			Assert.False((bool)Field(notSquare, "isSymmetricPositiveDefinite"));
+		}
+
+		[Fact]
+		public void PausedTimerGivesTheSameTimeInMillisecondsAsInSeconds()
+		{
+			ElapsedTimer timer = new ElapsedTimer();
+			timer.Pause();
+			DateTime now = DateTime.Now;
+			typeof(ElapsedTimer).GetField("startTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(timer, now.AddSeconds(-5));
+			typeof(ElapsedTimer).GetField("pauseTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(timer, now.AddSeconds(-2));
+			Assert.Equal(3, timer.GetElapsedSeconds());
+			Assert.Equal(3000, timer.GetElapsedMilliseconds());
+		}
+
+		[Fact]
+		public void NextIntIsUniformOverARangeAcrossZero()
+		{
+			RandomGenerator random = new RandomGenerator(7);
+			int[] counts = new int[4];
+			for (int i = 0; i < 8000; i++)
+			{
+				counts[random.NextInt(-2, 2) + 2]++;
+			}
+			// -2, -1, 0, 1 each about 2000 times
+			Assert.All(counts, count => Assert.InRange(count, 1800, 2200));
+		}
+
+		[Fact]
+		public void SubsetSizeLimitCountsBeyondTheIntRange()
+		{
+			// 13! and 34!/21! (13 factors), as the subset enumeration compares them with the iteration limit
+			MethodInfo size = typeof(EnumerationSearch).GetMethod("enumerationSize", BindingFlags.NonPublic | BindingFlags.Static);
+			Assert.Equal(6227020800.0, Convert.ToDouble(size.Invoke(null, new object[] { 13, 1 })));
+			Assert.Equal(927983760, Convert.ToDouble(size.Invoke(null, new object[] { 34, 22 })) / 6227020800.0, 6);
+		}
+
+		[Fact]
+		public void KrigingObjectiveErrorsUseTheWholeRangeAndPredictionGivesItsError()
+		{
+			COptQuestOptimization p = new COptQuestOptimization();
+			COptQuestContinuousVariable x = new COptQuestContinuousVariable("x", 0, 1);
+			p.AddVariable(x);
+			COptQuestUserControlledObjective f = new COptQuestUserControlledObjective("f");
+			p.AddObjective(f);
+			SearchEngine engine = (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p.Wrapper);
+			List<Solution> solutions = new List<Solution>();
+			double[] xs = { 0, 0.5, 1 }, ys = { 0, 10, 5 };
+			for (int i = 0; i < 3; i++)
+			{
+				Solution s = new Solution(engine);
+				s.setVariableValue(x, xs[i]);
+				s.setPenalizedObjectiveValue(ys[i]);
+				s.setEvaluated();
+				solutions.Add(s);
+			}
+
+			KrigingObjective kriging = new KrigingObjective(new List<COptQuestVariable> { x }, f, solutions, 0.1);
+			// the range of the values is 10: each error is 10 * 0.1
+			Assert.Equal(new double[] { 1, 1, 1 }, (double[])Field(kriging.predictor, "errors"));
+
+			Solution between = new Solution(engine);
+			between.setVariableValue(x, 0.25);
+			double? error;
+			kriging.PredictObjective(between, out error);
+			Assert.True(error.HasValue);
+			Assert.Equal(kriging.predictor.PredictWithError(new double[] { 0.25 }).GetError(), error.Value, 12);
+			Assert.True(error.Value > 0);
 		}
 
 		private static object Field(object target, string name)
@@ -152,6 +221,82 @@ namespace Optimization.Tests
 
 			Assert.True(double.IsPositiveInfinity(type1at95.aif(new List<double> { 3 })));
 			Assert.False(type1at95.aie(new List<double> { 3 }));
+		}
+	}
+
+	/// <summary>The enumeration search on small binary and discrete problems, behind the licence check.</summary>
+	internal static class Enumeration
+	{
+		internal static SearchEngine Begin(SearchProblem p, int iterations)
+		{
+			p.SetMaximumIterations(iterations);
+			BehindLicence.Begin(p);
+			return (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p.Wrapper);
+		}
+
+		/// <summary>n binaries, the first 'counted' of them in the constraint's sum, minimize the sum of i * b_i.</summary>
+		internal static SearchEngine Binaries(int n, int counted, COptQuestConstraint sum, int iterations)
+		{
+			SearchProblem p = new SearchProblem(0);
+			List<COptQuestBinaryVariable> b = new List<COptQuestBinaryVariable>();
+			for (int i = 0; i < n; i++)
+			{
+				b.Add(p.Add(new COptQuestBinaryVariable("b" + i)));
+				if (i < counted)
+					sum.AddVariable(b[i], 1);
+			}
+			p.AddConstraint(sum);
+			p.Set(false, s => b.Select((v, i) => (i + 1) * s.GetVariableValue(v)).Sum());
+			return Begin(p, iterations);
+		}
+	}
+
+	public class SubsetEnumerationTests
+	{
+		[Fact]
+		public void EachSubsetOfOnesComesOnce()
+		{
+			// 5 binaries, at most 2 ones; 32 points > 20 iterations, so subsets of 1, then 2 ones are enumerated
+			SearchEngine engine = Enumeration.Binaries(5, 5, new COptQuestLEConstraint("c", 2), 20);
+			EnumerationSearch search = new EnumerationSearch(engine, 0.0001, new EnumerationState { IsEnabled = true });
+			int duplicates = engine.Config.bkf;
+			for (int round = 0; round < 3; round++)
+			{
+				search.Generate();
+			}
+			Assert.True(engine.IsStarted);
+			Assert.Equal(15, search.GetGeneratedSolutions().Count);
+			Assert.Equal(duplicates, engine.Config.bkf);
+		}
+	}
+
+	public class NoOnesEnumerationTests
+	{
+		[Fact]
+		public void AFixedCountOfNoOnesEndsTheSubsetEnumeration()
+		{
+			// b0 + b1 + b2 = 0, b3..b7 free: 32 points > 20 iterations, a fixed count of ones, none
+			SearchEngine engine = Enumeration.Binaries(8, 3, new COptQuestEQConstraint("c", 0), 20);
+			Assert.True(engine.IsFixedRange);
+			Assert.Equal(0, engine.LowerBound);
+			EnumerationSearch search = new EnumerationSearch(engine, 0.0001, new EnumerationState { IsEnabled = true });
+			search.Generate();
+			Assert.True(engine.IsStarted);
+		}
+	}
+
+	public class DiscreteEnumerationTests
+	{
+		[Fact]
+		public void EveryStepOfAFractionalStepVariableIsEnumerated()
+		{
+			SearchProblem p = new SearchProblem(0);
+			COptQuestDiscreteVariable x = p.Add(new COptQuestDiscreteVariable("x", 0, 0.3, 0.1));
+			p.Set(false, s => s.GetVariableValue(x));
+			SearchEngine engine = Enumeration.Begin(p, 20);
+			EnumerationState state = new EnumerationState { IsEnabled = true };
+			new EnumerationSearch(engine, 0.0001, state).Generate();
+			Assert.Equal(new double[] { 0, 0.1, 0.2, 0.3 }, state.Values[0].Select(v => Math.Round(v, 12)));
 		}
 	}
 }
