@@ -493,36 +493,40 @@ namespace Optimization
             else
             {
                 // the loop of the caller gives each last index: one subset here
-                // create decision;
-
-                Solution decision = new Solution(definition);
-                COptQuestVariable var = null;
-
-                for (int i = 0; i < variables.Count; ++i)
+                for (int iVar = m_data.SubsetIndices[varIndex]; iVar <= varNumber; iVar++)
                 {
-                    var = variables[i];
-                    decision.setVariableValue(var, var.GetLowerBound());
-                }
-                for (int i = 0; i < m_data.SubsetIndices.Length; ++i)
-                {
-                    var = variables[m_data.SubsetIndices[i]];
-                    decision.setVariableValue(var, var.GetUpperBound());
-                }
+                    m_data.SubsetIndices[varIndex] = iVar;
+                    // create decision;
 
-                SolutionInfo solutionInfo = new SolutionInfo(
-                    25, definition.TimeoutSeconds, solutionPool.ckp());
+                    Solution decision = new Solution(definition);
+                    COptQuestVariable var = null;
 
-                decision.setSolutionInfo(solutionInfo);
+                    for (int i = 0; i < variables.Count; ++i)
+                    {
+                        var = variables[i];
+                        decision.setVariableValue(var, var.GetLowerBound());
+                    }
+                    for (int i = 0; i < m_data.SubsetIndices.Length; ++i)
+                    {
+                        var = variables[m_data.SubsetIndices[i]];
+                        decision.setVariableValue(var, var.GetUpperBound());
+                    }
 
-                // evaluate the decision
-                if (TryAcceptSolution(decision))
-                {
-                    m_true++;
-                }
+                    SolutionInfo solutionInfo = new SolutionInfo(
+                        25, definition.TimeoutSeconds, solutionPool.ckp());
 
-                if (m_true >= searchParameters.ENUM_SUBSET_MAX_TRUE)
-                {
-                    return false;
+                    decision.setSolutionInfo(solutionInfo);
+
+                    // evaluate the decision
+                    if (TryAcceptSolution(decision))
+                    {
+                        m_true++;
+                    }
+
+                    if (m_true >= searchParameters.ENUM_SUBSET_MAX_TRUE)
+                    {
+                        return false;
+                    }
                 }
                 return true;
             }
