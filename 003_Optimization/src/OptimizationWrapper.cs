@@ -286,7 +286,7 @@ namespace Optimization
 		
 		internal virtual void RemoveConstraint(COptQuestConstraint constraint)
 		{
-			if (Context.RemoveConstraint(constraint))
+			if (Context.RemoveConstraint(constraint) && initialized)
 			{
 				constraintRemoved = true;
 			}
@@ -296,7 +296,7 @@ namespace Optimization
 		
 		internal virtual void RemoveConstraint(COptQuestStringConstraint constraint)
 		{
-			if (Context.RemoveConstraint(constraint))
+			if (Context.RemoveConstraint(constraint) && initialized)
 			{
 				constraintRemoved = true;
 			}
@@ -361,7 +361,7 @@ namespace Optimization
 			Context.SetTerminationReason(8);
 			Context.GetSearchStatistics().clu(- 1);
 			additionalIterations = - 1;
-			additionalSeconds = 1;
+			additionalSeconds = - 1;
 			if (Logger != null)
 				Logger.LogStopOptimization();
 			Context.GetSolutionSource().ResetSolutions();
@@ -810,7 +810,7 @@ namespace Optimization
 			if (additionalIterations > 0)
 				Context.SetIterationLimit(Context.GetIterationLimit() + additionalIterations);
 			
-			else if (additionalSeconds > 0)
+			if (additionalSeconds > 0)
 				Context.LastIteration += additionalSeconds;
 			Context.GetWorkerFactory().ResetStopCycles();
 			Context.ResetFlags();
@@ -1060,6 +1060,7 @@ namespace Optimization
 			{
 				Context.ClassifyConstraints();
 				Context.FinalizeModel();
+				constraintRemoved = false;
 			}
 			Context.GetElitePool().bhg();
 			Context.GetUnevaluatedSolutions().bhg();
@@ -1500,6 +1501,7 @@ namespace Optimization
 		
 		internal virtual void  EnableLogging(System.String logFilePath)
 		{
+			FlushLog();
 			Logger = new ProblemXmlLogger(Context, logFilePath);
 		}
 		

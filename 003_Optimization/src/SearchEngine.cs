@@ -467,7 +467,7 @@ namespace Optimization {
 					}
 					else
 					{
-						CachedCombinationCount = CachedCombinationCount * numPerms;
+						CachedCombinationCount = (System.Int32) System.Math.Min((System.Int64) CachedCombinationCount * numPerms, System.Int32.MaxValue);
 					}
 				}
 			}
@@ -826,7 +826,8 @@ namespace Optimization {
 					{
 						// make sure that all of the constraints inside the or constraint are removed as well.
 						for (System.Int32 x = 0; x < orConstraint.GetNumberOfConstraints(); x++)
-							RemoveConstraint(orConstraint.GetConstraintAt(x));
+							linearConstraints.Remove(orConstraint.GetConstraintAt(x));
+						orConstraintList.RemoveAt(i);
 						return true;
 					}
 				}
@@ -843,6 +844,9 @@ namespace Optimization {
 		internal virtual bool RemoveConstraint(COptQuestStringConstraint stringConstraint)
 		{
 			bool rtn = StringConstraints.Remove(stringConstraint);
+			// the constraints of an or of clauses are held by its or constraint
+			if (stringConstraint.ash() != null)
+				return RemoveConstraint(stringConstraint.ash());
 			for (System.Int32 i = 0; i < stringConstraint.asp(); i++)
 			{
 				RemoveConstraint(stringConstraint.asr(i));
@@ -1171,7 +1175,9 @@ namespace Optimization {
 
 		public virtual object GetUserData(System.String key)
 		{
-			return userData[key];
+			object value;
+			userData.TryGetValue(key, out value);
+			return value;
 		}
 		internal virtual void SetUserData(System.String key, System.Object value)
 		{
@@ -1211,6 +1217,11 @@ namespace Optimization {
 			System.Collections.Generic.IList<COptQuestVariable> allVars = GetVariablesByType(5);
 			bool createdGroup = false;
 			System.Int32 numVars2 = allVars.Count;
+			// the new group holds the permutation variables that are in no user-defined group
+			int groupSize = 0;
+			foreach (COptQuestVariable var in allVars)
+				if (var is COptQuestPermutationVariable && ((COptQuestPermutationVariable) var).aok() < 0)
+					groupSize++;
 			for (int i = 0; i < numVars2; i++)
 			{
 				COptQuestVariable var = allVars[i];
@@ -1232,7 +1243,7 @@ namespace Optimization {
 						groupIdx = PermutationGroups.Count - 1;
 						PermutationGroups[groupIdx].AddVariable(pVar);
 
-						pVar.aoh(groupIdx, numVars2);
+						pVar.aoh(groupIdx, groupSize);
 					}
 				}
 				else
@@ -2087,7 +2098,7 @@ namespace Optimization {
 		}
 		internal virtual void ReleaseGate()
 		{
-			if (gate != null) gate.Wait(0);
+			if (gate != null) gate.Release();
 		}
 		internal virtual bool IsGateAvailable()
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -149,6 +150,61 @@ namespace Optimization.Tests
 			l.Server.OptimizeAdditional();
 			Assert.Equal(8, l.Server.GetTerminationReason());
 			Assert.Equal(done + 9, l.Server.GetNumberofCompletedIterations());
+		}
+
+		[Fact]
+		public void AdditionalIterationsAfterAStopAreNotCutToASecond()
+		{
+			Listener l = new Listener();
+			int x = l.Server.AddContinuousVariable("x", -5, 5);
+			l.ObjectiveId = l.Server.AddUserControlledObjective("f", false);
+			l.Objective = s => Math.Abs(l.Value(s, x) - 2);
+			l.Optimize(10);
+			l.Server.StopOptimization();
+			l.Server.SetAdditionalIterations(25);
+			l.Objective = s => { Thread.Sleep(60); return Math.Abs(l.Value(s, x) - 2); };
+			l.Server.OptimizeAdditional();
+			Assert.Equal(6, l.Server.GetTerminationReason());
+			Assert.Equal(35, l.Server.GetNumberofCompletedIterations());
+		}
+	}
+
+	public class RemovedConstraintJob
+	{
+		[Fact]
+		public void ARemovedConstraintKeepsTheSuggestionsAndResetsTheSearchOnlyOnce()
+		{
+			Listener l = new Listener();
+			int x = l.Server.AddContinuousVariable("x", -5, 5);
+			l.ObjectiveId = l.Server.AddUserControlledObjective("f", false);
+			int[] c = new int[2];
+			for (int i = 0; i < 2; i++)
+			{
+				c[i] = l.Server.AddLEConstraint("c" + i, 100);
+				l.Server.AddVariableToConstraint(c[i], x, 1);
+			}
+			l.Server.RemoveConstraint(c[0]);
+			foreach (double value in new[] { 1.0, 2, 3 })
+			{
+				int suggested = l.Server.CreateSolution();
+				l.Server.SetSolutionVariableValue(suggested, x, value);
+				l.Server.AddSuggestedSolution(suggested);
+			}
+			var seen = new List<double>();
+			l.Objective = s => { seen.Add(l.Value(s, x)); return Math.Abs(l.Value(s, x) - 2); };
+			l.Optimize(10);
+			Assert.Equal(new[] { 1.0, 2, 3 }, seen.Take(3));
+
+			// removed between runs: the next model update rebuilds the model and resets the search, the one after does not
+			l.Server.RemoveConstraint(c[1]);
+			OptimizationWrapper wrapper = BehindLicence.Optimization(l.Server).Wrapper;
+			SearchEngine context = (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wrapper);
+			MethodInfo update = typeof(OptimizationWrapper).GetMethod("UpdateModel", BindingFlags.Instance | BindingFlags.NonPublic);
+			update.Invoke(wrapper, null);
+			Assert.False(context.IsStarted);
+			context.IsStarted = true;
+			update.Invoke(wrapper, null);
+			Assert.True(context.IsStarted);
 		}
 	}
 
