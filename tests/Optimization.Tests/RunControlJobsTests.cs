@@ -456,6 +456,8 @@ namespace Optimization.Tests
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "oq_logs_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // the logs read the same on a comma-decimal machine
 			try
 			{
 				Listener l = new Listener();
@@ -499,6 +501,7 @@ namespace Optimization.Tests
 			}
 			finally
 			{
+				CultureInfo.CurrentCulture = culture;
 				Directory.Delete(dir, true);
 			}
 		}
