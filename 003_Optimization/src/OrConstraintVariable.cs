@@ -84,7 +84,11 @@ namespace Optimization
 				newValue = LB + step;
 				if (Value > UB)
 				{
-					newValue = LB + step - 1;
+					newValue = UB;
+				}
+				else if (Value < LB)
+				{
+					newValue = LB;
 				}
 			}
 			return newValue;

@@ -736,7 +736,7 @@ namespace Optimization
 					current.setVariableValue(bestVar, bestVal);
 					infeasConstInfo.distance = bestInfeasInfoInfeas;
 					// Update tabu and viable list
-					addTabu(tabus, bestVar, bestVal, iter);
+					addTabu(ref tabus, bestVar, bestVal, iter);
 					lastImprovingInfeas = bestInfeasInfoInfeas;
 					bestInfeasInfoInfeas = -1;
 					lastBestIdx = -1;
@@ -856,7 +856,7 @@ namespace Optimization
 						RepairCandidate bestRepairInfo = new RepairCandidate(this);
 
 						// are we inc or dec direction - depending on which gets us closer faster
-						if ((infeasConstInfo.constraint is COptQuestLEConstraint && coeff > 0) || (infeasConstInfo.constraint is COptQuestGEConstraint && coeff < 0) || (infeasConstInfo.constraint is COptQuestEQConstraint && coeff < 0 && infeasConstInfo.constraint.GetRHS() < infeasConstInfo.lhsValue))
+						if ((infeasConstInfo.constraint is COptQuestLEConstraint && coeff > 0) || (infeasConstInfo.constraint is COptQuestGEConstraint && coeff < 0) || (infeasConstInfo.constraint is COptQuestEQConstraint && coeff > 0 && infeasConstInfo.constraint.GetRHS() < infeasConstInfo.lhsValue))
 						{
 							// Searching for a reduction in the infeasibility, so may multiple by a pos number
 							for (int count = enuVar.ami(varval) - 1; count >= 0; count--)
@@ -931,7 +931,7 @@ namespace Optimization
 						infeasConstInfo = possInfeasInfo;
 
 						// move on
-						addTabu(tabus, var, newValue, iter);
+						addTabu(ref tabus, var, newValue, iter);
 					}
 					else
 					{
@@ -1033,7 +1033,7 @@ namespace Optimization
 		}
 
 		// add the tabu elem (this var, val, for 'length' number of iterations ahead
-		private void addTabu(List<TabuEntry> tabus, COptQuestVariable var, double val, int iter)
+		private void addTabu(ref List<TabuEntry> tabus, COptQuestVariable var, double val, int iter)
 		{
 			if (tabus == null)
 			{
@@ -1141,7 +1141,7 @@ namespace Optimization
 				rhs = cons.GetRHS();
 				lhs = cons.getLHSValue(this);
 				// need no div by zero
-				if (SearchEngine.IsNear(rhs, lhs))
+				if (SearchEngine.IsNear(lhs, 0))
 				{
 					return false;
 				}
@@ -1931,10 +1931,6 @@ namespace Optimization
 				if (!(var is COptQuestUserControlledVariable) && !(var is COptQuestPermutationVariable))
 				{
 					int id = var.getID();
-					if (var is COptQuestDiscreteVariable)
-					{
-						variableValues[id] = (variableValues[id] - var.GetLowerBound()) / (var.GetStepSize());
-					}
 					if (var is OrConstraintVariable)
 					{
 						int indexSel = ((OrConstraintVariable) var).FindMostFeasibleConstraint(this);

@@ -183,7 +183,7 @@ namespace Optimization
             }
             else
             {
-                newVal = (val + ((rhsUsedBySolution - rhs) * ord.NextDouble()));
+                newVal = (val + (System.Math.Abs(rhsUsedBySolution - rhs) * ord.NextDouble()));
             }
 
             if (newVal > theVar.GetUpperBound())
@@ -211,7 +211,7 @@ namespace Optimization
             }
             else
             {
-                newVal = (val - ((rhsUsedBySolution - rhs) * ord.NextDouble()));
+                newVal = (val - (System.Math.Abs(rhsUsedBySolution - rhs) * ord.NextDouble()));
             }
 
             if (newVal < theVar.GetLowerBound())

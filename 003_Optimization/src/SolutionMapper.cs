@@ -162,8 +162,12 @@ namespace Optimization
 				if (coefficients == null)
 				{
 					val = theSolution.getVariableValue(v);
+					if (v is COptQuestDiscreteVariable)
+					{
+						val = (val - v.GetLowerBound()) / v.GetStepSize();
+					}
 					afn(v.auo(), val);
-					afo(v.auo(), 40.0 * this.problem.RandomSource.bre());
+					afo(v.auo(), Math.Abs(40.0 * this.problem.RandomSource.bre()));
 				}
 				else
 				{
