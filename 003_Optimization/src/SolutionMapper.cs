@@ -143,11 +143,8 @@ namespace Optimization
 				foreach (OrConstraintVariable link in constraintLinks)
 				{
 					ClearConstraintRow(link.GetNetlipId());
-					if (coefficients == null)
-					{
-						int choice = (int) theSolution.getVariableValue((com.qualavan.optquest.COptQuestVariable) link);
-						SetConstraintRow(link.GetConstraint(choice));
-					}
+					int choice = (int) theSolution.getVariableValue((com.qualavan.optquest.COptQuestVariable) link);
+					SetConstraintRow(link.GetConstraint(choice));
 				}
 			}
 
