@@ -14,12 +14,13 @@ namespace Optimization.Tests
 	{
 		const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-		internal static void Begin(COptQuestOptimization optimization)
+		/// <summary>Begins behind the check and gives the wrapper's engine.</summary>
+		internal static SearchEngine Begin(COptQuestOptimization optimization)
 		{
 			OptimizationWrapper wrapper = optimization.Wrapper;
 			COptQuestException refused = Assert.Throws<COptQuestException>(() => wrapper.Initialize());
 			Assert.Equal(-5000, refused.ErrorNumber());
-			SearchEngine context = (SearchEngine)typeof(OptimizationWrapper).GetField("Context", Any).GetValue(wrapper);
+			SearchEngine context = Context(wrapper);
 			context.CreateOrConstraintVariables();
 			context.AssignPermutationGroups();
 			context.ClassifyConstraints();
@@ -28,6 +29,12 @@ namespace Optimization.Tests
 			typeof(OptimizationWrapper).GetMethod("CreateSearchAlgorithm", Any).Invoke(wrapper, null);
 			context.CreatePools();
 			typeof(OptimizationWrapper).GetMethod("ReloadSeedSolutions", Any).Invoke(wrapper, null);
+			return context;
+		}
+
+		internal static SearchEngine Context(OptimizationWrapper wrapper)
+		{
+			return (SearchEngine)typeof(OptimizationWrapper).GetField("Context", Any).GetValue(wrapper);
 		}
 
 		/// <summary>OptQuestServer.Optimize sets the evaluators before it optimizes; so does this, then begins.</summary>

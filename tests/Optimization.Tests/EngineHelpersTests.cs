@@ -116,7 +116,7 @@ namespace Optimization.Tests
 			p.AddVariable(x);
 			COptQuestUserControlledObjective f = new COptQuestUserControlledObjective("f");
 			p.AddObjective(f);
-			SearchEngine engine = (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p.Wrapper);
+			SearchEngine engine = BehindLicence.Context(p.Wrapper);
 			List<Solution> solutions = new List<Solution>();
 			double[] xs = { 0, 0.5, 1 }, ys = { 0, 10, 5 };
 			for (int i = 0; i < 3; i++)
@@ -230,8 +230,7 @@ namespace Optimization.Tests
 		internal static SearchEngine Begin(SearchProblem p, int iterations)
 		{
 			p.SetMaximumIterations(iterations);
-			BehindLicence.Begin(p);
-			return (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p.Wrapper);
+			return BehindLicence.Begin(p);
 		}
 
 		/// <summary>n binaries, the first 'counted' of them in the constraint's sum, minimize the sum of i * b_i.</summary>

@@ -1,4 +1,3 @@
-using System.Reflection;
 using com.qualavan.optquest;
 using Xunit;
 
@@ -53,7 +52,7 @@ namespace Optimization.Tests
 		[Fact]
 		public void ListBoundsMoveAsTheConstraintKindSays()
 		{
-			SearchEngine engine = (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Model().Wrapper);
+			SearchEngine engine = BehindLicence.Context(Model().Wrapper);
 
 			// a range keeps two limits, and its two lists move a term at a time
 			EquationParser2 range = new EquationParser2(engine);

@@ -20,8 +20,7 @@ namespace Optimization.Tests
 
 		internal static SearchEngine Begin(SearchProblem p)
 		{
-			BehindLicence.Begin(p);
-			return (SearchEngine)typeof(OptimizationWrapper).GetField("Context", Any).GetValue(p.Wrapper);
+			return BehindLicence.Begin(p);
 		}
 
 		/// <summary>Runs the portfolio start and gives the LP model it last built.</summary>

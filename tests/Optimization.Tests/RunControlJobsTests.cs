@@ -198,7 +198,7 @@ namespace Optimization.Tests
 			// removed between runs: the next model update rebuilds the model and resets the search, the one after does not
 			l.Server.RemoveConstraint(c[1]);
 			OptimizationWrapper wrapper = BehindLicence.Optimization(l.Server).Wrapper;
-			SearchEngine context = (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wrapper);
+			SearchEngine context = BehindLicence.Context(wrapper);
 			MethodInfo update = typeof(OptimizationWrapper).GetMethod("UpdateModel", BindingFlags.Instance | BindingFlags.NonPublic);
 			update.Invoke(wrapper, null);
 			Assert.False(context.IsStarted);

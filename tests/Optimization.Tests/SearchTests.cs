@@ -242,7 +242,7 @@ namespace Optimization.Tests
 			Assert.Equal(new double[] { 0, 1, 2, 3, 4 }, p.GetPatternFrontier().Select(s => s.GetObjectiveValue(f1)).OrderBy(v => v));
 			// the linear program's shortfall: how much the best weighting leaves the solution behind an evaluated one
 			double[] shortfall = { 0, 0.25, 0.5, 0, 0 };
-			SearchEngine context = (SearchEngine)typeof(OptimizationWrapper).GetField("Context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p.Wrapper);
+			SearchEngine context = BehindLicence.Context(p.Wrapper);
 			foreach (COptQuestSolution s in p.GetPatternFrontier())
 			{
 				ParetoFrontSolver lp = new ParetoFrontSolver(context);

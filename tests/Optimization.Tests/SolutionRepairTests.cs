@@ -13,8 +13,7 @@ namespace Optimization.Tests
 		internal static SearchEngine Begin(SearchProblem p)
 		{
 			p.Set(false, s => 0);
-			BehindLicence.Begin(p);
-			return (SearchEngine)typeof(OptimizationWrapper).GetField("Context", Any).GetValue(p.Wrapper);
+			return BehindLicence.Begin(p);
 		}
 
 		internal static object Call(object target, string method, params object[] args)

@@ -23,6 +23,21 @@ namespace Optimization.Tests
 				solution.SetRequirementValue(R, solution.GetVariableValue(Y));
 				Evaluated[solution.GetIteration()] = f;
 			}
+
+			/// <summary>Builds the problem and runs it, behind the licence check, for the given iterations.</summary>
+			internal static Grid Run(int iterations)
+			{
+				Grid g = new Grid();
+				g.AddVariable(g.X);
+				g.AddVariable(g.Y);
+				g.F.SetMinimize();
+				g.AddObjective(g.F);
+				g.AddRequirement(g.R);
+				g.SetMaximumIterations(iterations);
+				BehindLicence.Begin(g);
+				g.Optimize();
+				return g;
+			}
 		}
 
 		class EvenX : ISolutionFilter
@@ -39,15 +54,7 @@ namespace Optimization.Tests
 		[Fact]
 		public void SetsHoldTheRunsSolutionsInEachOrder()
 		{
-			Grid g = new Grid();
-			g.AddVariable(g.X);
-			g.AddVariable(g.Y);
-			g.F.SetMinimize();
-			g.AddObjective(g.F);
-			g.AddRequirement(g.R);
-			g.SetMaximumIterations(60);
-			BehindLicence.Begin(g);
-			g.Optimize();
+			Grid g = Grid.Run(60);
 			Assert.Equal(60, g.Evaluated.Count);
 			Assert.Equal(2, g.GetBestSolution().GetObjectiveValue(g.F));
 			Assert.Equal(3, g.GetBestSolution().GetVariableValue(g.X));
@@ -78,15 +85,7 @@ namespace Optimization.Tests
 		[Fact]
 		public void MedianAndSensitivityOfASet()
 		{
-			Grid g = new Grid();
-			g.AddVariable(g.X);
-			g.AddVariable(g.Y);
-			g.F.SetMinimize();
-			g.AddObjective(g.F);
-			g.AddRequirement(g.R);
-			g.SetMaximumIterations(21);
-			BehindLicence.Begin(g);
-			g.Optimize();
+			Grid g = Grid.Run(21);
 			COptQuestSolutionSet set = g.GetSolutionSet();
 			set.LoadSolutionSet(-1, COptQuestSolutionSet.ORDER_ITERATION);
 			double[] x = set.GetSolutionsInSet().Select(s => s.GetVariableValue(g.X)).OrderBy(v => v).ToArray();
