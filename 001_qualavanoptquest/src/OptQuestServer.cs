@@ -161,7 +161,7 @@ namespace qualavan.optquest {
 
         public int AddStringConstraint(string name, string expression) {
             try {
-                COptQuestStringConstraint newConst = (com.qualavan.optquest.COptQuestStringConstraint)new COptQuestStringConstraint(name, expression);
+                COptQuestStringConstraint newConst = new COptQuestStringConstraint(name, expression);
                 theOpt.AddConstraint(newConst);
                 stringConstraints.Add(uniqueID, newConst);
                 return uniqueID++;
@@ -194,7 +194,7 @@ namespace qualavan.optquest {
             try {
                 COptQuestLowerRequirement theReq = new COptQuestLowerRequirement(name, lowerBound);
                 theOpt.AddRequirement(theReq);
-                requirements.Add(uniqueID, (com.qualavan.optquest.COptQuestRequirement)theReq);
+                requirements.Add(uniqueID, theReq);
                 return uniqueID++;
             } catch (com.qualavan.optquest.COptQuestException e) {
                 throw new System.Exception(e.ErrorNumber().ToString());
@@ -437,7 +437,7 @@ namespace qualavan.optquest {
                     newObj.SetMinimize();
                 }
                 weightedObj.AddObjective(newObj, coefficient);
-                objectives.Add(uniqueID, (com.qualavan.optquest.COptQuestObjective)newObj);
+                objectives.Add(uniqueID, newObj);
                 return uniqueID++;
             } catch (com.qualavan.optquest.COptQuestException e) {
                 throw new System.Exception(e.ErrorNumber().ToString());
@@ -586,7 +586,7 @@ namespace qualavan.optquest {
                 } else {
                     newObj.SetMinimize();
                 }
-                frontierObj.AddObjective((COptQuestObjective)newObj);
+                frontierObj.AddObjective(newObj);
                 objectives.Add(uniqueID, newObj);
                 return uniqueID++;
             } catch (com.qualavan.optquest.COptQuestException e) {
