@@ -11,10 +11,5 @@ namespace Optimization
 		{
 			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 		}
-
-		internal static long gm()
-		{
-			return CurrentTimeMillis();
-		}
 	}
 }

@@ -629,7 +629,7 @@ namespace Optimization
 		{
 			if (!TryGenerate())
 				return ;
-			long beginTime = Clock.gm();
+			long beginTime = Clock.CurrentTimeMillis();
 			Solution newSol1 = new Solution(definition);
 			Solution newSol2 = new Solution(definition);
 			foreach (COptQuestVariable var in variables)
@@ -662,7 +662,7 @@ namespace Optimization
             }
 			TryAddSolution(newSol1);
 			TryAddSolution(newSol2);
-			definition.Config.StepTimings[14] += Clock.gm() - beginTime;
+			definition.Config.StepTimings[14] += Clock.CurrentTimeMillis() - beginTime;
 		}
 		
 		internal virtual void MutateLimit(Solution s)

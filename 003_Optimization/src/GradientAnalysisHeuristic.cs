@@ -39,7 +39,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
       return;
     }
 
-    long thisTimer = Clock.gm();
+    long thisTimer = Clock.CurrentTimeMillis();
 
     int numberNonDom = definition.GetEffectiveIterations();
     numberNonDom = (int)(numberNonDom * searchParameters.GRADIENT_START);
@@ -61,7 +61,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
     CreateGradientSolution(bestSolution);
 
-    definition.Config.StepTimings[21] = definition.Config.StepTimings[21] + (Clock.gm() - thisTimer);
+    definition.Config.StepTimings[21] = definition.Config.StepTimings[21] + (Clock.CurrentTimeMillis() - thisTimer);
   }
 
   /// <summary>

@@ -686,7 +686,7 @@ namespace Optimization
 		// flag if we notice it headed in the wrong directions
 		private bool repairWithTabuSearch(double varPrecision)
 		{
-			long kt = Clock.gm();
+			long kt = Clock.CurrentTimeMillis();
 			if (engine.AllowNonEnumeration)
 			{
 				return repairByRounding(varPrecision);
@@ -913,13 +913,13 @@ namespace Optimization
 						if (isValidSolution())
 						{
 							engine.Config.SampleCount++;
-							engine.StartTicks += Clock.gm() - kt;
+							engine.StartTicks += Clock.CurrentTimeMillis() - kt;
 							return true;
 						}
 						else
 						{
 							engine.Config.bkb++;
-							engine.StartTicks += Clock.gm() - kt;
+							engine.StartTicks += Clock.CurrentTimeMillis() - kt;
 							return false;
 						}
 					}
@@ -949,7 +949,7 @@ namespace Optimization
 			} // end while
 
 			engine.Config.bkb++;
-			engine.StartTicks += Clock.gm() - kt;
+			engine.StartTicks += Clock.CurrentTimeMillis() - kt;
 			if (engine.AllowNonEnumeration && repairByRounding(varPrecision))
 			{
 				return true;
