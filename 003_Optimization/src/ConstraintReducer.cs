@@ -13,7 +13,7 @@ namespace Optimization
 		{
 		}
 
-		internal virtual void ain(IList<COptQuestConstraint> constraints, IList<COptQuestConstraint> reduced, IList<COptQuestConstraint> temporary)
+		internal virtual void Reduce(IList<COptQuestConstraint> constraints, IList<COptQuestConstraint> reduced, IList<COptQuestConstraint> temporary)
 		{
 			foreach (COptQuestConstraint constraint in constraints)
 			{

@@ -16,12 +16,12 @@ namespace Optimization
 			this.coefficient = coefficient;
 		}
 
-		internal virtual double ig()
+		internal virtual double getCoefficient()
 		{
 			return coefficient;
 		}
 
-		internal virtual COptQuestVariable ii()
+		internal virtual COptQuestVariable getVariable()
 		{
 			return variable;
 		}

@@ -74,7 +74,7 @@ namespace Optimization {
 		/// </summary>
 		/// <returns> whether or not DA can solve this model </returns>
 		protected internal static bool IsEnabled(SearchEngine def) {
-			return def.SearchParameters.aqx;
+			return def.SearchParameters.bDISCRIMINANT_ANALYSIS;
 		}
 
 		/// <summary>

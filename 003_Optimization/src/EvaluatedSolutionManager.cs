@@ -276,9 +276,9 @@ internal class EvaluatedSolutionManager
         }
         foreach (COptQuestStringConstraint strCon in engine.StringConstraints)
         {
-          if (strCon.atj())
+          if (strCon.getChanged())
           {
-            strCon.ast(sol);
+            strCon.calculateRequirementValues(sol);
           }
         }
         if (!sol.areConstraintsValid(false))
@@ -305,9 +305,9 @@ internal class EvaluatedSolutionManager
         }
         foreach (COptQuestStringConstraint strCon in engine.StringConstraints)
         {
-          if (strCon.atj())
+          if (strCon.getChanged())
           {
-            strCon.ast(sol);
+            strCon.calculateRequirementValues(sol);
           }
         }
         if (!sol.areVariablesValid(1e-05) || !sol.areConstraintsValid(false))
@@ -329,9 +329,9 @@ internal class EvaluatedSolutionManager
         UpdateObjectives(sol);
         foreach (COptQuestStringConstraint strCon in engine.StringConstraints)
         {
-          if (strCon.atj())
+          if (strCon.getChanged())
           {
-            strCon.ast(sol);
+            strCon.calculateRequirementValues(sol);
           }
         }
         /*do feasiblity test again if string constraint simulation could not compute the string

@@ -71,7 +71,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
     Solution otherSolution = null;
     double distance = 1e+25;
 
-    if (searchParameters.aqw == 2)
+    if (searchParameters.GRADIENT_SELECTION_OPERATOR == 2)
     {
       foreach (Solution sol in historyPool.ki())
       {
@@ -92,7 +92,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
       }
     }
 
-    if (searchParameters.aqw == 1)
+    if (searchParameters.GRADIENT_SELECTION_OPERATOR == 1)
     {
       foreach (Solution sol in historyPool.ki())
       {

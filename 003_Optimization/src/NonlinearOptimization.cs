@@ -191,9 +191,9 @@ namespace Optimization
             //Evaluate all string equations - otherwise they won't be evaluated at all!
             foreach (com.qualavan.optquest.COptQuestStringConstraint constraint in solution.cmj.StringConstraints)
             {
-                if (constraint.asq() > 0)
+                if (constraint.getNumberOfRequirements() > 0)
                 {
-                    constraint.ast(solution);
+                    constraint.calculateRequirementValues(solution);
                 }
             }
 

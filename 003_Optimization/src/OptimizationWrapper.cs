@@ -258,10 +258,10 @@ namespace Optimization
 		
 		internal virtual void AddConstraint(COptQuestStringConstraint constraint)
 		{
-			constraint.aqa(Context.StepSize++);
+			constraint.setID(Context.StepSize++);
 			if (constraint.GetEquation() == null || constraint.GetEquation().Length == 0)
 				throw new COptQuestException(-11061);
-			constraint.ane(Context);
+			constraint.setEngine(Context);
 			Context.AddConstraint(constraint);
 			this.model.AddStringConstraint(constraint);
 			if (Context.GetTerminationReason() != 0)
@@ -277,7 +277,7 @@ namespace Optimization
 				Context.AddOrConstraint((COptQuestOrConstraint) constraint);
 			if (constraint is COptQuestResourceConstraint)
 			{
-				foreach(COptQuestConstraint constr in ((COptQuestResourceConstraint) constraint).aqo)
+				foreach(COptQuestConstraint constr in ((COptQuestResourceConstraint) constraint).constraints)
 				{
 					Context.AddConstraint(constr);
 				}
@@ -333,7 +333,7 @@ namespace Optimization
 			{
 				if (constraint.IsVariable())
 				{
-					constraint.asw();
+					constraint.moveToNextBound();
 					if (Logger != null)
 						Logger.LogChangeVariableConstraint(constraint);
 					stringConstraintsChanged = true;
@@ -647,7 +647,7 @@ namespace Optimization
 
 			foreach(COptQuestStringConstraint constraint in Context.StringConstraints)
 			{
-				if (constraint.IsVariable() && constraint.asx())
+				if (constraint.IsVariable() && constraint.hasNextBound())
 					updated = true;
 			}
 			if (updated)
@@ -659,7 +659,7 @@ namespace Optimization
 			{
 				if (constraint.IsVariable())
 				{
-					if (constraint.asy())
+					if (constraint.moveToNextBound())
 						update_no_penalties = true;
 					if (!hasLinearStringConstraint)
 						hasLinearStringConstraint = constraint.IsLinear();
@@ -686,7 +686,7 @@ namespace Optimization
 						if (constraint.asz(Context.TimeoutSeconds, Context.GetIterationLimit()))
 						{
 							UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
-							constraint.ata(Context.TimeoutSeconds, Context.GetIterationLimit());
+							constraint.moveToNextBound();
 							stringConstraintsChanged = true;
 							if (! hasLinearStringConstraint)
 								hasLinearStringConstraint = constraint.IsLinear();
@@ -698,7 +698,7 @@ namespace Optimization
 						if (constraint.atb(num, Context.LastIteration))
 						{
 							UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
-							constraint.atc(num, Context.LastIteration);
+							constraint.moveToNextBound();
 							stringConstraintsChanged = true;
 							if (! hasLinearStringConstraint)
 								hasLinearStringConstraint = constraint.IsLinear();
@@ -1024,9 +1024,9 @@ namespace Optimization
 
 			foreach(COptQuestStringConstraint con in Context.StringConstraints)
 			{
-				if (con.atj())
+				if (con.getChanged())
 				{
-					con.atf();
+					con.updateBounds();
 					needNewAlgs = true;
 				}
 			}

@@ -125,7 +125,7 @@ namespace Optimization
 				return;
 			}
 			string xmlText;
-			xmlText = theConstraint.aih();
+			xmlText = theConstraint.toXML();
 			file.Write(xmlText);
 		}
 
@@ -136,7 +136,7 @@ namespace Optimization
 				return;
 			}
 			string xmlText;
-			xmlText = theConstraint.aih();
+			xmlText = theConstraint.toXML();
 			file.Write(xmlText);
 		}
 
@@ -324,7 +324,7 @@ namespace Optimization
 			XmlCommand elem = new XmlCommand("ChangeVariableConstraint");
 
 			elem.AddParameter("Iteration", Convert.ToString(engine.TimeoutSeconds));
-			elem.AddParameter("ConstraintID", Convert.ToString(stringConstraint.aqb()));
+			elem.AddParameter("ConstraintID", Convert.ToString(stringConstraint.getID()));
 			file.Write(elem.ToXml());
 		}
 
@@ -434,7 +434,7 @@ namespace Optimization
 				return;
 			}
 			XmlCommand elem = new XmlCommand("RemoveConstraint");
-			elem.AddParameter("ConstraintID", Convert.ToString(constraint.aqb()));
+			elem.AddParameter("ConstraintID", Convert.ToString(constraint.getID()));
 			file.Write(elem.ToXml());
 		}
 

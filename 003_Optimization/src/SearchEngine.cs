@@ -845,11 +845,11 @@ namespace Optimization {
 		{
 			bool rtn = StringConstraints.Remove(stringConstraint);
 			// the constraints of an or of clauses are held by its or constraint
-			if (stringConstraint.ash() != null)
-				return RemoveConstraint(stringConstraint.ash());
-			for (System.Int32 i = 0; i < stringConstraint.asp(); i++)
+			if (stringConstraint.getOrConstraint() != null)
+				return RemoveConstraint(stringConstraint.getOrConstraint());
+			for (System.Int32 i = 0; i < stringConstraint.getNumberOfConstraints(); i++)
 			{
-				RemoveConstraint(stringConstraint.asr(i));
+				RemoveConstraint(stringConstraint.getConstraintAt(i));
 				rtn = true;
 			}
 
@@ -891,7 +891,7 @@ namespace Optimization {
 			// create some structures for holding information
 			System.Collections.Generic.IList<COptQuestConstraint> newValue = new System.Collections.Generic.List<COptQuestConstraint>();
 
-			reg.ain(linearConstraints, newValue, temporaryConstraints);
+			reg.Reduce(linearConstraints, newValue, temporaryConstraints);
 
 			linearConstraints = newValue;
 		}
@@ -956,7 +956,7 @@ namespace Optimization {
 		/// </summary>
 		internal virtual void FinalizeModel()
 		{
-			if (SearchParameters.aqt)
+			if (SearchParameters.bSIMPLIFY_CONSTRAINTS)
 			{
 				SimplifyConstraints();
 			}
@@ -1321,7 +1321,7 @@ namespace Optimization {
 				while (varIt.MoveNext()) {
 					ev = ((ConstraintTerm) varIt.Current);
 					// get the variable to check its type
-					q1 = ev.ii();
+					q1 = ev.getVariable();
 
 					// set the variable as being in a constraint
 					q1.auq(true);
@@ -1337,7 +1337,7 @@ namespace Optimization {
 
 
 					// determine what type of coefficient it has.  1) +1, 2) -1, 3) positive, 4) negative.
-					double coef = ev.ig();
+					double coef = ev.getCoefficient();
 					if (IsNear(coef , 1))
 					{
 						numOnes++;
@@ -1569,7 +1569,7 @@ namespace Optimization {
 			COptQuestStringConstraint str;
 			while (constraints.MoveNext()) {
 				str = (COptQuestStringConstraint) constraints.Current;
-				str.ati(false);
+				str.setChanged(false);
 			}
 
 			objective.setChanged(false);
@@ -1774,40 +1774,40 @@ namespace Optimization {
 		/// </summary>
 		internal virtual void ProcessStringConstraint(COptQuestStringConstraint stringCon)
 		{
-			stringCon.asl();
+			stringCon.buildConstraintsAndRequirements();
 
 			// checking to see if there were any constraints stored in the equation
-			if (stringCon.asp() > 0)
+			if (stringCon.getNumberOfConstraints() > 0)
 			{
 				if (stringCon.IsOrClauses())
 				{
-					orConstraintList.Add(stringCon.ash());
+					orConstraintList.Add(stringCon.getOrConstraint());
 				}
 				else
 				{
 					COptQuestConstraint cnstr;
-					System.Int32 max = stringCon.asp();
+					System.Int32 max = stringCon.getNumberOfConstraints();
 					for (int i = 0; i < max; i++)
 					{
-						cnstr = stringCon.asr(i);
+						cnstr = stringCon.getConstraintAt(i);
 						AddConstraint(cnstr);
 					}
 				}
 			}
 			// checking to see if there were any requirements stored
-			else if (stringCon.asq() > 0)
+			else if (stringCon.getNumberOfRequirements() > 0)
 			{
 				if (stringCon.IsOrClauses())
 				{
-					orRequirementList.Add(stringCon.asi());
+					orRequirementList.Add(stringCon.getOrRequirement());
 				}
 
 				COptQuestRequirement req;
-				System.Int32 max = stringCon.asq();
+				System.Int32 max = stringCon.getNumberOfRequirements();
 				for (int i = 0; i < max; i++)
 				{
-					req = stringCon.ass(i);
-					if (stringCon.aqg())
+					req = stringCon.getRequirementAt(i);
+					if (stringCon.HasUserVariables())
 					{
 						req.aqf(true);
 					}
@@ -2168,7 +2168,7 @@ namespace Optimization {
 			while (constraints.MoveNext())
 			{
 				con = (COptQuestStringConstraint) constraints.Current;
-				textReqs.AddRange((System.Collections.Generic.IEnumerable<COptQuestRequirement>) con.atk());
+				textReqs.AddRange((System.Collections.Generic.IEnumerable<COptQuestRequirement>) con.getRequirements());
 			}
 
 			System.Collections.IEnumerator requirements = requirementList.GetEnumerator();

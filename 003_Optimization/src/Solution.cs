@@ -489,7 +489,7 @@ namespace Optimization
 
 			foreach (COptQuestStringConstraint cons in engine.StringConstraints)
 			{
-				if (!cons.anz(this, false))
+				if (!cons.isFeasible(this, false))
 				{
 					return false;
 				}
@@ -564,7 +564,7 @@ namespace Optimization
 			}
 			foreach (COptQuestOrConstraint orCons in engine.GetOrConstraints())
 			{
-				if (!orCons.anz(this, zeroTolerance))
+				if (!orCons.isFeasible(this, zeroTolerance))
 				{
 					return false;
 				}
@@ -581,9 +581,9 @@ namespace Optimization
 
 			foreach (COptQuestStringConstraint strCons in engine.StringConstraints)
 			{
-				if (strCons.asq() > 0)
+				if (strCons.getNumberOfRequirements() > 0)
 				{
-					strCons.ast(this);
+					strCons.calculateRequirementValues(this);
 				}
 			}
 
@@ -1148,10 +1148,10 @@ namespace Optimization
 
 				foreach (ConstraintTerm var in cons.getConstraintVariables())
 				{
-					if (!SearchEngine.IsNear(var.ig(), 0))
+					if (!SearchEngine.IsNear(var.getCoefficient(), 0))
 					{
-						int id = var.ii().getID();
-						double divide = (rhs - lhs) / var.ig();
+						int id = var.getVariable().getID();
+						double divide = (rhs - lhs) / var.getCoefficient();
 						if (divide < varScale[id])
 						{
 							varScale[id] = divide;
@@ -1215,7 +1215,7 @@ namespace Optimization
 			{
 				foreach (ConstraintTerm var in con.getConstraintVariables())
 				{
-					COptQuestVariable optqVar = var.ii();
+					COptQuestVariable optqVar = var.getVariable();
 
 					// keep the variables within their bounds
 					if (variableValues[optqVar.getID()] < optqVar.GetLowerBound())
@@ -1301,11 +1301,11 @@ namespace Optimization
 
 			foreach (ConstraintTerm var in con.getConstraintVariables())
 			{
-				double coeff = var.ig();
+				double coeff = var.getCoefficient();
 
 				if (!SearchEngine.IsNear(coeff, 0))
 				{
-					COptQuestVariable optqVar = var.ii();
+					COptQuestVariable optqVar = var.getVariable();
 					if (con is COptQuestLEConstraint)
 					{
 						varRoom[optqVar.getID()] = coeff * (variableValues[optqVar.getID()] - optqVar.GetLowerBound());
@@ -1575,12 +1575,12 @@ namespace Optimization
 						int candidatesIdx = 0;
 						foreach (ConstraintTerm var in con.getConstraintVariables())
 						{
-							int idx = var.ii().getID();
-							if (SearchEngine.IsNear(var.ig(), 1))
+							int idx = var.getVariable().getID();
+							if (SearchEngine.IsNear(var.getCoefficient(), 1))
 							{
 								rXi0Index = idx;
 							}
-							if (SearchEngine.IsNear(var.ig(), -1))
+							if (SearchEngine.IsNear(var.getCoefficient(), -1))
 							{
 								rBarCandidates[candidatesIdx++] = idx;
 							}
@@ -2535,9 +2535,9 @@ namespace Optimization
 
 			foreach (COptQuestStringConstraint strCons in engine.StringConstraints)
 			{
-				if (strCons.asq() > 0)
+				if (strCons.getNumberOfRequirements() > 0)
 				{
-					strCons.ast(this);
+					strCons.calculateRequirementValues(this);
 				}
 			}
 
@@ -2607,9 +2607,9 @@ namespace Optimization
 				// then evaluate the string constraints - for the user variables
 				foreach (COptQuestStringConstraint strCons in engine.StringConstraints)
 				{
-					if (strCons.asq() > 0)
+					if (strCons.getNumberOfRequirements() > 0)
 					{
-						strCons.ast(this);
+						strCons.calculateRequirementValues(this);
 					}
 				}
 

@@ -241,8 +241,8 @@ namespace Optimization
                 // Calculate the lhs
                 foreach (ConstraintTerm i in c.getConstraintVariables())
                 {
-                    com.qualavan.optquest.COptQuestVariable theVar = i.ii();
-                    lhs += (i.ig() * sol.getVariableValue(theVar));
+                    com.qualavan.optquest.COptQuestVariable theVar = i.getVariable();
+                    lhs += (i.getCoefficient() * sol.getVariableValue(theVar));
                 }
 
                 if (c is com.qualavan.optquest.COptQuestLEConstraint)

@@ -292,8 +292,8 @@ namespace Optimization
 
 			foreach (ConstraintTerm aVarField in theConstraint.getConstraintVariables())
 			{
-				calcVariable = aVarField.ii();
-				coefficient = aVarField.ig();
+				calcVariable = aVarField.getVariable();
+				coefficient = aVarField.getCoefficient();
 				if (calcVariable is COptQuestDiscreteVariable)
 				{
 					coefficient = coefficient * calcVariable.GetStepSize();

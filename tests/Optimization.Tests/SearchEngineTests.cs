@@ -59,7 +59,7 @@ namespace Optimization.Tests
 
 			// an or of linear clauses in an expression
 			COptQuestStringConstraint clauses = new COptQuestStringConstraint("clauses", "x <= 2 or x >= 8");
-			clauses.ane(engine);
+			clauses.setEngine(engine);
 			engine.AddConstraint(clauses);
 			engine.ProcessStringConstraints();
 			Assert.Equal(1, engine.GetOrConstraintCount());

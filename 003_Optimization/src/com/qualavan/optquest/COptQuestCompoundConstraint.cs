@@ -10,7 +10,7 @@ namespace com.qualavan.optquest
     public abstract class COptQuestCompoundConstraint
     {
         private string name = "";
-        internal List<COptQuestConstraint> aqo = new List<COptQuestConstraint>();
+        internal List<COptQuestConstraint> constraints = new List<COptQuestConstraint>();
 
         protected COptQuestCompoundConstraint(string name)
         {
@@ -24,27 +24,27 @@ namespace com.qualavan.optquest
 
         public virtual void AddConstraint(COptQuestConstraint constraint)
         {
-            aqo.Add(constraint);
+            constraints.Add(constraint);
         }
 
         public virtual int GetNumberOfConstraints()
         {
-            return aqo.Count;
+            return constraints.Count;
         }
 
         public virtual COptQuestConstraint GetConstraintAt(int index)
         {
-            return aqo[index];
+            return constraints[index];
         }
 
         internal abstract string XmlTag();
 
-        internal virtual string aih()
+        internal virtual string toXML()
         {
             StringBuilder xml = new StringBuilder(256);
             xml.Append(XmlHelper.OpenTag(XmlTag()));
             xml.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(name)));
-            foreach (COptQuestConstraint constraint in aqo)
+            foreach (COptQuestConstraint constraint in constraints)
             {
                 xml.Append(constraint.toXML());
             }

@@ -67,7 +67,7 @@ namespace com.qualavan.optquest
         {
             for (int i = 0; i < terms.Count; i++)
             {
-                if (terms[i].ii() == var)
+                if (terms[i].getVariable() == var)
                 {
                     terms[i] = new ConstraintTerm(var, coefficient);
                     changed = true;
@@ -90,12 +90,12 @@ namespace com.qualavan.optquest
 
         public virtual COptQuestVariable GetVariableAt(int index)
         {
-            return terms[index].ii();
+            return terms[index].getVariable();
         }
 
         public virtual double GetCoefficientAt(int index)
         {
-            return terms[index].ig();
+            return terms[index].getCoefficient();
         }
 
         internal virtual List<ConstraintTerm> getConstraintVariables()
@@ -107,7 +107,7 @@ namespace com.qualavan.optquest
         {
             foreach (ConstraintTerm t in terms)
             {
-                if (t.ii() == var)
+                if (t.getVariable() == var)
                     return true;
             }
             return false;
@@ -117,8 +117,8 @@ namespace com.qualavan.optquest
         {
             foreach (ConstraintTerm t in terms)
             {
-                if (t.ii() == var)
-                    return t.ig();
+                if (t.getVariable() == var)
+                    return t.getCoefficient();
             }
             return 0.0;
         }
@@ -128,7 +128,7 @@ namespace com.qualavan.optquest
             double lhs = 0.0;
             foreach (ConstraintTerm t in terms)
             {
-                lhs += t.ig() * sol.getVariableValue(t.ii());
+                lhs += t.getCoefficient() * sol.getVariableValue(t.getVariable());
             }
             return lhs;
         }
@@ -161,10 +161,10 @@ namespace com.qualavan.optquest
             double coefficient = 0.0;
             foreach (ConstraintTerm t in terms)
             {
-                if (t.ii() == calculatedVariable)
-                    coefficient += t.ig();
+                if (t.getVariable() == calculatedVariable)
+                    coefficient += t.getCoefficient();
                 else
-                    rest += t.ig() * sol.getVariableValue(t.ii());
+                    rest += t.getCoefficient() * sol.getVariableValue(t.getVariable());
             }
             return (rhs - rest) / coefficient;
         }
@@ -185,7 +185,7 @@ namespace com.qualavan.optquest
             netlipScale = 0.0;
             foreach (ConstraintTerm t in terms)
             {
-                netlipScale = Math.Max(netlipScale, Math.Abs(t.ig()));
+                netlipScale = Math.Max(netlipScale, Math.Abs(t.getCoefficient()));
             }
             if (SearchEngine.IsNear(netlipScale, 0.0))
                 netlipScale = 1.0;
@@ -202,8 +202,8 @@ namespace com.qualavan.optquest
             double value = rhs;
             foreach (ConstraintTerm t in terms)
             {
-                if (t.ii() is COptQuestDiscreteVariable)
-                    value -= t.ig() * t.ii().GetLowerBound();
+                if (t.getVariable() is COptQuestDiscreteVariable)
+                    value -= t.getCoefficient() * t.getVariable().GetLowerBound();
             }
             return value;
         }
@@ -284,8 +284,8 @@ namespace com.qualavan.optquest
             xml.Append(XmlHelper.ElementWithValue(XmlTags.RHSValue, Convert.ToString(rhs, CultureInfo.InvariantCulture)));
             foreach (ConstraintTerm t in terms)
             {
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(t.ii().getID())));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.ig(), CultureInfo.InvariantCulture)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(t.getVariable().getID())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.getCoefficient(), CultureInfo.InvariantCulture)));
             }
             xml.Append(XmlHelper.CloseTag(XmlTags.Constraint));
             return xml.ToString();

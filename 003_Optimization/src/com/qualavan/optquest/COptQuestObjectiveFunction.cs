@@ -28,12 +28,12 @@ namespace com.qualavan.optquest
 
         public virtual double GetCoefficientAt(int index)
         {
-            return terms[index].ig();
+            return terms[index].getCoefficient();
         }
 
         public virtual COptQuestVariable GetVariableAt(int index)
         {
-            return terms[index].ii();
+            return terms[index].getVariable();
         }
 
         public override bool IsLinear()
@@ -46,7 +46,7 @@ namespace com.qualavan.optquest
             double value = 0.0;
             foreach (ConstraintTerm t in terms)
             {
-                value += t.ig() * sol.getVariableValue(t.ii());
+                value += t.getCoefficient() * sol.getVariableValue(t.getVariable());
             }
             sol.setObjectiveValue(this, value);
         }
@@ -61,8 +61,8 @@ namespace com.qualavan.optquest
             StringBuilder xml = new StringBuilder();
             foreach (ConstraintTerm t in terms)
             {
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(t.ii().getID())));
-                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.ig(), CultureInfo.InvariantCulture)));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(t.getVariable().getID())));
+                xml.Append(XmlHelper.ElementWithValue(XmlTags.Coefficient, Convert.ToString(t.getCoefficient(), CultureInfo.InvariantCulture)));
             }
             return xml.ToString() + base.ExtraXml();
         }

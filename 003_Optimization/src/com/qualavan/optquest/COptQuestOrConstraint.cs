@@ -9,9 +9,9 @@ namespace com.qualavan.optquest
         {
         }
 
-        internal virtual bool anz(Solution sol, bool zeroTolerance)
+        internal virtual bool isFeasible(Solution sol, bool zeroTolerance)
         {
-            foreach (COptQuestConstraint constraint in aqo)
+            foreach (COptQuestConstraint constraint in constraints)
             {
                 if (constraint.isFeasible(sol, zeroTolerance))
                     return true;

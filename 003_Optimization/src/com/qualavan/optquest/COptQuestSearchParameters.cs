@@ -100,11 +100,11 @@ namespace com.qualavan.optquest
         public int LARGEPARALLEL = 20;
 
         // simplify the linear constraints before the search
-        internal bool aqt = true;
+        internal bool bSIMPLIFY_CONSTRAINTS = true;
         // the partner of the best solution in the gradient analysis: 1 the nearest in objective, 2 the nearest in the variables
-        internal int aqw = 2;
+        internal int GRADIENT_SELECTION_OPERATOR = 2;
         // discriminant analysis is enabled
-        internal bool aqx = false;
+        internal bool bDISCRIMINANT_ANALYSIS = false;
 
         internal virtual void validateSearchParameters()
         {

@@ -102,7 +102,7 @@ namespace com.qualavan.optquest
 
         public virtual double GetConstraintLHS(COptQuestStringConstraint con, int clause)
         {
-            return con.asv(this.Arc, clause);
+            return con.getLHSValue(this.Arc, clause);
         }
 	
         public virtual double GetConstraintRHS(COptQuestStringConstraint con)
@@ -112,7 +112,7 @@ namespace com.qualavan.optquest
 	
         public virtual double GetConstraintRHS(COptQuestStringConstraint con, int clause)
         {
-            return con.asu(this.Arc, clause);
+            return con.getRHSValue(this.Arc, clause);
         }
 
         public virtual double SolveExpression(String str)
@@ -151,7 +151,7 @@ namespace com.qualavan.optquest
 
         public virtual bool IsFeasible(COptQuestStringConstraint constraint)
         {
-            return constraint.anz(this.Arc, false);
+            return constraint.isFeasible(this.Arc, false);
         }
 	
         public virtual bool IsFeasible(COptQuestRequirement req)
@@ -286,12 +286,12 @@ namespace com.qualavan.optquest
 	
         public virtual bool IsConstraintFeasible(COptQuestCompoundConstraint constraint)
         {
-            return ((COptQuestOrConstraint) constraint).anz(this.Arc, false);
+            return ((COptQuestOrConstraint) constraint).isFeasible(this.Arc, false);
         }
 	
         public virtual bool IsConstraintFeasible(COptQuestStringConstraint constraint)
         {
-            return constraint.anz(this.Arc, false);
+            return constraint.isFeasible(this.Arc, false);
         }
 
         public virtual bool AreConstraintsValid()

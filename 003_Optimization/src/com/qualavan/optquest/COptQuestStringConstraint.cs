@@ -7,8 +7,8 @@ using Optimization;
 namespace com.qualavan.optquest
 {
     /// <summary>
-    /// A constraint written as text ("x + 2*y &lt;= 10", "x &gt;= 3 or y &gt;= 3", "x + y &lt;= (10, 8, 6)"): at the start (asl) a linear
-    /// one becomes linear constraints, any other requirements the engine computes (ast); a list bound makes a variable constraint.
+    /// A constraint written as text ("x + 2*y &lt;= 10", "x &gt;= 3 or y &gt;= 3", "x + y &lt;= (10, 8, 6)"): at the start (buildConstraintsAndRequirements) a linear
+    /// one becomes linear constraints, any other requirements the engine computes (calculateRequirementValues); a list bound makes a variable constraint.
     /// </summary>
     public class COptQuestStringConstraint
     {
@@ -129,28 +129,23 @@ namespace com.qualavan.optquest
             return clauses;
         }
 
-        internal virtual void ane(SearchEngine engine)
+        internal virtual void setEngine(SearchEngine engine)
         {
             this.engine = engine;
         }
 
-        internal virtual void aqa(int id)
+        internal virtual void setID(int id)
         {
             this.id = id;
         }
 
-        internal virtual int aqb()
+        internal virtual int getID()
         {
             return id;
         }
 
-        internal virtual bool aqg()
-        {
-            return HasUserVariables();
-        }
-
         /// <summary> Builds the linear constraints, or else the requirements, that stand for the expression in the model. </summary>
-        internal virtual void asl()
+        internal virtual void buildConstraintsAndRequirements()
         {
             clauses = Parse();
             constraints.Clear();
@@ -234,7 +229,7 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> Puts the current bounds of the clauses into the constraints or requirements built from them. </summary>
-        internal virtual void atf()
+        internal virtual void updateBounds()
         {
             if (clauses == null)
                 return;
@@ -258,43 +253,43 @@ namespace com.qualavan.optquest
             }
         }
 
-        internal virtual int asp()
+        internal virtual int getNumberOfConstraints()
         {
             return constraints.Count;
         }
 
-        internal virtual COptQuestConstraint asr(int index)
+        internal virtual COptQuestConstraint getConstraintAt(int index)
         {
             return constraints[index];
         }
 
-        internal virtual int asq()
+        internal virtual int getNumberOfRequirements()
         {
             return requirements.Count;
         }
 
-        internal virtual COptQuestRequirement ass(int index)
+        internal virtual COptQuestRequirement getRequirementAt(int index)
         {
             return requirements[index];
         }
 
-        internal virtual List<COptQuestRequirement> atk()
+        internal virtual List<COptQuestRequirement> getRequirements()
         {
             return requirements;
         }
 
-        internal virtual COptQuestOrConstraint ash()
+        internal virtual COptQuestOrConstraint getOrConstraint()
         {
             return orConstraint;
         }
 
-        internal virtual COptQuestOrRequirement asi()
+        internal virtual COptQuestOrRequirement getOrRequirement()
         {
             return orRequirement;
         }
 
         /// <summary> Sets the values of the requirements built from the expression for the solution. </summary>
-        internal virtual void ast(Solution sol)
+        internal virtual void calculateRequirementValues(Solution sol)
         {
             foreach (Clause clause in clauses)
             {
@@ -304,7 +299,7 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> The value of the expression of the clause (1-based) for the solution. </summary>
-        internal virtual double asv(Solution sol, int clause)
+        internal virtual double getLHSValue(Solution sol, int clause)
         {
             return Clauses()[clause - 1].parser.Evaluate(sol);
         }
@@ -313,7 +308,7 @@ namespace com.qualavan.optquest
         /// The bound of the clause (1-based) the solution was found under: of the bounds in force from its evaluation on,
         /// the tightest it meets, else the one in force when it was evaluated.
         /// </summary>
-        internal virtual double asu(Solution sol, int clause)
+        internal virtual double getRHSValue(Solution sol, int clause)
         {
             Clause c = Clauses()[clause - 1];
             List<double> bounds = new List<double>();
@@ -337,7 +332,7 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> True if some clause holds for the solution, give or take the tolerance. </summary>
-        internal virtual bool anz(Solution sol, bool zeroTolerance)
+        internal virtual bool isFeasible(Solution sol, bool zeroTolerance)
         {
             foreach (Clause clause in Clauses())
             {
@@ -350,7 +345,7 @@ namespace com.qualavan.optquest
         // variable constraints
 
         /// <summary> True if a list bound has values left. </summary>
-        internal virtual bool asx()
+        internal virtual bool hasNextBound()
         {
             foreach (Clause clause in Clauses())
             {
@@ -361,7 +356,7 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> Moves each list bound to its next value; false if none had one left. </summary>
-        internal virtual bool asy()
+        internal virtual bool moveToNextBound()
         {
             bool moved = false;
             foreach (Clause clause in Clauses())
@@ -375,15 +370,10 @@ namespace com.qualavan.optquest
             }
             if (moved)
             {
-                atf();
+                updateBounds();
                 changed = true;
             }
             return moved;
-        }
-
-        internal virtual void asw()
-        {
-            asy();
         }
 
         /// <summary> True when the iterations done reach the share of the iteration limit that the current bound had. </summary>
@@ -392,20 +382,10 @@ namespace com.qualavan.optquest
             return IsDue(iteration, iterationLimit);
         }
 
-        internal virtual void ata(int iteration, int iterationLimit)
-        {
-            asy();
-        }
-
         /// <summary> True when the seconds elapsed reach the share of the time limit that the current bound had. </summary>
         internal virtual bool atb(int seconds, int timeLimit)
         {
             return IsDue(seconds, timeLimit);
-        }
-
-        internal virtual void atc(int seconds, int timeLimit)
-        {
-            asy();
         }
 
         private bool IsDue(int progress, int limit)
@@ -420,17 +400,17 @@ namespace com.qualavan.optquest
             return false;
         }
 
-        internal virtual bool atj()
+        internal virtual bool getChanged()
         {
             return changed;
         }
 
-        internal virtual void ati(bool changed)
+        internal virtual void setChanged(bool changed)
         {
             this.changed = changed;
         }
 
-        internal virtual string aih()
+        internal virtual string toXML()
         {
             StringBuilder xml = new StringBuilder(256);
             xml.Append(XmlHelper.OpenTag(XmlTags.StringConstraint));
