@@ -63,7 +63,7 @@ namespace Optimization
 				{
 					buffer.Append("R");
 				}
-				if (engine.GetObjective() is COptQuestFrontierMultiObjective && ((COptQuestFrontierMultiObjective)engine.GetObjective()).ny(sol))
+				if (engine.GetObjective() is COptQuestFrontierMultiObjective && ((COptQuestFrontierMultiObjective)engine.GetObjective()).IsOnFrontier(sol))
 				{
 					buffer.Append("P");
 				}

@@ -253,7 +253,7 @@ internal class EvaluatedSolutionManager
         for (int h = 0; h < FeasibleSolutions.CountSolutions(); h++)
         {
           Solution sol = FeasibleSolutions.GetAt(h);
-          frontier.nw(sol);
+          frontier.computeValue(sol);
         }
       }
     }
@@ -374,17 +374,17 @@ internal class EvaluatedSolutionManager
   {
     if (engine.GetObjective() is COptQuestFrontierMultiObjective)
     {
-      engine.GetObjective().anc(theSolution);
+      engine.GetObjective().computeValue(theSolution);
     }
-    else if (engine.GetObjective() is COptQuestWeightedMultiObjective && engine.GetObjective().anf())
+    else if (engine.GetObjective() is COptQuestWeightedMultiObjective && engine.GetObjective().getChanged())
     {
-      engine.GetObjective().anc(theSolution);
+      engine.GetObjective().computeValue(theSolution);
     }
     foreach (COptQuestSingleObjective obj in engine.GetSingleObjectives())
     {
-      if (obj.anf())
+      if (obj.getChanged())
       {
-        obj.anc(theSolution);
+        obj.computeValue(theSolution);
       }
     }
   }

@@ -378,8 +378,8 @@ namespace Optimization
 			{
 				double objVal = solution.getObjectiveValue(multiObj.GetObjectiveAt(i)) - frontier.GetMinObjective(i);
 
-				double lb = multiObj.GetObjectiveAt(i).ang();
-				double ub = multiObj.GetObjectiveAt(i).anh();
+				double lb = multiObj.GetObjectiveAt(i).GetRangeLowerBound();
+				double ub = multiObj.GetObjectiveAt(i).GetRangeUpperBound();
 			    if (objVal < lb || objVal > ub)
 				{
 					return false;

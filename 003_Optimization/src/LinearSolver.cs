@@ -108,7 +108,7 @@ internal class LinearSolver : SolutionMapper
         COptQuestVariable v = problem.GetVariableAt(j);
         if (!(v is COptQuestUserControlledVariable) && !(v is OrConstraintVariable))
         {
-          double coeff = strings.aoo(v);
+          double coeff = strings.getLinearCoefficient(v);
           if (v is COptQuestDiscreteVariable)
           {
             coeff *= v.GetStepSize();
@@ -125,7 +125,7 @@ internal class LinearSolver : SolutionMapper
         COptQuestVariable v = problem.GetVariableAt(j);
         if (!(v is OrConstraintVariable))
         {
-          double coeff = portfolio.aoo(v);
+          double coeff = portfolio.getLinearCoefficient(v);
           if (v is COptQuestDiscreteVariable)
           {
             coeff *= v.GetStepSize();
@@ -167,15 +167,15 @@ internal class LinearSolver : SolutionMapper
       */
       if (problem.GetObjective() is COptQuestStringObjective)
       {
-        ((COptQuestStringObjective)problem.GetObjective()).nw(sol);
+        ((COptQuestStringObjective)problem.GetObjective()).computeValue(sol);
       }
       else if (problem.GetObjective() is COptQuestObjectiveFunction)
       {
-        ((COptQuestObjectiveFunction)problem.GetObjective()).nw(sol);
+        ((COptQuestObjectiveFunction)problem.GetObjective()).computeValue(sol);
       }
       else if (problem.GetObjective() is COptQuestPortfolioObjective)
       {
-        ((COptQuestPortfolioObjective)problem.GetObjective()).nw(sol);
+        ((COptQuestPortfolioObjective)problem.GetObjective()).computeValue(sol);
       }
       else if (problem.GetObjective() is COptQuestSingleObjective)
       {

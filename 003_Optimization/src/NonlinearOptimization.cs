@@ -202,7 +202,7 @@ namespace Optimization
             {
                 if (!requirement.hasUserVariables())
                 {
-                    if (requirement.aqi())
+                    if (requirement.isStandalone())
                     {
                         error = error + solution.getAbsoluteDeviation(requirement, requirement.GetLowerBound(), requirement.GetUpperBound());
                     }
@@ -217,7 +217,7 @@ namespace Optimization
                 if (!requirement.hasUserVariables())
                 {
                     double minCost = double.MaxValue;
-                    foreach (com.qualavan.optquest.COptQuestRequirement req in requirement.aoc())
+                    foreach (com.qualavan.optquest.COptQuestRequirement req in requirement.GetRequirements())
                     {
                         minCost = System.Math.Min(solution.getAbsoluteDeviation(req, req.GetLowerBound(), req.GetUpperBound()), minCost);
                     }

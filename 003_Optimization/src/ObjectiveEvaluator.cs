@@ -199,7 +199,7 @@ private void ValidateObjective(Objective obj)
 	}
 }
 
-internal virtual void cje(Solution sol)
+internal virtual void ComputePortfolioRequirementValues(Solution sol)
 {
 	double val;
 	PortfolioRequirement pr;
@@ -229,7 +229,7 @@ internal virtual void cje(Solution sol)
 	}
 }
 
-internal virtual double[] cjf(Solution sol, int measure)
+internal virtual double[] ComputeObservationsOnMeasure(Solution sol, int measure)
 {
 	switch (measure)
 	{
@@ -243,12 +243,12 @@ internal virtual double[] cjf(Solution sol, int measure)
 			ComputePaybackPeriod(sol);
 			break;
 	}
-	double[] tmp = new double[portfolioValues.Length];
+	double[] observations = new double[portfolioValues.Length];
 	for (int i = 0; i < portfolioValues.Length; i++)
 	{
-		tmp[i] = portfolioValues[i];
+		observations[i] = portfolioValues[i];
 	}
-	return tmp;
+	return observations;
 }
 
 internal virtual double ComputeStatistic(Solution sol, int measure, int statistic, double statisticValue)

@@ -137,7 +137,7 @@ namespace Optimization
 	
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
 			{
-				((COptQuestFrontierMultiObjective) Context.GetObjective()).oj();
+				((COptQuestFrontierMultiObjective) Context.GetObjective()).CheckPhaseEnd();
 			}
 	
 			FinishPendingSolutions();

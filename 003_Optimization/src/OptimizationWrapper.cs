@@ -229,7 +229,7 @@ namespace Optimization
 				throw new COptQuestException(-11044);
 			Context.SetObjective(objective);
 			this.model.SetObjective(objective);
-			objective.ane(Context);
+			objective.setEngine(Context);
 		}
 		
 		internal virtual COptQuestObjective GetObjective()
@@ -406,9 +406,9 @@ namespace Optimization
 			Context.ResetFlags();
 			foreach(COptQuestOrRequirement orRequirement in Context.GetOrRequirements())
 			{
-				foreach(COptQuestRequirement requirement in orRequirement.aoc())
+				foreach(COptQuestRequirement requirement in orRequirement.GetRequirements())
 				{
-					requirement.aql();
+					requirement.markInOrRequirement();
 					AddRequirement(requirement);
 				}
 			}
@@ -424,9 +424,9 @@ namespace Optimization
 				phase = RunPhase.Replications;
 			Context.SelectSolutionSource(phase);
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
-				((COptQuestFrontierMultiObjective) Context.GetObjective()).nv();
+				((COptQuestFrontierMultiObjective) Context.GetObjective()).StartFrontierSearch();
 			Context.AddExclusiveRangeConstraints();
-			Context.GetObjective().amu(Context);
+			Context.GetObjective().prepareForRun(Context);
 			Context.Evaluator = new ObjectiveEvaluator(Context);
 			Context.Evaluator.Evaluate();
 			CheckLicense(LicenseId);
@@ -520,7 +520,7 @@ namespace Optimization
 		{
 			if (this.Context.GetObjective() is COptQuestFrontierMultiObjective)
 			{
-				((COptQuestFrontierMultiObjective) this.Context.GetObjective()).oj();
+				((COptQuestFrontierMultiObjective) this.Context.GetObjective()).CheckPhaseEnd();
 			}
 			FinishPendingSolutions();
 			if (this.Context.GetSolutionSource().HasMoreIterations() && ! EnsureSolutionAvailable())
@@ -780,7 +780,7 @@ namespace Optimization
 				Context.LastIteration = - 1;
 			
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
-				((COptQuestFrontierMultiObjective) Context.GetObjective()).ob();
+				((COptQuestFrontierMultiObjective) Context.GetObjective()).RestartPhases();
 			Context.AllowRestart = false;
 			Context.ResetFlags();
 			additionalIterations = 0;
@@ -964,7 +964,7 @@ namespace Optimization
 		{
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
 			{
-				((COptQuestFrontierMultiObjective) Context.GetObjective()).nz();
+				((COptQuestFrontierMultiObjective) Context.GetObjective()).ReturnToDistancePhase();
 				Context.GetElitePool().bhg();
 			}
 			if (Logger != null)
@@ -1033,24 +1033,24 @@ namespace Optimization
 			
 			foreach(COptQuestRequirement req in Context.GetRequirements())
 			{
-				if (req.anf())
+				if (req.getChanged())
 				{
 					reqm_changed = true;
-					req.ams(false);
+					req.setChanged(false);
 				}
 			}
 			foreach(COptQuestOrRequirement orreq in Context.GetOrRequirements())
 			{
 				for (int j = 0, size = orreq.GetNumberOfRequirements(); j < size; j++)
 				{
-					if (orreq.GetRequirementAt(j).anf())
+					if (orreq.GetRequirementAt(j).getChanged())
 					{
 						reqm_changed = true;
 					}
 				}
 			}
 			
-			obj_changed = Context.GetObjective().anf();
+			obj_changed = Context.GetObjective().getChanged();
 			bool any_changed = (changed | constr_changed | reqm_changed | constraintRemoved | needNewAlgs | reqmsOrderChanged);
 
 			if (!any_changed && !obj_changed)
@@ -1496,7 +1496,7 @@ namespace Optimization
 				throw new COptQuestException(-11044);
 			Context.SetObjective(objectiveFunction);
 			model.SetObjective(objectiveFunction);
-			objectiveFunction.ane(Context);
+			objectiveFunction.setEngine(Context);
 		}
 		
 		internal virtual void  EnableLogging(System.String logFilePath)
@@ -1709,7 +1709,7 @@ namespace Optimization
 		internal virtual List<COptQuestSolution> GetFrontierSolutions()
 		{
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
-				return ((COptQuestFrontierMultiObjective) Context.GetObjective()).nx();
+				return ((COptQuestFrontierMultiObjective) Context.GetObjective()).GetFrontierSolutions();
 			else
 				return new List<COptQuestSolution>();
 		}
@@ -1717,7 +1717,7 @@ namespace Optimization
 		internal virtual List<COptQuestSolution> GetFrontierSolutions(COptQuestSingleObjective obj)
 		{
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
-				return ((COptQuestFrontierMultiObjective) Context.GetObjective()).nx(obj);
+				return ((COptQuestFrontierMultiObjective) Context.GetObjective()).GetFrontierSolutions(obj);
 			else
 				throw new COptQuestException(-11045);
 		}

@@ -147,7 +147,7 @@ namespace Optimization
 				return;
 			}
 
-			string xmlText = theRequirement.aih();
+			string xmlText = theRequirement.toXML();
 			file.Write(xmlText);
 		}
 
@@ -158,7 +158,7 @@ namespace Optimization
 				return;
 			}
 			string xmlText;
-			xmlText = theOrRequirement.aih();
+			xmlText = theOrRequirement.toXML();
 			file.Write(xmlText);
 		}
 

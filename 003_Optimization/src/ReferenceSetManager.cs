@@ -100,7 +100,7 @@ namespace Optimization
 			iterationCount++;
 			if (definition.GetObjective() is COptQuestFrontierMultiObjective)
 			{
-				((COptQuestFrontierMultiObjective) definition.GetObjective()).ov(numRemain);
+				((COptQuestFrontierMultiObjective) definition.GetObjective()).AdvancePhase(numRemain);
 			}
 			else if (referenceSet != null)
 			{
@@ -214,7 +214,7 @@ namespace Optimization
 
 			foreach (COptQuestRequirement r in definition.GetRequirements())
 			{
-				if (r.aqi())
+				if (r.isStandalone())
 				{
 					aggFeasibility = System.Math.Max(sol.getPercentDeviation(r, r.GetLowerBound(), r.GetUpperBound()), aggFeasibility);
 				}
@@ -223,7 +223,7 @@ namespace Optimization
 			foreach (COptQuestOrRequirement or in definition.GetOrRequirements())
 			{
 				double lOrFeas = 0;
-				foreach (COptQuestRequirement r in or.aoc())
+				foreach (COptQuestRequirement r in or.GetRequirements())
 				{
 					double lReqFeas = sol.getPercentDeviation(r, r.GetLowerBound(), r.GetUpperBound());
 					if (SearchEngine.IsNear(lReqFeas, 0.0))
@@ -274,7 +274,7 @@ namespace Optimization
 		{
 			foreach (COptQuestRequirement r in definition.GetRequirements())
 			{
-				r.aqc(sol.getRequirementValue(r));
+				r.recordValue(sol.getRequirementValue(r));
 			}
 		}
 

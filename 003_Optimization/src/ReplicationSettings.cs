@@ -71,7 +71,7 @@ namespace Optimization
 
 			foreach (COptQuestSingleObjective tObj in definition.GetActiveObjectives())
 			{
-				tObj.iu(); // initialize the ReplicationStatistic. If automatic object, it defaults to percentile
+				tObj.defaultStatisticToMean(); // initialize the ReplicationStatistic. If automatic object, it defaults to percentile
 				if (tObj is COptQuestUserControlledObjective)
 				{
 					if (tObj.GetReplicationStatistic() != 1)
@@ -95,9 +95,9 @@ namespace Optimization
 			}
 			foreach (COptQuestRequirement r in definition.GetRequirements())
 			{
-				if (r.ir())
+				if (r.hasReplicationConfidence())
 				{
-					r.iu(); // initialize the variable
+					r.defaultStatisticToMean(); // initialize the variable
 					if (r.GetReplicationStatistic() != 1)
 					{
 						throw new COptQuestException(-15007);
@@ -247,7 +247,7 @@ namespace Optimization
 			// check objective
 			if (definition.GetObjective() is COptQuestSingleObjective)
 			{
-				if (((COptQuestSingleObjective)definition.GetObjective()).ir())
+				if (((COptQuestSingleObjective)definition.GetObjective()).hasReplicationConfidence())
 				{
 					return true;
 				}
@@ -256,7 +256,7 @@ namespace Optimization
 			{
 				foreach (COptQuestSingleObjective obj in ((COptQuestMultiObjective)definition.GetObjective()).objectives)
 				{
-					if (obj.ir())
+					if (obj.hasReplicationConfidence())
 					{
 						return true;
 					}
@@ -264,7 +264,7 @@ namespace Optimization
 			}
 			foreach (COptQuestRequirement r in definition.GetRequirements())
 			{
-				if (r.ir())
+				if (r.hasReplicationConfidence())
 				{
 					return true;
 				}

@@ -332,8 +332,8 @@ namespace Optimization
             if (definition.GetObjective() is com.qualavan.optquest.COptQuestFrontierMultiObjective)
             {
                 com.qualavan.optquest.COptQuestFrontierMultiObjective f = (com.qualavan.optquest.COptQuestFrontierMultiObjective) definition.GetObjective();
-                f.oh(sol);
-                f.oy(sol);
+                f.AddToFrontier(sol);
+                f.UpdateBounds(sol);
             }
 
             if (!sol.isFeasible())

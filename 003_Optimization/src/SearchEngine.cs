@@ -330,7 +330,7 @@ namespace Optimization {
 		}
 		internal virtual void AddRequirement(COptQuestRequirement req)
 		{
-			req.aqa(requirementList.Count);
+			req.setID(requirementList.Count);
 			requirementList.Add(req);
 		}
 		internal virtual System.Collections.Generic.IList<COptQuestRequirement> GetRequirements()
@@ -1552,7 +1552,7 @@ namespace Optimization {
 			COptQuestRequirement req;
 			while (requirements.MoveNext()) {
 				req = (COptQuestRequirement) requirements.Current;
-				req.ams(false);
+				req.setChanged(false);
 			}
 
 			System.Collections.IEnumerator reqOrsIt = orRequirementList.GetEnumerator();
@@ -1561,7 +1561,7 @@ namespace Optimization {
 				orReq = (COptQuestOrRequirement) reqOrsIt.Current;
 
 				for (n = orReq.GetNumberOfRequirements(), i = 0; i < n; i++)
-					orReq.GetRequirementAt(i).ams(false);
+					orReq.GetRequirementAt(i).setChanged(false);
 			}
 
 			// the string constraints
@@ -1809,11 +1809,11 @@ namespace Optimization {
 					req = stringCon.getRequirementAt(i);
 					if (stringCon.HasUserVariables())
 					{
-						req.aqf(true);
+						req.setUserVariables(true);
 					}
 
 					requirementList.Add(req);
-					req.aqa(requirementList.Count - 1);
+					req.setID(requirementList.Count - 1);
 				}
 			}
 
@@ -2181,7 +2181,7 @@ namespace Optimization {
 					continue; // was dealt with in the string constraint code
 				}
 
-				if (req.it().cjs() == 0)
+				if (req.getStatistic().cjs() == 0)
 				{
 					req.SetReplicationStatistic(1, 0.0);
 				}
@@ -2193,7 +2193,7 @@ namespace Optimization {
 			while (userObjs.MoveNext())
 			{
 				userObj = (COptQuestUserControlledObjective) userObjs.Current;
-				if (userObj.it().cjs() == 0)
+				if (userObj.getStatistic().cjs() == 0)
 				{
 					userObj.SetReplicationStatistic(1, 0.0);
 				}
@@ -2280,7 +2280,7 @@ namespace Optimization {
 				while (stringObjsIt.MoveNext())
 				{
 					obj = (COptQuestStringObjective) stringObjsIt.Current;
-					if (obj.it().cjs() != 0)
+					if (obj.getStatistic().cjs() != 0)
 					{
 						if ((GetVariableNames(obj).Contains(var.GetName()) && (((COptQuestUserControlledVariable) var).GetReplicationStatistic() != 0)))
 						{
@@ -2300,7 +2300,7 @@ namespace Optimization {
 			if (objective is COptQuestSingleObjective)
 			{
 				COptQuestSingleObjective so = (COptQuestSingleObjective) objective;
-				if (so.iv() != null)
+				if (so.getReplicationConfidence() != null)
 				{
 					retVal.Add(so);
 				}
@@ -2312,7 +2312,7 @@ namespace Optimization {
 				{
 					COptQuestSingleObjective comp = (COptQuestSingleObjective) componentIt.Current;
 
-					if (comp.iv() != null)
+					if (comp.getReplicationConfidence() != null)
 					{
 						retVal.Add(comp);
 					}

@@ -481,7 +481,7 @@ namespace Optimization
 
 			foreach (COptQuestRequirement req in engine.GetRequirements())
 			{
-				if (!req.aqm() && !req.anz(getRequirementValue(req)))
+				if (!req.isInOrRequirement() && !req.isFeasible(getRequirementValue(req)))
 				{
 					return false;
 				}
@@ -498,9 +498,9 @@ namespace Optimization
 			foreach (COptQuestOrRequirement cons in engine.GetOrRequirements())
 			{
 				bool val = false;
-				foreach (COptQuestRequirement req in cons.aoc())
+				foreach (COptQuestRequirement req in cons.GetRequirements())
 				{
-					if (req.anz(getRequirementValue(req)))
+					if (req.isFeasible(getRequirementValue(req)))
 					{
 						val = true;
 					}
@@ -590,7 +590,7 @@ namespace Optimization
 			// check requirements
 			foreach (COptQuestRequirement req in engine.GetRequirements())
 			{
-				if (!req.hasUserVariables() && req.aqi())
+				if (!req.hasUserVariables() && req.isStandalone())
 				{
 					if (getAbsoluteDeviation(req, req.GetLowerBound(), req.GetUpperBound()) > 0)
 					{
@@ -605,7 +605,7 @@ namespace Optimization
 				if (!orReq.hasUserVariables())
 				{
 					double infeas = double.MaxValue;
-					foreach (COptQuestRequirement req in orReq.aoc())
+					foreach (COptQuestRequirement req in orReq.GetRequirements())
 					{
 						infeas = Math.Min(getAbsoluteDeviation(req, req.GetLowerBound(), req.GetUpperBound()), infeas);
 					}
@@ -2077,19 +2077,19 @@ namespace Optimization
 		internal virtual double getPercentDeviation(COptQuestRequirement theReq, double lbound, double ubound)
 		{
 			double val = getRequirementValue(theReq);
-			double range = theReq.aqd();
+			double range = theReq.getValueRange();
 
 			double distance = 0.0;
 			if (theReq is COptQuestLowerRequirement || theReq is COptQuestPortfolioLowerRequirement || theReq is COptQuestDualRequirement)
 			{
-				if (val < lbound - theReq.aqk())
+				if (val < lbound - theReq.getTolerance())
 				{
 					distance = Math.Abs(val - lbound) / range;
 				}
 			}
 			if (theReq is COptQuestUpperRequirement || theReq is COptQuestPortfolioUpperRequirement || theReq is COptQuestDualRequirement)
 			{
-				if (val > ubound + theReq.aqk())
+				if (val > ubound + theReq.getTolerance())
 				{
 					distance = Math.Abs(val - ubound) / range;
 				}
@@ -2108,14 +2108,14 @@ namespace Optimization
 			double distance = 0.0;
 			if (theReq is COptQuestLowerRequirement || theReq is COptQuestPortfolioLowerRequirement || theReq is COptQuestDualRequirement)
 			{
-				if (val < lbound - theReq.aqk())
+				if (val < lbound - theReq.getTolerance())
 				{
 					distance = Math.Abs(val - lbound);
 				}
 			}
 			if (theReq is COptQuestUpperRequirement || theReq is COptQuestPortfolioUpperRequirement || theReq is COptQuestDualRequirement)
 			{
-				if (val > ubound + theReq.aqk())
+				if (val > ubound + theReq.getTolerance())
 				{
 					distance = Math.Abs(val - ubound);
 				}
@@ -2139,7 +2139,7 @@ namespace Optimization
 			foreach (COptQuestOrRequirement orReq in engine.GetOrRequirements())
 			{
 				double infeasStatisticOr = double.MaxValue;
-				foreach (COptQuestRequirement req in orReq.aoc())
+				foreach (COptQuestRequirement req in orReq.GetRequirements())
 				{
 					infeasStatisticOr = Math.Min(getPercentDeviation(req, req.GetLowerBound(), req.GetUpperBound()), infeasStatisticOr);
 				}
@@ -2543,17 +2543,17 @@ namespace Optimization
 
 			foreach (object objective in objectiveValues.Keys)
 			{
-				((COptQuestObjective) objective).nw(this);
+				((COptQuestObjective) objective).computeValue(this);
 			}
 
 			if (engine.UseRandomStart)
 			{
-				engine.Evaluator.cje(this);
+				engine.Evaluator.ComputePortfolioRequirementValues(this);
 			}
 
 			if (engine.GetObjective() is COptQuestWeightedMultiObjective)
 			{ // compute the weighted value
-				((COptQuestWeightedMultiObjective) engine.GetObjective()).nw(this);
+				((COptQuestWeightedMultiObjective) engine.GetObjective()).computeValue(this);
 			}
 
 			this.setBeingEvaluated(false);
@@ -2616,7 +2616,7 @@ namespace Optimization
 				// evaluate the requirements basd on the worst / confidence - on user variables
 				foreach (COptQuestRequirement req in requirementValues.Keys)
 				{
-					Statistic info = req.it();
+					Statistic info = req.getStatistic();
 					if (info.GetStatistic() == 0)
 					{ // if worst
 						requirementValues[req].SetSolutionValue(getRequirementValue(req));
@@ -2631,10 +2631,10 @@ namespace Optimization
 				foreach (COptQuestSingleObjective obj in engine.GetSingleObjectives())
 				{
 					// propagate user values statistically
-					Statistic info = obj.it();
+					Statistic info = obj.getStatistic();
 					if (obj is COptQuestStringObjective)
 					{
-						((COptQuestStringObjective) obj).nw(this);
+						((COptQuestStringObjective) obj).computeValue(this);
 						if (info.GetStatistic() == 0)
 						{
 							((SolutionReplications) objectiveValues[(COptQuestObjective) obj]).SetSolutionValue(getObjectiveValue(obj));
@@ -2670,7 +2670,7 @@ namespace Optimization
 
 				if (engine.GetObjective() is COptQuestWeightedMultiObjective)
 				{
-					((COptQuestWeightedMultiObjective) engine.GetObjective()).nw(this);
+					((COptQuestWeightedMultiObjective) engine.GetObjective()).computeValue(this);
 				}
 			}
 			else
@@ -2708,8 +2708,8 @@ namespace Optimization
 		/// </summary>
 		internal virtual bool metConfidence(COptQuestSingleObjective objective)
 		{
-			bj interval = objective.iv();
-			return interval == null || interval.aie(((SolutionReplications) objectiveValues[objective]).GetReplicationValues());
+			ReplicationConfidence interval = objective.getReplicationConfidence();
+			return interval == null || interval.metConfidence(((SolutionReplications) objectiveValues[objective]).GetReplicationValues());
 		}
 
 		/// <summary>
@@ -2717,8 +2717,8 @@ namespace Optimization
 		/// </summary>
 		internal virtual bool metConfidence(COptQuestRequirement theReq)
 		{
-			bj interval = theReq.iv();
-			return interval == null || interval.aie(requirementValues[theReq].GetReplicationValues());
+			ReplicationConfidence interval = theReq.getReplicationConfidence();
+			return interval == null || interval.metConfidence(requirementValues[theReq].GetReplicationValues());
 		}
 
 		/// <summary>
@@ -2726,7 +2726,7 @@ namespace Optimization
 		/// </summary>
 		internal virtual double getConfidenceWidth(COptQuestSingleObjective obj)
 		{
-			return obj.iv().aif(((SolutionReplications) objectiveValues[obj]).GetReplicationValues());
+			return obj.getReplicationConfidence().getConfidenceWidth(((SolutionReplications) objectiveValues[obj]).GetReplicationValues());
 		}
 
 		/// <summary>
@@ -2734,7 +2734,7 @@ namespace Optimization
 		/// </summary>
 		internal virtual double getConfidenceWidth(COptQuestRequirement req)
 		{
-			return req.iv().aif(requirementValues[req].GetReplicationValues());
+			return req.getReplicationConfidence().getConfidenceWidth(requirementValues[req].GetReplicationValues());
 		}
 
 		/// <summary>
@@ -2774,17 +2774,17 @@ namespace Optimization
 			}
 			foreach (COptQuestSingleObjective obj in engine.GetSingleObjectives())
 			{
-				bj interval = obj.iv();
+				ReplicationConfidence interval = obj.getReplicationConfidence();
 				if (interval != null)
 				{
-					if (interval.aib() == bj.di.byu)
+					if (interval.getConfidenceType() == ReplicationConfidence.ConfidenceType.ConfidenceOrWorseThanBest)
 					{
 						double simMeanVal = engine.GetEliteBest().getObjectiveValue(obj);
 						double currBestVal = ((SolutionReplications) objectiveValues[obj]).GetSolutionValue();
 						if ((engine.GetObjective().IsMinimize() && currBestVal > simMeanVal) || (engine.GetObjective().IsMaximize() && currBestVal < simMeanVal))
 						{
 							double difference = Math.Abs(currBestVal - simMeanVal);
-							double size = interval.aif(((SolutionReplications) objectiveValues[obj]).GetReplicationValues());
+							double size = interval.getConfidenceWidth(((SolutionReplications) objectiveValues[obj]).GetReplicationValues());
 							if (difference > size)
 							{ // this stochastic value is worse by more than the confidence width
 								terminationReason = 3;

@@ -178,7 +178,7 @@ namespace Optimization {
 				reqInfeas = true;
 
 				for (int k = 0; k < RequirementRecords.Count; k++) {
-					if (!RequirementRecords[k].Requirement.aqj(sol, RequirementRecords[k].LowerBound, RequirementRecords[k].UpperBound)) {
+					if (!RequirementRecords[k].Requirement.isFeasible(sol, RequirementRecords[k].LowerBound, RequirementRecords[k].UpperBound)) {
 						reqInfeas = false;
 					}
 				}

@@ -207,20 +207,20 @@ namespace Optimization.Tests
 		[Fact]
 		public void ConfidenceWidthUsesStudentT()
 		{
-			bj type1at95 = new bj(1, 3, 70);
-			Assert.Equal(bj.di.byt, type1at95.aib());
-			Assert.Equal(bj.di.byu, new bj(2, 3, 70).aib());
+			ReplicationConfidence type1at95 = new ReplicationConfidence(1, 3, 70);
+			Assert.Equal(ReplicationConfidence.ConfidenceType.ConfidenceOnly, type1at95.getConfidenceType());
+			Assert.Equal(ReplicationConfidence.ConfidenceType.ConfidenceOrWorseThanBest, new ReplicationConfidence(2, 3, 70).getConfidenceType());
 
 			// two values, one degree of freedom (odd branch): t = 12.7062
-			Assert.Equal(12.7062, type1at95.aif(new List<double> { 0, 2 }), 3);
+			Assert.Equal(12.7062, type1at95.getConfidenceWidth(new List<double> { 0, 2 }), 3);
 			// five values, four degrees of freedom (even branch): t = 2.7764, s = sqrt(2.5)
 			List<double> five = new List<double> { 1, 2, 3, 4, 5 };
-			Assert.Equal(2.7764 * Math.Sqrt(2.5 / 5), type1at95.aif(five), 3);
-			Assert.True(type1at95.aie(five));
-			Assert.False(new bj(1, 3, 50).aie(five));
+			Assert.Equal(2.7764 * Math.Sqrt(2.5 / 5), type1at95.getConfidenceWidth(five), 3);
+			Assert.True(type1at95.metConfidence(five));
+			Assert.False(new ReplicationConfidence(1, 3, 50).metConfidence(five));
 
-			Assert.True(double.IsPositiveInfinity(type1at95.aif(new List<double> { 3 })));
-			Assert.False(type1at95.aie(new List<double> { 3 }));
+			Assert.True(double.IsPositiveInfinity(type1at95.getConfidenceWidth(new List<double> { 3 })));
+			Assert.False(type1at95.metConfidence(new List<double> { 3 }));
 		}
 	}
 

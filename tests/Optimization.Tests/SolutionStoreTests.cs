@@ -14,7 +14,7 @@ namespace Optimization.Tests
 			x.aqa(0);
 			engine.AddVariable2(x);
 			engine.SetObjective(objective);
-			objective.ane(engine);
+			objective.setEngine(engine);
 			engine.CollectObjectives();
 			engine.CreatePools();
 			return engine;

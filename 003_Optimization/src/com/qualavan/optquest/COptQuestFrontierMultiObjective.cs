@@ -16,14 +16,14 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> Starts the frontier search when the optimization starts. </summary>
-        internal virtual void nv()
+        internal virtual void StartFrontierSearch()
         {
             frontier = new MultiObjectiveFrontier(this);
-            ob();
+            RestartPhases();
         }
 
         /// <summary> Restarts the phases (the run goes on with additional iterations or time). </summary>
-        internal virtual void ob()
+        internal virtual void RestartPhases()
         {
             SetMinimize();
             frontier.ConfigurePhaseLengths(engine);
@@ -31,59 +31,59 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> At the end of the run: back to the first phase, where a solution scores its distance to the frontier. </summary>
-        internal virtual void nz()
+        internal virtual void ReturnToDistancePhase()
         {
             SetMinimize();
             frontier.StartPhase(engine);
         }
 
-        internal override void nw(Solution sol)
+        internal override void computeValue(Solution sol)
         {
             frontier.EvaluateSolution(engine, sol);
         }
 
         /// <summary> Before each new solution: ends the adding of new solutions when the phase ran too long. </summary>
-        internal virtual void oj()
+        internal virtual void CheckPhaseEnd()
         {
             frontier.CheckPhaseEnd(engine);
         }
 
         /// <summary> Adds a solution to the frontier (once) if no frontier solution dominates it. </summary>
-        internal virtual void oh(Solution sol)
+        internal virtual void AddToFrontier(Solution sol)
         {
             if (!frontier.ContainsIteration(sol))
                 frontier.AddSolution(sol);
         }
 
         /// <summary> Widens the objective bounds by the solution's values. </summary>
-        internal virtual void oy(Solution sol)
+        internal virtual void UpdateBounds(Solution sol)
         {
             frontier.UpdateBounds(engine, sol);
         }
 
         internal virtual void UpdateFrontier(Solution sol)
         {
-            oh(sol);
-            oy(sol);
+            AddToFrontier(sol);
+            UpdateBounds(sol);
         }
 
         /// <summary> Moves on to the next phase, keeping that many solutions in the reference set. </summary>
-        internal virtual void ov(int numRemainInRefSet)
+        internal virtual void AdvancePhase(int numRemainInRefSet)
         {
             frontier.Advance(engine, numRemainInRefSet);
         }
 
-        internal virtual bool ny(Solution sol)
+        internal virtual bool IsOnFrontier(Solution sol)
         {
             return frontier != null && frontier.ContainsIteration(sol);
         }
 
-        internal virtual List<COptQuestSolution> nx()
+        internal virtual List<COptQuestSolution> GetFrontierSolutions()
         {
             return frontier == null ? new List<COptQuestSolution>() : frontier.GetSolutions();
         }
 
-        internal virtual List<COptQuestSolution> nx(COptQuestSingleObjective objective)
+        internal virtual List<COptQuestSolution> GetFrontierSolutions(COptQuestSingleObjective objective)
         {
             return frontier == null ? new List<COptQuestSolution>() : frontier.GetSolutions(objective);
         }

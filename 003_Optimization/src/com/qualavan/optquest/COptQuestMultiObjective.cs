@@ -18,7 +18,7 @@ namespace com.qualavan.optquest
             COptQuestSingleObjective single = (COptQuestSingleObjective) objective;
             objectives.Add(single);
             if (engine != null)
-                single.ane(engine);
+                single.setEngine(engine);
             setChanged(true);
         }
 
@@ -32,21 +32,21 @@ namespace com.qualavan.optquest
             return objectives[index];
         }
 
-        internal override void ane(SearchEngine engine)
+        internal override void setEngine(SearchEngine engine)
         {
-            base.ane(engine);
+            base.setEngine(engine);
             foreach (COptQuestSingleObjective objective in objectives)
             {
-                objective.ane(engine);
+                objective.setEngine(engine);
             }
         }
 
-        internal override void amu(SearchEngine engine)
+        internal override void prepareForRun(SearchEngine engine)
         {
-            base.amu(engine);
+            base.prepareForRun(engine);
             foreach (COptQuestSingleObjective objective in objectives)
             {
-                objective.amu(engine);
+                objective.prepareForRun(engine);
             }
         }
 

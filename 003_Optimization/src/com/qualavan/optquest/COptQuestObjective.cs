@@ -15,7 +15,7 @@ namespace com.qualavan.optquest
         private bool changed;
         internal SearchEngine engine;
         private Statistic statistic = new Statistic();
-        private bj interval;
+        private ReplicationConfidence interval;
 
         protected COptQuestObjective(string name)
         {
@@ -58,7 +58,7 @@ namespace com.qualavan.optquest
             return false;
         }
 
-        internal virtual bool anf()
+        internal virtual bool getChanged()
         {
             return changed;
         }
@@ -69,26 +69,20 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> Attaches the objective to the engine of the optimization it is added to. </summary>
-        internal virtual void ane(SearchEngine engine)
+        internal virtual void setEngine(SearchEngine engine)
         {
             this.engine = engine;
         }
 
         /// <summary> Readies the objective when the optimization starts (all variables are known then). </summary>
-        internal virtual void amu(SearchEngine engine)
+        internal virtual void prepareForRun(SearchEngine engine)
         {
-            ane(engine);
+            setEngine(engine);
         }
 
         /// <summary> Computes the objective value of an evaluated solution, where the engine can; the user sets the others. </summary>
-        internal virtual void nw(Solution sol)
+        internal virtual void computeValue(Solution sol)
         {
-        }
-
-        /// <summary> Recomputes the objective value after the model changed. </summary>
-        internal virtual void anc(Solution sol)
-        {
-            nw(sol);
         }
 
         // replications
@@ -107,26 +101,26 @@ namespace com.qualavan.optquest
 
         public virtual void SetReplicationConfidence(int type, int level, double errorPercent)
         {
-            interval = new bj(type, level, errorPercent);
+            interval = new ReplicationConfidence(type, level, errorPercent);
         }
 
-        internal virtual Statistic it()
+        internal virtual Statistic getStatistic()
         {
             return statistic;
         }
 
-        internal virtual bj iv()
+        internal virtual ReplicationConfidence getReplicationConfidence()
         {
             return interval;
         }
 
-        internal virtual bool ir()
+        internal virtual bool hasReplicationConfidence()
         {
             return interval != null;
         }
 
         /// <summary> An objective tested for confidence is replicated on the mean, unless set otherwise. </summary>
-        internal virtual void iu()
+        internal virtual void defaultStatisticToMean()
         {
             if (statistic.GetStatistic() == 0)
                 statistic = new Statistic(1, 0.0);

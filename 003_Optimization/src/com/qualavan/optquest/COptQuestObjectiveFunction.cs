@@ -41,7 +41,7 @@ namespace com.qualavan.optquest
             return true;
         }
 
-        internal override void nw(Solution sol)
+        internal override void computeValue(Solution sol)
         {
             double value = 0.0;
             foreach (ConstraintTerm t in terms)

@@ -35,16 +35,16 @@ namespace com.qualavan.optquest
             return requirements[index];
         }
 
-        internal virtual List<COptQuestRequirement> aoc()
+        internal virtual List<COptQuestRequirement> GetRequirements()
         {
             return requirements;
         }
 
-        internal virtual bool anz(Solution sol)
+        internal virtual bool isFeasible(Solution sol)
         {
             foreach (COptQuestRequirement requirement in requirements)
             {
-                if (requirement.aqj(sol))
+                if (requirement.isFeasible(sol))
                     return true;
             }
             return false;
@@ -60,14 +60,14 @@ namespace com.qualavan.optquest
             return false;
         }
 
-        internal virtual string aih()
+        internal virtual string toXML()
         {
             StringBuilder xml = new StringBuilder(256);
             xml.Append(XmlHelper.OpenTag(XmlTags.OrRequirement));
             xml.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(name)));
             foreach (COptQuestRequirement requirement in requirements)
             {
-                xml.Append(requirement.aih());
+                xml.Append(requirement.toXML());
             }
             xml.Append(XmlHelper.CloseTag(XmlTags.OrRequirement));
             return xml.ToString();

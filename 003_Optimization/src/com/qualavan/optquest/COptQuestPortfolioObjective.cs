@@ -40,14 +40,14 @@ namespace com.qualavan.optquest
             return spec.GetMeasure() == 1 && spec.GetStatistic() == 1;
         }
 
-        internal virtual double aoo(COptQuestVariable var)
+        internal virtual double getLinearCoefficient(COptQuestVariable var)
         {
             if (IsLinear() && var is COptQuestProjectVariable)
                 return ((COptQuestProjectVariable) var).GetMean();
             return 0.0;
         }
 
-        internal override void nw(Solution sol)
+        internal override void computeValue(Solution sol)
         {
             sol.setObjectiveValue(this, engine.Evaluator.ComputeStatistic(sol, spec.GetMeasure(), spec.GetStatistic(), spec.GetStatisticValue()));
         }

@@ -17,7 +17,7 @@ namespace com.qualavan.optquest
         {
             spec = new StatisticSpec(statistic, statisticValue);
             spec.SetMeasure(measure);
-            aqf(false);
+            setUserVariables(false);
         }
 
         public virtual int GetPortfolioMeasure()

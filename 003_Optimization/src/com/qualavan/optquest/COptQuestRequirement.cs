@@ -22,7 +22,7 @@ namespace com.qualavan.optquest
         private double minValue = double.PositiveInfinity;
         private double maxValue = double.NegativeInfinity;
         private Statistic statistic = new Statistic();
-        private bj interval;
+        private ReplicationConfidence interval;
 
         protected COptQuestRequirement(string name, double lowerBound, double upperBound)
         {
@@ -64,23 +64,23 @@ namespace com.qualavan.optquest
             changed = true;
         }
 
-        internal virtual double aqk()
+        internal virtual double getTolerance()
         {
             return tolerance;
         }
 
         /// <summary> Is the value within the bounds, give or take the tolerance. </summary>
-        internal virtual bool anz(double value)
+        internal virtual bool isFeasible(double value)
         {
             return InBounds(value, lowerBound, upperBound);
         }
 
-        internal virtual bool aqj(Solution sol)
+        internal virtual bool isFeasible(Solution sol)
         {
-            return anz(sol.getRequirementValue(this));
+            return isFeasible(sol.getRequirementValue(this));
         }
 
-        internal virtual bool aqj(Solution sol, double lowerBound, double upperBound)
+        internal virtual bool isFeasible(Solution sol, double lowerBound, double upperBound)
         {
             return InBounds(sol.getRequirementValue(this), lowerBound, upperBound);
         }
@@ -90,15 +90,15 @@ namespace com.qualavan.optquest
             return value >= lowerBound - tolerance && value <= upperBound + tolerance;
         }
 
-        /// <summary> Records a value seen, for the range of values (aqd). </summary>
-        internal virtual void aqc(double value)
+        /// <summary> Records a value seen, for the range of values (getValueRange). </summary>
+        internal virtual void recordValue(double value)
         {
             minValue = Math.Min(minValue, value);
             maxValue = Math.Max(maxValue, value);
         }
 
         /// <summary> The range of the values seen so far, 1 while it is empty. </summary>
-        internal virtual double aqd()
+        internal virtual double getValueRange()
         {
             double range = maxValue - minValue;
             if (double.IsNaN(range) || double.IsInfinity(range) || SearchEngine.IsNear(range, 0.0))
@@ -107,17 +107,17 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> Sets the position in the engine's requirement list. </summary>
-        internal virtual void aqa(int index)
+        internal virtual void setID(int index)
         {
             this.index = index;
         }
 
-        internal virtual bool anf()
+        internal virtual bool getChanged()
         {
             return changed;
         }
 
-        internal virtual void ams(bool changed)
+        internal virtual void setChanged(bool changed)
         {
             this.changed = changed;
         }
@@ -128,26 +128,26 @@ namespace com.qualavan.optquest
             return userVariables;
         }
 
-        internal virtual void aqf(bool userVariables)
+        internal virtual void setUserVariables(bool userVariables)
         {
             this.userVariables = userVariables;
         }
 
         /// <summary> Marks the requirement as a member of an Or requirement. </summary>
-        internal virtual void aql()
+        internal virtual void markInOrRequirement()
         {
             inOrRequirement = true;
         }
 
-        internal virtual bool aqm()
+        internal virtual bool isInOrRequirement()
         {
             return inOrRequirement;
         }
 
         /// <summary> True when the requirement must hold on its own (it is no member of an Or requirement). </summary>
-        internal virtual bool aqi()
+        internal virtual bool isStandalone()
         {
-            return !aqm();
+            return !isInOrRequirement();
         }
 
         // replications
@@ -166,26 +166,26 @@ namespace com.qualavan.optquest
 
         public virtual void SetReplicationConfidence(int type, int level, double errorPercent)
         {
-            interval = new bj(type, level, errorPercent);
+            interval = new ReplicationConfidence(type, level, errorPercent);
         }
 
-        internal virtual Statistic it()
+        internal virtual Statistic getStatistic()
         {
             return statistic;
         }
 
-        internal virtual bj iv()
+        internal virtual ReplicationConfidence getReplicationConfidence()
         {
             return interval;
         }
 
-        internal virtual bool ir()
+        internal virtual bool hasReplicationConfidence()
         {
             return interval != null;
         }
 
         /// <summary> A requirement tested for confidence is replicated on the mean, unless set otherwise. </summary>
-        internal virtual void iu()
+        internal virtual void defaultStatisticToMean()
         {
             if (statistic.GetStatistic() == 0)
                 statistic = new Statistic(1, 0.0);
@@ -193,7 +193,7 @@ namespace com.qualavan.optquest
 
         internal abstract string TypeName();
 
-        internal virtual string aih()
+        internal virtual string toXML()
         {
             StringBuilder xml = new StringBuilder(256);
             xml.Append(XmlHelper.OpenTag(XmlTags.Requirement));

@@ -7,7 +7,7 @@ namespace com.qualavan.optquest
 {
     /// <summary>
     /// One objective value per solution. Inside a weighted multi-objective it also carries
-    /// its weight, and either a goal or the range [ang, anh] its value is scaled by.
+    /// its weight, and either a goal or the range [GetRangeLowerBound, GetRangeUpperBound] its value is scaled by.
     /// </summary>
     public abstract class COptQuestSingleObjective : COptQuestObjective
     {
@@ -23,13 +23,13 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> The lower end of the objective's range. </summary>
-        internal virtual double ang()
+        internal virtual double GetRangeLowerBound()
         {
             return minObjective;
         }
 
         /// <summary> The upper end of the objective's range. </summary>
-        internal virtual double anh()
+        internal virtual double GetRangeUpperBound()
         {
             return maxObjective;
         }

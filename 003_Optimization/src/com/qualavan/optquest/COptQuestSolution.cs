@@ -19,7 +19,7 @@ namespace com.qualavan.optquest
 
         public virtual double GetVariableValue(COptQuestVariable var)
         {
-            return ((double)Arc.getVariableValue(var));
+            return Arc.getVariableValue(var);
         }
 
         public virtual void SetVariableValue(COptQuestVariable var, double varValue)
@@ -87,7 +87,7 @@ namespace com.qualavan.optquest
 
         public virtual double GetRequirementValue(COptQuestRequirement req)
         {
-            return ((double) Arc.getRequirementValue(req));
+            return Arc.getRequirementValue(req);
         }
 	
         public virtual void SetRequirementValue(COptQuestRequirement req, double reqValue)
@@ -122,7 +122,7 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 11064, exp.GetErrorCode(), exp.GetErrorFragment());
             }
-            return ((double) exp.Evaluate(Arc));
+            return exp.Evaluate(Arc);
         }
 
         public virtual int GetIteration()
@@ -156,12 +156,12 @@ namespace com.qualavan.optquest
 	
         public virtual bool IsFeasible(COptQuestRequirement req)
         {
-            return ((bool) req.aqj(this.Arc));
+            return req.isFeasible(this.Arc);
         }
 	
         public virtual bool IsFeasible(COptQuestOrRequirement requirement)
         {
-            return requirement.anz(this.Arc);
+            return requirement.isFeasible(this.Arc);
         }
 
         public virtual bool SolutionMetConfidence()
@@ -175,7 +175,7 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 11092);
             }
-            if (!objective.ir())
+            if (!objective.hasReplicationConfidence())
             {
                 throw new COptQuestException(- 15008);
             }
@@ -188,11 +188,11 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 11092);
             }
-            if (!theReq.ir())
+            if (!theReq.hasReplicationConfidence())
             {
                 throw new COptQuestException(- 15008);
             }
-            return ((bool) Arc.metConfidence(theReq));
+            return Arc.metConfidence(theReq);
         }
 
 
@@ -202,20 +202,20 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 11092);
             }
-            if (!objective.ir())
+            if (!objective.hasReplicationConfidence())
             {
                 throw new COptQuestException(- 15008);
             }
-            return ((double) Arc.getConfidenceWidth(objective));
+            return Arc.getConfidenceWidth(objective);
         }
 	
         public virtual double GetConfidenceWidth(COptQuestRequirement requirement)
         {
-            if (requirement.iv() == null)
+            if (requirement.getReplicationConfidence() == null)
             {
                 throw new COptQuestException(- 15008);
             }
-            return ((double) Arc.getConfidenceWidth(requirement));
+            return Arc.getConfidenceWidth(requirement);
         }
 
         public virtual bool GetRejectSolution()
@@ -230,12 +230,12 @@ namespace com.qualavan.optquest
 
         public virtual double CalculateStatisticOnMeasure(int measure, int statistic, double statisticValue)
         {
-            return ((double) this.Arc.cmj.Evaluator.ComputeStatistic(this.Arc, measure, statistic, statisticValue));
+            return this.Arc.cmj.Evaluator.ComputeStatistic(this.Arc, measure, statistic, statisticValue);
         }
 	
         public virtual double[] CalculateObservationsOnMeasure(int measure)
         {
-            return this.Arc.cmj.Evaluator.cjf(this.Arc, measure);
+            return this.Arc.cmj.Evaluator.ComputeObservationsOnMeasure(this.Arc, measure);
         }
 
         public virtual int GetReplication()

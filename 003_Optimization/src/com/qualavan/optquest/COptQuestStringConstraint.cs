@@ -176,7 +176,7 @@ namespace com.qualavan.optquest
                         clause.requirement = new COptQuestLowerRequirement(name, clause.Lower());
                     else
                         clause.requirement = new COptQuestDualRequirement(name, clause.Lower(), clause.Upper());
-                    clause.requirement.aqf(false);
+                    clause.requirement.setUserVariables(false);
                     clause.requirement.SetTolerance(tolerance);
                     requirements.Add(clause.requirement);
                 }
@@ -197,7 +197,7 @@ namespace com.qualavan.optquest
                     orRequirement = new COptQuestOrRequirement(name);
                     foreach (COptQuestRequirement requirement in requirements)
                     {
-                        requirement.aql();
+                        requirement.markInOrRequirement();
                         orRequirement.AddRequirement(requirement);
                     }
                 }

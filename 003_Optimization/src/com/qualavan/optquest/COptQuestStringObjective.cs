@@ -34,9 +34,9 @@ namespace com.qualavan.optquest
             return exp;
         }
 
-        internal override void amu(SearchEngine engine)
+        internal override void prepareForRun(SearchEngine engine)
         {
-            base.amu(engine);
+            base.prepareForRun(engine);
             parser = Parse();
             linear = null;
         }
@@ -52,12 +52,12 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> The coefficient of the variable when the expression is linear, else 0. </summary>
-        internal virtual double aoo(COptQuestVariable var)
+        internal virtual double getLinearCoefficient(COptQuestVariable var)
         {
             return IsLinear() ? linearParser.GetCoefficient(var) : 0.0;
         }
 
-        internal override void nw(Solution sol)
+        internal override void computeValue(Solution sol)
         {
             if (parser == null)
                 parser = Parse();

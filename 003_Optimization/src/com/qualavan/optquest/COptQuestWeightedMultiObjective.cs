@@ -32,7 +32,7 @@ namespace com.qualavan.optquest
             AddObjective(objective, coefficient);
         }
 
-        internal override void nw(Solution sol)
+        internal override void computeValue(Solution sol)
         {
             double value = 0.0;
             foreach (COptQuestSingleObjective objective in objectives)

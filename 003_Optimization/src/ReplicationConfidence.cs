@@ -9,30 +9,30 @@ namespace Optimization
 	/// are enough when the Student t confidence interval of their mean lies within the error
 	/// percent of the mean.
 	/// </summary>
-	internal class bj
+	internal class ReplicationConfidence
 	{
 		/// <summary>
-		/// byt (type 1): replicate until the confidence is met; byu (type 2): also stop a
+		/// ConfidenceOnly (type 1): replicate until the confidence is met; ConfidenceOrWorseThanBest (type 2): also stop a
 		/// solution that is worse than the best by more than its confidence width </summary>
-		internal enum di
+		internal enum ConfidenceType
 		{
-			byt,
-			byu
+			ConfidenceOnly,
+			ConfidenceOrWorseThanBest
 		}
 
 		/// <summary>
 		/// the confidence of the level codes 1 to 6 </summary>
 		private static readonly double[] confidences = { 0.80, 0.90, 0.95, 0.98, 0.99, 0.999 };
 
-		private di type;
+		private ConfidenceType type;
 		private int typeCode;
 		private int level;
 		private double confidence;
 		private double errorPercent;
 
-		internal bj(int type, int level, double errorPercent)
+		internal ReplicationConfidence(int type, int level, double errorPercent)
 		{
-			this.type = (type == 2) ? di.byu : di.byt;
+			this.type = (type == 2) ? ConfidenceType.ConfidenceOrWorseThanBest : ConfidenceType.ConfidenceOnly;
 			this.typeCode = type;
 			this.level = level;
 			this.confidence = confidences[level - 1];
@@ -50,14 +50,14 @@ namespace Optimization
 				+ XmlHelper.CloseTag(XmlTags.ConfidenceSettings);
 		}
 
-		internal virtual di aib()
+		internal virtual ConfidenceType getConfidenceType()
 		{
 			return type;
 		}
 
 		/// <summary>
 		/// Whether the confidence of the values is met. </summary>
-		internal virtual bool aie(IList<double> values)
+		internal virtual bool metConfidence(IList<double> values)
 		{
 			RunningStatistics stats = Collect(values);
 			return HalfWidth(stats) <= errorPercent / 100 * Math.Abs(stats.GetMean());
@@ -65,7 +65,7 @@ namespace Optimization
 
 		/// <summary>
 		/// The confidence width (half width of the interval) of the values; infinite below two values. </summary>
-		internal virtual double aif(IList<double> values)
+		internal virtual double getConfidenceWidth(IList<double> values)
 		{
 			return HalfWidth(Collect(values));
 		}
