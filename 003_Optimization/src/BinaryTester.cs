@@ -18,7 +18,7 @@ namespace Optimization
 			{
 				if (variable.isZeroOne())
 				{
-					afa(variable.auo(), binary);
+					afa(variable.getNetlipID(), binary);
 				}
 			}
 		}

@@ -55,7 +55,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       {
         sol.setVariableValue(varOpt, varOpt.GetLowerBound());
       }
-      if (problemVariables.dat())
+      if (problemVariables.HasPermutationVariables())
       {
         SolutionOperators.AssignAscending(definition, sol);
       }
@@ -64,7 +64,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       {
         solInfo = new SolutionInfo(4, definition.TimeoutSeconds, solutionPool.ckp());
         sol.setSolutionInfo(solInfo);
-        if (problemVariables.dat())
+        if (problemVariables.HasPermutationVariables())
         {
           solInfo.SetParentAlgorithm(1002);
         }
@@ -78,7 +78,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
         sol.setVariableValue(varOpt, varOpt.GetLowerBound());
       }
 
-      if (problemVariables.dat())
+      if (problemVariables.HasPermutationVariables())
       {
         SolutionOperators.AssignAscending(definition, sol);
       }
@@ -86,7 +86,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       {
         solInfo = new SolutionInfo(1, definition.TimeoutSeconds, solutionPool.ckp());
         sol.setSolutionInfo(solInfo);
-        if (problemVariables.dat())
+        if (problemVariables.HasPermutationVariables())
         {
           solInfo.SetParentAlgorithm(1002);
         }
@@ -113,7 +113,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
     SolutionInfo solInfo = new SolutionInfo(4, definition.TimeoutSeconds, solutionPool.ckp());
     newSol.setSolutionInfo(solInfo);
 
-    if (problemVariables.dat())
+    if (problemVariables.HasPermutationVariables())
     {
       solInfo.SetParentAlgorithm(1002);
       SolutionOperators.AssignAscending(definition, newSol);
@@ -138,7 +138,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
     SolutionInfo solInfo = new SolutionInfo(1, definition.TimeoutSeconds, solutionPool.ckp());
     newSol.setSolutionInfo(solInfo);
 
-    if (problemVariables.dat())
+    if (problemVariables.HasPermutationVariables())
     {
       solInfo.SetParentAlgorithm(1001);
       SolutionOperators.AssignDescending(definition, newSol);
@@ -164,7 +164,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
     SolutionInfo solInfo = new SolutionInfo(2, definition.TimeoutSeconds, solutionPool.ckp());
     newSol.setSolutionInfo(solInfo);
 
-    if (problemVariables.dat())
+    if (problemVariables.HasPermutationVariables())
     {
       solInfo.SetParentAlgorithm(1003);
       SolutionOperators.AssignZigzag(definition, newSol);

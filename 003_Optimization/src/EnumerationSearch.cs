@@ -314,14 +314,14 @@ namespace Optimization
             // Make a value count array and bucket count map for each variable
             foreach (COptQuestVariable var in m_vars)
             {
-                int[] valueCounts = new int[var.numPossibleValues()];
+                int[] valueCounts = new int[var.GetValueCount()];
                 for (int i = 0; i < valueCounts.Length; i++)
                 {
                     valueCounts[i] = 1;
                 }
                 varsValueIndexValueCountMap[var] = valueCounts;
 
-                varsBucketNumMap[var] = var.numPossibleValues();
+                varsBucketNumMap[var] = var.GetValueCount();
             }
 
             int generatedSolutionCount = 0;
@@ -336,7 +336,7 @@ namespace Optimization
                 foreach (COptQuestVariable var in m_vars)
                 {
                     double theVal;
-                    if (var.numPossibleValues() == 1)
+                    if (var.GetValueCount() == 1)
                     {
                         theVal = var.GetLowerBound();
 
@@ -358,7 +358,7 @@ namespace Optimization
                     {
                         // any other var...
                         // ...determine the likelihood of choosing each possible value
-                        int numVars = var.numPossibleValues();
+                        int numVars = var.GetValueCount();
                         double[] relativeProbabilities = new double[numVars];
 
                         int[] valueCounts = varsValueIndexValueCountMap[var];

@@ -69,7 +69,7 @@ namespace Optimization {
 			if (!TryGenerate()) {
 				return;
 			}
-			if (problemVariables.daw() || problemVariables.dat()) {
+			if (problemVariables.HasDesignVariables() || problemVariables.HasPermutationVariables()) {
 				return;
 			}
 			int varCount = factors.Count;

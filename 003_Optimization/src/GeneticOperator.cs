@@ -561,7 +561,7 @@ namespace Optimization
 			{
 				if (!(var is OrConstraintVariable))
 				{
-					if (var.auv() || var.isZeroOne() || var is COptQuestDesignVariable)
+					if (var.isCategorical() || var.isZeroOne() || var is COptQuestDesignVariable)
                     {
 						if (definition.RandomSource.NextBit() == 1)
 						{
@@ -595,7 +595,7 @@ namespace Optimization
 					info.SetAlgorithm(38);
                 }
             }
-			if (problemVariables.dat())
+			if (problemVariables.HasPermutationVariables())
 			{
 				CrossoverPermutation(newSol, info, s1, s2);
             }
@@ -653,7 +653,7 @@ namespace Optimization
 			info2.AddPathIteration(s1.getIteration());
 			info2.AddPathIteration(s2.getIteration());
 			newSol2.setSolutionInfo(info2);
-			if (problemVariables.dat())
+			if (problemVariables.HasPermutationVariables())
 			{
 				info1.SetParentAlgorithm(1007);
 				SolutionOperators.CrossoverPermutations(definition, newSol1, s1, s2, 0.5, 0.5, true, false);
@@ -767,7 +767,7 @@ namespace Optimization
                     }
                 }
             }
-			if (problemVariables.dat())
+			if (problemVariables.HasPermutationVariables())
 			{
 				MutatePermutation(newSol, info, s);
             }

@@ -115,7 +115,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
       del.MoveSolution(newSol, searchParameters.GRADIENT_INCREMENT);
 
-      if (problemVariables.daw())
+      if (problemVariables.HasDesignVariables())
       {
         CopyDesignVariables(newSol);
       }

@@ -77,7 +77,7 @@ namespace Optimization
 
 		private bool CanGenerate(SearchEngine def)
 		{
-			if (problemVariables.daw() || problemVariables.dat() || !def.GetObjective().IsLinear())
+			if (problemVariables.HasDesignVariables() || problemVariables.HasPermutationVariables() || !def.GetObjective().IsLinear())
 			{
 				return false;
 			}

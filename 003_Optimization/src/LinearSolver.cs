@@ -82,7 +82,7 @@ internal class LinearSolver : SolutionMapper
         {
           coeff *= v.GetStepSize();
         }
-        afe(v.auo(), coeff);
+        afe(v.getNetlipID(), coeff);
       }
     }
     else if (problem.GetObjective() is COptQuestObjectiveFunction)
@@ -97,7 +97,7 @@ internal class LinearSolver : SolutionMapper
         {
           coeff *= v.GetStepSize();
         }
-        afe(v.auo(), coeff);
+        afe(v.getNetlipID(), coeff);
       }
     }
     else if (problem.GetObjective() is COptQuestStringObjective)
@@ -113,7 +113,7 @@ internal class LinearSolver : SolutionMapper
           {
             coeff *= v.GetStepSize();
           }
-          afe(v.auo(), coeff);
+          afe(v.getNetlipID(), coeff);
         }
       }
     }
@@ -130,7 +130,7 @@ internal class LinearSolver : SolutionMapper
           {
             coeff *= v.GetStepSize();
           }
-          afe(v.auo(), coeff);
+          afe(v.getNetlipID(), coeff);
         }
       }
     }
@@ -151,7 +151,7 @@ internal class LinearSolver : SolutionMapper
       double val;
       foreach (COptQuestVariable varOpt in variables)
       {
-        val = afl(varOpt.auo());
+        val = afl(varOpt.getNetlipID());
         if (varOpt is COptQuestDiscreteVariable)
         {
           val = (val * varOpt.GetStepSize()) + varOpt.GetLowerBound();

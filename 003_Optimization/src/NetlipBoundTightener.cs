@@ -27,9 +27,9 @@ namespace Optimization
         {
             foreach (COptQuestVariable var in problem.GetVariablesByType(1))
             {
-                var.SetLowerBound(var.aoi());
-                var.SetUpperBound(var.aoj());
-                var.ams(false);
+                var.SetLowerBound(var.GetRangeLowerBound());
+                var.SetUpperBound(var.GetRangeUpperBound());
+                var.setChanged(false);
             }
             base.Initialize();
         }
@@ -61,7 +61,7 @@ namespace Optimization
                 /* Second, solve the region equation for the upper bounds*/
                 aex();
 
-                int variableNumberX = variable.auo();
+                int variableNumberX = variable.getNetlipID();
                 CheckVariableBound(variableNumberX, variable, variable.GetUpperBound(), vars, newLowerBound, newUpperBound, BoundType.Upper);
             }
 
@@ -74,7 +74,7 @@ namespace Optimization
                 /* Second, solve the region equation */
                 aew();
 
-                int variableNumberX = variable.auo();
+                int variableNumberX = variable.getNetlipID();
                 CheckVariableBound(variableNumberX, variable, variable.GetLowerBound(), vars, newLowerBound, newUpperBound, BoundType.Lower);
             }
 
@@ -82,7 +82,7 @@ namespace Optimization
             isRangeOpen = false;
             foreach (COptQuestVariable variable in vars)
             {
-                if (!SearchEngine.IsNear(newLowerBound[variable.auo()], newUpperBound[variable.auo()]))
+                if (!SearchEngine.IsNear(newLowerBound[variable.getNetlipID()], newUpperBound[variable.getNetlipID()]))
                 {
                     isRangeOpen = true;
                     break;
@@ -94,7 +94,7 @@ namespace Optimization
                 Solution newSolution = new Solution(problem);
                 foreach (COptQuestVariable var in vars)
                 {
-                    newSolution.setVariableValue(var, newLowerBound[var.auo()]);
+                    newSolution.setVariableValue(var, newLowerBound[var.getNetlipID()]);
                 }
                 if (!newSolution.areConstraintsValid(false))
                 {
@@ -145,7 +145,7 @@ namespace Optimization
                 {
                     if ((System.Object)theVar != (System.Object)tempVar)
                     {
-                        int varNumberY = tempVar.auo();
+                        int varNumberY = tempVar.getNetlipID();
                         double value = afl(varNumberY);
 
                         /* Make sure we're only dealing in continuous space */
@@ -211,7 +211,7 @@ namespace Optimization
             /* now set the ranges to the new bounds */
             foreach (COptQuestVariable variable in vars)
             {
-                int varNumberZ = variable.auo();
+                int varNumberZ = variable.getNetlipID();
                 if (newUpperBound[varNumberZ] < newLowerBound[varNumberZ])
                 {
                     problem.Config.bke++;
@@ -268,8 +268,8 @@ namespace Optimization
                         }
                     }
 
-                    variable.auh(newLowerBound[varNumberZ]);
-                    variable.aui(newUpperBound[varNumberZ]);
+                    variable.SetWorkingLowerBound(newLowerBound[varNumberZ]);
+                    variable.SetWorkingUpperBound(newUpperBound[varNumberZ]);
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace Optimization
             aew();
             foreach (COptQuestVariable var in variables)//' This needs to be set every time because the constraint changes 
             {
-                afe(var.auo(), 1.0);
+                afe(var.getNetlipID(), 1.0);
             }
             agi("Netlip Init Is Constraint Feasible");
             return afh();
@@ -340,7 +340,7 @@ namespace Optimization
 
             foreach (COptQuestVariable variable in vars)
             {
-                int vNum = variable.auo();
+                int vNum = variable.getNetlipID();
                 newLowerBound[vNum] = variable.GetLowerBound();
                 if (variable.isZeroOne() || (System.Object)variable is COptQuestEnumerationVariable)
                 {
@@ -369,7 +369,7 @@ namespace Optimization
             aex();
             foreach (COptQuestVariable var in variables)//' This needs to be set every time because the constraint changes 
             {
-                afe(var.auo(), 1.0);
+                afe(var.getNetlipID(), 1.0);
                 if (var.GetLowerBound() < 0)
                 {
                     modelLowerBound = modelLowerBound + var.GetLowerBound();
@@ -390,7 +390,7 @@ namespace Optimization
             double tSol = 0;
             foreach (COptQuestVariable var in variables)
             {
-                tSol = tSol + afl(var.auo());
+                tSol = tSol + afl(var.getNetlipID());
             }
             return new System.Nullable<double>(tSol);
         }

@@ -97,7 +97,7 @@ internal virtual void Evaluate() // also validates the Portfolio Measures
 		}
 		if (numOSamples > 0 && numPSamples > 0)
 		{
-			if (!v.aor())
+			if (!v.AreObservationsFromPeriods())
 			{
 				throw new COptQuestException(-13105);
 			}
@@ -451,13 +451,13 @@ private void ComputePaybackPeriod (Solution sol)
 				{
 					periodValue = periodValues[j];
 					tPeriodNPV = periodValues[j];
-					if (definition.DiscountRateVariable == null || definition.DiscountRateVariable.alt())
+					if (definition.DiscountRateVariable == null || definition.DiscountRateVariable.IsZeroRate())
 					{
 						tPeriodNPV = periodValues[j];
 					}
 					else
 					{
-						if (definition.DiscountRateVariable.als())
+						if (definition.DiscountRateVariable.IsSingleRate())
 						{
 							tPeriodNPV = DiscountByRate(definition.DiscountRateVariable.GetCurrentValue(), j, periodValues[j]);
 						}
@@ -526,7 +526,7 @@ private double DiscountByObservation(DiscountRateVariable discountRate, int iper
 	  }
 	  foreach (Variable v in projectVariables)
 	  {
-		  ((ProjectVariable) v).aos(definition.DiscountRateVariable);
+		  ((ProjectVariable) v).ComputeObservationsFromPeriods(definition.DiscountRateVariable);
 	  }
 	 }
 

@@ -212,7 +212,7 @@ namespace Optimization
 						throw new COptQuestException(-11081, 0, variable.GetName());
 				}
 			}
-			variable.aqa(Context.GetVariableCount());
+			variable.setID(Context.GetVariableCount());
 			Context.AddVariable2(variable);
 			this.model.AddVariable(variable);
 		}
@@ -347,7 +347,7 @@ namespace Optimization
 		{
 			foreach(COptQuestVariable var in Context.GetVariables())
 			{
-				var.aun(suggSol.GetRawSolution());
+				var.SetSuggestedValue(suggSol.GetRawSolution());
 			}
 			Context.Solutions.Add(suggSol.GetRawSolution());
 			if (Logger != null && initialized)
@@ -999,7 +999,7 @@ namespace Optimization
 			
 			foreach(COptQuestVariable var in Context.GetVariables())
 			{
-				if (var.anf())
+				if (var.getChanged())
 				{
 					changed = true;
 				}
@@ -1673,7 +1673,7 @@ namespace Optimization
 			foreach(COptQuestVariable var in Context.GetVariables())
 			{
 				if ((!(var is COptQuestPermutationVariable) && !(var is COptQuestEnumerationVariable)) && !(var.isZeroOne()) &&
-				    !(var is COptQuestDiscreteVariable) && !(var.auu()) && !(var is OrConstraintVariable))
+				    !(var is COptQuestDiscreteVariable) && !(var.isFixed()) && !(var is OrConstraintVariable))
 				{
 					return false;
 				}

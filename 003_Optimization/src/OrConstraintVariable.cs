@@ -114,7 +114,7 @@ namespace Optimization
 			return OrConstraint.GetConstraintAt(0).getNetlipID();
 		}
 
-		internal override int NumberOfBits()
+		internal override int GetValueCount()
 		{
 			if (SearchEngine.IsNear(GetLowerBound(), GetUpperBound()))
 			{
@@ -126,9 +126,9 @@ namespace Optimization
 			return (int)Math.Min(ln,int.MaxValue);
 		}
 
-		internal override int GetPrecision()
+		internal override int GetChoiceCount()
 		{
-			return NumberOfBits();
+			return GetValueCount();
 		}
 
 		public override double GetStepSize()

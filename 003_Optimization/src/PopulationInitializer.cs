@@ -111,7 +111,7 @@ namespace Optimization
 				solutionInformation = new SolutionInfo(6, definition.TimeoutSeconds, solutionPool.ckp());
 				newSol.setSolutionInfo(solutionInformation);
 
-				if (problemVariables.HasNonStandardReal())
+				if (problemVariables.HasExclusiveVariables())
 				{
 					FixSwitchVariables(newSol);
 				}

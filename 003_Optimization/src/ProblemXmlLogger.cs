@@ -102,7 +102,7 @@ namespace Optimization
 			}
 
 			string xml;
-			xml = theVariable.aih();
+			xml = theVariable.toXML();
 			file.Write(xml);
 		}
 

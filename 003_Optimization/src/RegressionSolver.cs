@@ -32,7 +32,7 @@ namespace Optimization
 			{
 				return false;
 			}
-			if (problemVariables.HasIntegerVariables())
+			if (problemVariables.HasIdVariables())
 			{
 				return false;
 			}
@@ -213,8 +213,8 @@ namespace Optimization
 			internal OrVariableTracker(RegressionSolver outerInstance, OrConstraintVariable orVar)
 			{
 				this.owner = outerInstance;
-				levels = new double[orVar.ama()];
-				counts = new int[orVar.ama()];
+				levels = new double[orVar.GetValueCount()];
+				counts = new int[orVar.GetValueCount()];
 				int idx = 0;
 				for (double dbl = orVar.GetLowerBound(); dbl <= orVar.GetUpperBound() + 1e-05; dbl += orVar.GetStepSize())
 				{

@@ -92,7 +92,7 @@ namespace Optimization
             validityChecked = true;
             foreach (com.qualavan.optquest.COptQuestVariable var in variables.GetVariables(5))
             {
-                if (!var.amb())
+                if (!var.isEnumerable())
                 {
                     return (allVariablesValid = false);
                 }

@@ -437,9 +437,9 @@ namespace Optimization {
 					if (var is COptQuestPermutationVariable)
 						continue;
 
-					if ((var is COptQuestDiscreteVariable) || (var is COptQuestEnumerationVariable) || var.auu())
+					if ((var is COptQuestDiscreteVariable) || (var is COptQuestEnumerationVariable) || var.isFixed())
 					{
-						prodCount *= var.ama();
+						prodCount *= var.GetValueCount();
 						// the number of combinations could be enormous; no need to continue
 						if (prodCount > GetIterationLimit())
 						{
@@ -490,7 +490,7 @@ namespace Optimization {
 		{
 			variableList.Add(variable);
 			if (variable is COptQuestEnumerationVariable)
-				((COptQuestEnumerationVariable) variable).amd();
+				((COptQuestEnumerationVariable) variable).SetBoundsFromValues();
 		}
 
 		/// <summary> Returns the number of model-specific variables in the problem,
@@ -591,29 +591,29 @@ namespace Optimization {
 			}
 			else if (theVar is COptQuestDiscreteVariable)
 			{
-				numIntValues = (System.Int32) (0.5d +((theVar.aoj() - theVar.aoi())/theVar.GetStepSize()));
+				numIntValues = (System.Int32) (0.5d +((theVar.GetRangeUpperBound() - theVar.GetRangeLowerBound())/theVar.GetStepSize()));
 			}
 			else if (theVar is COptQuestEnumerationVariable)
 			{
-				numIntValues = theVar.ama();
+				numIntValues = theVar.GetValueCount();
 			}
 			else if (theVar is COptQuestPermutationVariable)
 			{
-				numIntValues = (System.Int32) (0.5d +(theVar.aoj() - theVar.aoi()));
+				numIntValues = (System.Int32) (0.5d +(theVar.GetRangeUpperBound() - theVar.GetRangeLowerBound()));
 			}
 			else
 			{
 				// set the step size to be used for determining
 				// the number of possible values in the range
-				double stepSize = (theVar.aoj() - theVar.aoi()) * SearchParameters.STARTING_VARIABLE_PRECISION;
+				double stepSize = (theVar.GetRangeUpperBound() - theVar.GetRangeLowerBound()) * SearchParameters.STARTING_VARIABLE_PRECISION;
 
 				if (IsNear(stepSize , 0))
 				{
 					stepSize = 0.00001; //defaults to a smaller value
 				}
-				numIntValues = (System.Int32) (0.5d + ((theVar.aoj() - theVar.aoi()) / stepSize));
+				numIntValues = (System.Int32) (0.5d + ((theVar.GetRangeUpperBound() - theVar.GetRangeLowerBound()) / stepSize));
 			}
-			theVar.aul(numIntValues); // set the variables number of possible choices
+			theVar.SetChoiceCount(numIntValues); // set the variables number of possible choices
 		}
 
 		/// <summary> Returns a well-fitted copy of the first <paramref name="size"/> values.
@@ -926,7 +926,7 @@ namespace Optimization {
 			id = 1;
 			foreach (COptQuestVariable var in vars)
 			{
-				var.aup(id++);
+				var.setNetlipID(id++);
 			}
 
 			// reset the constraint numbers
@@ -1169,7 +1169,7 @@ namespace Optimization {
 				if (var is COptQuestUserControlledVariable)
 					continue;
 
-				var.alr();
+				var.Reset();
 			}
 		}
 
@@ -1202,16 +1202,16 @@ namespace Optimization {
 				while (vars.MoveNext())
 				{
 					pVar = (COptQuestPermutationVariable) vars.Current;
-					if (pVar.aok() >= 0)
+					if (pVar.GetGroupIndex() >= 0)
 					{
 						throw new COptQuestException(-11300);
 					}
-					pVar.aoh(groupIdx, numVars);
+					pVar.SetGroup(groupIdx, numVars);
 				}
 				groupIdx++;
 			}
 
-			VariableGroups.SetStopRequested(true);
+			VariableGroups.SetOnlyPermutationVariables(true);
 
 			// look to see if there any permutation variables in the problem
 			System.Collections.Generic.IList<COptQuestVariable> allVars = GetVariablesByType(5);
@@ -1220,7 +1220,7 @@ namespace Optimization {
 			// the new group holds the permutation variables that are in no user-defined group
 			int groupSize = 0;
 			foreach (COptQuestVariable var in allVars)
-				if (var is COptQuestPermutationVariable && ((COptQuestPermutationVariable) var).aok() < 0)
+				if (var is COptQuestPermutationVariable && ((COptQuestPermutationVariable) var).GetGroupIndex() < 0)
 					groupSize++;
 			for (int i = 0; i < numVars2; i++)
 			{
@@ -1230,7 +1230,7 @@ namespace Optimization {
 					pVar = (COptQuestPermutationVariable) var;
 
 					// skip it if it is already part of a permutation group
-					if (pVar.aok() < 0)
+					if (pVar.GetGroupIndex() < 0)
 					{
 						// create a permutation group if we don't already have one
 						if (createdGroup == false)
@@ -1243,12 +1243,12 @@ namespace Optimization {
 						groupIdx = PermutationGroups.Count - 1;
 						PermutationGroups[groupIdx].AddVariable(pVar);
 
-						pVar.aoh(groupIdx, groupSize);
+						pVar.SetGroup(groupIdx, groupSize);
 					}
 				}
 				else
 				{
-					VariableGroups.SetStopRequested(false);
+					VariableGroups.SetOnlyPermutationVariables(false);
 				}
 			}
 			return ;
@@ -1274,7 +1274,7 @@ namespace Optimization {
 				else var = new OrConstraintVariable();
 
 				var.SetOrConstraint(orCon);
-				var.aqa(GetVariableCount());
+				var.setID(GetVariableCount());
 				variableList.Add(var);
 			}
 			return ;
@@ -1324,14 +1324,14 @@ namespace Optimization {
 					q1 = ev.getVariable();
 
 					// set the variable as being in a constraint
-					q1.auq(true);
+					q1.setInConstraint(true);
 					if (!q1.isZeroOne()) {
 						onlySmallBinaries = false;
 					}
 					if (q1 is COptQuestEnumerationVariable) {
 						containsEnumerationVars = true;
 					}
-					if (!q1.isZeroOne() && !q1.amb()) {
+					if (!q1.isZeroOne() && !q1.isEnumerable()) {
 						onlySmallInts = false;
 					}
 
@@ -1527,7 +1527,7 @@ namespace Optimization {
 			COptQuestVariable var;
 			while (vars.MoveNext()) {
 				var = (COptQuestVariable) vars.Current;
-				var.ams(false);
+				var.setChanged(false);
 			}
 
 			// the linear constraints
@@ -2154,7 +2154,7 @@ namespace Optimization {
 			while (varIt.MoveNext())
 			{
 				var = (COptQuestUserControlledVariable) varIt.Current;
-				if (var.it().cjs() == 0)
+				if (var.getStatistic().cjs() == 0)
 				{
 					if (IsUnreferencedByObjectives(var))
 						var.SetReplicationStatistic(1, 0.0);

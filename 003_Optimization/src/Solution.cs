@@ -538,7 +538,7 @@ namespace Optimization
 			// check variable feasibility
 			foreach (COptQuestVariable var in engine.GetVariables())
 			{
-				if (!(var is COptQuestUserControlledVariable) && !var.alv(variableValues[var.getID()], tolerance))
+				if (!(var is COptQuestUserControlledVariable) && !var.IsValidValue(variableValues[var.getID()], tolerance))
 				{
 					return false;
 				}
@@ -632,7 +632,7 @@ namespace Optimization
 			foreach (COptQuestVariable var in engine.GetVariables())
 			{
 				double val = variableValues[var.getID()];
-				bool valid = var.alv(val, 0.00001);
+				bool valid = var.IsValidValue(val, 0.00001);
 				string status;
 				if (valid)
 				{
@@ -765,7 +765,7 @@ namespace Optimization
 					double newValue = 0;
 
 					// I. Binary Variables - flip
-					if (var.isZeroOne() || var.auu())
+					if (var.isZeroOne() || var.isFixed())
 					{
 						if (SearchEngine.IsNear(varval, var.GetLowerBound()))
 						{
@@ -794,7 +794,7 @@ namespace Optimization
 						if ((infeasConstInfo.constraint is COptQuestLEConstraint && coeff > 0) || (infeasConstInfo.constraint is COptQuestGEConstraint && coeff < 0) || (infeasConstInfo.constraint is COptQuestEQConstraint && coeff > 0 && infeasConstInfo.constraint.GetRHS() < infeasConstInfo.lhsValue))
 						{
 							// Searching for a reduction in the infeasibility, so may multiple by a pos number
-							for (int count = 0; count < disVar.ama(); count++)
+							for (int count = 0; count < disVar.GetValueCount(); count++)
 							{
 								newValue = disVar.GetLowerBound() + disVar.GetStepSize() * count;
 
@@ -817,7 +817,7 @@ namespace Optimization
 						{
 							// Searching for a reduction in the infeasibility, so may multiple by a neg number
 
-							for (int count = disVar.ama() - 1; count >= 0; --count)
+							for (int count = disVar.GetValueCount() - 1; count >= 0; --count)
 							{
 								newValue = disVar.GetLowerBound() + disVar.GetStepSize() * count;
 
@@ -859,9 +859,9 @@ namespace Optimization
 						if ((infeasConstInfo.constraint is COptQuestLEConstraint && coeff > 0) || (infeasConstInfo.constraint is COptQuestGEConstraint && coeff < 0) || (infeasConstInfo.constraint is COptQuestEQConstraint && coeff > 0 && infeasConstInfo.constraint.GetRHS() < infeasConstInfo.lhsValue))
 						{
 							// Searching for a reduction in the infeasibility, so may multiple by a pos number
-							for (int count = enuVar.ami(varval) - 1; count >= 0; count--)
+							for (int count = enuVar.IndexOfNearestValue(varval) - 1; count >= 0; count--)
 							{
-								newValue = enuVar.amf(count);
+								newValue = enuVar.GetValue(count);
 								if (tryRepairValue(tabus, bestRepairInfo, newValue, varval, var, possInfeasInfo, current, lastImprovingInfeas))
 								{
 									searchAllValues = shouldContinueSearch(searchAllValues, bestRepairInfo, infeasConstInfo, possInfeasInfo, var);
@@ -875,9 +875,9 @@ namespace Optimization
 						else
 						{
 							// Searching for a reduction in the infeasibility, so may multiple by a neg number
-							for (int count = enuVar.ami(varval) + 1; count < var.ama(); count++)
+							for (int count = enuVar.IndexOfNearestValue(varval) + 1; count < var.GetValueCount(); count++)
 							{
-								newValue = enuVar.amf(count);
+								newValue = enuVar.GetValue(count);
 								if (tryRepairValue(tabus, bestRepairInfo, newValue, varval, var, possInfeasInfo, current, lastImprovingInfeas))
 								{
 									searchAllValues = shouldContinueSearch(searchAllValues, bestRepairInfo, infeasConstInfo, possInfeasInfo, var);
@@ -1043,7 +1043,7 @@ namespace Optimization
 			int varMa = 0;
 			if (var is COptQuestEnumerationVariable)
 			{
-				varMa = ((COptQuestEnumerationVariable) var).ama();
+				varMa = ((COptQuestEnumerationVariable) var).GetValueCount();
 			}
 			else
 			{
@@ -1373,10 +1373,10 @@ namespace Optimization
 				{
 					COptQuestVariable var = con.GetVariableAt(i);
 					double coeff = con.GetCoefficientAt(i);
-					if (!var.alz(variableValues[var.getID()]))
+					if (!var.IsOnStep(variableValues[var.getID()]))
 					{
-						double lb = var.aly(variableValues[var.getID()]);
-						double ub = var.alx(variableValues[var.getID()]);
+						double lb = var.RoundDownToStep(variableValues[var.getID()]);
+						double ub = var.RoundUpToStep(variableValues[var.getID()]);
 						double lind = Math.Abs(variableValues[var.getID()] - lb);
 						double uind = Math.Abs(variableValues[var.getID()] - ub);
 						double lhs = con.getLHSValue(this);
@@ -1609,7 +1609,7 @@ namespace Optimization
 				Solution tempSol = new Solution(engine);
 				foreach (COptQuestVariable var in engine.GetVariables())
 				{
-					if (!var.aur())
+					if (!var.isInConstraint())
 					{
 						tempSol.setVariableValue(var, var.GetLowerBound());
 					}
@@ -1828,7 +1828,7 @@ namespace Optimization
 					foreach (COptQuestVariable var in engine.GetVariables())
 					{
 						int id = var.getID();
-						variableValues[id] = var.aom(variableValues[id]);
+						variableValues[id] = var.Satisfy(variableValues[id]);
 					}
 					result = isValidSolution();
 				}
@@ -1857,11 +1857,11 @@ namespace Optimization
 		{
 			foreach (COptQuestSelectionGroup selectionVar in engine.SelectionGroups)
 			{
-				COptQuestVariable groupVar = selectionVar.ara;
+				COptQuestVariable groupVar = selectionVar.selectingVariable;
 				double offVal = selectionVar.getValueIndicatingSelectionIsOff();
 				if (SearchEngine.IsNear(getVariableValue(groupVar), offVal))
 				{
-					foreach (COptQuestVariable var in selectionVar.aqz)
+					foreach (COptQuestVariable var in selectionVar.variables)
 					{
 						setVariableValue(var, var.GetLowerBound());
 					}
@@ -1891,25 +1891,25 @@ namespace Optimization
 				{
 					int id = var.getID();
 					// bound
-					variableValues[id] = var.aus(variableValues[id]);
+					variableValues[id] = var.ClampToBounds(variableValues[id]);
 					if (var is COptQuestDiscreteVariable)
 					{
 						COptQuestDiscreteVariable disVar = (COptQuestDiscreteVariable) var;
 						if (discreteDown)
 						{
-							variableValues[id] = disVar.alx(variableValues[id]);
+							variableValues[id] = disVar.RoundUpToStep(variableValues[id]);
 						}
 						else
 						{
-							variableValues[id] = disVar.alw(variableValues[id]);
+							variableValues[id] = disVar.Satisfy(variableValues[id]);
 						}
 					}
 					else if (var is OrConstraintVariable)
 					{
 						OrConstraintVariable eVar = (OrConstraintVariable) var;
-						variableValues[id] = eVar.alw(variableValues[id]);
+						variableValues[id] = eVar.Satisfy(variableValues[id]);
 					}
-					variableValues[id] = var.aut(variableValues[id]);
+					variableValues[id] = var.MoveOutOfExclusiveRanges(variableValues[id]);
 				}
 			}
 		}
@@ -2021,7 +2021,7 @@ namespace Optimization
 				if (!(optVar is COptQuestUserControlledVariable) && !(optVar is OrConstraintVariable) && !(optVar is OrExclusiveVariable))
 				{
 					int varID = optVar.getID();
-					int offset = optVar.auk();
+					int offset = optVar.GetChoiceCount();
 					int val = 0;
 					if (optVar.isZeroOne())
 					{
@@ -2029,24 +2029,24 @@ namespace Optimization
 					}
 					else if (optVar is COptQuestDiscreteVariable)
 					{
-						val = (int)(0.5 + ((variableValues[varID] - optVar.aoi())/optVar.GetStepSize()));
+						val = (int)(0.5 + ((variableValues[varID] - optVar.GetRangeLowerBound())/optVar.GetStepSize()));
 					}
 					else if (optVar is COptQuestEnumerationVariable)
 					{
-						val = ((COptQuestEnumerationVariable) optVar).ami(variableValues[varID]);
+						val = ((COptQuestEnumerationVariable) optVar).IndexOfNearestValue(variableValues[varID]);
 					}
 					else if (optVar is COptQuestPermutationVariable)
 					{
-						val = (int) (0.5 + (variableValues[varID] - optVar.aoi()));
+						val = (int) (0.5 + (variableValues[varID] - optVar.GetRangeLowerBound()));
 					}
 					else
 					{
-						double theRange = (optVar.aoj() - optVar.aoi()) * engine.SearchParameters.STARTING_VARIABLE_PRECISION;
+						double theRange = (optVar.GetRangeUpperBound() - optVar.GetRangeLowerBound()) * engine.SearchParameters.STARTING_VARIABLE_PRECISION;
 						if (SearchEngine.IsNear(theRange, 0))
 						{
 							theRange = 0.00001;
 						}
-						val = (int)(0.5 + ((variableValues[varID] - optVar.aoi())/theRange));
+						val = (int)(0.5 + ((variableValues[varID] - optVar.GetRangeLowerBound())/theRange));
 					}
 
 					if (hashValue < int.MaxValue/multiplier)
@@ -2591,7 +2591,7 @@ namespace Optimization
 				// evaluate the objective and requirement values for the user controlled vars
 				foreach (COptQuestUserControlledVariable var in userVariableValues.Keys)
 				{
-					Statistic info = var.it();
+					Statistic info = var.getStatistic();
 					if (info.GetStatistic() == 0)
 					{ // if worst
 						this.setVariableValue(var, sol.getVariableValue(var));

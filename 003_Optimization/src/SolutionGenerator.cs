@@ -135,7 +135,7 @@ namespace Optimization
         {
             EnsureFeasiblePermutation(sol);
 
-            if (problemVariables.HasNonStandardReal())
+            if (problemVariables.HasExclusiveVariables())
             {
                 FixSwitchVariables(sol);
             }
@@ -145,7 +145,7 @@ namespace Optimization
                 return true;
             }
 
-            if (problemVariables.HasNonStandardReal())
+            if (problemVariables.HasExclusiveVariables())
             {
                 int count = 1;
                 while (RepairConstraint(sol, count, null))
@@ -179,7 +179,7 @@ namespace Optimization
             }
             else if (theVar is com.qualavan.optquest.COptQuestEnumerationVariable)
             {
-                newVal = ((com.qualavan.optquest.COptQuestEnumerationVariable)theVar).amg(val);
+                newVal = ((com.qualavan.optquest.COptQuestEnumerationVariable)theVar).NextValueAbove(val);
             }
             else
             {
@@ -207,7 +207,7 @@ namespace Optimization
             }
             else if (theVar is com.qualavan.optquest.COptQuestEnumerationVariable)
             {
-                newVal = ((com.qualavan.optquest.COptQuestEnumerationVariable)theVar).amh(val);
+                newVal = ((com.qualavan.optquest.COptQuestEnumerationVariable)theVar).NextValueBelow(val);
             }
             else
             {
@@ -405,7 +405,7 @@ namespace Optimization
                 }
 
                 // Otherwise, map the design variable into its value
-                double designVal = Mapper.afl(var.auo());
+                double designVal = Mapper.afl(var.getNetlipID());
                 if (var is com.qualavan.optquest.COptQuestDiscreteVariable)
                 {
                     designVal = designVal * var.GetStepSize() + var.GetLowerBound();

@@ -163,8 +163,8 @@ namespace Optimization
 					{
 						val = (val - v.GetLowerBound()) / v.GetStepSize();
 					}
-					afn(v.auo(), val);
-					afo(v.auo(), Math.Abs(40.0 * this.problem.RandomSource.bre()));
+					afn(v.getNetlipID(), val);
+					afo(v.getNetlipID(), Math.Abs(40.0 * this.problem.RandomSource.bre()));
 				}
 				else
 				{
@@ -173,7 +173,7 @@ namespace Optimization
 					{
 						val = val * v.GetStepSize();
 					}
-					afe(v.auo(), val);
+					afe(v.getNetlipID(), val);
 				}
 			}
 		}
@@ -192,7 +192,7 @@ namespace Optimization
 				// need variable solution
 				foreach (com.qualavan.optquest.COptQuestVariable v in variables)
 				{
-					double val = afl(v.auo());
+					double val = afl(v.getNetlipID());
 					if (v is COptQuestDiscreteVariable)
 					{
 						val = val * v.GetStepSize() + v.GetLowerBound();
@@ -231,7 +231,7 @@ namespace Optimization
 		{
 			foreach (com.qualavan.optquest.COptQuestVariable variable in variables)
 			{
-				int index = variable.auo();
+				int index = variable.getNetlipID();
 				if (variable is COptQuestDiscreteVariable)
 				{
 					afa(index, true);
@@ -299,7 +299,7 @@ namespace Optimization
 					coefficient = coefficient * calcVariable.GetStepSize();
 				}
 				coefficient = coefficient/calculatedPart;
-				aff(theConstraint.getNetlipID(), calcVariable.auo(), coefficient);
+				aff(theConstraint.getNetlipID(), calcVariable.getNetlipID(), coefficient);
 			}
 		}
 

@@ -107,8 +107,8 @@ namespace Optimization
 		/// True, if there are enumeration variables </summary>
 		private bool hasEnumerationVariables;
 		/// <summary>
-		/// True, if observations or statistics exist </summary>
-		private bool stopRequested;
+		/// True, if every variable the user does not control is a permutation variable </summary>
+		private bool onlyPermutationVariables;
 
 		/// <summary>
 		/// Constructor which parses everything out of the optmization
@@ -142,7 +142,7 @@ namespace Optimization
 					exceptIdVariables.Add(v);
 					allVariables.Add(v);
 					permutatedExceptDesignVariables.Add(v);
-					if (v is COptQuestEnumerationVariable || v.auu())
+					if (v is COptQuestEnumerationVariable || v.isFixed())
 					{
 						permutatedVariables.Add(v);
 					}
@@ -243,7 +243,7 @@ namespace Optimization
 		/// <summary>
 		/// Find out if identifier type variables exist </summary>
 		/// <returns> true, if they exist; false, otherwise. </returns>
-		internal virtual bool HasIntegerVariables()
+		internal virtual bool HasIdVariables()
 		{
 			return hasIdVariables;
 		}
@@ -251,12 +251,10 @@ namespace Optimization
 		/// <summary>
 		/// Find out if exclusive variables exist </summary>
 		/// <returns> true, if they exist; false, otherwise. </returns>
-		internal virtual bool HasNonStandardReal()
+		internal virtual bool HasExclusiveVariables()
 		{
 			return hasExclusiveVariables;
 		}
-
-		internal virtual bool dat() { return hasPermutationVariables; }
 
 		/// <summary>
 		/// Find out if permutation variables exist </summary>
@@ -281,8 +279,6 @@ namespace Optimization
 		{
 			return hasEnumerationVariables;
 		}
-
-		internal virtual bool daw() { return hasDesignVariables; }
 
 		/// <summary>
 		/// Find out if design variables exist </summary>
@@ -309,19 +305,19 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Set on to notify the presense of observation based variables </summary>
-		/// <param name="onOff"> true, if they exist; false, otherwise. </param>
-		internal virtual void SetStopRequested(bool onOff)
+		/// Set on when every variable the user does not control is a permutation variable </summary>
+		/// <param name="onOff"> true, if they are; false, otherwise. </param>
+		internal virtual void SetOnlyPermutationVariables(bool onOff)
 		{
-			stopRequested = onOff;
+			onlyPermutationVariables = onOff;
 		}
 
 		/// <summary>
-		/// Find out if observation variables exist </summary>
-		/// <returns> true, if they exist; false, otherwise. </returns>
-		internal virtual bool IsStopRequested()
+		/// Find out if every variable the user does not control is a permutation variable </summary>
+		/// <returns> true, if they are; false, otherwise. </returns>
+		internal virtual bool HasOnlyPermutationVariables()
 		{
-			return stopRequested;
+			return onlyPermutationVariables;
 		}
 	}
 }

@@ -58,7 +58,7 @@ namespace Optimization.Tests
 				COptQuestObjectiveFunction f = new COptQuestObjectiveFunction("f");
 				f.AddVariable(x, 1.25);
 				new COptQuestWeightedMultiObjective("w").AddObjective(f, 0.5);
-				string xml = x.aih() + c.toXML() + f.toXML();
+				string xml = x.toXML() + c.toXML() + f.toXML();
 				foreach (string number in new[] { "-0.5", "1.5", "2.5", "0.75", "1.25", "0.5" })
 					Assert.Contains(">" + number + "<", xml);
 				Assert.DoesNotContain(",", xml);

@@ -11,7 +11,7 @@ namespace Optimization.Tests
 			SearchEngine engine = new SearchEngine(new COptQuestSearchParameters());
 			foreach (COptQuestVariable variable in variables)
 			{
-				variable.aqa(engine.GetVariableCount());
+				variable.setID(engine.GetVariableCount());
 				engine.AddVariable2(variable);
 			}
 			return engine;

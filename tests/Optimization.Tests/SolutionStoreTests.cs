@@ -11,7 +11,7 @@ namespace Optimization.Tests
 		internal static SearchEngine With(COptQuestVariable x, COptQuestObjective objective)
 		{
 			SearchEngine engine = new SearchEngine(new COptQuestSearchParameters());
-			x.aqa(0);
+			x.setID(0);
 			engine.AddVariable2(x);
 			engine.SetObjective(objective);
 			objective.setEngine(engine);

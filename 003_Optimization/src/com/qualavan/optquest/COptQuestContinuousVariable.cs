@@ -7,9 +7,9 @@ namespace com.qualavan.optquest
         }
 
         // a continuous range can be enumerated only when it is fixed to one value
-        internal override bool amb()
+        internal override bool isEnumerable()
         {
-            return auu();
+            return isFixed();
         }
     }
 }

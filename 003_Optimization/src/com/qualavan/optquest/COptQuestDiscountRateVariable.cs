@@ -16,20 +16,20 @@ namespace com.qualavan.optquest
         }
 
         // one rate for all periods and samples
-        internal virtual bool als()
+        internal virtual bool IsSingleRate()
         {
             return GetNumberOfPeriods() == 0;
         }
 
         // nothing to discount
-        internal virtual bool alt()
+        internal virtual bool IsZeroRate()
         {
-            return als() && Optimization.SearchEngine.IsNear(GetCurrentValue(), 0);
+            return IsSingleRate() && Optimization.SearchEngine.IsNear(GetCurrentValue(), 0);
         }
 
         internal virtual double RateAt(int period, int index)
         {
-            if (als())
+            if (IsSingleRate())
             {
                 return GetCurrentValue();
             }

@@ -16,7 +16,7 @@ namespace com.qualavan.optquest
         public COptQuestEnumerationVariable(string name, double[] values) : base(name, 0, 0)
         {
             this.values = new List<double>(values);
-            amd();
+            SetBoundsFromValues();
         }
 
         public virtual List<double> GetValues()
@@ -29,15 +29,10 @@ namespace com.qualavan.optquest
             return values[index];
         }
 
-        internal double amf(int index)
-        {
-            return GetValue(index);
-        }
-
         /// <summary>
         /// Sorts the values and sets the bounds and exclusive ranges from them.
         /// </summary>
-        internal virtual void amd()
+        internal virtual void SetBoundsFromValues()
         {
             values.Sort();
             ClearExclusiveRanges();
@@ -56,13 +51,13 @@ namespace com.qualavan.optquest
             }
         }
 
-        internal override int NumberOfBits()
+        internal override int GetValueCount()
         {
             return values.Count;
         }
 
         // the index of the value nearest to the given one
-        internal virtual int ami(double value)
+        internal virtual int IndexOfNearestValue(double value)
         {
             int best = 0;
             for (int i = 1; i < values.Count; i++)
@@ -76,7 +71,7 @@ namespace com.qualavan.optquest
         }
 
         // the next value above the given one (the largest value if there is none)
-        internal virtual double amg(double value)
+        internal virtual double NextValueAbove(double value)
         {
             foreach (double v in values)
             {
@@ -89,7 +84,7 @@ namespace com.qualavan.optquest
         }
 
         // the next value below the given one (the smallest value if there is none)
-        internal virtual double amh(double value)
+        internal virtual double NextValueBelow(double value)
         {
             for (int i = values.Count - 1; i >= 0; i--)
             {
@@ -103,30 +98,30 @@ namespace com.qualavan.optquest
 
         internal override double Satisfy(double value)
         {
-            return amf(ami(value));
+            return GetValue(IndexOfNearestValue(value));
         }
 
-        internal override bool alz(double value)
+        internal override bool IsOnStep(double value)
         {
-            return SearchEngine.IsNear(amf(ami(value)), value);
+            return SearchEngine.IsNear(GetValue(IndexOfNearestValue(value)), value);
         }
 
-        internal override double aly(double value)
+        internal override double RoundDownToStep(double value)
         {
-            return alz(value) ? value : amh(value);
+            return IsOnStep(value) ? value : NextValueBelow(value);
         }
 
-        internal override double alx(double value)
+        internal override double RoundUpToStep(double value)
         {
-            return alz(value) ? value : amg(value);
+            return IsOnStep(value) ? value : NextValueAbove(value);
         }
 
-        internal override bool amb()
+        internal override bool isEnumerable()
         {
             return true;
         }
 
-        internal override bool auv()
+        internal override bool isCategorical()
         {
             return true;
         }

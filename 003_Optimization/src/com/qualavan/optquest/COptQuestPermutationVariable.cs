@@ -21,13 +21,8 @@ namespace com.qualavan.optquest
             return groupIndex;
         }
 
-        internal int aok()
-        {
-            return GetGroupIndex();
-        }
-
         // puts the variable in a group of numVars variables: its values become 1..numVars
-        internal virtual void aoh(int groupIdx, int numVars)
+        internal virtual void SetGroup(int groupIdx, int numVars)
         {
             groupIndex = groupIdx;
             SetLowerBound(1);

@@ -51,13 +51,13 @@ namespace com.qualavan.optquest
         }
 
         // true when the observations were computed from the period observations
-        internal virtual bool aor()
+        internal virtual bool AreObservationsFromPeriods()
         {
             return observationsFromPeriods;
         }
 
         /// <summary> The observations as the net present values of the period observations (period 1 is not discounted). </summary>
-        internal virtual void aos(COptQuestDiscountRateVariable discountRate)
+        internal virtual void ComputeObservationsFromPeriods(COptQuestDiscountRateVariable discountRate)
         {
             if (periodObservations.Count == 0)
             {
@@ -74,7 +74,7 @@ namespace com.qualavan.optquest
                 for (int i = 0; i < period.Value.Length; i++)
                 {
                     double value = period.Value[i];
-                    double rate = discountRate == null || discountRate.alt() ? 0 : discountRate.RateAt(period.Key, i);
+                    double rate = discountRate == null || discountRate.IsZeroRate() ? 0 : discountRate.RateAt(period.Key, i);
                     npv[i] += value / Math.Pow(1.0 + rate, period.Key - 1);
                 }
             }

@@ -8,8 +8,8 @@ namespace com.qualavan.optquest
     /// </summary>
     public class COptQuestSelectionGroup
     {
-        internal COptQuestVariable ara;
-        internal List<COptQuestVariable> aqz = new List<COptQuestVariable>();
+        internal COptQuestVariable selectingVariable;
+        internal List<COptQuestVariable> variables = new List<COptQuestVariable>();
         internal double offValue;
 
         internal virtual double getValueIndicatingSelectionIsOff()

@@ -301,7 +301,7 @@ namespace com.qualavan.optquest
 
         public virtual bool IsVariableFeasible(COptQuestVariable variable)
         {
-            return variable.alv(Arc.getVariableValue(variable), 0.00001);
+            return variable.IsValidValue(Arc.getVariableValue(variable), 0.00001);
         }
 
         public virtual bool AreVariablesValid()

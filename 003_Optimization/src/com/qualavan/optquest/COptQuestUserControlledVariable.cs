@@ -23,7 +23,7 @@ namespace com.qualavan.optquest
             return statistic.GetStatistic();
         }
 
-        internal virtual Statistic it()
+        internal virtual Statistic getStatistic()
         {
             return statistic;
         }

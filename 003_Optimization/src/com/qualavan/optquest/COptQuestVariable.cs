@@ -7,7 +7,7 @@ using Optimization;
 namespace com.qualavan.optquest
 {
     /// <summary>
-    /// A decision variable. The engine keeps two pairs of bounds: the range the user set (aoi/aoj)
+    /// A decision variable. The engine keeps two pairs of bounds: the range the user set (GetRangeLowerBound/GetRangeUpperBound)
     /// and the working bounds (GetLowerBound/GetUpperBound) that the region reduction may tighten.
     /// </summary>
     public class COptQuestVariable
@@ -108,45 +108,45 @@ namespace com.qualavan.optquest
             return id;
         }
 
-        internal virtual void aqa(int value)
+        internal virtual void setID(int value)
         {
             id = value;
         }
 
         // the column of the variable in the netlip (LP) model, numbered from 1
-        internal virtual int auo()
+        internal virtual int getNetlipID()
         {
             return netlipId;
         }
 
-        internal virtual void aup(int value)
+        internal virtual void setNetlipID(int value)
         {
             netlipId = value;
         }
 
         public virtual int GetIndex()
         {
-            return auo();
+            return getNetlipID();
         }
 
         // the range bounds, as set by the user, before any region reduction
-        internal virtual double aoi()
+        internal virtual double GetRangeLowerBound()
         {
             return rangeLowerBound;
         }
 
-        internal virtual double aoj()
+        internal virtual double GetRangeUpperBound()
         {
             return rangeUpperBound;
         }
 
         // the working bounds set by the region reduction
-        internal virtual void auh(double value)
+        internal virtual void SetWorkingLowerBound(double value)
         {
             lowerBound = value;
         }
 
-        internal virtual void aui(double value)
+        internal virtual void SetWorkingUpperBound(double value)
         {
             upperBound = value;
         }
@@ -154,7 +154,7 @@ namespace com.qualavan.optquest
         /// <summary>
         /// Resets the variable before a run: the working bounds go back to the range bounds.
         /// </summary>
-        internal virtual void alr()
+        internal virtual void Reset()
         {
             lowerBound = rangeLowerBound;
             upperBound = rangeUpperBound;
@@ -176,43 +176,38 @@ namespace com.qualavan.optquest
             return GetUpperBound();
         }
 
-        internal virtual bool anf()
+        internal virtual bool getChanged()
         {
             return changed;
         }
 
-        internal virtual void ams(bool value)
+        internal virtual void setChanged(bool value)
         {
             changed = value;
         }
 
-        internal virtual void auq(bool value)
+        internal virtual void setInConstraint(bool value)
         {
             inConstraint = value;
         }
 
-        internal virtual bool aur()
+        internal virtual bool isInConstraint()
         {
             return inConstraint;
         }
 
         // the number of choices the search considers for the variable (set by SearchEngine.SetChoiceCount)
-        internal virtual int GetPrecision()
+        internal virtual int GetChoiceCount()
         {
             return choiceCount;
         }
 
-        internal int auk()
-        {
-            return GetPrecision();
-        }
-
-        internal virtual void aul(int value)
+        internal virtual void SetChoiceCount(int value)
         {
             choiceCount = value;
         }
 
-        internal virtual void aun(Solution suggested)
+        internal virtual void SetSuggestedValue(Solution suggested)
         {
             suggestedValue = suggested.getVariableValue(this);
         }
@@ -220,7 +215,7 @@ namespace com.qualavan.optquest
         /// <summary>
         /// Number of values the variable can take (int.MaxValue when it has a continuous range).
         /// </summary>
-        internal virtual int NumberOfBits()
+        internal virtual int GetValueCount()
         {
             if (SearchEngine.IsNear(GetLowerBound(), GetUpperBound()))
             {
@@ -231,21 +226,6 @@ namespace com.qualavan.optquest
                 return int.MaxValue;
             }
             return (int)Math.Min(int.MaxValue, 1 + (long)(0.5 + getVarRange() / GetStepSize()));
-        }
-
-        internal int ama()
-        {
-            return NumberOfBits();
-        }
-
-        internal int numPossibleValues()
-        {
-            return NumberOfBits();
-        }
-
-        internal int GetValueCount()
-        {
-            return NumberOfBits();
         }
 
         /// <summary>
@@ -265,11 +245,6 @@ namespace com.qualavan.optquest
                 }
             }
             return IsOnStep(value, tolerance);
-        }
-
-        internal bool alv(double value, double tolerance)
-        {
-            return IsValidValue(value, tolerance);
         }
 
         /// <summary>
@@ -292,17 +267,7 @@ namespace com.qualavan.optquest
             return GetLowerBound() + Math.Max(0, Math.Min(maxSteps, steps)) * GetStepSize();
         }
 
-        internal double alw(double value)
-        {
-            return Satisfy(value);
-        }
-
-        internal double aom(double value)
-        {
-            return Satisfy(value);
-        }
-
-        internal virtual bool alz(double value)
+        internal virtual bool IsOnStep(double value)
         {
             return IsOnStep(value, 0.00001);
         }
@@ -319,9 +284,9 @@ namespace com.qualavan.optquest
         }
 
         // the step at or below the value
-        internal virtual double aly(double value)
+        internal virtual double RoundDownToStep(double value)
         {
-            if (GetStepSize() <= 0 || alz(value))
+            if (GetStepSize() <= 0 || IsOnStep(value))
             {
                 return value;
             }
@@ -329,9 +294,9 @@ namespace com.qualavan.optquest
         }
 
         // the step at or above the value
-        internal virtual double alx(double value)
+        internal virtual double RoundUpToStep(double value)
         {
-            if (GetStepSize() <= 0 || alz(value))
+            if (GetStepSize() <= 0 || IsOnStep(value))
             {
                 return value;
             }
@@ -339,13 +304,13 @@ namespace com.qualavan.optquest
         }
 
         // the value moved into the bounds
-        internal virtual double aus(double value)
+        internal virtual double ClampToBounds(double value)
         {
             return Math.Min(GetUpperBound(), Math.Max(GetLowerBound(), value));
         }
 
         // the value moved out of an exclusive range to its nearer end
-        internal virtual double aut(double value)
+        internal virtual double MoveOutOfExclusiveRanges(double value)
         {
             foreach (double[] range in exclusiveRanges)
             {
@@ -365,7 +330,7 @@ namespace com.qualavan.optquest
         // only its two bounds
         internal virtual bool isBinary()
         {
-            return NumberOfBits() == 2;
+            return GetValueCount() == 2;
         }
 
         internal virtual bool allowsOnlyZeroes()
@@ -374,19 +339,19 @@ namespace com.qualavan.optquest
         }
 
         // fixed to one value
-        internal virtual bool auu()
+        internal virtual bool isFixed()
         {
             return SearchEngine.IsNear(GetLowerBound(), GetUpperBound());
         }
 
         // has a finite set of values, so it can be enumerated
-        internal virtual bool amb()
+        internal virtual bool isEnumerable()
         {
             return true;
         }
 
         // its values are categories: crossover copies them instead of blending them
-        internal virtual bool auv()
+        internal virtual bool isCategorical()
         {
             return false;
         }
@@ -409,7 +374,7 @@ namespace com.qualavan.optquest
         /// <summary>
         /// The variable as written to the problem log.
         /// </summary>
-        internal virtual string aih()
+        internal virtual string toXML()
         {
             StringBuilder sb = new StringBuilder();
             string type = GetType().Name.Replace("COptQuest", "").Replace("Variable", "").ToLower();
@@ -417,8 +382,8 @@ namespace com.qualavan.optquest
             sb.Append(XmlHelper.ElementWithValue(XmlTags.Type, type));
             sb.Append(XmlHelper.NamedElement(XmlHelper.EscapeXml(GetName())));
             sb.Append(XmlHelper.ElementWithValue(XmlTags.VariableID, Convert.ToString(getID())));
-            sb.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(aoi(), CultureInfo.InvariantCulture)));
-            sb.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(aoj(), CultureInfo.InvariantCulture)));
+            sb.Append(XmlHelper.ElementWithValue(XmlTags.LowerBound, Convert.ToString(GetRangeLowerBound(), CultureInfo.InvariantCulture)));
+            sb.Append(XmlHelper.ElementWithValue(XmlTags.UpperBound, Convert.ToString(GetRangeUpperBound(), CultureInfo.InvariantCulture)));
             if (GetStepSize() > 0)
             {
                 sb.Append(XmlHelper.ElementWithValue(XmlTags.StepSize, Convert.ToString(GetStepSize(), CultureInfo.InvariantCulture)));
