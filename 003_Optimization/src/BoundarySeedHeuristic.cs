@@ -62,7 +62,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       cLP.hr(true);
       if (cLP.TryMapSolution(sol, null))
       {
-        solInfo = new SolutionInfo(4, definition.TimeoutSeconds, solutionPool.ckp());
+        solInfo = new SolutionInfo(4, definition.CurrentIteration, solutionPool.GetSolutions());
         sol.setSolutionInfo(solInfo);
         if (problemVariables.HasPermutationVariables())
         {
@@ -84,7 +84,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       }
       if (cLP.TryMapSolution(sol, null))
       {
-        solInfo = new SolutionInfo(1, definition.TimeoutSeconds, solutionPool.ckp());
+        solInfo = new SolutionInfo(1, definition.CurrentIteration, solutionPool.GetSolutions());
         sol.setSolutionInfo(solInfo);
         if (problemVariables.HasPermutationVariables())
         {
@@ -110,7 +110,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       newSol.setVariableValue(varOpt, varOpt.GetLowerBound());
     }
 
-    SolutionInfo solInfo = new SolutionInfo(4, definition.TimeoutSeconds, solutionPool.ckp());
+    SolutionInfo solInfo = new SolutionInfo(4, definition.CurrentIteration, solutionPool.GetSolutions());
     newSol.setSolutionInfo(solInfo);
 
     if (problemVariables.HasPermutationVariables())
@@ -135,7 +135,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       newSol.setVariableValue(varOpt, varOpt.GetUpperBound());
     }
 
-    SolutionInfo solInfo = new SolutionInfo(1, definition.TimeoutSeconds, solutionPool.ckp());
+    SolutionInfo solInfo = new SolutionInfo(1, definition.CurrentIteration, solutionPool.GetSolutions());
     newSol.setSolutionInfo(solInfo);
 
     if (problemVariables.HasPermutationVariables())
@@ -161,7 +161,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       newSol.setVariableValue(varOpt, val);
     }
 
-    SolutionInfo solInfo = new SolutionInfo(2, definition.TimeoutSeconds, solutionPool.ckp());
+    SolutionInfo solInfo = new SolutionInfo(2, definition.CurrentIteration, solutionPool.GetSolutions());
     newSol.setSolutionInfo(solInfo);
 
     if (problemVariables.HasPermutationVariables())

@@ -44,7 +44,7 @@ namespace Optimization
 			file.Close();
 		}
 
-		internal virtual void bhx(Solution sol)
+		internal virtual void WriteSolution(Solution sol)
 		{
 			lock (this)
 			{

@@ -48,7 +48,7 @@ namespace Optimization
 					return ;
                 }
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
-				System.Collections.Generic.List<COptQuestVariable> vars = s.cmj.GetVariables();
+				System.Collections.Generic.List<COptQuestVariable> vars = s.engine.GetVariables();
                 COptQuestVariable next;
 				for (int i = 0; i < vars.Count; i++)
 				{

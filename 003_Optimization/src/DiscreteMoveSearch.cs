@@ -49,7 +49,7 @@ namespace Optimization
 		
 		private void FlipBinaryVariables(Solution bestSolution)
 		{
-			SeededPermutation X = new SeededPermutation(23156 * definition.TimeoutSeconds);
+			SeededPermutation X = new SeededPermutation(23156 * definition.CurrentIteration);
 			for (int ii = 0; ii < searchParameters.DISCRETEMOVE_NUMBER; ii++)
 			{
 				Solution newSol = new Solution(definition, bestSolution);
@@ -74,7 +74,7 @@ namespace Optimization
 		
 		private void MoveDiscreteVariables(Solution bestSolution)
 		{
-			SeededPermutation X = new SeededPermutation(23156 * definition.TimeoutSeconds);
+			SeededPermutation X = new SeededPermutation(23156 * definition.CurrentIteration);
 			X.Reset(0, variables.Count - 1);
 			int count = 0;
 			while (count < searchParameters.DISCRETEMOVE_NUMBER)
@@ -90,7 +90,7 @@ namespace Optimization
                 if (var is COptQuestDesignVariable)
                 {
                     double currVal = bestSolution.getVariableValue(var);
-                    SeededPermutation X_ = new SeededPermutation(25346 * definition.TimeoutSeconds);
+                    SeededPermutation X_ = new SeededPermutation(25346 * definition.CurrentIteration);
                     X_.Reset((int)var.GetLowerBound(), (int)var.GetUpperBound());
                     int newVal;
                     while ((newVal = X_.DrawRandom()) >= var.GetLowerBound())
@@ -102,7 +102,7 @@ namespace Optimization
                         }
                     }
                     currVal = bestSolution.getVariableValue(var);
-                    SeededPermutation X__ = new SeededPermutation(25226 * definition.TimeoutSeconds);
+                    SeededPermutation X__ = new SeededPermutation(25226 * definition.CurrentIteration);
                     X__.Reset((int)var.GetLowerBound(), (int)var.GetUpperBound());
                     while ((newVal = X__.DrawRandom()) >= var.GetLowerBound())
                     {

@@ -3,7 +3,7 @@ namespace Optimization {
 		/// <summary>
 		/// Constructor for the diversification generator </summary>
 		internal DiversityStage(SearchEngine optQuestDef) : base(optQuestDef) {
-			solutionPool.ckx().SetSortType(SolutionManager.SortType.SORT_TAIL);
+			solutionPool.GetReferenceSet().SetSortType(SolutionManager.SortType.SORT_TAIL);
 
 		}
 

@@ -290,7 +290,7 @@ namespace Optimization
             }
 
             SolutionInfo solutionInfo = new SolutionInfo(
-                9, definition.TimeoutSeconds, solutionPool.ckp());
+                9, definition.CurrentIteration, solutionPool.GetSolutions());
 
             decision.setSolutionInfo(solutionInfo);
 
@@ -408,7 +408,7 @@ namespace Optimization
 
                 SolutionInfo solutionInfo = new SolutionInfo(
                     9,
-                    definition.TimeoutSeconds, solutionPool.ckp());
+                    definition.CurrentIteration, solutionPool.GetSolutions());
 
                 decision.setSolutionInfo(solutionInfo);
 
@@ -513,7 +513,7 @@ namespace Optimization
                     }
 
                     SolutionInfo solutionInfo = new SolutionInfo(
-                        25, definition.TimeoutSeconds, solutionPool.ckp());
+                        25, definition.CurrentIteration, solutionPool.GetSolutions());
 
                     decision.setSolutionInfo(solutionInfo);
 

@@ -26,10 +26,5 @@ namespace Optimization
 		/// <summary>
 		/// index into Values of each variable at the current point </summary>
 		internal int[] Indices;
-
-		// the names the search algorithm uses
-		internal bool jv { get { return IsEnabled; } set { IsEnabled = value; } }
-		internal bool jy { get { return IsInitialized; } set { IsInitialized = value; } }
-		internal int[] kb { get { return Indices; } set { Indices = value; } }
 	}
 }

@@ -89,7 +89,7 @@ internal class EvaluatedSolutionManager
   /// <summary>
   /// Returns number of rejected solutions.
   /// </summary>
-  internal virtual int bha()
+  internal virtual int GetRejectedCount()
   {
     lock (this)
     {
@@ -100,7 +100,7 @@ internal class EvaluatedSolutionManager
   /// <summary>
   /// Returns number of feasible + infeasible + rejected solutions.
   /// </summary>
-  internal virtual int bhb()
+  internal virtual int GetTotalCount()
   {
     lock (this)
     {
@@ -213,7 +213,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual int ma(Solution sol)
+  internal virtual int GetStoredReplicationCount(Solution sol)
   {
     lock (this)
     {
@@ -242,7 +242,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void bhf()
+  internal virtual void RecomputeFrontierObjectives()
   {
     lock (this)
     {
@@ -259,7 +259,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void bhg()
+  internal virtual void RevalidateSolutions()
   {
     lock (this)
     {
@@ -358,14 +358,14 @@ internal class EvaluatedSolutionManager
         InfeasibleSolutions.UpdateBest();
 
         Solution bestSol = GetNthBest(1);
-        engine.SetBestFeasible(bestSol);
+        engine.SetCurrentBest(bestSol);
         Solution worstSol = GetNthBest(GetCount());
-        engine.SetIncumbent(worstSol);
+        engine.SetWorstFeasible(worstSol);
       }
       else
       {
-        engine.SetBestFeasible(null);
-        engine.SetIncumbent(null);
+        engine.SetCurrentBest(null);
+        engine.SetWorstFeasible(null);
       }
     }
   }
@@ -389,7 +389,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void bhi()
+  internal virtual void InvalidateSort()
   {
     lock (this)
     {
@@ -398,11 +398,11 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void ResetFeasibleFlags()
+  internal virtual void ComputeBucketStatistics()
   {
     lock (this)
     {
-      FeasibleSolutions.PersistBuckets();
+      FeasibleSolutions.ComputeBucketStatistics();
     }
   }
 }

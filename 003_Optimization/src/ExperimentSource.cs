@@ -28,12 +28,5 @@ namespace Optimization
 			}
 			Candidates.Add(design);
 		}
-
-		/// <summary>
-		/// The design for the free variables at the given number of levels, or null if none fits. </summary>
-		internal virtual Template cyi(int levels)
-		{
-			return FindBest(levels);
-		}
 	}
 }

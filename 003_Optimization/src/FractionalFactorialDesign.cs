@@ -41,13 +41,13 @@ namespace Optimization {
 			if (!TryGenerate()) {
 				return;
 			}
-			for (int i = 0; i < exp.js(); i++) {
+			for (int i = 0; i < exp.GetRowCount(); i++) {
 				Solution sol = new Solution(definition);
 				sol.setSolutionInfo(new SolutionInfo(30));
 				int[] levels = GetLevels(exp, i);
 				for (int j = 0; j < levels.Length; j++) {
 					COptQuestVariable var = factors[j];
-					double rVal = GetLevelValue(var, levels[j], exp.jo);
+					double rVal = GetLevelValue(var, levels[j], exp.LevelCount);
 					sol.setVariableValue(var, rVal);
 				}
 				TryAddSolution(sol);
@@ -55,8 +55,8 @@ namespace Optimization {
 		}
 
 		private int[] GetLevels(ExperimentSet exp, int experiementId) {
-			String binStr = exp.jt(experiementId);
-			if (exp.jp) {
+			String binStr = exp.GetRow(experiementId);
+			if (exp.IsDelimited) {
 				binStr = TextUtil.RemoveSpaces(binStr);
 			}
 			int[] result = new int[binStr.Length];

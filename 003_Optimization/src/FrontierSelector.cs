@@ -223,7 +223,7 @@ namespace Optimization
 			// replace a solution if needed
 			if (leftSolution == null || rightSolution == null)
 			{
-				foreach (Solution sol in engine.GetWorkerFactory().GetHistoryPool().ki())
+				foreach (Solution sol in engine.GetWorkerFactory().GetHistoryPool().GetSolutions())
 				{
 					if (!sol.isFeasible() || !IsWithinBounds(multiObjective, sol))
 					{

@@ -511,7 +511,7 @@ namespace Optimization
 		{
 			if (!TryGenerate())
 				return ;
-			SolutionInfo info = new SolutionInfo(0, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s1.getIteration());
 			info.AddPathIteration(s2.getIteration());
 			Solution newSol = new Solution(definition);
@@ -552,7 +552,7 @@ namespace Optimization
             {
 				return ;
             }
-			SolutionInfo info = new SolutionInfo(0, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s1.getIteration());
 			info.AddPathIteration(s2.getIteration());
 			Solution newSol = new Solution(definition);
@@ -618,7 +618,7 @@ namespace Optimization
 					newSol.setVariableValue(var, s2.getVariableValue(var));
                 }
             }
-			SolutionInfo info = new SolutionInfo(14, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info = new SolutionInfo(14, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s1.getIteration());
 			info.AddPathIteration(s2.getIteration());
 			newSol.setSolutionInfo(info);
@@ -645,11 +645,11 @@ namespace Optimization
 					newSol2.setVariableValue(var, s1.getVariableValue(var));
                 }
             }
-			SolutionInfo info1 = new SolutionInfo(14, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info1 = new SolutionInfo(14, definition.CurrentIteration, solutionPool.GetSolutions());
 			info1.AddPathIteration(s1.getIteration());
 			info1.AddPathIteration(s2.getIteration());
 			newSol1.setSolutionInfo(info1);
-			SolutionInfo info2 = new SolutionInfo(14, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info2 = new SolutionInfo(14, definition.CurrentIteration, solutionPool.GetSolutions());
 			info2.AddPathIteration(s1.getIteration());
 			info2.AddPathIteration(s2.getIteration());
 			newSol2.setSolutionInfo(info2);
@@ -670,7 +670,7 @@ namespace Optimization
 			if (!TryGenerate())
 				return ;
 			Solution newSol = CopySolution(s);
-			SolutionInfo info = new SolutionInfo(0, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s.getIteration());
 			newSol.setSolutionInfo(info);
 			if (variables.Count > 0)
@@ -687,7 +687,7 @@ namespace Optimization
 			if (!TryGenerate())
 				return ;
 			Solution newSol = CopySolution(s);
-			SolutionInfo info = new SolutionInfo(0, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s.getIteration());
 			newSol.setSolutionInfo(info);
 			if (variables.Count > 0)
@@ -704,7 +704,7 @@ namespace Optimization
 			if (!TryGenerate())
 				return ;
 			Solution newSol = CopySolution(s);
-			SolutionInfo info = new SolutionInfo(0, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s.getIteration());
 			newSol.setSolutionInfo(info);
 			if (variables.Count > 0)
@@ -721,7 +721,7 @@ namespace Optimization
 			if (!TryGenerate())
 				return ;
 			Solution newSol = CopySolution(s);
-			SolutionInfo info = new SolutionInfo(0, definition.TimeoutSeconds, solutionPool.ckp());
+			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s.getIteration());
 			newSol.setSolutionInfo(info);
 			if (variables.Count > 0)

@@ -43,7 +43,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
     int numberNonDom = definition.GetEffectiveIterations();
     numberNonDom = (int)(numberNonDom * searchParameters.GRADIENT_START);
-    if (definition.TimeoutSeconds < numberNonDom)
+    if (definition.CurrentIteration < numberNonDom)
     {
       return;
     }
@@ -73,7 +73,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
     if (searchParameters.GRADIENT_SELECTION_OPERATOR == 2)
     {
-      foreach (Solution sol in historyPool.ki())
+      foreach (Solution sol in historyPool.GetSolutions())
       {
         if ((object) bestSolution != (object) sol)
         {
@@ -94,7 +94,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
     if (searchParameters.GRADIENT_SELECTION_OPERATOR == 1)
     {
-      foreach (Solution sol in historyPool.ki())
+      foreach (Solution sol in historyPool.GetSolutions())
       {
         if ((object) bestSolution != (object) sol)
         {

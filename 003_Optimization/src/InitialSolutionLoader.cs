@@ -89,7 +89,7 @@ namespace Optimization
 					}
 					else
 					{
-						definition.Config.bkf += 1;
+						definition.Config.DuplicateCount += 1;
 						return false;
 					}
 				}

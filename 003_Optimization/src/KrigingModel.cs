@@ -24,7 +24,7 @@ namespace Optimization
 			count = points.Length;
 			dimension = points[0].Length;
 			variogram = variogramin;
-			covariance = new Matrix(MathUtil.gn(count + 1, count + 1));
+			covariance = new Matrix(MathUtil.CreateZeroArray(count + 1, count + 1));
 			// create LHS of Kriging equation matrix
 			double[] rhs = new double[count + 1];
 
@@ -34,27 +34,27 @@ namespace Optimization
 				rhs[i] = yin[i];
 				for (int j = i; j < count; j++)
 				{
-					covariance.dgt()[i][j] = covariance.dgt()[j][i] = variogram.GetCovariance(points[i], points[j]);
+					covariance.GetArray()[i][j] = covariance.GetArray()[j][i] = variogram.GetCovariance(points[i], points[j]);
 				}
-				covariance.dgt()[i][count] = covariance.dgt()[count][i] = 1;
+				covariance.GetArray()[i][count] = covariance.GetArray()[count][i] = 1;
 			}
-			covariance.dgt()[count][count] = rhs[count] = 0;
+			covariance.GetArray()[count][count] = rhs[count] = 0;
 
 			for (int i = 0; i < count; i++)
 			{
 				// we want the error on interpolation to be exactly our error estimate
-				covariance.dgt()[i][i] = covariance.dgt()[i][i] - (errin[i] * errin[i]);
+				covariance.GetArray()[i][i] = covariance.GetArray()[i][i] - (errin[i] * errin[i]);
 			}
 
 			// solve Kriging equations
-			rhsAsMatrix = (new Matrix(new double[][] { rhs })).dgy();
+			rhsAsMatrix = (new Matrix(new double[][] { rhs })).Transpose();
 			solver = new LUDecomposition(covariance);
-			weights = (solver.dgo(rhsAsMatrix)).dgy().dgt()[0];
+			weights = (solver.Solve(rhsAsMatrix)).Transpose().GetArray()[0];
 
 			for (int i = 0; i < count; i++)
 			{
 				// restore original matrix
-				covariance.dgt()[i][i] = covariance.dgt()[i][i] + (errin[i] * errin[i]);
+				covariance.GetArray()[i][i] = covariance.GetArray()[i][i] + (errin[i] * errin[i]);
 			}
 		}
 
@@ -94,9 +94,9 @@ namespace Optimization
 			double[] vecCov = new double[count + 1];
 			double yout = Predict(xout, vecCov);
 
-			Matrix vecCovMatrix = (new Matrix(new double[][] { vecCov })).dgy();
-			Matrix solveCov = (solver.dgo(vecCovMatrix)).dgy();
-			double[] covAy = solveCov.dgt()[0];
+			Matrix vecCovMatrix = (new Matrix(new double[][] { vecCov })).Transpose();
+			Matrix solveCov = (solver.Solve(vecCovMatrix)).Transpose();
+			double[] covAy = solveCov.GetArray()[0];
 
 			double predictedError = 0;
 			for (int i = 0; i <= count; i++)
@@ -112,7 +112,7 @@ namespace Optimization
 		{
 			COptQuestWelfordAccumulator statstools = new COptQuestWelfordAccumulator();
 
-			double[][] invcov = covariance.dhg().dgt();
+			double[][] invcov = covariance.Inverse().GetArray();
 
 			int[] idxs = new int[count];
 			double[] vX0;
@@ -137,7 +137,7 @@ namespace Optimization
 						{
 							elem = elem + ((invcov[idxs[j]][idxs[k]] - (invcov[idxs[j]][i] * invcov[i][idxs[k]] / invcov[i][i])) * values[idxs[k]]);
 						}
-						myhat = myhat + (covariance.dgt()[i][idxs[j]] * elem);
+						myhat = myhat + (covariance.GetArray()[i][idxs[j]] * elem);
 					} // note: idxs[count] equals count
 
 					vX0 = new double[count + 1];

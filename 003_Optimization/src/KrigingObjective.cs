@@ -15,7 +15,7 @@ namespace Optimization
 			objective = krigObjective;
 			int n = solutions.Count;
 			int xlen = decisionVariables.Count;
-			double[][] x = MathUtil.gn(n, xlen);
+			double[][] x = MathUtil.CreateZeroArray(n, xlen);
 			double[] y = new double[n];
 			double miny = solutions[0].getPenalizedObjectiveValue();
 			double maxy = solutions[0].getPenalizedObjectiveValue();

@@ -70,7 +70,7 @@ namespace Optimization
 			sp.ENDING_VARIABLE_PRECISION = variablePrecision;
 			sp.bAUTOSTOPCYCLES = true;
 
-			definition.SearchMode = SearchEngine.SearchModeKind.bzc;
+			definition.SearchMode = SearchEngine.SearchModeKind.KrigingSubSearch;
 
 			KrigingOptimization temp = new KrigingOptimization(sp, krigData.licenseId);
 
@@ -88,7 +88,7 @@ namespace Optimization
 				AddTopSolutions(temp);
 			}
 
-			definition.SearchMode = SearchEngine.SearchModeKind.bzb;
+			definition.SearchMode = SearchEngine.SearchModeKind.Standard;
 		}
 	}
 }

@@ -3,7 +3,7 @@ internal class MathUtil
 {
 	/// <summary>
 	/// A rows x columns array of zeros. </summary>
-	internal static double[][] gn(int rows, int columns)
+	internal static double[][] CreateZeroArray(int rows, int columns)
 	{
 		double[][] array = new double[rows][];
 		for (int i = 0; i < rows; i++)

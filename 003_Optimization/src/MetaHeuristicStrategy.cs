@@ -42,7 +42,7 @@ namespace Optimization
 				}
 				if (QueuedCount() <= 0)
 				{
-					Diversify(Math.Max(1, solutionPool.ckx().GetMaxSolutions() - solutionPool.Count()));
+					Diversify(Math.Max(1, solutionPool.GetReferenceSet().GetMaxSolutions() - solutionPool.Count()));
 				}
 			}
 			// a small discrete space is finally enumerated
@@ -154,7 +154,7 @@ namespace Optimization
 		/// <returns> false when the reference set holds nothing new </returns>
 		private bool Combine()
 		{
-			IList<Solution> refSet = solutionPool.ckp();
+			IList<Solution> refSet = solutionPool.GetSolutions();
 			List<Solution> fresh = new List<Solution>();
 			foreach (Solution sol in refSet)
 			{
@@ -209,7 +209,7 @@ namespace Optimization
 		{
 			if (searchParameters.bKRIG_GENERATOR && !definition.IsFrontierMultiObjective() && definition.GetCombinationCount() < 0 && solutionPool.Count() > 1)
 			{
-				new KrigingSearch(definition, variablePrecision, solutionPool.ckp(), primaryLimit).Generate();
+				new KrigingSearch(definition, variablePrecision, solutionPool.GetSolutions(), primaryLimit).Generate();
 			}
 			if (searchParameters.bCROSSENTROPY)
 			{
@@ -236,7 +236,7 @@ namespace Optimization
 		/// Cross entropy: samples from the distribution of the reference set </summary>
 		private void SampleCrossEntropy()
 		{
-			IList<Solution> elite = solutionPool.ckp();
+			IList<Solution> elite = solutionPool.GetSolutions();
 			GeneticOperator generator = new GeneticOperator(definition, variablePrecision);
 			for (int n = 0; n < elite.Count && elite.Count > 1; n++)
 			{
@@ -264,7 +264,7 @@ namespace Optimization
 					}
 				}
 				SolutionOperators.BuildFromReferenceSet(definition, elite, sol);
-				sol.setSolutionInfo(new SolutionInfo(35, definition.TimeoutSeconds, elite));
+				sol.setSolutionInfo(new SolutionInfo(35, definition.CurrentIteration, elite));
 				generator.TryAddSolution(sol);
 			}
 		}

@@ -120,7 +120,7 @@ namespace Optimization
 
 		internal virtual void StartPhase(SearchEngine optQuestDef)
 		{
-			SetPhase(-1, optQuestDef.TimeoutSeconds);
+			SetPhase(-1, optQuestDef.CurrentIteration);
 		}
 
 		private int GetCurrentPhase()
@@ -221,7 +221,7 @@ namespace Optimization
 			{
 				if (RefineGridSize(minObjectives, maxObjectives))
 				{
-					optQuestDef.GetElitePool().bhf();
+					optQuestDef.GetElitePool().RecomputeFrontierObjectives();
 				}
 			}
 		}
@@ -233,9 +233,9 @@ namespace Optimization
 
 		internal virtual void CheckPhaseEnd(SearchEngine optQuestDef)
 		{
-			if (optQuestDef.TimeoutSeconds >= GetPhaseStartIteration() + phaseLength)
+			if (optQuestDef.CurrentIteration >= GetPhaseStartIteration() + phaseLength)
 			{
-				if (optQuestDef.TimeoutSeconds >= GetPhaseStartIteration() + phaseLength * optQuestDef.SearchParameters.MULTI_MAXPERPHASE)
+				if (optQuestDef.CurrentIteration >= GetPhaseStartIteration() + phaseLength * optQuestDef.SearchParameters.MULTI_MAXPERPHASE)
 				{
 					SetAddNewUnevaluated(false);
 				}
@@ -435,7 +435,7 @@ namespace Optimization
 			SearchAlgorithm history = optQuestDef.GetWorkerFactory();
 
 			history.TrimPool();
-			optQuestDef.GetElitePool().bhg();
+			optQuestDef.GetElitePool().RevalidateSolutions();
 			for (int i = 1; i < numRemainInRefSet + 1; i++)
 			{
 				Solution solToAdd = history.GetHistoryPool().GetSolutionAt(i);
@@ -481,7 +481,7 @@ namespace Optimization
 				phase = phaseCounter % frontier.GetObjectiveCount();
 			}
 
-			SetPhase(phase, optQuestDef.TimeoutSeconds);
+			SetPhase(phase, optQuestDef.CurrentIteration);
 
 			if (phase < frontier.GetObjectiveCount())
 			{

@@ -140,7 +140,7 @@ namespace Optimization
                 tmpBound = afl(varID);
 
                 /* Feasible region */
-                problem.Config.bkc++;
+                problem.Config.FeasibleBoundChecks++;
                 foreach (COptQuestVariable tempVar in vars)
                 {
                     if ((System.Object)theVar != (System.Object)tempVar)
@@ -170,7 +170,7 @@ namespace Optimization
             {
                 if (afi())
                 {
-                    problem.Config.bkc++;
+                    problem.Config.FeasibleBoundChecks++;
                     if (boundType == BoundType.Upper)
                     {
                         newUpperBound[varID] = currentBound;
@@ -183,7 +183,7 @@ namespace Optimization
                 }
                 else
                 {
-                    problem.Config.bkd++;
+                    problem.Config.InfeasibleBoundChecks++;
                     /* Infeasible solution */
                     if (boundType == BoundType.Upper)
                     {
@@ -214,7 +214,7 @@ namespace Optimization
                 int varNumberZ = variable.getNetlipID();
                 if (newUpperBound[varNumberZ] < newLowerBound[varNumberZ])
                 {
-                    problem.Config.bke++;
+                    problem.Config.CrossedBoundCount++;
                 }
                 else
                 {

@@ -121,14 +121,14 @@ namespace Optimization
             try
             {
                 double result;
-                double errorValue = ComputeError(optQuestSolution.Arc);
+                double errorValue = ComputeError(optQuestSolution.solution);
                 if (errorValue > 0)
                 {
                     result = errorValue + infeasiblePenalty; //the penalty is the largest possible scaled distance
                 }
                 else
                 {
-                    double[] solutionVector = ScaleSolution(optQuestSolution.Arc);
+                    double[] solutionVector = ScaleSolution(optQuestSolution.solution);
                     result = Distance(originVector, solutionVector);
                 }
                 optQuestSolution.SetObjectiveValue(objective, result);
@@ -189,7 +189,7 @@ namespace Optimization
         private double ComputeError(Solution solution)
         {
             //Evaluate all string equations - otherwise they won't be evaluated at all!
-            foreach (com.qualavan.optquest.COptQuestStringConstraint constraint in solution.cmj.StringConstraints)
+            foreach (com.qualavan.optquest.COptQuestStringConstraint constraint in solution.engine.StringConstraints)
             {
                 if (constraint.getNumberOfRequirements() > 0)
                 {
@@ -198,7 +198,7 @@ namespace Optimization
             }
 
             double error = 0;
-            foreach (com.qualavan.optquest.COptQuestRequirement requirement in solution.cmj.GetRequirements())
+            foreach (com.qualavan.optquest.COptQuestRequirement requirement in solution.engine.GetRequirements())
             {
                 if (!requirement.hasUserVariables())
                 {
@@ -212,7 +212,7 @@ namespace Optimization
 
 
             /* Gotta solve each or, by using the bound that results in the minumum */
-            foreach (com.qualavan.optquest.COptQuestOrRequirement requirement in solution.cmj.GetOrRequirements())
+            foreach (com.qualavan.optquest.COptQuestOrRequirement requirement in solution.engine.GetOrRequirements())
             {
                 if (!requirement.hasUserVariables())
                 {
@@ -231,19 +231,19 @@ namespace Optimization
         {
             Optimize();
             com.qualavan.optquest.COptQuestSolution bestCOQSolution = GetBestSolution();
-            if (IsFeasibleSolution(bestCOQSolution.Arc))
+            if (IsFeasibleSolution(bestCOQSolution.solution))
             {
-                foreach (com.qualavan.optquest.COptQuestVariable var in bestCOQSolution.Arc.cmj.GetVariables())
+                foreach (com.qualavan.optquest.COptQuestVariable var in bestCOQSolution.solution.engine.GetVariables())
                 {
                     double value = bestCOQSolution.GetVariableValue(var);
                     originalSolution.setVariableValue(var, value);
                 }
-                originalSolution.cmj.Config.bjl++;
+                originalSolution.engine.Config.NonlinearRepairSuccesses++;
                 return true;
             }
 
-            originalSolution.cmj.Config.bjm++;
-            if ((originalSolution.cmj.Config.bjl == 0) && (originalSolution.cmj.Config.bjm >= 500))
+            originalSolution.engine.Config.NonlinearRepairFailures++;
+            if ((originalSolution.engine.Config.NonlinearRepairSuccesses == 0) && (originalSolution.engine.Config.NonlinearRepairFailures >= 500))
             {
                 throw new COptQuestException(-1204, "No feasible solutions can be found for the nonlinear input constraints.");
             }

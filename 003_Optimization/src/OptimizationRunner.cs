@@ -61,7 +61,7 @@ namespace Optimization
 				// Validate optimization settings.
 				optSettings = Context.Config;
 
-				optSettings.bla();
+				optSettings.AllocateCounterArrays();
 				Context.SetTerminationReason(1);
 				Context.SetEvaluatorCount(1000);
 			}
@@ -129,7 +129,7 @@ namespace Optimization
 			// Look for next solution
 			if (LicenseValidator2.IsSpecialLicense(LicenseId))
 			{
-				if (Context.TimeoutSeconds >= Context.GetDefaultLimit())
+				if (Context.CurrentIteration >= Context.GetDefaultLimit())
 				{
 					throw new COptQuestException(-15200);
 				}

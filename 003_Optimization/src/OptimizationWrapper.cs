@@ -76,7 +76,7 @@ namespace Optimization
 		internal virtual void ResetModel()
 		{
 			ApplyModelChanges();
-			Context.GetElitePool().bhi();
+			Context.GetElitePool().InvalidateSort();
 		}
 		
 		internal virtual void SetRunName(System.String name)
@@ -109,7 +109,7 @@ namespace Optimization
 			if (Context.GetSolutionSource() == null)
 				return 0;
 			
-			return Context.GetElitePool().bhb();
+			return Context.GetElitePool().GetTotalCount();
 		}
 		
 		internal virtual bool IsModelReady()
@@ -162,12 +162,12 @@ namespace Optimization
 		
 		internal virtual void  SetMaxSeconds(int NumberOfSeconds)
 		{
-			Context.LastIteration = NumberOfSeconds;
+			Context.MaximumTime = NumberOfSeconds;
 		}
 		
 		internal virtual int GetMaxSeconds()
 		{
-			return Context.LastIteration;
+			return Context.MaximumTime;
 		}
 		
 		internal virtual int GetElapsedSeconds()
@@ -247,7 +247,7 @@ namespace Optimization
 		
 		internal virtual void AddConstraint(COptQuestConstraint constraint)
 		{
-			constraint.setID(Context.StepSize++);
+			constraint.setID(Context.NextConstraintID++);
 			Context.AddConstraint(constraint);
 			this.model.AddConstraint(constraint);
 			if (Context.GetTerminationReason() != 0)
@@ -258,7 +258,7 @@ namespace Optimization
 		
 		internal virtual void AddConstraint(COptQuestStringConstraint constraint)
 		{
-			constraint.setID(Context.StepSize++);
+			constraint.setID(Context.NextConstraintID++);
 			if (constraint.GetEquation() == null || constraint.GetEquation().Length == 0)
 				throw new COptQuestException(-11061);
 			constraint.setEngine(Context);
@@ -359,7 +359,7 @@ namespace Optimization
 			Context.RequestPause();
 			Context.RequestStop();
 			Context.SetTerminationReason(8);
-			Context.GetSearchStatistics().clu(- 1);
+			Context.GetReplicationSettings().SetReplicationCount(- 1);
 			additionalIterations = - 1;
 			additionalSeconds = - 1;
 			if (Logger != null)
@@ -391,7 +391,7 @@ namespace Optimization
 			if (Context.SearchParameters.META_DEFAULT == 15)
 			{
 				SetReplicated(true);
-				Context.GetSearchStatistics().clq(true);
+				Context.GetReplicationSettings().SetUseReplicationRange(true);
 			}
 			if (Context.CountRealVariables() == 0)
 				throw new COptQuestException(-11071);
@@ -402,7 +402,7 @@ namespace Optimization
 			ValidateSearchParameters();
 			Context.PrepareVariables();
 			Context.CollectObjectives();
-			Context.TimeoutSeconds = 0;
+			Context.CurrentIteration = 0;
 			Context.ResetFlags();
 			foreach(COptQuestOrRequirement orRequirement in Context.GetOrRequirements())
 			{
@@ -417,7 +417,7 @@ namespace Optimization
 			if (Context.IsFreshSearch)
 			{
 				Context.ReplicateStatistics();
-				Context.GetSearchStatistics().clr();
+				Context.GetReplicationSettings().ValidateReplications();
 			}
 			RunPhase phase = RunPhase.Search;
 			if (Context.IsFreshSearch)
@@ -623,7 +623,7 @@ namespace Optimization
 		
 		private bool HasNoFeasibleSolution()
 		{
-			if (Context.IsStarted && Context.GetElitePool().bhb() <= 0 && ! Context.GetSolutionSource().HasActiveSolutions())
+			if (Context.IsStarted && Context.GetElitePool().GetTotalCount() <= 0 && ! Context.GetSolutionSource().HasActiveSolutions())
 				return true;
 			
 			return false;
@@ -683,7 +683,7 @@ namespace Optimization
 				{
 					if (Context.GetIterationLimit() != SearchEngine.DefaultMaxIterations)
 					{
-						if (constraint.asz(Context.TimeoutSeconds, Context.GetIterationLimit()))
+						if (constraint.asz(Context.CurrentIteration, Context.GetIterationLimit()))
 						{
 							UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
 							constraint.moveToNextBound();
@@ -695,7 +695,7 @@ namespace Optimization
 					else
 					{
 						int num = GetElapsedSeconds();
-						if (constraint.atb(num, Context.LastIteration))
+						if (constraint.atb(num, Context.MaximumTime))
 						{
 							UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
 							constraint.moveToNextBound();
@@ -713,7 +713,7 @@ namespace Optimization
 			if (this.Context.GetSolutionSource().GetSearchMode() == RunPhase.AdditionalReplications)    //Don't check termination criteria while running additional replications
 				return ;
 
-			if (LicenseValidator2.IsSpecialLicense(LicenseId) && Context.TimeoutSeconds >= Context.GetDefaultLimit())
+			if (LicenseValidator2.IsSpecialLicense(LicenseId) && Context.CurrentIteration >= Context.GetDefaultLimit())
 			{
 				Context.RequestPause();
 				Context.SetTerminationReason(14);
@@ -721,7 +721,7 @@ namespace Optimization
 				return ;
 			}
 			
-			if (Context.GetIterationLimit() >= 0 && Context.GetElitePool().bhb() >= Context.GetIterationLimit())    // -1: no iteration limit (additional time only)
+			if (Context.GetIterationLimit() >= 0 && Context.GetElitePool().GetTotalCount() >= Context.GetIterationLimit())    // -1: no iteration limit (additional time only)
 			{
 				this.Context.RequestPause();
 				this.Context.SetTerminationReason(6);
@@ -729,7 +729,7 @@ namespace Optimization
 				return ;
 			}
 			
-			if (Context.LastIteration > 0 && GetElapsedSeconds() >= Context.LastIteration)
+			if (Context.MaximumTime > 0 && GetElapsedSeconds() >= Context.MaximumTime)
 			{
 				this.Context.RequestPause();
 				this.Context.SetTerminationReason(7);
@@ -751,7 +751,7 @@ namespace Optimization
 					double num2 = Context.GetObjectiveAtIteration(num);
 					if (!num2.Equals(double.NaN))
 					{
-						double num3 = Math.Abs(Context.GetEliteBest().getObjectiveValue() - Context.GetIncumbent().getObjectiveValue());
+						double num3 = Math.Abs(Context.GetEliteBest().getObjectiveValue() - Context.GetWorstFeasible().getObjectiveValue());
 						if (Math.Abs(Context.GetEliteBest().getObjectiveValue() - num2) / num3 <= Context.SearchParameters.AUTOSTOPPERCENTIMPROVE)
 						{
 							this.Context.RequestPause();
@@ -765,19 +765,19 @@ namespace Optimization
 		
 		private void  PrepareAdditionalOptimization()
 		{
-			if (additionalIterations <= 0 && additionalSeconds <= 0 && !Context.UseSeedSolution && Context.GetIterationLimit() < Context.TimeoutSeconds)
+			if (additionalIterations <= 0 && additionalSeconds <= 0 && !Context.UseSeedSolution && Context.GetIterationLimit() < Context.CurrentIteration)
 			{
 				throw new COptQuestException(-15100);
 			}
 			if (additionalIterations > 0)
-				Context.SetIterationLimit(Context.TimeoutSeconds + additionalIterations);
+				Context.SetIterationLimit(Context.CurrentIteration + additionalIterations);
 			else
 				Context.SetIterationLimit(- 1);
 			
 			if (additionalSeconds > 0)
-				Context.LastIteration = additionalSeconds;
+				Context.MaximumTime = additionalSeconds;
 			else
-				Context.LastIteration = - 1;
+				Context.MaximumTime = - 1;
 			
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
 				((COptQuestFrontierMultiObjective) Context.GetObjective()).RestartPhases();
@@ -796,7 +796,7 @@ namespace Optimization
 			Context.SelectSolutionSource(RunPhase.AdditionalReplications);
 			((ReplicationSolutionsManager) Context.GetSolutionSource()).InitializeReplications();
 			Context.SetIterationLimit(- 1);
-			Context.LastIteration = - 1;
+			Context.MaximumTime = - 1;
 			Context.AllowRestart = false;
 			Context.ResetFlags();
 			Context.SetTerminationReason(0);
@@ -811,7 +811,7 @@ namespace Optimization
 				Context.SetIterationLimit(Context.GetIterationLimit() + additionalIterations);
 			
 			if (additionalSeconds > 0)
-				Context.LastIteration += additionalSeconds;
+				Context.MaximumTime += additionalSeconds;
 			Context.GetWorkerFactory().ResetStopCycles();
 			Context.ResetFlags();
 			additionalIterations = 0;
@@ -932,7 +932,7 @@ namespace Optimization
 		private void  RunLoop()
 		{
 			optimization.testMonitorInitialization();
-			Context.Config.bla();
+			Context.Config.AllocateCounterArrays();
 			Context.SetTerminationReason(1);
 			while (ShouldContinue())
 			{
@@ -965,13 +965,13 @@ namespace Optimization
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
 			{
 				((COptQuestFrontierMultiObjective) Context.GetObjective()).ReturnToDistancePhase();
-				Context.GetElitePool().bhg();
+				Context.GetElitePool().RevalidateSolutions();
 			}
 			if (Logger != null)
 				Logger.LogPostOptimization();
 			additionalIterations = 0;
 			additionalSeconds = 0;
-			Context.GetSearchStatistics().clz();
+			Context.GetReplicationSettings().ResetAddedReplications();
 			while (! Context.IsGateAvailable())
 			{
 				System.Threading.Thread.Yield();
@@ -1062,8 +1062,8 @@ namespace Optimization
 				Context.FinalizeModel();
 				constraintRemoved = false;
 			}
-			Context.GetElitePool().bhg();
-			Context.GetUnevaluatedSolutions().bhg();
+			Context.GetElitePool().RevalidateSolutions();
+			Context.GetUnevaluatedSolutions().RemoveInvalidSolutions();
 			Context.GetWorkerFactory().ResetPoolKeepingBest();
 			Context.ResetSearch(any_changed);
 		}
@@ -1335,49 +1335,49 @@ namespace Optimization
 		
 		internal virtual void SetMinReplications(int minimum)
 		{
-			Context.GetSearchStatistics().SetMinReplications(minimum);
+			Context.GetReplicationSettings().SetMinReplications(minimum);
 		}
 		
 		internal virtual int GetMinReplications()
 		{
-			return Context.GetSearchStatistics().GetMinReplications();
+			return Context.GetReplicationSettings().GetMinReplications();
 		}
 		
 		internal virtual void SetMaxReplications(int maximum)
 		{
-			Context.GetSearchStatistics().SetMaxReplications(maximum);
+			Context.GetReplicationSettings().SetMaxReplications(maximum);
 		}
 		
 		internal virtual int GetMaxReplications()
 		{
-			return Context.GetSearchStatistics().GetMaxReplications();
+			return Context.GetReplicationSettings().GetMaxReplications();
 		}
 		
 		internal virtual void SetMinPrecisionReplications(int minimum)
 		{
-			Context.GetSearchStatistics().bwa(minimum);
+			Context.GetReplicationSettings().SetMinPrecisionReplications(minimum);
 		}
 		
 		internal virtual int GetMinPrecisionReplications()
 		{
-			return Context.GetSearchStatistics().bwb();
+			return Context.GetReplicationSettings().GetMinPrecisionReplications();
 		}
 		
 		internal virtual void SetMaxPrecisionReplications(int maximum)
 		{
-			Context.GetSearchStatistics().bwc(maximum);
+			Context.GetReplicationSettings().SetMaxPrecisionReplications(maximum);
 		}
 		
 		internal virtual int GetMaxPrecisionReplications()
 		{
-			return Context.GetSearchStatistics().bwd();
+			return Context.GetReplicationSettings().GetMaxPrecisionReplications();
 		}
 		
 		internal virtual void SetCurrentReplication(int Value)
 		{
 			if (!Context.IsFreshSearch)
 				throw new COptQuestException(-11092);
-			Context.GetSearchStatistics().clw(Value);
+			Context.GetReplicationSettings().SetBestNSolutions(Value);
 		}
 		
 		internal virtual void CheckReplicationIteration(int iteration)
@@ -1391,7 +1391,7 @@ namespace Optimization
 		
 		internal virtual bool IsReplicationFinished()
 		{
-			return Context.GetSearchStatistics().IsComplete();
+			return Context.GetReplicationSettings().IsComplete();
 		}
 		
 		internal virtual void ResetCounters()
@@ -1403,7 +1403,7 @@ namespace Optimization
 		{
 			if (! Context.IsFreshSearch)
 				throw new COptQuestException(-11092);
-			Context.GetSearchStatistics().clu(MoreReplications);
+			Context.GetReplicationSettings().SetReplicationCount(MoreReplications);
 			if (Logger != null)
 				Logger.LogSetAdditionalReplications(MoreReplications);
 		}
@@ -1433,7 +1433,7 @@ namespace Optimization
 				}
 				Context.ClearTerminationReason();
 				ValidateBestSolution();
-				if (Context.GetSearchStatistics().GetReplicationCount() > 0)
+				if (Context.GetReplicationSettings().GetReplicationCount() > 0)
 				{
 					PrepareAdditionalReplications();
 					RunLoop();
@@ -1513,13 +1513,13 @@ namespace Optimization
 		
 		internal virtual void  EnableSolutionLog(System.String logFilePath)
 		{
-			Context.Heuristic = new CsvSolutionLogger(Context, logFilePath);
+			Context.SolutionLogger = new CsvSolutionLogger(Context, logFilePath);
 		}
 		
 		internal virtual void CloseSolutionLog()
 		{
-			if (Context.Heuristic != null)
-				Context.Heuristic.Close();
+			if (Context.SolutionLogger != null)
+				Context.SolutionLogger.Close();
 		}
 		
 		private bool ValidateSearchParameters()
@@ -1620,16 +1620,16 @@ namespace Optimization
 		
 		internal virtual COptQuestSolution GetCurrentSolution()
 		{
-			if (Context.GetIncumbent() == null)
+			if (Context.GetWorstFeasible() == null)
 				return null;
-			return new COptQuestSolution(Context.GetIncumbent());
+			return new COptQuestSolution(Context.GetWorstFeasible());
 		}
 		
 		internal virtual COptQuestSolution GetNthSolution(int nth)
 		{
-			if (Context.TimeoutSeconds <= 0)
+			if (Context.CurrentIteration <= 0)
 				return null;
-			if (nth > Context.GetElitePool().bhb() || nth < 1)
+			if (nth > Context.GetElitePool().GetTotalCount() || nth < 1)
 				return null;
 			
 			Solution iBest = this.Context.GetElitePool().GetNthBest(nth);
@@ -1665,7 +1665,7 @@ namespace Optimization
 		
 		internal virtual int GetPendingCount()
 		{
-			return Context.GetElitePool().bha();
+			return Context.GetElitePool().GetRejectedCount();
 		}
 		
 		internal virtual bool IsDiscreteModel()
@@ -1746,7 +1746,7 @@ namespace Optimization
 		
 		internal virtual SolutionStatistics GetProgressMonitor()
 		{
-			Context.ClearElitePool();
+			Context.ComputeBucketStatistics();
 			return Context.Config;
 		}
 		
@@ -1916,7 +1916,7 @@ namespace Optimization
 		
 		internal virtual void SetBatchSize(int batchSize)
 		{
-			Context.GetSearchStatistics().bxn(batchSize);
+			Context.GetReplicationSettings().SetBatchSize(batchSize);
 			SetBatchMode(true);
 		}
 

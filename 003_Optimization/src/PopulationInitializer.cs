@@ -108,7 +108,7 @@ namespace Optimization
 					newSol.setVariableValue(var, value);
 				}
 
-				solutionInformation = new SolutionInfo(6, definition.TimeoutSeconds, solutionPool.ckp());
+				solutionInformation = new SolutionInfo(6, definition.CurrentIteration, solutionPool.GetSolutions());
 				newSol.setSolutionInfo(solutionInformation);
 
 				if (problemVariables.HasExclusiveVariables())

@@ -229,9 +229,9 @@ namespace Optimization
 
 			sb.Append(XmlHelper.ElementWithValue("MaximumIterations", Convert.ToString(engine.GetIterationLimit())));
 
-			if (engine.LastIteration > 0)
+			if (engine.MaximumTime > 0)
 			{
-				sb.Append(XmlHelper.ElementWithValue("MaximumTime", Convert.ToString(engine.LastIteration)));
+				sb.Append(XmlHelper.ElementWithValue("MaximumTime", Convert.ToString(engine.MaximumTime)));
 			}
 
 			if (engine.SearchParameters.bAUTOSTOPCYCLES)
@@ -270,8 +270,8 @@ namespace Optimization
 			if (engine.IsFreshSearch)
 			{
 				sb.Append(XmlHelper.OpenTag("ReplicationSettings"));
-				sb.Append(XmlHelper.ElementWithValue("MinimumReplications", Convert.ToString(engine.GetSearchStatistics().GetMinReplications())));
-				sb.Append(XmlHelper.ElementWithValue("MaximumReplications", Convert.ToString(engine.GetSearchStatistics().GetMaxReplications())));
+				sb.Append(XmlHelper.ElementWithValue("MinimumReplications", Convert.ToString(engine.GetReplicationSettings().GetMinReplications())));
+				sb.Append(XmlHelper.ElementWithValue("MaximumReplications", Convert.ToString(engine.GetReplicationSettings().GetMaxReplications())));
 				sb.Append(XmlHelper.CloseTag("ReplicationSettings"));
 			}
 
@@ -323,7 +323,7 @@ namespace Optimization
 
 			XmlCommand elem = new XmlCommand("ChangeVariableConstraint");
 
-			elem.AddParameter("Iteration", Convert.ToString(engine.TimeoutSeconds));
+			elem.AddParameter("Iteration", Convert.ToString(engine.CurrentIteration));
 			elem.AddParameter("ConstraintID", Convert.ToString(stringConstraint.getID()));
 			file.Write(elem.ToXml());
 		}

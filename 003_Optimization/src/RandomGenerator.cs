@@ -77,11 +77,6 @@ namespace Optimization
         {
             return NextDouble() * (UpperBound - LowerBound) + LowerBound;
         }
-        #endregion
-
-        #region Non-Standard API
-
-        internal virtual double bre() { return NextGaussian(); }
 
         /// <summary>
         /// Retreives a standard normally distributed double

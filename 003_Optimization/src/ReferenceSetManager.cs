@@ -132,7 +132,7 @@ namespace Optimization
 			return bestSolution;
 		}
 
-		internal virtual IList<Solution> ckp()
+		internal virtual IList<Solution> GetSolutions()
 		{
 			return new List<Solution>(referenceSet.GetSolutions());
 		}
@@ -278,7 +278,7 @@ namespace Optimization
 			}
 		}
 
-		public virtual SolutionManager ckx()
+		public virtual SolutionManager GetReferenceSet()
 		{
 			return referenceSet;
 		}

@@ -41,7 +41,7 @@ namespace Optimization
 
 		private bool IsDue()
 		{
-			if (definition.TimeoutSeconds <= regressionState.lastRegressionIteration + sampleSize)
+			if (definition.CurrentIteration <= regressionState.lastRegressionIteration + sampleSize)
 			{
 				return false;
 			}
@@ -103,7 +103,7 @@ namespace Optimization
 				// if unique and feasible
 				if (definition.SolutionMapper.TryMapSolution(sol, coefficients))
 				{
-					sol.setSolutionInfo(new SolutionInfo(23, definition.TimeoutSeconds, solutionPool.ckp()));
+					sol.setSolutionInfo(new SolutionInfo(23, definition.CurrentIteration, solutionPool.GetSolutions()));
 					TryAddSolution(sol);
 					if (isRestricted)
 					{
@@ -120,7 +120,7 @@ namespace Optimization
 					}
 				}
 			}
-			regressionState.lastRegressionIteration = definition.TimeoutSeconds; // we will only try this every so often
+			regressionState.lastRegressionIteration = definition.CurrentIteration; // we will only try this every so often
 
 			searchParameters.REGRESSION_MULT = System.Math.Min(1.5 * searchParameters.REGRESSION_MULT, 5);
 		}
@@ -154,7 +154,7 @@ namespace Optimization
 			int solIdx = 1;
 			for (int solNo = solutionBegin; solNo < solutionCount; solNo++)
 			{
-				sol = historyPool.kk(solNo + 1);
+				sol = historyPool.GetByIteration(solNo + 1);
 				if (sol != null)
 				{
 					matX[solIdx][1] = 1.0; //y intercept;
@@ -193,9 +193,9 @@ namespace Optimization
 			}
 
 			LinearAlgebra.Matrix X = new LinearAlgebra.Matrix(matX);
-			LinearAlgebra.Matrix y = (new LinearAlgebra.Matrix(new double[][]{vecY})).dgy();
+			LinearAlgebra.Matrix y = (new LinearAlgebra.Matrix(new double[][]{vecY})).Transpose();
 
-			double[] aEs = X.dhf(y).dgy().dgt()[0];
+			double[] aEs = X.Solve(y).Transpose().GetArray()[0];
 
 			Array.Copy(aEs, 1, coefficients, 0, aEs.Length - 1);
 

@@ -10,7 +10,7 @@ namespace Optimization
 		internal ReplicationCacheManager(SearchEngine oqDefinition) : base(oqDefinition)
 		{
 			replicatingSolutions = new Dictionary<int, Solution>();
-			replicationCount = definition.GetSearchStatistics().GetMinReplications();
+			replicationCount = definition.GetReplicationSettings().GetMinReplications();
 			staggeredReplication = false;
 		}
 
@@ -60,7 +60,7 @@ namespace Optimization
 			com.qualavan.optquest.COptQuestSolution nextSolution = base.GetNewSolution();
 			if (nextSolution != null)
 			{
-				Solution nextRefSol = nextSolution.Arc;
+				Solution nextRefSol = nextSolution.solution;
 				solutionTracker.OnEvaluated(nextRefSol);
 			}
 
@@ -69,7 +69,7 @@ namespace Optimization
 
 		internal override void ReceiveEvaluatedSolution(com.qualavan.optquest.COptQuestSolution oqSol, OptimizationWrapper optQuest)
 		{
-			Solution solution = oqSol.Arc;
+			Solution solution = oqSol.solution;
 			solution.setEvaluated();
 
 			if (solution.isRejected())

@@ -2,8 +2,6 @@ using com.qualavan.optquest;
 
 namespace Optimization
 {
-	
-	using com.qualavan.optquest;
 
 	internal class ReplicationSettings
 	{
@@ -24,7 +22,7 @@ namespace Optimization
 			definition = def;
 		}
 
-		internal virtual void clq(bool onOff)
+		internal virtual void SetUseReplicationRange(bool onOff)
 		{
 			useReplicationRange = onOff;
 			if (useReplicationRange)
@@ -34,7 +32,7 @@ namespace Optimization
 			}
 		}
 
-		internal virtual void clr()
+		internal virtual void ValidateReplications()
 		{
 			if (useReplicationRange)
 			{
@@ -60,7 +58,7 @@ namespace Optimization
 			}
 
 			// Check if the objective function or requirements are stochastic
-			if (!HasUnfinishedObjective())
+			if (!HasConfidenceTesting())
 			{
 				if (maxReplications > minReplications)
 				{
@@ -116,7 +114,7 @@ namespace Optimization
 			return minReplications;
 		}
 
-		internal virtual void bwa(int minimum)
+		internal virtual void SetMinPrecisionReplications(int minimum)
 		{
 			if (minimum < 1)
 			{
@@ -126,7 +124,7 @@ namespace Optimization
 			replicationMinimum = minimum;
 		}
 
-		internal virtual void bwc(int maximum)
+		internal virtual void SetMaxPrecisionReplications(int maximum)
 		{
 			if (maximum < 1)
 			{
@@ -136,12 +134,12 @@ namespace Optimization
 			replicationMaximum = maximum;
 		}
 
-		internal virtual int bwb()
+		internal virtual int GetMinPrecisionReplications()
 		{
 			return replicationMinimum;
 		}
 
-		internal virtual int bwd()
+		internal virtual int GetMaxPrecisionReplications()
 		{
 			return replicationMaximum;
 		}
@@ -179,7 +177,7 @@ namespace Optimization
 			return true;
 		}
 
-		internal virtual void clu(int replications)
+		internal virtual void SetReplicationCount(int replications)
 		{
 			replicationCount = replications;
 		}
@@ -189,7 +187,7 @@ namespace Optimization
 			return replicationCount;
 		}
 
-		internal virtual void clw(int bestNSolutions)
+		internal virtual void SetBestNSolutions(int bestNSolutions)
 		{
 			this.bestNSolutions = bestNSolutions;
 		}
@@ -204,7 +202,7 @@ namespace Optimization
 			return isComplete;
 		}
 
-		internal virtual void clz()
+		internal virtual void ResetAddedReplications()
 		{
 			isComplete = false; // reset adding
 			replicationCount = 0;
@@ -215,7 +213,7 @@ namespace Optimization
 			return batchSize;
 		}
 
-		public virtual void bxn(int replicationBatchSize)
+		public virtual void SetBatchSize(int replicationBatchSize)
 		{
 			this.batchSize = replicationBatchSize;
 		}
@@ -230,7 +228,7 @@ namespace Optimization
 			{
 				throw new COptQuestException(-15005);
 			}
-			if (!HasUnfinishedObjective())
+			if (!HasConfidenceTesting())
 			{ // not stochastic
 				minReplications += replicationCount;
 			}
@@ -242,7 +240,7 @@ namespace Optimization
 			isComplete = true;
 		}
 
-		internal virtual bool HasUnfinishedObjective()
+		internal virtual bool HasConfidenceTesting()
 		{
 			// check objective
 			if (definition.GetObjective() is COptQuestSingleObjective)

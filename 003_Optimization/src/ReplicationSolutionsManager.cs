@@ -14,13 +14,13 @@ namespace Optimization
 		internal virtual void InitializeReplications()
 		{
 			replicationSolutions = new SolutionManager(definition, "ReplicationSolutions", SolutionManager.SortType.SORT_TAIL);
-			ReplicationSettings solutionSet = definition.GetSearchStatistics();
-			definition.GetSearchStatistics().AddReplications();
+			ReplicationSettings solutionSet = definition.GetReplicationSettings();
+			definition.GetReplicationSettings().AddReplications();
 			replicationCount = solutionSet.GetMinReplications();
 			int num = solutionSet.GetBestNSolutions();
 			if (num <= 0)
 			{
-				num = definition.GetElitePool().bhb();
+				num = definition.GetElitePool().GetTotalCount();
 			}
 
 			for (int i = 1; i <= num; i++)
@@ -81,7 +81,7 @@ namespace Optimization
 
 		internal override void ReceiveEvaluatedSolution(com.qualavan.optquest.COptQuestSolution oqSol, OptimizationWrapper optQuest)
 		{
-			Solution solution = oqSol.Arc;
+			Solution solution = oqSol.solution;
 			solution.setEvaluated();
 
 			if (solution.isRejected())

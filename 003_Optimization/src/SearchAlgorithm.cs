@@ -51,7 +51,7 @@ namespace Optimization
 
             searchState = new SearchState();
             moveTracker = new EnumerationState();
-            moveTracker.jv = allVariablesValid;
+            moveTracker.IsEnabled = allVariablesValid;
             randomSource = new RandomSource();
             sequenceGenerator = new PopulationData(randomSource);
             resultCache = new RegressionState();
@@ -77,8 +77,8 @@ namespace Optimization
             isSuspended = false;
             if (moveTracker != null)
             {
-                moveTracker.jy = false;
-                moveTracker.kb = null;
+                moveTracker.IsInitialized = false;
+                moveTracker.Indices = null;
             }
         }
 
@@ -297,18 +297,18 @@ namespace Optimization
         internal virtual void ProcessSolution (Solution sol)
         {
         lock (this) {  // mutex
-            if (definition.Heuristic != null)
+            if (definition.SolutionLogger != null)
             {
                 if (sol.isRejected())
                 {
                     if (definition.GetElitePool().GetByIteration(sol.getIteration()) == null) // Haven't saved this one yet
                     {
-                        definition.Heuristic.bhx(sol);
+                        definition.SolutionLogger.WriteSolution(sol);
                     }
                 }
                 else
                 {                
-                    definition.Heuristic.bhx(sol);
+                    definition.SolutionLogger.WriteSolution(sol);
                 }
             }
 

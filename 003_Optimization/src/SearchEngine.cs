@@ -27,7 +27,7 @@ namespace Optimization {
 
 	    private System.Collections.Generic.List<SearchEngine.SolutionRecord> solutionRecords = new System.Collections.Generic.List<SearchEngine.SolutionRecord>();
 
-	    internal System.Int32 StepSize = 1;
+	    internal System.Int32 NextConstraintID = 1;
 
 	    internal bool UseSeedSolution = false;
 
@@ -99,7 +99,7 @@ namespace Optimization {
 	    private System.Int32 iterationLimit = DefaultMaxIterations;
 	    public static System.Int32 DefaultMaxIterations = (250000);
 
-	    internal System.Int32 LastIteration = - 1;
+	    internal System.Int32 MaximumTime = - 1;
 
 	    internal VariableClassifier VariableGroups;
 
@@ -131,7 +131,7 @@ namespace Optimization {
 	    private EvaluatedSolutionManager elitePool;
 	    internal SolutionMapper SolutionMapper;
 	    private Solution currentBest;
-	    private Solution grandBest;
+	    private Solution worstFeasible;
 
 	    public RandomGenerator RandomSource;
 
@@ -140,14 +140,14 @@ namespace Optimization {
 	    public const double Tolerance = 0.000010d;
 	    // Value used when difference from zero taken into account (for equalities mostly)
 
-	    internal System.Int32 IterationPhase;
+	    internal System.Int32 InfeasibleSolutionCount;
 
 	    /// <summary>
 	    /// Holds the information about the search in use.
 	    /// </summary>
 	    public COptQuestSearchParameters SearchParameters = new COptQuestSearchParameters();
 
-	    public System.Int32 TimeoutSeconds = - 1;
+	    public System.Int32 CurrentIteration = - 1;
 
 	    internal System.Boolean IsRestartPending;
 	    internal System.Boolean IsStarted;
@@ -162,7 +162,7 @@ namespace Optimization {
 	    internal System.Int32 CachedCombinationCount = - 1;
 	    private System.Int32 terminationReason;
 
-	    internal CsvSolutionLogger Heuristic;
+	    internal CsvSolutionLogger SolutionLogger;
 	    internal System.Int32 SearchDepthLimit = 21212;
 	    internal const int PriorityLevels = 2;
 	    internal bool IsFreshSearch;
@@ -284,7 +284,7 @@ namespace Optimization {
 		{
 			return secondaryMode;
 		}
-		public virtual ReplicationSettings GetSearchStatistics()
+		public virtual ReplicationSettings GetReplicationSettings()
 		{
 			return replicationSettings;
 		}
@@ -1822,15 +1822,15 @@ namespace Optimization {
 
 
 
-		internal virtual void ClearElitePool()
+		internal virtual void ComputeBucketStatistics()
 		{
 			if (elitePool == null)
 				return;
 
-			elitePool.ResetFeasibleFlags();
+			elitePool.ComputeBucketStatistics();
 		}
 
-		/// <summary> This method updates the current best solution and the overall (grand) best solution.
+		/// <summary> This method updates the current best solution and the worst feasible solution.
 		/// </summary>
 		/// <returns> true if the current best solution was updated.
 		/// </returns>
@@ -1841,11 +1841,11 @@ namespace Optimization {
 			updateCurrent = IsBetter(newSolution, currentBest);
 			if (updateCurrent)
 			{
-				SetBestFeasible(newSolution);
+				SetCurrentBest(newSolution);
 			}
 
-			if (IsBetter(grandBest, newSolution))
-				SetIncumbent(newSolution);
+			if (IsBetter(worstFeasible, newSolution))
+				SetWorstFeasible(newSolution);
 
 			return updateCurrent;
 		}
@@ -1925,7 +1925,7 @@ namespace Optimization {
 		/// <summary> Sets the current best solution to the given solution.</summary>
 		/// <param name="sol">
 		/// </param>
-		internal virtual void SetBestFeasible(Solution sol)
+		internal virtual void SetCurrentBest(Solution sol)
 		{
 			currentBest = sol;
 
@@ -1957,17 +1957,17 @@ namespace Optimization {
 		}
 
 		/// <summary>
-		/// Sets the 'grand' best solution, if it is feasible.
+		/// Sets the worst feasible solution, if the solution is feasible.
 		/// </summary>
-		internal virtual void SetIncumbent(Solution sol)
+		internal virtual void SetWorstFeasible(Solution sol)
 		{
 			if (sol != null && sol.isFeasible())
-				grandBest = sol;
+				worstFeasible = sol;
 		}
 
-		internal virtual Solution GetIncumbent()
+		internal virtual Solution GetWorstFeasible()
 		{
-			return grandBest;
+			return worstFeasible;
 		}
 
 		internal virtual void ArchiveSolution(Solution sol)
@@ -2154,7 +2154,7 @@ namespace Optimization {
 			while (varIt.MoveNext())
 			{
 				var = (COptQuestUserControlledVariable) varIt.Current;
-				if (var.getStatistic().cjs() == 0)
+				if (var.getStatistic().GetStatistic() == 0)
 				{
 					if (IsUnreferencedByObjectives(var))
 						var.SetReplicationStatistic(1, 0.0);
@@ -2181,7 +2181,7 @@ namespace Optimization {
 					continue; // was dealt with in the string constraint code
 				}
 
-				if (req.getStatistic().cjs() == 0)
+				if (req.getStatistic().GetStatistic() == 0)
 				{
 					req.SetReplicationStatistic(1, 0.0);
 				}
@@ -2193,7 +2193,7 @@ namespace Optimization {
 			while (userObjs.MoveNext())
 			{
 				userObj = (COptQuestUserControlledObjective) userObjs.Current;
-				if (userObj.getStatistic().cjs() == 0)
+				if (userObj.getStatistic().GetStatistic() == 0)
 				{
 					userObj.SetReplicationStatistic(1, 0.0);
 				}
@@ -2280,7 +2280,7 @@ namespace Optimization {
 				while (stringObjsIt.MoveNext())
 				{
 					obj = (COptQuestStringObjective) stringObjsIt.Current;
-					if (obj.getStatistic().cjs() != 0)
+					if (obj.getStatistic().GetStatistic() != 0)
 					{
 						if ((GetVariableNames(obj).Contains(var.GetName()) && (((COptQuestUserControlledVariable) var).GetReplicationStatistic() != 0)))
 						{
@@ -2423,11 +2423,8 @@ namespace Optimization {
 		internal enum SearchModeKind : int
 		{
 			Standard = 0,
-			Extended = 1,
-			Custom = 2,
-			// the names Solution (nonlinear repair) and KrigingSearch use: back to normal, and inside a sub-search
-			bya = Standard, bzb = Standard,
-			byc = Extended, bzc = Custom,
+			NonlinearRepair = 1,
+			KrigingSubSearch = 2
 		}
 	}
 }

@@ -43,7 +43,6 @@ namespace Optimization
 	{
 
 		internal readonly SearchEngine engine;
-		internal SearchEngine cmj { get { return engine; } } // the SearchEngine this solution belongs to
 
 		private readonly bool useInfeasibilityIndex;
 
@@ -626,7 +625,7 @@ namespace Optimization
 				return;
 			}
 			DebugLog.WriteText("** Infeasible Solution **");
-			DebugLog.WriteText("Total infeasible solutions = " + engine.IterationPhase);
+			DebugLog.WriteText("Total infeasible solutions = " + engine.InfeasibleSolutionCount);
 
 			DebugLog.WriteText("Variables");
 			foreach (COptQuestVariable var in engine.GetVariables())
@@ -705,7 +704,7 @@ namespace Optimization
 
 			int lastBestIdx = -1;
 
-			SeededPermutation gen = new SeededPermutation(3489 * engine.TimeoutSeconds);
+			SeededPermutation gen = new SeededPermutation(3489 * engine.CurrentIteration);
 			gen.InitSequence(0, engine.CountRealVariables() - 1);
 
 			int maxIter;
@@ -744,7 +743,7 @@ namespace Optimization
 
 					removeExpiredTabus(tabus, iter);
 
-					gen = new SeededPermutation((3489 + iter) * engine.TimeoutSeconds);
+					gen = new SeededPermutation((3489 + iter) * engine.CurrentIteration);
 					gen.InitSequence(0, engine.CountRealVariables() - 1);
 					continue;
 				}
@@ -912,13 +911,13 @@ namespace Optimization
 						mapToFeasibleWithoutMIP();
 						if (isValidSolution())
 						{
-							engine.Config.SampleCount++;
+							engine.Config.TabuRepairSuccesses++;
 							engine.StartTicks += Clock.CurrentTimeMillis() - kt;
 							return true;
 						}
 						else
 						{
-							engine.Config.bkb++;
+							engine.Config.TabuRepairFailures++;
 							engine.StartTicks += Clock.CurrentTimeMillis() - kt;
 							return false;
 						}
@@ -948,7 +947,7 @@ namespace Optimization
 				}
 			} // end while
 
-			engine.Config.bkb++;
+			engine.Config.TabuRepairFailures++;
 			engine.StartTicks += Clock.CurrentTimeMillis() - kt;
 			if (engine.AllowNonEnumeration && repairByRounding(varPrecision))
 			{
@@ -1264,7 +1263,7 @@ namespace Optimization
 			// if still not valid, fall back to rounding and the solution mapper
 			if (isValidSolution())
 			{
-				engine.Config.BoundaryCount++;
+				engine.Config.ResourceMappingRepairSuccesses++;
 			}
 			else
 			{
@@ -1365,7 +1364,7 @@ namespace Optimization
 			double rhs = con.GetRHS();
 
 			int i;
-			SeededPermutation gen = new SeededPermutation(3489 * engine.TimeoutSeconds);
+			SeededPermutation gen = new SeededPermutation(3489 * engine.CurrentIteration);
 			gen.Reset(0, con.GetNumberOfVariables() - 1);
 			while ((i = gen.DrawRandom()) >= 0)
 			{
@@ -1546,7 +1545,7 @@ namespace Optimization
 					{
 						copyValuesFrom(solution);
 						mapToFeasibleWithoutMIP();
-						engine.Config.bjw++;
+						engine.Config.PickOrSelectionRepairSuccesses++;
 						return true;
 					}
 				}
@@ -1759,7 +1758,7 @@ namespace Optimization
 			copyValuesFrom(solution);
 			mapToFeasibleWithoutMIP();
 
-			engine.Config.bjw++;
+			engine.Config.PickOrSelectionRepairSuccesses++;
 			return true;
 		}
 
@@ -1786,12 +1785,12 @@ namespace Optimization
 			bool result;
 
 			// infeasible requirements are first handled by a nonlinear repair search
-			if (hasInfeasibleRequirements() && engine.SearchParameters.bHANDLE_NONLINEAR && engine.SearchMode == SearchEngine.SearchModeKind.bya)
+			if (hasInfeasibleRequirements() && engine.SearchParameters.bHANDLE_NONLINEAR && engine.SearchMode == SearchEngine.SearchModeKind.Standard)
 			{
-				engine.SearchMode = SearchEngine.SearchModeKind.byc;
+				engine.SearchMode = SearchEngine.SearchModeKind.NonlinearRepair;
 				COptQuestSearchParameters prams = createRepairParameters(varPrecision);
 				result = new NonlinearOptimization(engine, this, prams).TryOptimize();
-				engine.SearchMode = SearchEngine.SearchModeKind.bya;
+				engine.SearchMode = SearchEngine.SearchModeKind.Standard;
 				if (!result)
 				{
 					return false;
@@ -1840,7 +1839,7 @@ namespace Optimization
 
 			if (!result)
 			{
-				engine.IterationPhase++;
+				engine.InfeasibleSolutionCount++;
 				if (strictEvaluation)
 				{
 					logInfeasibleSolution();
@@ -1940,32 +1939,32 @@ namespace Optimization
 			}
 
 			// the backup method
-			if (!engine.SolutionMapper.cqy(this, null))
+			if (!engine.SolutionMapper.TryMapSolution(this, null))
 			{ // make this solution valid
-				engine.Config.bju += 1;
+				engine.Config.RoundingMapperFailures += 1;
 				return false;
 			}
 
 			if (isValidSolution())
 			{
-				engine.Config.bjn += 1;
+				engine.Config.RoundingRepairSuccesses += 1;
 				return true;
 			}
 
 			// second attempt
-			if (!engine.SolutionMapper.cqy(this, null))
+			if (!engine.SolutionMapper.TryMapSolution(this, null))
 			{ // make this solution valid
-				engine.Config.bju += 1;
+				engine.Config.RoundingMapperFailures += 1;
 				return false;
 			}
 
 			if (isValidSolution())
 			{
-				engine.Config.bjn += 1;
+				engine.Config.RoundingRepairSuccesses += 1;
 				return true;
 			}
 
-			engine.Config.ExpansionHits++;
+			engine.Config.RoundingRepairFailures++;
 			return false;
 		}
 
@@ -2742,14 +2741,14 @@ namespace Optimization
 		/// </summary>
 		public virtual bool replicationsComplete()
 		{
-			ReplicationSettings repsPrams = engine.GetSearchStatistics();
+			ReplicationSettings repsPrams = engine.GetReplicationSettings();
 			if (replications < repsPrams.GetMinReplications())
 			{ // still need to do the min replications
 				return false;
 			}
 
 			// not enough info to know, so terminate
-			if (!repsPrams.HasUnfinishedObjective() || repsPrams.IsComplete())
+			if (!repsPrams.HasConfidenceTesting() || repsPrams.IsComplete())
 			{
 				terminationReason = 1;
 				return true;

@@ -41,7 +41,7 @@ namespace Optimization
             {
                 if (IsDuplicate(duplicate))
                 {
-                    definition.Config.bkf++;
+                    definition.Config.DuplicateCount++;
                     generatedSolutions.Add(FindDuplicate(duplicate));
                 }
                 else
@@ -124,7 +124,7 @@ namespace Optimization
                 }
                 else
                 {
-                    definition.Config.bkf++;
+                    definition.Config.DuplicateCount++;
                 }
             }
 
@@ -420,9 +420,9 @@ namespace Optimization
 
         protected internal virtual int CountViolations (Solution sol)
         {
-            int count1 = definition.GetUnevaluatedSolutions().ma(sol);
-            int count2 = definition.GetSuggestedSolutions().ma(sol);
-            int count3 = definition.GetElitePool().ma(sol);
+            int count1 = definition.GetUnevaluatedSolutions().CountEqualSolutions(sol);
+            int count2 = definition.GetSuggestedSolutions().CountEqualSolutions(sol);
+            int count3 = definition.GetElitePool().GetStoredReplicationCount(sol);
             int count4 = definition.GetSolutionIndex(sol);
 
             return (count1 + count2 + count3 + count4);
@@ -476,13 +476,13 @@ namespace Optimization
         {
             if (addAtHead)
             {
-                definition.GetUnevaluatedSolutions().Remove(sol); // Add it at the start
+                definition.GetUnevaluatedSolutions().InsertSolutionAtHead(sol); // Add it at the start
             }
             else
             {
                 definition.GetUnevaluatedSolutions().AddSolution(sol);
             }
-            definition.Config.FinalizeCount++;
+            definition.Config.StoredSolutionCount++;
             generatedSolutions.Add(sol);
         }
 

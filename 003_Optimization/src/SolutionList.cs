@@ -44,7 +44,7 @@ namespace Optimization
 			return GetSolutionAt(0);
 		}
 
-		internal virtual IList<Solution> ki()
+		internal virtual IList<Solution> GetSolutions()
 		{
 			lock (this)
 			{
@@ -60,7 +60,7 @@ namespace Optimization
 			}
 		}
 
-		internal virtual Solution kk(int iteration)
+		internal virtual Solution GetByIteration(int iteration)
 		{
 			lock (this)
 			{

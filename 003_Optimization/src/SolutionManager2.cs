@@ -63,7 +63,7 @@ namespace Optimization
 		/// <summary>
 		/// Prepend a solution into the solution view </summary>
 		/// <param name="sol"> Solution that needs to be prepended </param>
-		public virtual void Remove(Solution sol)
+		public virtual void InsertSolutionAtHead(Solution sol)
 		{
 			lock (this)
 			{
@@ -74,7 +74,7 @@ namespace Optimization
 		/// <summary>
 		/// Take the first solution out of the view </summary>
 		/// <returns> The solution object </returns>
-		internal virtual Solution GetBest()
+		internal virtual Solution RemoveFirstSolution()
 		{
 			lock (this)
 			{
@@ -85,7 +85,7 @@ namespace Optimization
 		/// <summary>
 		/// Take out the first solution that already has an iteration (a returned candidate or a replication) </summary>
 		/// <returns> The solution object, or null if there is none </returns>
-		internal virtual Solution GetWorst()
+		internal virtual Solution RemoveFirstNonInitialSolution()
 		{
 			lock (this)
 			{
@@ -165,21 +165,15 @@ namespace Optimization
 
 
 		/// <summary>
-		/// Insert a solution if it is unique within some precision </summary>
-		/// <param name="newSol"> New solution that needs to be inserted if it is unique </param>
+		/// Find a solution equal to the new one within some precision </summary>
+		/// <param name="newSol"> New solution that needs to be queried for </param>
 		/// <param name="precision"> Precision level </param>
 		/// <returns> The existing solution found within the precision; null otherwise </returns>
 		internal virtual Solution FindDuplicate(Solution newSol, double precision)
 		{
 			lock (this)
 			{
-				Solution oldSol = solutions.FindDuplicate(newSol, precision);
-				if (oldSol == null)
-				{
-					return null;
-				}
-	
-				return oldSol;
+				return solutions.FindDuplicate(newSol, precision);
 			}
 		}
 
@@ -187,7 +181,7 @@ namespace Optimization
 		/// Get number of solutions that are equal to some solution </summary>
 		/// <param name="sol"> Solution to be queried with </param>
 		/// <returns> Count of solutions that are equal to it </returns>
-		internal virtual int ma(Solution sol)
+		internal virtual int CountEqualSolutions(Solution sol)
 		{
 			lock (this)
 			{
@@ -207,7 +201,7 @@ namespace Optimization
 
 		/// <summary>
 		/// Remove invalid solutions from the definition's unevaluated solutions </summary>
-		internal virtual void bhg()
+		internal virtual void RemoveInvalidSolutions()
 		{
 			lock (this)
 			{

@@ -53,7 +53,7 @@ namespace Optimization
 			replicatingSolutions = new ConcurrentDictionary<int, Solution>();
 			if (definition.IsFreshSearch)
 			{
-				replicationCount = definition.GetSearchStatistics().GetMinReplications();
+				replicationCount = definition.GetReplicationSettings().GetMinReplications();
 			}
 			else
 			{
@@ -156,24 +156,24 @@ namespace Optimization
 
 			if (candidate.getReplicationId() == 0)
 			{
-				if (IsIterationLimitReached() || definition.TimeoutSeconds + 1 > upperIteration)
+				if (IsIterationLimitReached() || definition.CurrentIteration + 1 > upperIteration)
 				{
 					QueueSolution(candidate);
 					return null;
 				}
 
-				definition.TimeoutSeconds++;
+				definition.CurrentIteration++;
 				candidate.setReplicationId(1);
-				candidate.setIteration(definition.TimeoutSeconds);
+				candidate.setIteration(definition.CurrentIteration);
 				for (int num2 = replicationCount; num2 >= 2; num2--)
 				{
 					Solution solution = CreateReplication(candidate, num2);
 					QueueSolution(solution);
 				}
 			}
-			else if (candidate.getIteration() > definition.TimeoutSeconds)
+			else if (candidate.getIteration() > definition.CurrentIteration)
 			{
-				definition.TimeoutSeconds = candidate.getIteration();
+				definition.CurrentIteration = candidate.getIteration();
 			}
 
 			candidate.setEvaluationIndex(num);
@@ -185,7 +185,7 @@ namespace Optimization
 
 		internal virtual void ReceiveEvaluatedSolution(com.qualavan.optquest.COptQuestSolution oqSol, OptimizationWrapper optQuest)
 		{
-			Solution solution = oqSol.Arc;
+			Solution solution = oqSol.solution;
 			solution.setEvaluated();
 
 			if (solution.isRejected())
@@ -353,12 +353,12 @@ namespace Optimization
 				Solution val = evaluatingSolutions[i];
 				if (val != null)
 				{
-					definition.GetUnevaluatedSolutions().Remove(val);
+					definition.GetUnevaluatedSolutions().InsertSolutionAtHead(val);
 					evaluatingSolutions[i] = null;
 				}
 			}
 
-			definition.TimeoutSeconds = definition.GetElitePool().bhb();
+			definition.CurrentIteration = definition.GetElitePool().GetTotalCount();
 			if (staggeredReplication)
 			{
 				lowestIteration = upperIteration + 1;
@@ -517,18 +517,18 @@ namespace Optimization
 		{
 			if (definition.GetSuggestedSolutions().Size() > 0)
 			{
-				return definition.GetSuggestedSolutions().GetBest();
+				return definition.GetSuggestedSolutions().RemoveFirstSolution();
 			}
 
 			if (definition.GetUnevaluatedSolutions().Size() > 0)
 			{
-				Solution val = definition.GetUnevaluatedSolutions().GetWorst();
+				Solution val = definition.GetUnevaluatedSolutions().RemoveFirstNonInitialSolution();
 				if (val != null)
 				{
 					return val;
 				}
 
-				return definition.GetUnevaluatedSolutions().GetBest();
+				return definition.GetUnevaluatedSolutions().RemoveFirstSolution();
 			}
 
 			return null;
@@ -538,7 +538,7 @@ namespace Optimization
 		{
 			if (definition.IsPauseFlagSet())
 			{
-				if (!staggeredReplication || definition.TimeoutSeconds + 1 > upperIteration)
+				if (!staggeredReplication || definition.CurrentIteration + 1 > upperIteration)
 				{
 					return true;
 				}
@@ -546,7 +546,7 @@ namespace Optimization
 				return false;
 			}
 
-			if (definition.GetIterationLimit() >= 0 && definition.TimeoutSeconds + 1 > definition.GetIterationLimit())
+			if (definition.GetIterationLimit() >= 0 && definition.CurrentIteration + 1 > definition.GetIterationLimit())
 			{
 				return true;
 			}
@@ -562,14 +562,14 @@ namespace Optimization
 				{
 					if (!definition.GetSuggestedSolutions().ContainsIteration(sol))
 					{
-						definition.GetSuggestedSolutions().Remove(sol);
+						definition.GetSuggestedSolutions().InsertSolutionAtHead(sol);
 					}
 
 					return;
 				}
 			}
 
-			definition.GetUnevaluatedSolutions().Remove(sol);
+			definition.GetUnevaluatedSolutions().InsertSolutionAtHead(sol);
 		}
 
 		protected internal virtual void StoreCompleted(Solution sol)
@@ -606,7 +606,7 @@ namespace Optimization
 				return true;
 			}
 
-			if (definition.TimeoutSeconds >= upperIteration)
+			if (definition.CurrentIteration >= upperIteration)
 			{
 				return false;
 			}
@@ -757,7 +757,7 @@ namespace Optimization
 
 		internal virtual int GetRemainingIterations()
 		{
-			return upperIteration - definition.TimeoutSeconds;
+			return upperIteration - definition.CurrentIteration;
 		}
 
 		protected internal virtual void LogState(string methodName)
@@ -767,9 +767,9 @@ namespace Optimization
 				return;
 			}
 
-			if (definition.TimeoutSeconds >= 30)
+			if (definition.CurrentIteration >= 30)
 			{
-				if (definition.TimeoutSeconds <= 50)
+				if (definition.CurrentIteration <= 50)
 				{
 					StringBuilder stringBuilder = new StringBuilder();
 					stringBuilder.Append("evaluatingSolutions = ");

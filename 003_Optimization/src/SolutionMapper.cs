@@ -115,8 +115,6 @@ namespace Optimization
 			return ReadSolutionFromModel(theSolution);
 		}
 
-		internal bool cqy(Solution theSolution, double[] coefficients) { return TryMapSolution(theSolution, coefficients); }
-
 		/// <summary>
 		/// Sets the netlip objective from the solution, or from the given
 		/// coefficients when they are supplied.
@@ -164,7 +162,7 @@ namespace Optimization
 						val = (val - v.GetLowerBound()) / v.GetStepSize();
 					}
 					afn(v.getNetlipID(), val);
-					afo(v.getNetlipID(), Math.Abs(40.0 * this.problem.RandomSource.bre()));
+					afo(v.getNetlipID(), Math.Abs(40.0 * this.problem.RandomSource.NextGaussian()));
 				}
 				else
 				{

@@ -182,9 +182,9 @@ namespace Optimization
             isSorted = false;
         }
 
-        internal virtual void PersistBuckets ()
+        internal virtual void ComputeBucketStatistics ()
         {
-            definition.Config.bkh(hashBuckets, definition);
+            definition.Config.ComputeBucketStatistics(hashBuckets, definition);
         }
     }
 }

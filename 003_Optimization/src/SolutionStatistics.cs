@@ -29,34 +29,34 @@ internal class SolutionStatistics
   internal int[] SlotCountsA = null;
   internal int[] SlotCountsB = null;
   internal int[] SlotCountsC = null;
-  internal int bjl = 0;
-  internal int bjm = 0;
-  internal int bjn = 0;
+  internal int NonlinearRepairSuccesses = 0;
+  internal int NonlinearRepairFailures = 0;
+  internal int RoundingRepairSuccesses = 0;
   internal int ShiftCount = 0;
   internal int ShiftHits = 0;
   internal int SwapCount = 0;
   internal int SwapHits = 0;
   internal int RestartCount = 0;
   internal int RestartHits = 0;
-  internal int bju = 0;
-  internal int ExpansionHits = 0;
-  internal int bjw = 0;
+  internal int RoundingMapperFailures = 0;
+  internal int RoundingRepairFailures = 0;
+  internal int PickOrSelectionRepairSuccesses = 0;
   internal int RejectHits = 0;
-  internal int BoundaryCount = 0;
+  internal int ResourceMappingRepairSuccesses = 0;
   internal int BoundaryHits = 0;
-  internal int SampleCount = 0;
-  internal int bkb = 0;
-  internal int bkc = 0;
-  internal int bkd = 0;
-  internal int bke = 0;
-  internal int bkf = 0;
-  internal int FinalizeCount = 0;
+  internal int TabuRepairSuccesses = 0;
+  internal int TabuRepairFailures = 0;
+  internal int FeasibleBoundChecks = 0;
+  internal int InfeasibleBoundChecks = 0;
+  internal int CrossedBoundCount = 0;
+  internal int DuplicateCount = 0;
+  internal int StoredSolutionCount = 0;
 
   internal SolutionStatistics()
   {
   }
 
-  internal virtual void bkh(Dictionary<int, HashBucket> theHashMap, SearchEngine theDef)
+  internal virtual void ComputeBucketStatistics(Dictionary<int, HashBucket> theHashMap, SearchEngine theDef)
   {
     totalSize = 0;
     bucketCount = -1;
@@ -207,7 +207,7 @@ internal class SolutionStatistics
     return SlotCountsC;
   }
 
-  internal virtual void bla()
+  internal virtual void AllocateCounterArrays()
   {
     if (StepTimings == null)
     {
@@ -239,19 +239,19 @@ internal class SolutionStatistics
     }
   }
 
-  public virtual int GetProbeCount()
+  public virtual int GetNonlinearRepairSuccesses()
   {
-    return bjl;
+    return NonlinearRepairSuccesses;
   }
 
-  public virtual int GetProbeHits()
+  public virtual int GetNonlinearRepairFailures()
   {
-    return bjm;
+    return NonlinearRepairFailures;
   }
 
-  public virtual int GetProbeMisses()
+  public virtual int GetRoundingRepairSuccesses()
   {
-    return bjn;
+    return RoundingRepairSuccesses;
   }
 
   public virtual int GetShiftCount()
@@ -284,19 +284,19 @@ internal class SolutionStatistics
     return RestartHits;
   }
 
-  public virtual int GetExpansionCount()
+  public virtual int GetRoundingMapperFailures()
   {
-    return bju;
+    return RoundingMapperFailures;
   }
 
-  public virtual int GetExpansionHits()
+  public virtual int GetRoundingRepairFailures()
   {
-    return ExpansionHits;
+    return RoundingRepairFailures;
   }
 
-  public virtual int GetBoundaryCount()
+  public virtual int GetResourceMappingRepairSuccesses()
   {
-    return BoundaryCount;
+    return ResourceMappingRepairSuccesses;
   }
 
   public virtual int GetBoundaryHits()
@@ -304,9 +304,9 @@ internal class SolutionStatistics
     return BoundaryHits;
   }
 
-  public virtual int GetRejectCount()
+  public virtual int GetPickOrSelectionRepairSuccesses()
   {
-    return bjw;
+    return PickOrSelectionRepairSuccesses;
   }
 
   public virtual int GetRejectHits()
@@ -314,39 +314,39 @@ internal class SolutionStatistics
     return RejectHits;
   }
 
-  public virtual int GetSampleCount()
+  public virtual int GetTabuRepairSuccesses()
   {
-    return SampleCount;
+    return TabuRepairSuccesses;
   }
 
-  public virtual int GetSampleHits()
+  public virtual int GetTabuRepairFailures()
   {
-    return bkb;
+    return TabuRepairFailures;
   }
 
-  public virtual int GetScanCount()
+  public virtual int GetFeasibleBoundChecks()
   {
-    return bkc;
+    return FeasibleBoundChecks;
   }
 
-  public virtual int GetScanHits()
+  public virtual int GetInfeasibleBoundChecks()
   {
-    return bkd;
+    return InfeasibleBoundChecks;
   }
 
-  public virtual int GetMergeCount()
+  public virtual int GetCrossedBoundCount()
   {
-    return bke;
+    return CrossedBoundCount;
   }
 
-  public virtual int GetMergeHits()
+  public virtual int GetDuplicateCount()
   {
-    return bkf;
+    return DuplicateCount;
   }
 
-  public virtual int GetFinalizeCount()
+  public virtual int GetStoredSolutionCount()
   {
-    return FinalizeCount;
+    return StoredSolutionCount;
   }
 }
 }

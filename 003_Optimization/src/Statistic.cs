@@ -68,11 +68,6 @@ namespace Optimization
 			return statisticKind;
 		}
 
-		internal virtual int cjs()
-		{
-			return GetStatistic();
-		}
-
 		internal virtual double GetStatisticValue()
 		{
 			return statisticParameter;

@@ -6,7 +6,7 @@ namespace Optimization
 
 		internal StreamingReplicationManager(SearchEngine oqDefinition) : base(oqDefinition)
 		{
-			batchSize = oqDefinition.GetSearchStatistics().GetBatchSize();
+			batchSize = oqDefinition.GetReplicationSettings().GetBatchSize();
 		}
 
 		internal override com.qualavan.optquest.COptQuestSolution GetNewSolution()
@@ -31,21 +31,21 @@ namespace Optimization
 
 			if (candidate.getReplicationId() == 0)
 			{
-				if (IsIterationLimitReached() || definition.TimeoutSeconds + 1 > upperIteration)
+				if (IsIterationLimitReached() || definition.CurrentIteration + 1 > upperIteration)
 				{
 					QueueSolution(candidate);
 					return null;
 				}
 
-				if (staggeredReplication && definition.TimeoutSeconds + 1 > upperIteration)
+				if (staggeredReplication && definition.CurrentIteration + 1 > upperIteration)
 				{
 					QueueSolution(candidate);
 					return null;
 				}
 
-				definition.TimeoutSeconds++;
+				definition.CurrentIteration++;
 				candidate.setReplicationId(1);
-				candidate.setIteration(definition.TimeoutSeconds);
+				candidate.setIteration(definition.CurrentIteration);
 			}
 
 			candidate.setEvaluationIndex(num);
@@ -58,7 +58,7 @@ namespace Optimization
 
 		internal override void ReceiveEvaluatedSolution(com.qualavan.optquest.COptQuestSolution oqSol, OptimizationWrapper optQuest)
 		{
-			Solution solution = oqSol.Arc;
+			Solution solution = oqSol.solution;
 			solution.setEvaluated();
 
 			if (solution.isRejected())

@@ -69,7 +69,7 @@ namespace Optimization
 				{
 					Solution ns = new Solution(definition);
 					ns.copyValuesFrom(s);
-					SolutionInfo si = new SolutionInfo(22, definition.TimeoutSeconds, solutionPool.ckp());
+					SolutionInfo si = new SolutionInfo(22, definition.CurrentIteration, solutionPool.GetSolutions());
 					si.SetParentAlgorithm(1009);
 					si.AddPathIteration(s.getIteration());
 					ns.setSolutionInfo(si);
@@ -149,7 +149,7 @@ namespace Optimization
 					ns.setVariableValue(tVar2, s.getVariableValue(tVar1));
 					ns.setVariableValue(tVar1, s.getVariableValue(tVar2));
 
-					SolutionInfo si = new SolutionInfo(22, definition.TimeoutSeconds, solutionPool.ckp());
+					SolutionInfo si = new SolutionInfo(22, definition.CurrentIteration, solutionPool.GetSolutions());
 					si.AddPathIteration(s.getIteration());
 					ns.setSolutionInfo(si);
 					TryAddSolution(ns);

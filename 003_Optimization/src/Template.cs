@@ -60,17 +60,5 @@ namespace Optimization
 		{
 			return rows.Count;
 		}
-
-		// the names the factorial design uses
-		internal int jo { get { return LevelCount; } }
-		internal bool jp { get { return IsDelimited; } }
-		internal virtual int js()
-		{
-			return GetRowCount();
-		}
-		internal virtual string jt(int index)
-		{
-			return GetRow(index);
-		}
 	}
 }

@@ -41,7 +41,7 @@ namespace Optimization
 			{
 				s.setVariableValue(var, 0.0);
 			}
-			si = new SolutionInfo(5, definition.TimeoutSeconds, solutionPool.ckp());
+			si = new SolutionInfo(5, definition.CurrentIteration, solutionPool.GetSolutions());
 			s.setSolutionInfo(si);
 
 			if (problemVariables.HasPermutationVariables())

@@ -22,12 +22,12 @@ namespace Optimization.Tests
 			Matrix a = new Matrix(Rows(new double[] { 0, 2, 1 }, new double[] { 1, 1, 1 }, new double[] { 2, 1, 3 }));
 			Matrix b = new Matrix(Rows(new double[] { 7 }, new double[] { 6 }, new double[] { 13 }));
 
-			double[][] x = a.dhf(b).dgt();
+			double[][] x = a.Solve(b).GetArray();
 			Assert.Equal(1, x[0][0], 10);
 			Assert.Equal(2, x[1][0], 10);
 			Assert.Equal(3, x[2][0], 10);
 
-			double[][] inverse = a.dhg().dgt();
+			double[][] inverse = a.Inverse().GetArray();
 			for (int i = 0; i < 3; i++)
 			{
 				for (int j = 0; j < 3; j++)
@@ -35,7 +35,7 @@ namespace Optimization.Tests
 					double sum = 0;
 					for (int k = 0; k < 3; k++)
 					{
-						sum += a.dgt()[i][k] * inverse[k][j];
+						sum += a.GetArray()[i][k] * inverse[k][j];
 					}
 					Assert.Equal(i == j ? 1 : 0, sum, 10);
 				}
@@ -50,7 +50,7 @@ namespace Optimization.Tests
 				new double[] { 0, 1, 0 }, new double[] { 0, 1, 1 }, new double[] { 0, 1, 2 }, new double[] { 0, 1, 3 }));
 			Matrix y = new Matrix(Rows(new double[] { 1.1 }, new double[] { 2.9 }, new double[] { 5.1 }, new double[] { 6.9 }));
 
-			double[] fit = x.dhf(y).dgy().dgt()[0];
+			double[] fit = x.Solve(y).Transpose().GetArray()[0];
 			Assert.Equal(0, fit[0]);
 			Assert.Equal(1.06, fit[1], 10);
 			Assert.Equal(1.96, fit[2], 10);
@@ -258,14 +258,14 @@ namespace Optimization.Tests
 			// 5 binaries, at most 2 ones; 32 points > 20 iterations, so subsets of 1, then 2 ones are enumerated
 			SearchEngine engine = Enumeration.Binaries(5, 5, new COptQuestLEConstraint("c", 2), 20);
 			EnumerationSearch search = new EnumerationSearch(engine, 0.0001, new EnumerationState { IsEnabled = true });
-			int duplicates = engine.Config.bkf;
+			int duplicates = engine.Config.DuplicateCount;
 			for (int round = 0; round < 3; round++)
 			{
 				search.Generate();
 			}
 			Assert.True(engine.IsStarted);
 			Assert.Equal(15, search.GetGeneratedSolutions().Count);
-			Assert.Equal(duplicates, engine.Config.bkf);
+			Assert.Equal(duplicates, engine.Config.DuplicateCount);
 		}
 	}
 

@@ -52,7 +52,7 @@ namespace Optimization.Tests
 		{
 			HashSet<int> algorithms = new HashSet<int>();
 			for (int i = 1; i <= GetNumberofCompletedIterations(); i++)
-				algorithms.Add(GetIterationSolution(i).Arc.getSolutionInfo().GetAlgorithm());
+				algorithms.Add(GetIterationSolution(i).solution.getSolutionInfo().GetAlgorithm());
 			return algorithms;
 		}
 	}
@@ -213,7 +213,7 @@ namespace Optimization.Tests
 			p.Set(false, s => Math.Pow(s.GetVariableValue(x) - 1, 2) + Math.Pow(s.GetVariableValue(y) + 2, 2));
 			COptQuestSolution best = p.Run(60);
 			Assert.Equal(0, best.GetObjectiveValue(p.Objective));
-			Assert.Equal(SolutionInfo.Krig, best.Arc.getSolutionInfo().GetAlgorithm());
+			Assert.Equal(SolutionInfo.Krig, best.solution.getSolutionInfo().GetAlgorithm());
 		}
 	}
 
@@ -246,7 +246,7 @@ namespace Optimization.Tests
 			foreach (COptQuestSolution s in p.GetPatternFrontier())
 			{
 				ParetoFrontSolver lp = new ParetoFrontSolver(context);
-				Assert.True(lp.Solve(s.Arc));
+				Assert.True(lp.Solve(s.solution));
 				Assert.Equal(shortfall[(int)s.GetObjectiveValue(f1)], lp.GetObjectiveValue(), 6);
 			}
 		}

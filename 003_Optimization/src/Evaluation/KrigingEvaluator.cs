@@ -25,7 +25,7 @@ namespace Evaluation
 		/// <param name="dimIdxs"> Dimension indexes </param>
 		/// <param name="def"> Optimization definition </param>
 		/// <param name="varPrecision"> Precision to use for floating point variables. </param>
-		internal KrigingEvaluator(eu candidates, ev revisitCriterias, COptQuestKrigEvaluator[] evaluators, IList<int> dimIdxs, SearchEngine def, double varPrecision) : base(def, varPrecision)
+		internal KrigingEvaluator(CandidatePoints candidates, RevisitCriteria revisitCriterias, COptQuestKrigEvaluator[] evaluators, IList<int> dimIdxs, SearchEngine def, double varPrecision) : base(def, varPrecision)
 		{
 		}
 

@@ -27,10 +27,10 @@ namespace LinearAlgebra
 		internal CholeskyDecomposition(Matrix Arg)
 		{
 			// Initialize.
-			double[][] A = Arg.dgt();
-			this.dimension = Arg.dgv();
-			factor = MathUtil.gn(dimension, dimension);
-			isSymmetricPositiveDefinite = (Arg.dgw() == dimension);
+			double[][] A = Arg.GetArray();
+			this.dimension = Arg.GetRowCount();
+			factor = MathUtil.CreateZeroArray(dimension, dimension);
+			isSymmetricPositiveDefinite = (Arg.GetColumnCount() == dimension);
 
 			// Main loop.
 			for (int j = 0; j < dimension; j++)

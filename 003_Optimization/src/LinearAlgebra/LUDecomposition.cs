@@ -17,14 +17,14 @@ namespace LinearAlgebra
 
 		internal LUDecomposition(Matrix A)
 		{
-			n = A.dgv();
-			lu = MathUtil.gn(n, n);
+			n = A.GetRowCount();
+			lu = MathUtil.CreateZeroArray(n, n);
 			double largest = 0;
 			for (int i = 0; i < n; i++)
 			{
 				for (int j = 0; j < n; j++)
 				{
-					lu[i][j] = A.dgt()[i][j];
+					lu[i][j] = A.GetArray()[i][j];
 					largest = Math.Max(largest, Math.Abs(lu[i][j]));
 				}
 			}
@@ -71,13 +71,13 @@ namespace LinearAlgebra
 
 		/// <summary>
 		/// Solves A * X = B. </summary>
-		internal virtual Matrix dgo(Matrix B)
+		internal virtual Matrix Solve(Matrix B)
 		{
-			int nx = B.dgw();
-			double[][] y = MathUtil.gn(n, nx);
+			int nx = B.GetColumnCount();
+			double[][] y = MathUtil.CreateZeroArray(n, nx);
 			for (int i = 0; i < n; i++)
 			{
-				Array.Copy(B.dgt()[rowOrder[i]], y[i], nx);
+				Array.Copy(B.GetArray()[rowOrder[i]], y[i], nx);
 			}
 			for (int r = 0; r < rank; r++)
 			{
@@ -91,7 +91,7 @@ namespace LinearAlgebra
 				}
 			}
 
-			double[][] x = MathUtil.gn(n, nx);
+			double[][] x = MathUtil.CreateZeroArray(n, nx);
 			for (int r = rank - 1; r >= 0; r--)
 			{
 				int k = pivotColumns[r];

@@ -18,26 +18,26 @@ namespace LinearAlgebra
 			columns = array[0].Length;
 		}
 
-		internal virtual double[][] dgt()
+		internal virtual double[][] GetArray()
 		{
 			return data;
 		}
 
-		internal virtual int dgv()
+		internal virtual int GetRowCount()
 		{
 			return rows;
 		}
 
-		internal virtual int dgw()
+		internal virtual int GetColumnCount()
 		{
 			return columns;
 		}
 
 		/// <summary>
 		/// The transpose. </summary>
-		internal virtual Matrix dgy()
+		internal virtual Matrix Transpose()
 		{
-			double[][] t = MathUtil.gn(columns, rows);
+			double[][] t = MathUtil.CreateZeroArray(columns, rows);
 			for (int i = 0; i < rows; i++)
 			{
 				for (int j = 0; j < columns; j++)
@@ -51,37 +51,37 @@ namespace LinearAlgebra
 		/// <summary>
 		/// Solves this * X = B: exactly when this is square, in the least squares sense
 		/// (normal equations) otherwise. </summary>
-		internal virtual Matrix dhf(Matrix B)
+		internal virtual Matrix Solve(Matrix B)
 		{
 			if (rows == columns)
 			{
-				return new LUDecomposition(this).dgo(B);
+				return new LUDecomposition(this).Solve(B);
 			}
-			Matrix t = dgy();
-			return new LUDecomposition(t.Times(this)).dgo(t.Times(B));
+			Matrix t = Transpose();
+			return new LUDecomposition(t.Times(this)).Solve(t.Times(B));
 		}
 
 		/// <summary>
 		/// The inverse of a square matrix. </summary>
-		internal virtual Matrix dhg()
+		internal virtual Matrix Inverse()
 		{
-			double[][] identity = MathUtil.gn(rows, rows);
+			double[][] identity = MathUtil.CreateZeroArray(rows, rows);
 			for (int i = 0; i < rows; i++)
 			{
 				identity[i][i] = 1;
 			}
-			return dhf(new Matrix(identity));
+			return Solve(new Matrix(identity));
 		}
 
 		private Matrix Times(Matrix B)
 		{
-			double[][] b = B.dgt();
-			double[][] product = MathUtil.gn(rows, B.dgw());
+			double[][] b = B.GetArray();
+			double[][] product = MathUtil.CreateZeroArray(rows, B.GetColumnCount());
 			for (int i = 0; i < rows; i++)
 			{
 				for (int k = 0; k < columns; k++)
 				{
-					for (int j = 0; j < B.dgw(); j++)
+					for (int j = 0; j < B.GetColumnCount(); j++)
 					{
 						product[i][j] += data[i][k] * b[k][j];
 					}

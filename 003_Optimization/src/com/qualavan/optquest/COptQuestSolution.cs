@@ -6,93 +6,93 @@ namespace com.qualavan.optquest
 
     public class COptQuestSolution {
 
-        internal Optimization.Solution Arc;
+        internal Optimization.Solution solution;
         internal COptQuestSolution(Optimization.Solution sol)
         {
-            Arc = sol;
+            solution = sol;
         }
 
         public virtual int GetPID()
         {
-            return Arc.getPID().Value;
+            return solution.getPID().Value;
         }
 
         public virtual double GetVariableValue(COptQuestVariable var)
         {
-            return Arc.getVariableValue(var);
+            return solution.getVariableValue(var);
         }
 
         public virtual void SetVariableValue(COptQuestVariable var, double varValue)
         {
-            Arc.setVariableValue(var, varValue);
+            solution.setVariableValue(var, varValue);
         }
 
         [System.Obsolete]
         public virtual double GetObjectiveValue()
         {
-            if (Arc.cmj.IsFrontierMultiObjective())
+            if (solution.engine.IsFrontierMultiObjective())
             {
                 throw new COptQuestException(-16000);
             }
-            return Arc.getObjectiveValue();
+            return solution.getObjectiveValue();
         }
 
         [System.Obsolete]
         public virtual void SetObjectiveValue(double objValue)
         {
-            if (Arc.cmj.GetObjective() is COptQuestMultiObjective)
+            if (solution.engine.GetObjective() is COptQuestMultiObjective)
             {
                 return;
             }
 		
-            var obj = (COptQuestSingleObjective) Arc.cmj.GetObjective();
-            Arc.setObjectiveValue(obj, objValue);
+            var obj = (COptQuestSingleObjective) solution.engine.GetObjective();
+            solution.setObjectiveValue(obj, objValue);
         }
 
         public virtual void SetObjectiveValue(COptQuestSingleObjective obj, double objValue)
         {
-            Arc.setObjectiveValue(obj, objValue);
+            solution.setObjectiveValue(obj, objValue);
         }
 
         public virtual void SetObjectiveValue(COptQuestObjective obj, double objValue)
         {
-            Arc.setObjectiveValue(obj, objValue);
+            solution.setObjectiveValue(obj, objValue);
         }
 
         public virtual double GetObjectiveValue(COptQuestObjective obj)
         {
-            return Arc.getObjectiveValue(obj);
+            return solution.getObjectiveValue(obj);
         }
 
         public virtual double GetObjectiveValue(COptQuestSingleObjective singleObj)
         {
-            return Arc.getObjectiveValue((COptQuestObjective) singleObj);
+            return solution.getObjectiveValue((COptQuestObjective) singleObj);
         }
 	
         public virtual double GetObjectiveValue(COptQuestWeightedMultiObjective weightedObj)
         {
-            return Arc.getObjectiveValue((COptQuestObjective) weightedObj);
+            return solution.getObjectiveValue((COptQuestObjective) weightedObj);
         }
 	
         public virtual double GetObjectiveValue(COptQuestUserControlledObjective userObj)
         {
-            return Arc.getObjectiveValue((COptQuestObjective) userObj);
+            return solution.getObjectiveValue((COptQuestObjective) userObj);
         }
 
         public virtual double GetObjectiveValue(COptQuestStringObjective stringObj)
         {
-            return Arc.getObjectiveValue((COptQuestObjective) stringObj);
+            return solution.getObjectiveValue((COptQuestObjective) stringObj);
         }
 
 
         public virtual double GetRequirementValue(COptQuestRequirement req)
         {
-            return Arc.getRequirementValue(req);
+            return solution.getRequirementValue(req);
         }
 	
         public virtual void SetRequirementValue(COptQuestRequirement req, double reqValue)
         {
-            Arc.setRequirementValue(req, reqValue);
+            solution.setRequirementValue(req, reqValue);
         }
 
         public virtual double GetConstraintLHS(COptQuestStringConstraint con)
@@ -102,7 +102,7 @@ namespace com.qualavan.optquest
 
         public virtual double GetConstraintLHS(COptQuestStringConstraint con, int clause)
         {
-            return con.getLHSValue(this.Arc, clause);
+            return con.getLHSValue(this.solution, clause);
         }
 	
         public virtual double GetConstraintRHS(COptQuestStringConstraint con)
@@ -112,66 +112,66 @@ namespace com.qualavan.optquest
 	
         public virtual double GetConstraintRHS(COptQuestStringConstraint con, int clause)
         {
-            return con.getRHSValue(this.Arc, clause);
+            return con.getRHSValue(this.solution, clause);
         }
 
         public virtual double SolveExpression(String str)
         {
-            Optimization.EquationParser2 exp = new Optimization.EquationParser2(Arc.cmj);
+            Optimization.EquationParser2 exp = new Optimization.EquationParser2(solution.engine);
             if (exp.ParseExpression(str) == false)
             {
                 throw new COptQuestException(- 11064, exp.GetErrorCode(), exp.GetErrorFragment());
             }
-            return exp.Evaluate(Arc);
+            return exp.Evaluate(solution);
         }
 
         public virtual int GetIteration()
         {
-            return Arc.getIteration();
+            return solution.getIteration();
         }
 
         public virtual bool IsFeasible()
         {
-            if (!Arc.isEvaluated())
+            if (!solution.isEvaluated())
             {
                 throw new COptQuestException(-11400);
             }
-            return Arc.isFeasible();
+            return solution.isFeasible();
         }
     
         public virtual bool IsMinimize()
         {
-            return Arc.isMinimize();
+            return solution.isMinimize();
         }
     
         public virtual bool IsMaximize()
         {
-            return Arc.isMaximize();
+            return solution.isMaximize();
         }
 
         public virtual bool IsFeasible(COptQuestStringConstraint constraint)
         {
-            return constraint.isFeasible(this.Arc, false);
+            return constraint.isFeasible(this.solution, false);
         }
 	
         public virtual bool IsFeasible(COptQuestRequirement req)
         {
-            return req.isFeasible(this.Arc);
+            return req.isFeasible(this.solution);
         }
 	
         public virtual bool IsFeasible(COptQuestOrRequirement requirement)
         {
-            return requirement.isFeasible(this.Arc);
+            return requirement.isFeasible(this.solution);
         }
 
         public virtual bool SolutionMetConfidence()
         {
-            return Arc.metConfidence();
+            return solution.metConfidence();
         }
 
         public virtual bool SolutionMetConfidence(COptQuestSingleObjective objective)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -179,12 +179,12 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 15008);
             }
-            return Arc.metConfidence(objective);
+            return solution.metConfidence(objective);
         }
 	
         public virtual bool SolutionMetConfidence(COptQuestRequirement theReq)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -192,13 +192,13 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 15008);
             }
-            return Arc.metConfidence(theReq);
+            return solution.metConfidence(theReq);
         }
 
 
         public virtual double GetConfidenceWidth(COptQuestSingleObjective objective)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -206,7 +206,7 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 15008);
             }
-            return Arc.getConfidenceWidth(objective);
+            return solution.getConfidenceWidth(objective);
         }
 	
         public virtual double GetConfidenceWidth(COptQuestRequirement requirement)
@@ -215,41 +215,41 @@ namespace com.qualavan.optquest
             {
                 throw new COptQuestException(- 15008);
             }
-            return Arc.getConfidenceWidth(requirement);
+            return solution.getConfidenceWidth(requirement);
         }
 
         public virtual bool GetRejectSolution()
         {
-            return this.Arc.isRejected();
+            return this.solution.isRejected();
         }
 	
         public virtual void RejectSolution()
         {
-            this.Arc.rejectSolution();
+            this.solution.rejectSolution();
         }
 
         public virtual double CalculateStatisticOnMeasure(int measure, int statistic, double statisticValue)
         {
-            return this.Arc.cmj.Evaluator.ComputeStatistic(this.Arc, measure, statistic, statisticValue);
+            return this.solution.engine.Evaluator.ComputeStatistic(this.solution, measure, statistic, statisticValue);
         }
 	
         public virtual double[] CalculateObservationsOnMeasure(int measure)
         {
-            return this.Arc.cmj.Evaluator.ComputeObservationsOnMeasure(this.Arc, measure);
+            return this.solution.engine.Evaluator.ComputeObservationsOnMeasure(this.solution, measure);
         }
 
         public virtual int GetReplication()
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 return 1;
             }
-            return Arc.getReplicationId();
+            return solution.getReplicationId();
         }
 	
         public virtual bool IsLastReplication()
         {
-            if (Arc.getTerminationReason() == 0)
+            if (solution.getTerminationReason() == 0)
             {
                 return false;
             }
@@ -258,16 +258,16 @@ namespace com.qualavan.optquest
 	
         public virtual int GetReplicationTerminationReason()
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getTerminationReason();
+            return solution.getTerminationReason();
         }
 	
         public virtual String GetReplicationTerminationReasonString()
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -276,208 +276,208 @@ namespace com.qualavan.optquest
 
         public virtual bool IsValidSolution()
         {
-            return Arc.isValidSolution();
+            return solution.isValidSolution();
         }
 
         public virtual bool IsConstraintFeasible(COptQuestConstraint constraint)
         {
-            return constraint.isFeasible(this.Arc, false);
+            return constraint.isFeasible(this.solution, false);
         }
 	
         public virtual bool IsConstraintFeasible(COptQuestCompoundConstraint constraint)
         {
-            return ((COptQuestOrConstraint) constraint).isFeasible(this.Arc, false);
+            return ((COptQuestOrConstraint) constraint).isFeasible(this.solution, false);
         }
 	
         public virtual bool IsConstraintFeasible(COptQuestStringConstraint constraint)
         {
-            return constraint.isFeasible(this.Arc, false);
+            return constraint.isFeasible(this.solution, false);
         }
 
         public virtual bool AreConstraintsValid()
         {
-            return Arc.areConstraintsValid(false);
+            return solution.areConstraintsValid(false);
         }
 
         public virtual bool IsVariableFeasible(COptQuestVariable variable)
         {
-            return variable.IsValidValue(Arc.getVariableValue(variable), 0.00001);
+            return variable.IsValidValue(solution.getVariableValue(variable), 0.00001);
         }
 
         public virtual bool AreVariablesValid()
         {
-            return this.Arc.areVariablesValid(0.00001);
+            return this.solution.areVariablesValid(0.00001);
         }
 
         public virtual double GetFeasibilityIndex()
         {
-            return this.Arc.getInfeasibilityIndex();
+            return this.solution.getInfeasibilityIndex();
         }
 	
         public virtual bool IsEvaluated()
         {
-            return this.Arc.isEvaluated();
+            return this.solution.isEvaluated();
         }
 
         public virtual bool IsRejected()
         {
-            return this.Arc.isRejected();
+            return this.solution.isRejected();
         }
 	
         public virtual bool IsUsingReplications()
         {
-            return this.Arc.cmj.IsFreshSearch;
+            return this.solution.engine.IsFreshSearch;
         }
 
 	//Replications Methods
         public virtual IList<double> GetReplicationValues(COptQuestSingleObjective objective)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValues(objective);
+            return solution.getReplicationValues(objective);
         }
 	
         public virtual IList<double> GetReplicationValues(COptQuestUserControlledObjective userObj)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValues((COptQuestSingleObjective) userObj);
+            return solution.getReplicationValues((COptQuestSingleObjective) userObj);
         }
 	
         public virtual IList<double> GetReplicationValues(COptQuestStringObjective stringObj)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValues((COptQuestSingleObjective) stringObj);
+            return solution.getReplicationValues((COptQuestSingleObjective) stringObj);
         }
 	
         public virtual IList<double> GetReplicationValues(COptQuestWeightedMultiObjective objective)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValues(objective);
+            return solution.getReplicationValues(objective);
         }
 	
         public virtual IList<double> GetReplicationValues(COptQuestRequirement requirement)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValues(requirement);
+            return solution.getReplicationValues(requirement);
         }
 
         public virtual IList<double> GetReplicationValues(COptQuestUserControlledVariable userVar)
         {
-            return Arc.getReplicationValues(userVar);
+            return solution.getReplicationValues(userVar);
         }
 
         public virtual double GetReplicationStandardDeviation()
         {
-            if (Arc.cmj.IsFrontierMultiObjective())
+            if (solution.engine.IsFrontierMultiObjective())
             {
                 throw new COptQuestException(-16000);
             }
-            return GetReplicationStandardDeviation(Arc.cmj.GetObjective());
+            return GetReplicationStandardDeviation(solution.engine.GetObjective());
         }
 
         public virtual double GetReplicationStandardDeviation(COptQuestObjective objective)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
             IList<double> values = objective is COptQuestWeightedMultiObjective
-                ? Arc.getReplicationValues((COptQuestWeightedMultiObjective) objective)
-                : Arc.getReplicationValues((COptQuestSingleObjective) objective);
+                ? solution.getReplicationValues((COptQuestWeightedMultiObjective) objective)
+                : solution.getReplicationValues((COptQuestSingleObjective) objective);
             return Optimization.Statistics.StandardDeviation(new List<double>(values).ToArray());
         }
 
         internal virtual Optimization.Solution GetRawSolution()
         {
-            return Arc;
+            return solution;
         }
 	
         public virtual int GetReplicationCount()
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.replicationCount();
+            return solution.replicationCount();
         }
 	
         public virtual double? GetReplicationValue(COptQuestSingleObjective objective, int replication)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValue(objective, replication);
+            return solution.getReplicationValue(objective, replication);
         }
 	
         public virtual double? GetReplicationValue(COptQuestUserControlledObjective userObj, int replication)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValue((COptQuestSingleObjective) userObj, replication);
+            return solution.getReplicationValue((COptQuestSingleObjective) userObj, replication);
         }
 	
         public virtual double? GetReplicationValue(COptQuestStringObjective stringObj, int replication)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValue((COptQuestSingleObjective) stringObj, replication);
+            return solution.getReplicationValue((COptQuestSingleObjective) stringObj, replication);
         }
 	
         public virtual double? GetReplicationValue(COptQuestWeightedMultiObjective objective, int replication)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValue(objective, replication);
+            return solution.getReplicationValue(objective, replication);
         }
 	
         public virtual double? GetReplicationValue(COptQuestRequirement requirement, int replication)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValue(requirement, replication);
+            return solution.getReplicationValue(requirement, replication);
         }
 	
         public virtual double? GetReplicationValue(COptQuestUserControlledVariable userVar, int replication)
         {
-            if (Arc.cmj.IsFreshSearch == false)
+            if (solution.engine.IsFreshSearch == false)
             {
                 throw new COptQuestException(- 11092);
             }
-            return Arc.getReplicationValue(userVar, replication);
+            return solution.getReplicationValue(userVar, replication);
         }
 	
         public virtual void SetIterationAndReplication(int iteration, int replication)
         {
-            Arc.setIteration(iteration);
-            Arc.setReplicationId(replication);
+            solution.setIteration(iteration);
+            solution.setReplicationId(replication);
         }
 	
         public virtual int GetCompletionOrder(int replication)
         {
-            return Arc.getCompletionOrder(replication);
+            return solution.getCompletionOrder(replication);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace com.qualavan.optquest
                 var s = new COptQuestSolution(sol);
                 solutions.Add(s);
             }
-            searchEngine = solutionArray[0].cmj;
+            searchEngine = solutionArray[0].engine;
         }
 
         public virtual void SetSolutionFilter(ISolutionFilter userFilter)

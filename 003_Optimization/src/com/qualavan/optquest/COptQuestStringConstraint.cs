@@ -363,7 +363,7 @@ namespace com.qualavan.optquest
             {
                 if (clause.HasMoreTerms())
                 {
-                    clause.heldBounds.Add(new KeyValuePair<int, double>(engine.TimeoutSeconds, clause.Rhs()));
+                    clause.heldBounds.Add(new KeyValuePair<int, double>(engine.CurrentIteration, clause.Rhs()));
                     clause.parser.ReparseSides();
                     moved = true;
                 }

@@ -1,6 +1,6 @@
 namespace Optimization
 {
-	internal class ev
+	internal class CandidatePoints
 	{
 	}
 }

@@ -1,6 +1,6 @@
 namespace Optimization
 {
-	internal class eu
+	internal class RevisitCriteria
 	{
 	}
 }
