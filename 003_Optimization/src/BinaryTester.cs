@@ -4,7 +4,7 @@ namespace Optimization
 {
 	/// <summary>
 	/// Maps a solution onto the linear constraints, with the zero-one variables kept
-	/// binary (hr(true)) or relaxed to the range [0,1] (hr(false)).
+	/// binary (SetZeroOneVariablesInteger(true)) or relaxed to the range [0,1] (SetZeroOneVariablesInteger(false)).
 	/// </summary>
 	internal class BinaryTester : SolutionMapper
 	{
@@ -12,13 +12,13 @@ namespace Optimization
 		{
 		}
 
-		internal virtual void hr(bool binary)
+		internal virtual void SetZeroOneVariablesInteger(bool binary)
 		{
 			foreach (COptQuestVariable variable in variables)
 			{
 				if (variable.isZeroOne())
 				{
-					afa(variable.getNetlipID(), binary);
+					SetVariableInteger(variable.getNetlipID(), binary);
 				}
 			}
 		}

@@ -59,7 +59,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       {
         SolutionOperators.AssignAscending(definition, sol);
       }
-      cLP.hr(true);
+      cLP.SetZeroOneVariablesInteger(true);
       if (cLP.TryMapSolution(sol, null))
       {
         solInfo = new SolutionInfo(4, definition.CurrentIteration, solutionPool.GetSolutions());
@@ -70,7 +70,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
         }
         TryAddSolution(sol);
       }
-      cLP.hr(false);
+      cLP.SetZeroOneVariablesInteger(false);
 
       sol = new Solution(definition);
       foreach (COptQuestVariable varOpt in variables)

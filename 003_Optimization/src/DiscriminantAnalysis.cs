@@ -86,7 +86,7 @@ namespace Optimization {
 				SelectGroups();
 				BuildSubproblem();
 				Solve();
-				if (!afh()) {
+				if (!IsFeasible()) {
 					return;
 				}
 				AddDiscriminantConstraint();
@@ -106,14 +106,14 @@ namespace Optimization {
 				double scale = 1;
 				Console.WriteLine();
 				for (int j = 0; j < variables.Count; j++) {
-					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j + 1) / scale, 14) + " ");
+					Console.Write(Formatter.FormatEightDecimalsSpaced(GetVariableValue(j + 1) / scale, 14) + " ");
 				}
 				Console.Write("<=");
 				Console.Write(Formatter.FormatEightDecimalsSpaced(c.GetRHS() / scale, 14));
 				Console.WriteLine();
 				scale = c.getNetlipScale();
 				for (int j = 0; j < variables.Count; j++) {
-					Console.Write(Formatter.FormatEightDecimalsSpaced(afl(j + 1) / scale, 14) + " ");
+					Console.Write(Formatter.FormatEightDecimalsSpaced(GetVariableValue(j + 1) / scale, 14) + " ");
 				}
 				Console.Write("<=");
 				Console.Write(Formatter.FormatEightDecimalsSpaced(c.GetRHS() / scale, 14));
@@ -144,10 +144,10 @@ namespace Optimization {
 			for (int i = 0; i < variables.Count; i++) {
 				COptQuestVariable var = variables[i];
 				// Convert the best violation to constraints
-				double coeff = afl(i + 1);
+				double coeff = GetVariableValue(i + 1);
 				c.AddVariable(var, coeff);
 			}
-			c.SetRHS(afl(RhsColumn));
+			c.SetRHS(GetVariableValue(RhsColumn));
 			c.setTemporary(true);
 			// Calculate scale for this constraint when comparing it to others
 			c.calculateNetlipScale();
@@ -220,11 +220,11 @@ namespace Optimization {
 				}
 			}
 			Console.WriteLine();
-			aer();
+			PrintConstraintRows();
 		}
 
 		private void Solve() {
-			agg("Discriminant Analysis");
+			Optimize("Discriminant Analysis");
 		}
 
 		private void SelectGroups() {
@@ -294,7 +294,7 @@ namespace Optimization {
 
 			ColumnCount = nvar + ng + nb + nsl + ne1 + na + onc;
 
-			aeu(ColumnCount);
+			SetVariableCount(ColumnCount);
 
 			GoodSlackStart = nvar + 1;
 			BadSlackStart = GoodSlackStart + ng;
@@ -305,32 +305,32 @@ namespace Optimization {
 			int j = 1;
 			int i;
 			for (i = 0; i < nvar; i++) {
-				afa(j, false);
-				aez(j, -999999);
-				aey(j, 999999);
+				SetVariableInteger(j, false);
+				SetVariableLowerBound(j, -999999);
+				SetVariableUpperBound(j, 999999);
 				j++;
 			}
 
 			for (i = 0; i < ((ng + nb) + nsl); i++) {
-				afa(j, false);
-				aez(j, 0);
-				aey(j, 999999);
+				SetVariableInteger(j, false);
+				SetVariableLowerBound(j, 0);
+				SetVariableUpperBound(j, 999999);
 				j++;
 			}
 
 			for (i = 0; i < (ne1 + na); i++) {
-				afa(j, false);
-				aez(j, 0);
-				aey(j, 999999);
+				SetVariableInteger(j, false);
+				SetVariableLowerBound(j, 0);
+				SetVariableUpperBound(j, 999999);
 				j++;
 			}
 
-			afa(j, false);
-			aez(j, -999999);
-			aey(j, 999999);
+			SetVariableInteger(j, false);
+			SetVariableLowerBound(j, -999999);
+			SetVariableUpperBound(j, 999999);
 
 			j++;
-			aev(goodGroup.Count + badGroup.Count + 1);
+			SetConstraintCount(goodGroup.Count + badGroup.Count + 1);
 
 			// Add the Constraints for the good and bad solution groups
 			int cons_cnt = GoodSlackStart;
@@ -348,15 +348,15 @@ namespace Optimization {
 					colno++;
 					double coeff = sol.getVariableValue(var);
 					// Coefficient
-					aff(rrow, colno, coeff);
+					SetConstraintCoefficient(rrow, colno, coeff);
 				}
 				// Set the Good constraint slack variable
-				aff(rrow, cons_cnt, 1);
+				SetConstraintCoefficient(rrow, cons_cnt, 1);
 				cons_cnt++;
-				aff(rrow, AllSlackStart, 1);
-				aff(rrow, RhsColumn, -1);
-				afd(rrow, 0);
-				afb(rrow, 1);
+				SetConstraintCoefficient(rrow, AllSlackStart, 1);
+				SetConstraintCoefficient(rrow, RhsColumn, -1);
+				SetRightHandSide(rrow, 0);
+				SetConstraintType(rrow, 1);
 				rrow++;
 			}
 
@@ -372,19 +372,19 @@ namespace Optimization {
 					colno++;
 					double coeff = sol.getVariableValue(var);
 					// Coefficient
-					aff(rrow, colno, coeff);
+					SetConstraintCoefficient(rrow, colno, coeff);
 				}
 				// Set the Bad constraint slack variable
-				aff(rrow, ocons_cnt, -1);
+				SetConstraintCoefficient(rrow, ocons_cnt, -1);
 				ocons_cnt++;
-				aff(rrow, e1_cons_cnt, 1);
+				SetConstraintCoefficient(rrow, e1_cons_cnt, 1);
 				e1_cons_cnt++;
-				aff(rrow, AllSlackStart, -1);
-				aff(rrow, AllViolationStart, 1);
-				aff(rrow, RhsColumn, -1);
+				SetConstraintCoefficient(rrow, AllSlackStart, -1);
+				SetConstraintCoefficient(rrow, AllViolationStart, 1);
+				SetConstraintCoefficient(rrow, RhsColumn, -1);
 				// Set Violation constraint, need at least one violation
-				afd(rrow, 0);
-				afb(rrow, 1);
+				SetRightHandSide(rrow, 0);
+				SetConstraintType(rrow, 1);
 				rrow++;
 			}
 
@@ -393,23 +393,23 @@ namespace Optimization {
 			int tn2 = badGroup.Count;
 			cons_cnt = GoodSlackStart;
 			for (i = 0; i < tn1; i++) {
-				aff(rrow, cons_cnt, tn1);
+				SetConstraintCoefficient(rrow, cons_cnt, tn1);
 				cons_cnt++;
 			}
 			ocons_cnt = BadSlackStart;
 			e1_cons_cnt = ViolationStart;
 			for (i = 0; i < tn2; i++) {
-				aff(rrow, ocons_cnt, tn2);
+				SetConstraintCoefficient(rrow, ocons_cnt, tn2);
 				ocons_cnt++;
-				aff(rrow, e1_cons_cnt, -tn2);
+				SetConstraintCoefficient(rrow, e1_cons_cnt, -tn2);
 				e1_cons_cnt++;
 			}
 			// Set the old constraint error value
-			aff(rrow, AllViolationStart, -tn2);
-			aff(rrow, AllSlackStart, tn1 + tn2);
+			SetConstraintCoefficient(rrow, AllViolationStart, -tn2);
+			SetConstraintCoefficient(rrow, AllSlackStart, tn1 + tn2);
 			// Set the old constraint error and the constraint violation equality
-			afd(rrow, 1);
-			afb(rrow, 1);
+			SetRightHandSide(rrow, 1);
+			SetConstraintType(rrow, 1);
 
 			int bG = 10;
 			int bB = 1;
@@ -420,17 +420,17 @@ namespace Optimization {
 			cons_cnt = GoodSlackStart;
 			e1_cons_cnt = ViolationStart;
 			for (i = 0; i < goodGroup.Count; i++) {
-				afe(cons_cnt, -bB);
+				SetObjectiveCoefficient(cons_cnt, -bB);
 				cons_cnt++;
 			}
 			for (i = 0; i < badGroup.Count; i++) {
-				afe(ocons_cnt, -bB);
+				SetObjectiveCoefficient(ocons_cnt, -bB);
 				ocons_cnt++;
-				afe(e1_cons_cnt, bG);
+				SetObjectiveCoefficient(e1_cons_cnt, bG);
 				e1_cons_cnt++;
 			}
-			afe(AllSlackStart, -big_m2);
-			afe(AllViolationStart, big_m);
+			SetObjectiveCoefficient(AllSlackStart, -big_m2);
+			SetObjectiveCoefficient(AllViolationStart, big_m);
 		}
 	}
 }

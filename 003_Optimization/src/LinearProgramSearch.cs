@@ -35,7 +35,7 @@ namespace Optimization
 			}
 
 			x.setSolutionInfo(new SolutionInfo(50));
-			if (TryAddSolution(x) && !feasibilityPump.afj())
+			if (TryAddSolution(x) && !feasibilityPump.IsNotProvenOptimal())
 			{
 				definition.ResetRequested = true;
 			}
@@ -46,7 +46,7 @@ namespace Optimization
 			definition.AssignIds();
 			LinearSolver fp = new LinearSolver(definition);
 			fp.Prepare(coefficients);
-			fp.afp(0);
+			fp.SetOptimalityGap(0);
 			Solution @new = new Solution(definition);
 			fp.SolveInto(@new);
 			if (fp.IsSolved())

@@ -65,11 +65,11 @@ internal class LinearSolver : SolutionMapper
 
     if (problem.GetObjective().IsMaximize())
     {
-      aex();
+      SetMaximize();
     }
     else
     {
-      aew();
+      SetMinimize();
     }
 
     if (coefficients != null)
@@ -82,7 +82,7 @@ internal class LinearSolver : SolutionMapper
         {
           coeff *= v.GetStepSize();
         }
-        afe(v.getNetlipID(), coeff);
+        SetObjectiveCoefficient(v.getNetlipID(), coeff);
       }
     }
     else if (problem.GetObjective() is COptQuestObjectiveFunction)
@@ -97,7 +97,7 @@ internal class LinearSolver : SolutionMapper
         {
           coeff *= v.GetStepSize();
         }
-        afe(v.getNetlipID(), coeff);
+        SetObjectiveCoefficient(v.getNetlipID(), coeff);
       }
     }
     else if (problem.GetObjective() is COptQuestStringObjective)
@@ -113,7 +113,7 @@ internal class LinearSolver : SolutionMapper
           {
             coeff *= v.GetStepSize();
           }
-          afe(v.getNetlipID(), coeff);
+          SetObjectiveCoefficient(v.getNetlipID(), coeff);
         }
       }
     }
@@ -130,7 +130,7 @@ internal class LinearSolver : SolutionMapper
           {
             coeff *= v.GetStepSize();
           }
-          afe(v.getNetlipID(), coeff);
+          SetObjectiveCoefficient(v.getNetlipID(), coeff);
         }
       }
     }
@@ -141,17 +141,17 @@ internal class LinearSolver : SolutionMapper
   /// <param name="sol"> the solution that receives the variable values </param>
   internal virtual void SolveInto(Solution sol)
   {
-    aft();
-    afr();
+    ClearSolution();
+    DisableTargets();
 
-    agg("Linear Solver");
+    Optimize("Linear Solver");
 
     if (base.IsSolved())
     {
       double val;
       foreach (COptQuestVariable varOpt in variables)
       {
-        val = afl(varOpt.getNetlipID());
+        val = GetVariableValue(varOpt.getNetlipID());
         if (varOpt is COptQuestDiscreteVariable)
         {
           val = (val * varOpt.GetStepSize()) + varOpt.GetLowerBound();
@@ -179,7 +179,7 @@ internal class LinearSolver : SolutionMapper
       }
       else if (problem.GetObjective() is COptQuestSingleObjective)
       {
-        sol.setObjectiveValue((COptQuestSingleObjective)problem.GetObjective(), afk());
+        sol.setObjectiveValue((COptQuestSingleObjective)problem.GetObjective(), GetObjectiveValue());
       }
 
       solved = true;

@@ -59,7 +59,7 @@ namespace Optimization
                 Initialize();
 
                 /* Second, solve the region equation for the upper bounds*/
-                aex();
+                SetMaximize();
 
                 int variableNumberX = variable.getNetlipID();
                 CheckVariableBound(variableNumberX, variable, variable.GetUpperBound(), vars, newLowerBound, newUpperBound, BoundType.Upper);
@@ -72,7 +72,7 @@ namespace Optimization
                 Initialize();
 
                 /* Second, solve the region equation */
-                aew();
+                SetMinimize();
 
                 int variableNumberX = variable.getNetlipID();
                 CheckVariableBound(variableNumberX, variable, variable.GetLowerBound(), vars, newLowerBound, newUpperBound, BoundType.Lower);
@@ -128,16 +128,16 @@ namespace Optimization
             /* now set a 0 for all variables and a 1 for this one */
             for (int i = 1; i <= vars.Count; i++)
             {
-                afe(i, 0.0);
+                SetObjectiveCoefficient(i, 0.0);
             }
-            afe(varID, 1.0);
+            SetObjectiveCoefficient(varID, 1.0);
 
             double tmpBound;
-            agg("Netlip Init Check Variable Bounds Upper");
-            if (afh())
+            Optimize("Netlip Init Check Variable Bounds Upper");
+            if (IsFeasible())
             {
                 /* Save it in case it was changed in the loop below*/
-                tmpBound = afl(varID);
+                tmpBound = GetVariableValue(varID);
 
                 /* Feasible region */
                 problem.Config.FeasibleBoundChecks++;
@@ -146,7 +146,7 @@ namespace Optimization
                     if ((System.Object)theVar != (System.Object)tempVar)
                     {
                         int varNumberY = tempVar.getNetlipID();
-                        double value = afl(varNumberY);
+                        double value = GetVariableValue(varNumberY);
 
                         /* Make sure we're only dealing in continuous space */
                         if ((System.Object)tempVar is COptQuestDiscreteVariable)
@@ -168,7 +168,7 @@ namespace Optimization
             }
             else
             {
-                if (afi())
+                if (IsUnbounded())
                 {
                     problem.Config.FeasibleBoundChecks++;
                     if (boundType == BoundType.Upper)
@@ -316,13 +316,13 @@ namespace Optimization
             }
 
             /* Solve for the minimum contraint value*/
-            aew();
+            SetMinimize();
             foreach (COptQuestVariable var in variables)//' This needs to be set every time because the constraint changes 
             {
-                afe(var.getNetlipID(), 1.0);
+                SetObjectiveCoefficient(var.getNetlipID(), 1.0);
             }
-            agi("Netlip Init Is Constraint Feasible");
-            return afh();
+            Optimize("Netlip Init Is Constraint Feasible");
+            return IsFeasible();
         }
 
         internal virtual void TightenBoundsFromSum()
@@ -366,20 +366,20 @@ namespace Optimization
 
             modelLowerBound = 0.0;
 
-            aex();
+            SetMaximize();
             foreach (COptQuestVariable var in variables)//' This needs to be set every time because the constraint changes 
             {
-                afe(var.getNetlipID(), 1.0);
+                SetObjectiveCoefficient(var.getNetlipID(), 1.0);
                 if (var.GetLowerBound() < 0)
                 {
                     modelLowerBound = modelLowerBound + var.GetLowerBound();
                 }
             }
-            agg("Netlip Init Sum Upper Bound");
+            Optimize("Netlip Init Sum Upper Bound");
             modelLowerBound = modelLowerBound * -1;
 
             /* Upper bound is sum of the returned value of all variables at upper bounds */
-            if (afh() && !afi())
+            if (IsFeasible() && !IsUnbounded())
             {
                 modelUpperBound = SumVariableValues();
             }
@@ -390,7 +390,7 @@ namespace Optimization
             double tSol = 0;
             foreach (COptQuestVariable var in variables)
             {
-                tSol = tSol + afl(var.getNetlipID());
+                tSol = tSol + GetVariableValue(var.getNetlipID());
             }
             return new System.Nullable<double>(tSol);
         }

@@ -93,7 +93,7 @@ namespace Optimization
 					}
 					SetConstraintCoefficient(i + 1, 2 + j, constraintDiff);
 				}
-				SetConstraintRhs(i + 1, 0.0);
+				SetRightHandSide(i + 1, 0.0);
 				SetConstraintType(i + 1, 2);
 			}
 
@@ -102,7 +102,7 @@ namespace Optimization
 			{
 				SetConstraintCoefficient(Definition.GetElitePool().GetSize() + 1, 2 + j, 1.0);
 			}
-			SetConstraintRhs(Definition.GetElitePool().GetSize() + 1, 1.0);
+			SetRightHandSide(Definition.GetElitePool().GetSize() + 1, 1.0);
 			SetConstraintType(Definition.GetElitePool().GetSize() + 1, 1);
 		}
 	}

@@ -795,12 +795,12 @@ namespace Optimization
 					}
 					index++;
 				}
-				solver.Solve("OptFolio Start Default");
+				solver.Optimize("OptFolio Start Default");
 				if (isRestricted)
 				{
 					DebugLog.WriteText("\nObjective value from solver = " + solver.GetObjectiveValue() + "\n");
 				}
-				if (!solver.HasFeasibleSolution())
+				if (!solver.IsFeasible())
 				{
 					break;
 				}
@@ -1028,8 +1028,8 @@ namespace Optimization
 						}
 					}
 				}
-				solver.Solve("OptFolio Start Min StdDev ST Mean GE");
-				if (!solver.HasFeasibleSolution())
+				solver.Optimize("OptFolio Start Min StdDev ST Mean GE");
+				if (!solver.IsFeasible())
 				{
 					if (!isRestricted)
 					{
@@ -1316,8 +1316,8 @@ namespace Optimization
 				solver.ConfigureProblem(1, usedObservations);
 			}
 			solver.SetMaximize();
-			solver.SetLowerBound(projectVariables.Count + 1,  - 999999.0);
-			solver.SetUpperBound(projectVariables.Count + 1, 999999.0);
+			solver.SetVariableLowerBound(projectVariables.Count + 1,  - 999999.0);
+			solver.SetVariableUpperBound(projectVariables.Count + 1, 999999.0);
 			for (int observation = 0; observation < usedObservations; observation += grouping)
 			{
 				int row = constraintCount + observation + 1;
@@ -1383,8 +1383,8 @@ namespace Optimization
 			{
 				DebugLog.WriteText("Solve...\n");
 			}
-			solver.Solve("OptFolio Start Max Percentile ST Mean GE");
-			if (solver.HasFeasibleSolution())
+			solver.Optimize("OptFolio Start Max Percentile ST Mean GE");
+			if (solver.IsFeasible())
 			{
 				if (isRestricted)
 				{
@@ -1573,8 +1573,8 @@ namespace Optimization
 			{
 				DebugLog.WriteText(" ");
 			}
-			solver.Solve("OptFolio Start MaxMean");
-			if (solver.HasFeasibleSolution())
+			solver.Optimize("OptFolio Start MaxMean");
+			if (solver.IsFeasible())
 			{
 				foreach (com.qualavan.optquest.COptQuestVariable variable in projectVariables)
 				{

@@ -10,52 +10,49 @@ namespace Optimization
 	internal partial class SimplexSolver
 	{
 		/// <summary>Set-up: bounds, integer marks and the slack basis of the model, then the tableau.</summary>
-		private void ags()
+		private void InitializeFromModel()
 		{
-			int n = numConstraints;
-			unboundedCount = 0;
-			for (int v = 1; v <= auxRowCount; v++)
+			int n = structuralCount;
+			integerCount = 0;
+			for (int v = 1; v <= totalVariableCount; v++)
 			{
 				if (v <= n)
 				{
 					bool original = v <= variableCount;
-					basicValues[v] = residuals[v] = original ? lowerLimits[v] : 0.0;
-					thresholds[v] = original ? upperLimits[v] : PositiveInfinity;
+					originalLowerBounds[v] = currentLowerBounds[v] = original ? lowerLimits[v] : 0.0;
+					originalUpperBounds[v] = original ? upperLimits[v] : PositiveInfinity;
 					rowState[v] = original && integerMarks[v] ? 2 : 1;
 					if (rowState[v] == 2)
 					{
-						auxPivotIndex[++unboundedCount] = v;
+						integerVariableList[++integerCount] = v;
 					}
 				}
 				else
 				{
-					residuals[v] = 0.0;
-					thresholds[v] = v - n <= constraintCount && constraintTypes[v - n] == 1 ? 0.0 : PositiveInfinity;
+					currentLowerBounds[v] = 0.0;
+					originalUpperBounds[v] = v - n <= constraintCount && constraintTypes[v - n] == 1 ? 0.0 : PositiveInfinity;
 					rowState[v] = 1;
 				}
-				limitValues[v] = thresholds[v] - residuals[v];
+				currentRanges[v] = originalUpperBounds[v] - currentLowerBounds[v];
 			}
 			basisIndex[1] = 0;
 			for (int row = 2; row <= rowLimitPlusOne; row++)
 			{
 				basisIndex[row] = n + row - 1;
-				artificialIndex[n + row - 1] = row;
+				variablePositions[n + row - 1] = row;
 			}
 			for (int col = 2; col <= colLimitPlusOne; col++)
 			{
 				columnIndex[col] = col - 1;
-				artificialIndex[col - 1] = -col;
+				variablePositions[col - 1] = -col;
 			}
-			agp();
+			RebuildTableau();
 		}
 
-		private void agx() { ags(); }
-		private void agz() { ags(); }
-
 		/// <summary>Inversion: the tableau of the current basis afresh from the model, the bounds and rowState.</summary>
-		private void agp()
+		private void RebuildTableau()
 		{
-			int rows = rowLimitPlusOne - 1, vars = auxRowCount, n = numConstraints, stride = tableauStride;
+			int rows = rowLimitPlusOne - 1, vars = totalVariableCount, n = structuralCount, stride = tableauStride;
 			double[][] w = new double[rows + 1][];
 			double[] rowSign = new double[rows + 1];
 			for (int i = 0; i <= rows; i++)
@@ -68,7 +65,7 @@ namespace Optimization
 			for (int v = 1; v <= vars; v++)
 			{
 				double sign = rowState[v] < 0 ? -1.0 : 1.0;
-				double anchor = rowState[v] < 0 ? residuals[v] + limitValues[v] : residuals[v];
+				double anchor = rowState[v] < 0 ? currentLowerBounds[v] + currentRanges[v] : currentLowerBounds[v];
 				for (int i = 1; i <= rows; i++)
 				{
 					double a = v <= n ? rowSign[i] * CoefficientAt(i, v) : v - n == i ? 1.0 : 0.0;
@@ -115,52 +112,52 @@ namespace Optimization
 			for (int row = 1; row <= rowLimitPlusOne; row++)
 			{
 				double[] from = w[row == 1 ? 0 : source[row]];
-				reducedCosts[row * stride + 1] = from[0];
+				tableauCells[row * stride + 1] = from[0];
 				for (int col = 2; col <= colLimitPlusOne; col++)
 				{
-					reducedCosts[row * stride + col] = from[columnIndex[col]];
+					tableauCells[row * stride + col] = from[columnIndex[col]];
 				}
 			}
 		}
 
 		/// <summary>Dual simplex (DUALA) from a dual feasible basis: phase 2 when optimal, 0 when infeasible.</summary>
-		private void agl()
+		private void RunDualSimplex()
 		{
-			phase = DualSteps(enteringColumn, aco - boundCheckIndex);
+			phase = DualSteps(selectedRow, pivotCountLimit - pivotCount);
 		}
 
 		/// <summary>
 		/// Dual simplex (DualB) with the negative reduced costs taken as zero; then phase 1 with the true costs, or phase 0 if infeasible.
 		/// </summary>
-		private void agm()
+		private void RunDualSimplexOnClippedCosts()
 		{
 			for (int col = 2; col <= colLimitPlusOne; col++)
 			{
-				reducedCosts[tableauStride + col] = Math.Max(reducedCosts[tableauStride + col], 0.0);
+				tableauCells[tableauStride + col] = Math.Max(tableauCells[tableauStride + col], 0.0);
 			}
-			phase = DualSteps(enteringColumn, aco - boundCheckIndex);
+			phase = DualSteps(selectedRow, pivotCountLimit - pivotCount);
 			if (phase != 0)
 			{
-				agp();
+				RebuildTableau();
 				phase = 1;
 			}
 		}
 
 		/// <summary>
-		/// Primal simplex (Primal0C) from a primal feasible basis: phase 2 when optimal, phase 1 (and afi) when unbounded.
+		/// Primal simplex (Primal0C) from a primal feasible basis: phase 2 when optimal, phase 1 (and IsUnbounded) when unbounded.
 		/// </summary>
-		private void agn()
+		private void RunPrimalSimplex()
 		{
 			int stride = tableauStride;
-			while (boundCheckIndex < aco)
+			while (pivotCount < pivotCountLimit)
 			{
 				int col = 0;
 				double best = -feasTolerance;
 				for (int c = 2; c <= colLimitPlusOne; c++)
 				{
-					if (reducedCosts[stride + c] < best && limitValues[columnIndex[c]] >= basisThreshold)
+					if (tableauCells[stride + c] < best && currentRanges[columnIndex[c]] >= basisThreshold)
 					{
-						best = reducedCosts[stride + c];
+						best = tableauCells[stride + c];
 						col = c;
 					}
 				}
@@ -169,16 +166,16 @@ namespace Optimization
 					phase = 2;
 					return;
 				}
-				double step = limitValues[columnIndex[col]], bestPivot = 0.0;
+				double step = currentRanges[columnIndex[col]], bestPivot = 0.0;
 				int row = 0;
 				for (int r = 2; r <= rowLimitPlusOne; r++)
 				{
-					double a = reducedCosts[r * stride + col], value = reducedCosts[r * stride + 1], ratio;
+					double a = tableauCells[r * stride + col], value = tableauCells[r * stride + 1], ratio;
 					if (a > negativeTolerance)
 					{
 						ratio = Math.Max(value, 0.0) / a;
 					}
-					else if (a < -negativeTolerance && limitValues[basisIndex[r]] < ObjectiveThreshold)
+					else if (a < -negativeTolerance && currentRanges[basisIndex[r]] < ObjectiveThreshold)
 					{
 						ratio = Math.Max(UpperLimitOf(basisIndex[r]) - value, 0.0) / -a;
 					}
@@ -186,7 +183,7 @@ namespace Optimization
 					{
 						continue;
 					}
-					if (ratio < step - baseObjective || (ratio <= step + baseObjective && Math.Abs(a) > bestPivot))
+					if (ratio < step - ratioTieTolerance || (ratio <= step + ratioTieTolerance && Math.Abs(a) > bestPivot))
 					{
 						step = ratio;
 						row = r;
@@ -205,7 +202,7 @@ namespace Optimization
 				}
 				else
 				{
-					if (reducedCosts[row * stride + col] < 0.0)
+					if (tableauCells[row * stride + col] < 0.0)
 					{
 						FlipRow(row);
 					}
@@ -215,16 +212,16 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Probe: the first auxTargetIndex dual steps from row enteringColumn, undone afterwards; tolCheckA[k] is the fall of the
+		/// Probe: the first auxTargetIndex dual steps from row selectedRow, undone afterwards; probeObjectiveDrops[k] is the fall of the
 		/// objective after k steps (PositiveInfinity if stuck), probeA[k]/probeB[k] the leaving/entering variable of step k.
 		/// </summary>
-		private void ago(int[] probeA, int[] probeB)
+		private void ProbeDualSteps(int[] probeA, int[] probeB)
 		{
-			double[] tableau = (double[])reducedCosts.Clone();
+			double[] tableau = (double[])tableauCells.Clone();
 			int[] rows = (int[])basisIndex.Clone(), cols = (int[])columnIndex.Clone();
-			int[] places = (int[])artificialIndex.Clone(), states = (int[])rowState.Clone();
-			int pivots = boundCheckIndex, steps = Math.Min(auxTargetIndex, 9), row = enteringColumn;
-			tolCheckA[0] = 0.0;
+			int[] places = (int[])variablePositions.Clone(), states = (int[])rowState.Clone();
+			int pivots = pivotCount, steps = Math.Min(auxTargetIndex, 9), row = selectedRow;
+			probeObjectiveDrops[0] = 0.0;
 			completedIterations = steps;
 			for (int k = 1; k <= steps; k++)
 			{
@@ -233,28 +230,28 @@ namespace Optimization
 				if (status != 1)
 				{
 					completedIterations = status == 2 ? k - 1 : k;
-					tolCheckA[k] = PositiveInfinity;
+					probeObjectiveDrops[k] = PositiveInfinity;
 					break;
 				}
-				probeA[k] = columnIndex[leavingRow2];
-				probeB[k] = basisIndex[enteringColumn];
-				tolCheckA[k] = tableau[tableauStride + 1] - reducedCosts[tableauStride + 1];
+				probeA[k] = columnIndex[selectedColumn];
+				probeB[k] = basisIndex[selectedRow];
+				probeObjectiveDrops[k] = tableau[tableauStride + 1] - tableauCells[tableauStride + 1];
 			}
-			reducedCosts = tableau;
+			tableauCells = tableau;
 			basisIndex = rows;
 			columnIndex = cols;
-			artificialIndex = places;
+			variablePositions = places;
 			rowState = states;
-			boundCheckIndex = pivots;
+			pivotCount = pivots;
 		}
 
 		/// <summary>Re-optimization set-up (LP_REOPT): the current basis under the current bounds, ready for the dual simplex.</summary>
-		private void agw()
+		private void PrepareReoptimization()
 		{
-			agp();
+			RebuildTableau();
 			for (int col = 2; col <= colLimitPlusOne; col++)
 			{
-				if (reducedCosts[tableauStride + col] < -feasTolerance && limitValues[columnIndex[col]] < ObjectiveThreshold)
+				if (tableauCells[tableauStride + col] < -feasTolerance && currentRanges[columnIndex[col]] < ObjectiveThreshold)
 				{
 					FlipColumn(col);
 				}
@@ -262,33 +259,31 @@ namespace Optimization
 		}
 
 		/// <summary>Reset (RESET): back to the basis of the first optimal tableau, under the current bounds.</summary>
-		private void agt()
+		private void ResetToFirstOptimalBasis()
 		{
 			for (int row = 2; row <= rowLimitPlusOne; row++)
 			{
-				basisIndex[row] = columnCost[row];
-				artificialIndex[columnCost[row]] = row;
+				basisIndex[row] = firstOptimalBasisRows[row];
+				variablePositions[firstOptimalBasisRows[row]] = row;
 			}
 			for (int col = 2; col <= colLimitPlusOne; col++)
 			{
-				columnIndex[col] = rowBasicCount[col];
-				artificialIndex[rowBasicCount[col]] = -col;
+				columnIndex[col] = firstOptimalBasisColumns[col];
+				variablePositions[firstOptimalBasisColumns[col]] = -col;
 			}
-			Array.Copy(cycleGuard, rowState, auxRowCount + 1);
-			agp();
+			Array.Copy(firstOptimalStates, rowState, totalVariableCount + 1);
+			RebuildTableau();
 		}
 
-		private void agy() { agt(); }
-
 		/// <summary>Wrap-up report.</summary>
-		private void agu()
+		private void PrintWrapUpReport()
 		{
-			Console.WriteLine(" WRAPUP: NFEAS = " + phase + "   IPIV = " + boundCheckIndex + "   X0 = " + reducedCosts[tableauStride + 1]);
+			Console.WriteLine(" WRAPUP: NFEAS = " + phase + "   IPIV = " + pivotCount + "   X0 = " + tableauCells[tableauStride + 1]);
 		}
 
 		/// <summary>
-		/// Dual simplex steps from the given row (else the row farthest out of its bounds); the last pivot is left in enteringColumn
-		/// (row) and leavingRow2 (column). Returns 2 when every row is within bounds, 0 when no column can enter, 1 after maxSteps.
+		/// Dual simplex steps from the given row (else the row farthest out of its bounds); the last pivot is left in selectedRow
+		/// (row) and selectedColumn (column). Returns 2 when every row is within bounds, 0 when no column can enter, 1 after maxSteps.
 		/// </summary>
 		private int DualSteps(int row, int maxSteps)
 		{
@@ -296,25 +291,25 @@ namespace Optimization
 			for (int step = 0; step < maxSteps; step++)
 			{
 				double worst = -boundTolerance;
-				if (row > 0 && Math.Min(reducedCosts[row * stride + 1], UpperLimitOf(basisIndex[row]) - reducedCosts[row * stride + 1]) >= worst)
+				if (row > 0 && Math.Min(tableauCells[row * stride + 1], UpperLimitOf(basisIndex[row]) - tableauCells[row * stride + 1]) >= worst)
 				{
 					row = 0;
 				}
 				for (int r = 2; row == 0 && r <= rowLimitPlusOne; r++)
 				{
-					double value = Math.Min(reducedCosts[r * stride + 1], UpperLimitOf(basisIndex[r]) - reducedCosts[r * stride + 1]);
+					double value = Math.Min(tableauCells[r * stride + 1], UpperLimitOf(basisIndex[r]) - tableauCells[r * stride + 1]);
 					if (value < worst)
 					{
 						worst = value;
-						enteringColumn = r;
+						selectedRow = r;
 					}
 				}
 				if (row == 0 && worst >= -boundTolerance)
 				{
 					return 2;
 				}
-				row = enteringColumn = row > 0 ? row : enteringColumn;
-				if (reducedCosts[row * stride + 1] >= 0.0)
+				row = selectedRow = row > 0 ? row : selectedRow;
+				if (tableauCells[row * stride + 1] >= 0.0)
 				{
 					FlipRow(row);
 				}
@@ -322,17 +317,17 @@ namespace Optimization
 				double best = 0.0, bestCoefficient = 0.0;
 				for (int c = 2; c <= colLimitPlusOne; c++)
 				{
-					double a = reducedCosts[row * stride + c];
-					if (a < -negativeTolerance && limitValues[columnIndex[c]] >= basisThreshold)
+					double a = tableauCells[row * stride + c];
+					if (a < -negativeTolerance && currentRanges[columnIndex[c]] >= basisThreshold)
 					{
-						double ratio = Math.Abs(reducedCosts[stride + c]) / -a;
-						if (col == 0 || ratio < best - baseObjective)
+						double ratio = Math.Abs(tableauCells[stride + c]) / -a;
+						if (col == 0 || ratio < best - ratioTieTolerance)
 						{
 							col = c;
 							best = ratio;
 							bestCoefficient = a;
 						}
-						else if (ratio <= best + baseObjective && a < bestCoefficient)
+						else if (ratio <= best + ratioTieTolerance && a < bestCoefficient)
 						{
 							col = c;
 							bestCoefficient = a;
@@ -343,7 +338,7 @@ namespace Optimization
 				{
 					return 0;
 				}
-				leavingRow2 = col;
+				selectedColumn = col;
 				Pivot(row, col);
 				row = 0;
 			}
@@ -353,31 +348,31 @@ namespace Optimization
 		private void Pivot(int row, int col)
 		{
 			int stride = tableauStride, pivotOffset = row * stride;
-			double pivot = reducedCosts[pivotOffset + col];
+			double pivot = tableauCells[pivotOffset + col];
 			for (int c = 1; c <= colLimitPlusOne; c++)
 			{
-				reducedCosts[pivotOffset + c] /= pivot;
+				tableauCells[pivotOffset + c] /= pivot;
 			}
-			reducedCosts[pivotOffset + col] = 1.0 / pivot;
+			tableauCells[pivotOffset + col] = 1.0 / pivot;
 			for (int r = 1; r <= rowLimitPlusOne; r++)
 			{
 				int offset = r * stride;
-				double factor = reducedCosts[offset + col];
+				double factor = tableauCells[offset + col];
 				if (r != row && factor != 0.0)
 				{
 					for (int c = 1; c <= colLimitPlusOne; c++)
 					{
-						reducedCosts[offset + c] -= factor * reducedCosts[pivotOffset + c];
+						tableauCells[offset + c] -= factor * tableauCells[pivotOffset + c];
 					}
-					reducedCosts[offset + col] = -factor / pivot;
+					tableauCells[offset + col] = -factor / pivot;
 				}
 			}
 			int leaving = basisIndex[row], entering = columnIndex[col];
 			basisIndex[row] = entering;
 			columnIndex[col] = leaving;
-			artificialIndex[entering] = row;
-			artificialIndex[leaving] = -col;
-			boundCheckIndex++;
+			variablePositions[entering] = row;
+			variablePositions[leaving] = -col;
+			pivotCount++;
 		}
 
 		/// <summary>Turns the basic variable of a row to its other side (t becomes its upper limit minus t).</summary>
@@ -386,9 +381,9 @@ namespace Optimization
 			int offset = row * tableauStride, variable = basisIndex[row];
 			for (int c = 2; c <= colLimitPlusOne; c++)
 			{
-				reducedCosts[offset + c] = -reducedCosts[offset + c];
+				tableauCells[offset + c] = -tableauCells[offset + c];
 			}
-			reducedCosts[offset + 1] = UpperLimitOf(variable) - reducedCosts[offset + 1];
+			tableauCells[offset + 1] = UpperLimitOf(variable) - tableauCells[offset + 1];
 			rowState[variable] = -rowState[variable];
 		}
 
@@ -396,12 +391,12 @@ namespace Optimization
 		private void FlipColumn(int col)
 		{
 			int variable = columnIndex[col];
-			double limit = limitValues[variable];
+			double limit = currentRanges[variable];
 			for (int r = 1; r <= rowLimitPlusOne; r++)
 			{
 				int offset = r * tableauStride;
-				reducedCosts[offset + 1] -= reducedCosts[offset + col] * limit;
-				reducedCosts[offset + col] = -reducedCosts[offset + col];
+				tableauCells[offset + 1] -= tableauCells[offset + col] * limit;
+				tableauCells[offset + col] = -tableauCells[offset + col];
 			}
 			rowState[variable] = -rowState[variable];
 		}

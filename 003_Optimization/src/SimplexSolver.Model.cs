@@ -6,7 +6,7 @@ namespace Optimization
 	/// The LP/MIP solver of the engine (a bounded-variable simplex with branch and bound).
 	/// Variables are numbered 1..n and constraints 1..m; constraint types: 0 is &lt;=, 1 is =, 2 is &gt;=.
 	/// Optimize builds the working arrays from the model and runs SolveMip, which maximizes
-	/// (a minimized objective is negated) and leaves the best solution in lowerBounds.
+	/// (a minimized objective is negated) and leaves the best solution in incumbentValues.
 	/// </summary>
 	internal partial class SimplexSolver
 	{
@@ -26,40 +26,40 @@ namespace Optimization
 		private bool maximize, useTargets, unbounded;
 
 		// the tableau: row r (1 the objective, 2.. the basic variables) and column c (1 the right-hand side,
-		// 2.. the nonbasic variables) at r * tableauStride + c; pivotScores keeps the first optimal tableau
-		private double[] reducedCosts, pivotScores;
-		private int tableauStride, constraintRows, rowLimitPlusOne, colLimitPlusOne, numConstraints, baseColumns, auxRowCount;
-		// variable v (structurals 1..n, then one slack per row): basic in row artificialIndex[v] > 0 or nonbasic in
-		// column -artificialIndex[v]; it lies in [residuals[v], residuals[v] + limitValues[v]]; |rowState[v]| is 2 for an
-		// integer, and rowState[v] < 0 when the tableau holds residuals + limitValues - x instead of x - residuals
-		private int[] artificialIndex, basisIndex, columnIndex, rowState, sideTags, auxPivotIndex, columnCost, rowBasicCount, cycleGuard;
-		private double[] limitValues, residuals, thresholds, basicValues, weightRow, lowerBounds, upperBounds;
+		// 2.. the nonbasic variables) at r * tableauStride + c; firstOptimalTableau keeps the first optimal tableau
+		private double[] tableauCells, firstOptimalTableau;
+		private int tableauStride, constraintRows, rowLimitPlusOne, colLimitPlusOne, structuralCount, baseColumns, totalVariableCount;
+		// variable v (structurals 1..n, then one slack per row): basic in row variablePositions[v] > 0 or nonbasic in
+		// column -variablePositions[v]; it lies in [currentLowerBounds[v], currentLowerBounds[v] + currentRanges[v]]; |rowState[v]| is 2 for an
+		// integer, and rowState[v] < 0 when the tableau holds currentLowerBounds + currentRanges - x instead of x - currentLowerBounds
+		private int[] variablePositions, basisIndex, columnIndex, rowState, sideTags, integerVariableList, firstOptimalBasisRows, firstOptimalBasisColumns, firstOptimalStates;
+		private double[] currentRanges, currentLowerBounds, originalUpperBounds, originalLowerBounds, weightRow, incumbentValues, incumbentValuesCopy;
 		// branch and bound: the stack of bound changes, the candidates, their penalties
-		private int[] pivotHistory, permutationA, permutationB, columnMap, markedColumns, markedPivots, integerVariables, stackCounts;
+		private int[] branchVariables, branchBoundShifts, branchUpperBounds, branchLowerBounds, branchSavedLowerBounds, branchSavedRanges, branchCandidates, overflowCandidates;
 		private int[] orderPriority, leavingRow, enteringRow;
-		private double[] slackValues, rowPrices, tempCosts, scaledCosts, rowWeights, tolCheckA;
+		private double[] branchNodeBounds, rowPrices, downPenalties, upPenalties, rowWeights, probeObjectiveDrops;
 		// SolveBounded's work arrays
 		private double[] basicValue, pivotColumn, columnBuffer, colBuffer2, auxValues, pivotCoeffs, basisInverse, bufferPivot;
 
 #pragma warning disable CS0414, CS0649 // settings that the engine leaves at their defaults, and counters kept for traces
-		private int abz, aca, acb, aco = 1000000, auxIndex, auxLimit, auxPointer, auxRiskIndex, auxStepIndex, auxSweep, auxTargetIndex;
-		private int basicCount = 1, basisSwapCount, bestColumn, bestRow, boundCheckIndex, boundCount, boundIndex = -1, colPointer;
+		private int branchingCount, branchingCountAtLastSolution, pivotCountAtFirstRelaxation, pivotCountLimit = 1000000, auxIndex, auxLimit, auxPointer, auxRiskIndex, auxStepIndex, auxSweep, auxTargetIndex;
+		private int basicCount = 1, basisSwapCount, bestColumn, bestRow, pivotCount, boundCount, boundIndex = -1, colPointer;
 		private int colRefIndex = 10, colSweep, colTargetIndex, columnSearchPos = 20, columnTally, completedIterations, cutCount = 10;
-		private int dualSteps, enteringColumn, hasInfeasibility = 1, hasUpperBounds, infeasibleCount, innerLoopCounter, iterationCap;
-		private int lastColumnIndex, lastPivotIndex, leavingRow2, limitIndex, limitPivot = 500000, loopCounter, lowerIndex, markCount;
+		private int dualSteps, selectedRow, hasInfeasibility = 1, hasUpperBounds, infeasibleCount, innerLoopCounter, iterationCap;
+		private int lastColumnIndex, lastPivotIndex, selectedColumn, limitIndex, limitPivot = 500000, loopCounter, lowerIndex, markCount;
 		private int maxIterations, noProgressCount, pendingCount, phase, pivotRiskIndex = 5, pivotRowSave, pivotStep, pricingMode;
-		private int primalSteps, printLimit, ratioCount, recoveryCount, refactorCount, replayIndex = int.MaxValue, riskCount, riskFlag;
-		private int riskLimit = 1000000, riskThreshold, rowCounter, rowSweep, rowTally, rp = 1000000, scanLimit = 9, shiftCount;
+		private int primalSteps, printLimit, ratioCount, recoveryCount, refactorCount, replayIndex = int.MaxValue, mainLoopCount, riskFlag;
+		private int riskLimit = 1000000, riskThreshold, rowCounter, rowSweep, rowTally, mainLoopLimit = 1000000, scanLimit = 9, shiftCount;
 		private int solveMode, stallCount, stepTargetIndex, stopRow = -1, swapCount, sweepCount, targetCount, tieCount = 10;
-		private int unboundedCount, ur, useAuxColumns = 1, vq, zeroPivotCount;
-		private double aae = 1.0, aaf, aah, aai = 1.0, aaj = 0.5, aam, aas, aaw, aaz, abe = 1.0e-6, abf, abg, abh, abi, abm, abn, abo;
-		private double abs = 0.5, abu = 1.0e-4, acl = ObjectiveThreshold, act, adp, adq, baseObjective, basisThreshold = 1.0e-9;
-		private double bestBound = 1.0e-6, bestObjective, boundTolerance = 1.0e-7, costBase, costScale, costShift, cutTolerance = 1.0e-6;
+		private int integerCount, companionVariable, useAuxColumns = 1, integralObjective, zeroPivotCount;
+		private double objectiveDivisor = 1.0, scaledRequiredObjective, relaxationObjective, unitStep = 1.0, halfUnit = 0.5, allowedDegradation, unusedResetValue, largestSkippedD, boundShift, stepRoundingTolerance = 1.0e-6, referenceObjective, currentLoopSetting, firstLoopSetting, laterLoopSetting, integerInfeasibilityWeight, boundViolationWeight, degradationWeight;
+		private double roundingOffset = 0.5, roundingErrorTolerance = 1.0e-4, infinitePenaltyThreshold = ObjectiveThreshold, probeIntegerInfeasibility, gapFloorBase, gapFloorReduction, ratioTieTolerance, basisThreshold = 1.0e-9;
+		private double integerTolerance = 1.0e-6, optimalityGap, boundTolerance = 1.0e-7, costBase, costScale, probeBoundViolation, cutTolerance = 1.0e-6;
 		private double dualTolerance = 1.0e-11, feasTolerance = 1.0e-7, ineligibleTolerance = 1.0e-9, largestSkippedA, largestSkippedB;
 		private double largestSkippedC, negativeTolerance = 1.0e-8, objectiveSlack, objectiveValue, pivotScale, previousObjective;
-		private double ratioValue, scaleFactor, smallValueTolerance = 1.0e-6, sumValue, tolDual, tolPivot = 1.0e-6, tolPrimal, tolRatio;
+		private double ratioValue, scaleFactor, smallValueTolerance = 1.0e-6, objectiveCutoff, incumbentObjective, tolPivot = 1.0e-6, requiredObjective, tolRatio;
 		private double upperFeasibility = 1.0e-7;
-		private bool ado, aei, aek, auxFlagA, auxFlagB, checkObjective, hasRangeBounds, hasRetried, isBounded, isContinuous = true;
+		private bool useGapFloor, traceGap, traceSteps, auxFlagA, auxFlagB, checkObjective, hasRangeBounds, hasRetried, hasSolution, isContinuous = true;
 		private bool isFixedRun, isRestarted, skipRowCheck, stopRequested, traceAll, traceRisk, useAuxPath, useDualPath, verbose;
 #pragma warning restore CS0414, CS0649
 
@@ -92,7 +92,7 @@ namespace Optimization
 		}
 
 		internal virtual void SetConstraintCoefficient(int row, int variable, double value) { coefficients[row, variable] = value; }
-		internal virtual void SetConstraintRhs(int row, double value) { rightHandSides[row] = value; }
+		internal virtual void SetRightHandSide(int row, double value) { rightHandSides[row] = value; }
 		internal virtual void SetConstraintType(int row, int type) { constraintTypes[row] = type; }
 		internal virtual void SetVariableLowerBound(int variable, double value) { lowerLimits[variable] = value; }
 		internal virtual void SetVariableUpperBound(int variable, double value) { upperLimits[variable] = value; }
@@ -101,7 +101,7 @@ namespace Optimization
 		internal virtual void SetMaximize() { maximize = true; }
 		internal virtual void SetMinimize() { maximize = false; }
 
-		/// <summary>Sets the objective coefficient of a variable; it replaces the variable's target (afn).</summary>
+		/// <summary>Sets the objective coefficient of a variable; it replaces the variable's target (SetVariableTarget).</summary>
 		internal virtual void SetObjectiveCoefficient(int variable, double value)
 		{
 			objective[variable] = value;
@@ -115,9 +115,9 @@ namespace Optimization
 			objectiveConstant = 0.0;
 		}
 
-		internal virtual bool IsFeasible() { return isBounded; }
-		internal virtual bool IsSolved() { return isBounded; }
-		internal virtual double GetVariableValue(int variable) { return lowerBounds == null ? 0.0 : lowerBounds[variable]; }
+		internal virtual bool IsFeasible() { return hasSolution; }
+		internal virtual bool IsSolved() { return hasSolution; }
+		internal virtual double GetVariableValue(int variable) { return incumbentValues == null ? 0.0 : incumbentValues[variable]; }
 
 		internal virtual double GetObjectiveValue()
 		{
@@ -130,7 +130,7 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Solves the model. With targets (afn, afo, afs) a variable's objective term is its weighted distance to its
+		/// Solves the model. With targets (SetVariableTarget, SetVariableTargetWeight, EnableTargets) a variable's objective term is its weighted distance to its
 		/// target: a deviation column d and the rows x - d &lt;= target, -x - d &lt;= -target are added for it.
 		/// </summary>
 		internal virtual void Optimize(string name)
@@ -145,35 +145,35 @@ namespace Optimization
 				}
 			}
 			int n = variableCount + k, m = constraintCount + 2 * k, vars = n + m;
-			numConstraints = baseColumns = n;
-			auxRowCount = vars;
+			structuralCount = baseColumns = n;
+			totalVariableCount = vars;
 			rowLimitPlusOne = m + 1;
 			colLimitPlusOne = n + 1;
 			tableauStride = n + 2;
 			constraintRows = m + 2;
 			maxIterations = 50 * (n + 10);
 			iterationCap = tieCount + n;
-			reducedCosts = new double[(m + 2) * tableauStride];
-			pivotScores = new double[(m + 2) * tableauStride];
+			tableauCells = new double[(m + 2) * tableauStride];
+			firstOptimalTableau = new double[(m + 2) * tableauStride];
 			basisInverse = new double[21 * tableauStride];
 			bufferPivot = new double[21 * constraintRows];
-			artificialIndex = new int[vars + 3]; rowState = new int[vars + 3]; sideTags = new int[vars + 3]; cycleGuard = new int[vars + 3];
-			orderPriority = new int[vars + 3]; leavingRow = new int[vars + 3]; enteringRow = new int[vars + 3]; auxPivotIndex = new int[vars + 3];
-			limitValues = new double[vars + 3]; residuals = new double[vars + 3]; thresholds = new double[vars + 3]; basicValues = new double[vars + 3];
-			weightRow = new double[vars + 3]; lowerBounds = new double[vars + 3]; upperBounds = new double[vars + 3]; rowPrices = new double[vars + 3];
-			tempCosts = new double[vars + 3]; scaledCosts = new double[vars + 3];
-			basisIndex = new int[m + 2]; columnCost = new int[m + 2];
+			variablePositions = new int[vars + 3]; rowState = new int[vars + 3]; sideTags = new int[vars + 3]; firstOptimalStates = new int[vars + 3];
+			orderPriority = new int[vars + 3]; leavingRow = new int[vars + 3]; enteringRow = new int[vars + 3]; integerVariableList = new int[vars + 3];
+			currentRanges = new double[vars + 3]; currentLowerBounds = new double[vars + 3]; originalUpperBounds = new double[vars + 3]; originalLowerBounds = new double[vars + 3];
+			weightRow = new double[vars + 3]; incumbentValues = new double[vars + 3]; incumbentValuesCopy = new double[vars + 3]; rowPrices = new double[vars + 3];
+			downPenalties = new double[vars + 3]; upPenalties = new double[vars + 3];
+			basisIndex = new int[m + 2]; firstOptimalBasisRows = new int[m + 2];
 			basicValue = new double[m + 2]; colBuffer2 = new double[m + 2]; auxValues = new double[m + 2];
-			columnIndex = new int[n + 2]; rowBasicCount = new int[n + 2];
+			columnIndex = new int[n + 2]; firstOptimalBasisColumns = new int[n + 2];
 			pivotColumn = new double[n + 2]; columnBuffer = new double[n + 2]; pivotCoeffs = new double[n + 2];
-			pivotHistory = new int[maxIterations + 2]; permutationA = new int[maxIterations + 2]; permutationB = new int[maxIterations + 2];
-			columnMap = new int[maxIterations + 2]; markedColumns = new int[maxIterations + 2]; markedPivots = new int[maxIterations + 2];
-			slackValues = new double[maxIterations + 2];
-			integerVariables = new int[iterationCap + 1]; stackCounts = new int[iterationCap + 1];
-			rowWeights = new double[21]; tolCheckA = new double[21];
+			branchVariables = new int[maxIterations + 2]; branchBoundShifts = new int[maxIterations + 2]; branchUpperBounds = new int[maxIterations + 2];
+			branchLowerBounds = new int[maxIterations + 2]; branchSavedLowerBounds = new int[maxIterations + 2]; branchSavedRanges = new int[maxIterations + 2];
+			branchNodeBounds = new double[maxIterations + 2];
+			branchCandidates = new int[iterationCap + 1]; overflowCandidates = new int[iterationCap + 1];
+			rowWeights = new double[21]; probeObjectiveDrops = new double[21];
 			// settings that SolveMip changes while it runs
-			boundCount = 6; limitIndex = 50; dualSteps = 0; baseObjective = 1.0e-9; phase = 0;
-			isBounded = false; unbounded = false; stopRequested = false;
+			boundCount = 6; limitIndex = 50; dualSteps = 0; ratioTieTolerance = 1.0e-9; phase = 0;
+			hasSolution = false; unbounded = false; stopRequested = false;
 			SolveMip();
 		}
 
@@ -216,60 +216,37 @@ namespace Optimization
 			return maximize ? objective[variable] : -objective[variable];
 		}
 
-		// the names the engine's callers use
-		internal void aeu(int count) { SetVariableCount(count); }
-		internal void aev(int count) { SetConstraintCount(count); }
-		internal void aew() { SetMinimize(); }
-		internal void aex() { SetMaximize(); }
-		internal void aey(int variable, double value) { SetVariableUpperBound(variable, value); }
-		internal void aez(int variable, double value) { SetVariableLowerBound(variable, value); }
-		internal void afa(int variable, bool isInteger) { SetVariableInteger(variable, isInteger); }
-		internal void afb(int row, int type) { SetConstraintType(row, type); }
-		internal void afd(int row, double value) { SetConstraintRhs(row, value); }
-		internal void afe(int variable, double value) { SetObjectiveCoefficient(variable, value); }
-		internal void aff(int row, int variable, double value) { SetConstraintCoefficient(row, variable, value); }
-		internal bool afh() { return IsFeasible(); }
-		internal double afk() { return GetObjectiveValue(); }
-		internal double afl(int variable) { return GetVariableValue(variable); }
-		internal void agg(string name) { Optimize(name); }
-		internal void agi(string name) { Optimize(name); }
-		internal void SetLowerBound(int variable, double value) { SetVariableLowerBound(variable, value); }
-		internal void SetUpperBound(int variable, double value) { SetVariableUpperBound(variable, value); }
-		internal void SetRightHandSide(int row, double value) { SetConstraintRhs(row, value); }
-		internal bool HasFeasibleSolution() { return IsFeasible(); }
-		internal void Solve(string name) { Optimize(name); }
-
 		/// <summary>Whether the last LP was unbounded.</summary>
-		internal bool afi() { return unbounded; }
+		internal bool IsUnbounded() { return unbounded; }
 
-		/// <summary>Whether the last solve ended without proving its solution optimal (within the gap of afp).</summary>
-		internal bool afj() { return phase != 2; }
+		/// <summary>Whether the last solve ended without proving its solution optimal (within the gap of SetOptimalityGap).</summary>
+		internal bool IsNotProvenOptimal() { return phase != 2; }
 
-		/// <summary>Sets the target value of a variable: with afs its objective term is its distance to it.</summary>
-		internal void afn(int variable, double value) { targetValues[variable] = value; }
+		/// <summary>Sets the target value of a variable: with EnableTargets its objective term is its distance to it.</summary>
+		internal void SetVariableTarget(int variable, double value) { targetValues[variable] = value; }
 
 		/// <summary>Sets the weight of a variable's distance to its target.</summary>
-		internal void afo(int variable, double weight) { targetWeights[variable] = weight; }
+		internal void SetVariableTargetWeight(int variable, double weight) { targetWeights[variable] = weight; }
 
 		/// <summary>Sets the gap: a branch must promise at least this much over the best solution.</summary>
-		internal void afp(double gap) { bestObjective = gap; }
+		internal void SetOptimalityGap(double gap) { optimalityGap = gap; }
 
 		/// <summary>The next solves use the objective coefficients only.</summary>
-		internal void afr() { useTargets = false; }
+		internal void DisableTargets() { useTargets = false; }
 
 		/// <summary>The next solves use the distance to the targets for the variables that have one.</summary>
-		internal void afs() { useTargets = true; }
+		internal void EnableTargets() { useTargets = true; }
 
 		/// <summary>Clears the result of the last solve.</summary>
-		internal void aft()
+		internal void ClearSolution()
 		{
-			isBounded = false;
+			hasSolution = false;
 			unbounded = false;
-			lowerBounds = null;
+			incumbentValues = null;
 		}
 
 		/// <summary>Prints the constraint rows (under DiscriminantAnalysis' column header).</summary>
-		internal void aer()
+		internal void PrintConstraintRows()
 		{
 			for (int row = 1; row <= constraintCount; row++)
 			{

@@ -24,7 +24,7 @@ namespace Optimization
             bool trackBasis = false;
             if (hasRangeBounds)
             {
-                trackBasis = boundCheckIndex >= lowerIndex && boundCheckIndex <= stopRow;
+                trackBasis = pivotCount >= lowerIndex && pivotCount <= stopRow;
             }
             phase = 1;
             auxTargetIndex = Math.Min(auxTargetIndex, 9);
@@ -32,13 +32,13 @@ namespace Optimization
             for (int row = 1; row <= rowLimitPlusOne; row++)
             {
                 offset += stride;
-                basicValue[row] = reducedCosts[offset + 1];
+                basicValue[row] = tableauCells[offset + 1];
             }
-            offset = enteringColumn * stride;
+            offset = selectedRow * stride;
             for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
             {
-                pivotColumn[rowCounter] = reducedCosts[offset + rowCounter];
-                columnBuffer[rowCounter] = reducedCosts[stride + rowCounter];
+                pivotColumn[rowCounter] = tableauCells[offset + rowCounter];
+                columnBuffer[rowCounter] = tableauCells[stride + rowCounter];
             }
             columnBuffer[1] = 0.0;
             basicValue[1] = 0.0;
@@ -57,14 +57,14 @@ namespace Optimization
                     savedColVars[rowCounter] = columnIndex[rowCounter];
                 }
             }
-            int pendingRow = enteringColumn;
+            int pendingRow = selectedRow;
             completedIterations = auxTargetIndex;
             int stepCount = auxTargetIndex + 1;
             for (int step = 1; step <= auxTargetIndex; step++)
             {
                 if (pendingRow == 0)
                 {
-                    enteringColumn = 0;
+                    selectedRow = 0;
                     double bestValue;
                     if (colPointer == 0)
                     {
@@ -80,7 +80,7 @@ namespace Optimization
                         if (value < bestValue)
                         {
                             bestValue = value;
-                            enteringColumn = row;
+                            selectedRow = row;
                         }
                         else if (lastColumnIndex >= 1 && value >= -boundTolerance && value < -ineligibleTolerance)
                         {
@@ -93,7 +93,7 @@ namespace Optimization
                             if (value < bestValue)
                             {
                                 bestValue = value;
-                                enteringColumn = row;
+                                selectedRow = row;
                             }
                             else if (lastColumnIndex >= 1 && value >= -boundTolerance && value < -ineligibleTolerance)
                             {
@@ -102,37 +102,37 @@ namespace Optimization
                             }
                         }
                     }
-                    if (enteringColumn == 0)
+                    if (selectedRow == 0)
                     {
-                        leavingRow2 = -1;
+                        selectedColumn = -1;
                         stepCount = step;
                         completedIterations = step - 1;
                         break;
                     }
-                    int state = Math.Abs(rowState[basisIndex[enteringColumn]]);
+                    int state = Math.Abs(rowState[basisIndex[selectedRow]]);
                     if ((state == 2 || state == 3) && bestValue >= -upperFeasibility)
                     {
-                        enteringColumn = 0;
-                        leavingRow2 = -1;
+                        selectedRow = 0;
+                        selectedColumn = -1;
                         stepCount = step;
                         completedIterations = step - 1;
                         break;
                     }
                 }
                 pendingRow = 0;
-                int leaving = basisIndex[enteringColumn];
+                int leaving = basisIndex[selectedRow];
                 leavingVars[step] = leaving;
                 savedStates[step] = rowState[leaving];
-                leavingRows[step] = enteringColumn;
+                leavingRows[step] = selectedRow;
                 int cached = FindStep(enteringVars, leaving, step);
                 BuildPivotColumn(cached, step, stride, enteringCols);
-                if (Differs(pivotColumn[1], basicValue[enteringColumn], pivotColumn[1]))
+                if (Differs(pivotColumn[1], basicValue[selectedRow], pivotColumn[1]))
                 {
                     mismatchCount++;
                 }
-                leavingRow2 = 0;
+                selectedColumn = 0;
                 double bestRatio = -InitialRatioBound;
-                double rowValue = basicValue[enteringColumn];
+                double rowValue = basicValue[selectedRow];
                 bool flip = !(rowValue < 0.0);
                 for (rowCounter = 2; rowCounter <= colLimitPlusOne; rowCounter++)
                 {
@@ -142,22 +142,22 @@ namespace Optimization
                         coefficient = -coefficient;
                         pivotColumn[rowCounter] = coefficient;
                     }
-                    if (!(limitValues[columnIndex[rowCounter]] < basisThreshold))
+                    if (!(currentRanges[columnIndex[rowCounter]] < basisThreshold))
                     {
                         if (coefficient < -negativeTolerance)
                         {
                             double ratio = Math.Abs(columnBuffer[rowCounter]) / coefficient;
-                            if (ratio > bestRatio - baseObjective)
+                            if (ratio > bestRatio - ratioTieTolerance)
                             {
-                                if (ratio > bestRatio + baseObjective)
+                                if (ratio > bestRatio + ratioTieTolerance)
                                 {
                                     bestRatio = ratio;
-                                    leavingRow2 = rowCounter;
+                                    selectedColumn = rowCounter;
                                     bestCoefficient = coefficient;
                                 }
                                 else if (coefficient < bestCoefficient)
                                 {
-                                    leavingRow2 = rowCounter;
+                                    selectedColumn = rowCounter;
                                     bestCoefficient = coefficient;
                                 }
                             }
@@ -169,7 +169,7 @@ namespace Optimization
                         }
                     }
                 }
-                if (leavingRow2 == 0)
+                if (selectedColumn == 0)
                 {
                     stepCount = step;
                     completedIterations = step;
@@ -180,12 +180,12 @@ namespace Optimization
                     rowState[leaving] = -rowState[leaving];
                     rowValue = UpperLimitOf(leaving) - rowValue;
                     pivotColumn[1] = rowValue;
-                    basicValue[enteringColumn] = rowValue;
+                    basicValue[selectedRow] = rowValue;
                 }
                 flipped[step] = flip;
-                int entering = columnIndex[leavingRow2];
+                int entering = columnIndex[selectedColumn];
                 enteringVars[step] = entering;
-                enteringCols[step] = leavingRow2;
+                enteringCols[step] = selectedColumn;
                 cached = FindStep(leavingVars, entering, step);
                 if (cached == 0)
                 {
@@ -193,7 +193,7 @@ namespace Optimization
                     for (int row = 1; row <= rowLimitPlusOne; row++)
                     {
                         offset += stride;
-                        colBuffer2[row] = reducedCosts[offset + leavingRow2];
+                        colBuffer2[row] = tableauCells[offset + selectedColumn];
                     }
                 }
                 else
@@ -221,7 +221,7 @@ namespace Optimization
                         }
                         colBuffer2[pivotRow] = factor * bufferPivot[offset + pivotRow];
                         offset = (inner - 1) * stride;
-                        if (Differs(basisInverse[offset + leavingRow2], colBuffer2[pivotRow], colBuffer2[pivotRow]))
+                        if (Differs(basisInverse[offset + selectedColumn], colBuffer2[pivotRow], colBuffer2[pivotRow]))
                         {
                             mismatchCount++;
                         }
@@ -229,18 +229,18 @@ namespace Optimization
                 }
                 if (flipped[step])
                 {
-                    colBuffer2[enteringColumn] = -colBuffer2[enteringColumn];
+                    colBuffer2[selectedRow] = -colBuffer2[selectedRow];
                 }
-                if (Differs(colBuffer2[1], columnBuffer[leavingRow2], colBuffer2[1]))
+                if (Differs(colBuffer2[1], columnBuffer[selectedColumn], colBuffer2[1]))
                 {
                     mismatchCount++;
                 }
-                if (Differs(pivotColumn[leavingRow2], colBuffer2[enteringColumn], pivotColumn[leavingRow2]))
+                if (Differs(pivotColumn[selectedColumn], colBuffer2[selectedRow], pivotColumn[selectedColumn]))
                 {
                     mismatchCount++;
                 }
-                double pivot = pivotColumn[leavingRow2];
-                double costFactor = -columnBuffer[leavingRow2];
+                double pivot = pivotColumn[selectedColumn];
+                double costFactor = -columnBuffer[selectedColumn];
                 bool updateCosts = Math.Abs(costFactor) > tolSlack;
                 offset = (step - 1) * stride;
                 for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
@@ -252,13 +252,13 @@ namespace Optimization
                         columnBuffer[rowCounter] = columnBuffer[rowCounter] + costFactor * scaled;
                     }
                 }
-                basisInverse[offset + leavingRow2] = 1.0 / pivot;
+                basisInverse[offset + selectedColumn] = 1.0 / pivot;
                 if (updateCosts)
                 {
-                    columnBuffer[leavingRow2] = costFactor / pivot;
+                    columnBuffer[selectedColumn] = costFactor / pivot;
                 }
-                pivot = colBuffer2[enteringColumn];
-                double rowFactor = basicValue[enteringColumn];
+                pivot = colBuffer2[selectedRow];
+                double rowFactor = basicValue[selectedRow];
                 bool updateValues = Math.Abs(rowFactor) > tolSlack;
                 offset = (step - 1) * rowStride;
                 for (int row = 1; row <= rowLimitPlusOne; row++)
@@ -270,28 +270,28 @@ namespace Optimization
                         basicValue[row] = basicValue[row] + rowFactor * scaled;
                     }
                 }
-                bufferPivot[offset + enteringColumn] = 1.0 / pivot;
+                bufferPivot[offset + selectedRow] = 1.0 / pivot;
                 if (updateValues)
                 {
-                    basicValue[enteringColumn] = rowFactor / pivot;
+                    basicValue[selectedRow] = rowFactor / pivot;
                 }
                 if (Differs(basicValue[1], columnBuffer[1], basicValue[1]))
                 {
                     mismatchCount++;
                 }
-                if (Differs(pivotColumn[leavingRow2], colBuffer2[enteringColumn], pivotColumn[leavingRow2]))
+                if (Differs(pivotColumn[selectedColumn], colBuffer2[selectedRow], pivotColumn[selectedColumn]))
                 {
                     mismatchCount++;
                 }
-                basisIndex[enteringColumn] = entering;
-                columnIndex[leavingRow2] = leaving;
-                artificialIndex[entering] = enteringColumn;
-                artificialIndex[leaving] = -leavingRow2;
-                leavingRows[step] = enteringColumn;
-                enteringCols[step] = leavingRow2;
+                basisIndex[selectedRow] = entering;
+                columnIndex[selectedColumn] = leaving;
+                variablePositions[entering] = selectedRow;
+                variablePositions[leaving] = -selectedColumn;
+                leavingRows[step] = selectedRow;
+                enteringCols[step] = selectedColumn;
                 lastEntering = entering;
             }
-            if (leavingRow2 == 0)
+            if (selectedColumn == 0)
             {
                 objectiveValue = PositiveInfinity;
             }
@@ -300,22 +300,22 @@ namespace Optimization
                 objectiveValue = -columnBuffer[1];
             }
             previousObjective = objectiveValue;
-            if (enteringColumn == 0 && objectiveValue < ObjectiveThreshold)
+            if (selectedRow == 0 && objectiveValue < ObjectiveThreshold)
             {
                 double fraction = 0.0;
                 if (Math.Abs(rowState[lastEntering]) == 2)
                 {
-                    int candidateRow = artificialIndex[lastEntering];
+                    int candidateRow = variablePositions[lastEntering];
                     double value = basicValue[candidateRow];
-                    double frac = value - (int)(value + bestBound);
+                    double frac = value - (int)(value + integerTolerance);
                     double distance = Math.Min(frac, 1.0 - frac);
-                    if (distance > bestBound)
+                    if (distance > integerTolerance)
                     {
                         if (auxFlagA)
                         {
-                            double range = Math.Min(thresholds[lastEntering] - basicValues[lastEntering], 20.0);
-                            double limit = Math.Min(limitValues[lastEntering], 20.0);
-                            if (range < 1.0 + bestBound)
+                            double range = Math.Min(originalUpperBounds[lastEntering] - originalLowerBounds[lastEntering], 20.0);
+                            double limit = Math.Min(currentRanges[lastEntering], 20.0);
+                            if (range < 1.0 + integerTolerance)
                             {
                                 range = 1.0;
                             }
@@ -328,15 +328,15 @@ namespace Optimization
                         if (distance > 0.0)
                         {
                             fraction = frac;
-                            enteringColumn = candidateRow;
+                            selectedRow = candidateRow;
                         }
                     }
                 }
-                if (enteringColumn != 0)
+                if (selectedRow != 0)
                 {
                     int steps = stepCount;
-                    BuildPivotColumn(FindStep(enteringVars, basisIndex[enteringColumn], steps), steps, stride, enteringCols);
-                    if (Differs(pivotColumn[1], basicValue[enteringColumn], pivotColumn[1]))
+                    BuildPivotColumn(FindStep(enteringVars, basisIndex[selectedRow], steps), steps, stride, enteringCols);
+                    if (Differs(pivotColumn[1], basicValue[selectedRow], pivotColumn[1]))
                     {
                         mismatchCount++;
                     }
@@ -346,7 +346,7 @@ namespace Optimization
                     for (rowCounter = 2; rowCounter <= colLimitPlusOne; rowCounter++)
                     {
                         int variable = columnIndex[rowCounter];
-                        if (limitValues[variable] > basisThreshold)
+                        if (currentRanges[variable] > basisThreshold)
                         {
                             double coefficient = pivotColumn[rowCounter];
                             int state = Math.Abs(rowState[variable]);
@@ -446,8 +446,8 @@ namespace Optimization
             }
             else
             {
-                costShift = 0.0;
-                act = 0.0;
+                probeBoundViolation = 0.0;
+                probeIntegerInfeasibility = 0.0;
                 if (basicCount == 0 && checkObjective)
                 {
                     for (int row = 2; row <= rowLimitPlusOne; row++)
@@ -455,7 +455,7 @@ namespace Optimization
                         double value = basicValue[row];
                         if (value < 0.0)
                         {
-                            costShift -= value;
+                            probeBoundViolation -= value;
                         }
                         else
                         {
@@ -463,14 +463,14 @@ namespace Optimization
                             double slack = UpperLimitOf(variable) - value;
                             if (slack < 0.0)
                             {
-                                costShift -= slack;
+                                probeBoundViolation -= slack;
                             }
                             else if (Math.Abs(rowState[variable]) == 2)
                             {
-                                double frac = value - (int)(value + bestBound);
-                                if (frac > bestBound)
+                                double frac = value - (int)(value + integerTolerance);
+                                if (frac > integerTolerance)
                                 {
-                                    act += Math.Min(frac, 1.0 - frac);
+                                    probeIntegerInfeasibility += Math.Min(frac, 1.0 - frac);
                                 }
                             }
                         }
@@ -480,19 +480,19 @@ namespace Optimization
             for (int back = stepCount - 1; back >= 1; back--)
             {
                 int leaving = leavingVars[back];
-                int restoredCol = -artificialIndex[leaving];
+                int restoredCol = -variablePositions[leaving];
                 int entering = enteringVars[back];
-                int restoredRow = artificialIndex[entering];
-                enteringColumn = leavingRows[back];
-                leavingRow2 = enteringCols[back];
-                if (enteringColumn != restoredRow || leavingRow2 != restoredCol)
+                int restoredRow = variablePositions[entering];
+                selectedRow = leavingRows[back];
+                selectedColumn = enteringCols[back];
+                if (selectedRow != restoredRow || selectedColumn != restoredCol)
                 {
                     mismatchCount++;
                 }
                 basisIndex[restoredRow] = leaving;
                 columnIndex[restoredCol] = entering;
-                artificialIndex[leaving] = restoredRow;
-                artificialIndex[entering] = -restoredCol;
+                variablePositions[leaving] = restoredRow;
+                variablePositions[entering] = -restoredCol;
                 rowState[leaving] = savedStates[back];
             }
             if (trackBasis)
@@ -514,20 +514,20 @@ namespace Optimization
             }
             if (mismatchCount > 0)
             {
-                reducedCosts[stride + 1] = 0.0;
+                tableauCells[stride + 1] = 0.0;
                 for (int back = 1; back <= stepCount - 1; back++)
                 {
-                    enteringColumn = leavingRows[back];
-                    leavingRow2 = enteringCols[back];
+                    selectedRow = leavingRows[back];
+                    selectedColumn = enteringCols[back];
                     if (flipped[back])
                     {
-                        int variable = basisIndex[enteringColumn];
-                        offset = enteringColumn * stride;
+                        int variable = basisIndex[selectedRow];
+                        offset = selectedRow * stride;
                         for (rowCounter = 2; rowCounter <= colLimitPlusOne; rowCounter++)
                         {
-                            reducedCosts[offset + rowCounter] = -reducedCosts[offset + rowCounter];
+                            tableauCells[offset + rowCounter] = -tableauCells[offset + rowCounter];
                         }
-                        reducedCosts[offset + 1] = limitValues[variable] - reducedCosts[offset + 1];
+                        tableauCells[offset + 1] = currentRanges[variable] - tableauCells[offset + 1];
                     }
                 }
             }
@@ -538,10 +538,10 @@ namespace Optimization
             int offset;
             if (cachedStep == 0)
             {
-                offset = enteringColumn * stride;
+                offset = selectedRow * stride;
                 for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
                 {
-                    pivotColumn[rowCounter] = reducedCosts[offset + rowCounter];
+                    pivotColumn[rowCounter] = tableauCells[offset + rowCounter];
                 }
             }
             else
@@ -582,11 +582,11 @@ namespace Optimization
 
         private double UpperLimitOf(int variable)
         {
-            if (limitValues[variable] < basisThreshold)
+            if (currentRanges[variable] < basisThreshold)
             {
                 return 0.0;
             }
-            return limitValues[variable];
+            return currentRanges[variable];
         }
 
         private bool Differs(double first, double second, double scaleBase)

@@ -405,7 +405,7 @@ namespace Optimization
                 }
 
                 // Otherwise, map the design variable into its value
-                double designVal = Mapper.afl(var.getNetlipID());
+                double designVal = Mapper.GetVariableValue(var.getNetlipID());
                 if (var is com.qualavan.optquest.COptQuestDiscreteVariable)
                 {
                     designVal = designVal * var.GetStepSize() + var.GetLowerBound();

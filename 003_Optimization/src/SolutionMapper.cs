@@ -69,15 +69,15 @@ namespace Optimization
 		/// <param name="extraVars">Number of extra netlip variables</param>
 		internal virtual void ConfigureVariables(int extraVars)
 		{
-			aeu(variables.Count + extraVars);
+			SetVariableCount(variables.Count + extraVars);
 
 			if (problem.PreferSingleThread && problem.IsLinearProblem())
 			{
-				afp(this.problem.SearchParameters.IP_GAP * this.variables.Count);
+				SetOptimalityGap(this.problem.SearchParameters.IP_GAP * this.variables.Count);
 			}
 			else
 			{
-				afp(scaleFactor * this.variables.Count);
+				SetOptimalityGap(scaleFactor * this.variables.Count);
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace Optimization
 					aOrConstraint.GetConstraintAt(i).calculateNetlipScale();
 				}
 			}
-			aev(constraintCount + orConstraintCount + extraConstraints);
+			SetConstraintCount(constraintCount + orConstraintCount + extraConstraints);
 		}
 
 		/// <summary>
@@ -126,11 +126,11 @@ namespace Optimization
 		{
 			if (problem.GetObjective().IsMaximize())
 			{
-				aex();
+				SetMaximize();
 			}
 			else
 			{
-				aew();
+				SetMinimize();
 			}
 
 			///////////////////////////////////////////////////////////////////
@@ -161,8 +161,8 @@ namespace Optimization
 					{
 						val = (val - v.GetLowerBound()) / v.GetStepSize();
 					}
-					afn(v.getNetlipID(), val);
-					afo(v.getNetlipID(), Math.Abs(40.0 * this.problem.RandomSource.NextGaussian()));
+					SetVariableTarget(v.getNetlipID(), val);
+					SetVariableTargetWeight(v.getNetlipID(), Math.Abs(40.0 * this.problem.RandomSource.NextGaussian()));
 				}
 				else
 				{
@@ -171,7 +171,7 @@ namespace Optimization
 					{
 						val = val * v.GetStepSize();
 					}
-					afe(v.getNetlipID(), val);
+					SetObjectiveCoefficient(v.getNetlipID(), val);
 				}
 			}
 		}
@@ -182,15 +182,15 @@ namespace Optimization
 		/// <returns>failure or success</returns>
 		internal virtual bool ReadSolutionFromModel(Solution theSolution)
 		{
-			aft();
-			afs();
-			agg("Solution Mapper");
-			if (afh())
+			ClearSolution();
+			EnableTargets();
+			Optimize("Solution Mapper");
+			if (IsFeasible())
 			{
 				// need variable solution
 				foreach (com.qualavan.optquest.COptQuestVariable v in variables)
 				{
-					double val = afl(v.getNetlipID());
+					double val = GetVariableValue(v.getNetlipID());
 					if (v is COptQuestDiscreteVariable)
 					{
 						val = val * v.GetStepSize() + v.GetLowerBound();
@@ -232,7 +232,7 @@ namespace Optimization
 				int index = variable.getNetlipID();
 				if (variable is COptQuestDiscreteVariable)
 				{
-					afa(index, true);
+					SetVariableInteger(index, true);
 					double count = variable.getVarRange()/variable.GetStepSize();
 					double fCount = System.Math.Ceiling(count);
 					if (SearchEngine.IsNear(count, fCount))
@@ -240,22 +240,22 @@ namespace Optimization
 						count = fCount;
 					}
 					int intValue = (int) count;
-					aez(index, 0.0);
-					aey(index, intValue);
+					SetVariableLowerBound(index, 0.0);
+					SetVariableUpperBound(index, intValue);
 				}
 				else
 				{
 					// binary
 					if (problem.SearchParameters.bZEROONEDISCRETE && variable.isZeroOne())
 					{
-						afa(index, true);
+						SetVariableInteger(index, true);
 					}
 					else
 					{
-						afa(index, false);
+						SetVariableInteger(index, false);
 					}
-					aez(index, variable.GetLowerBound());
-					aey(index, variable.GetUpperBound());
+					SetVariableLowerBound(index, variable.GetLowerBound());
+					SetVariableUpperBound(index, variable.GetUpperBound());
 				}
 			} // end of foreach
 		}
@@ -276,17 +276,17 @@ namespace Optimization
 			double calculatedPart = theConstraint.getNetlipScale();
 			if (theConstraint is COptQuestLEConstraint)
 			{
-				afb(theConstraint.getNetlipID(), 0);
+				SetConstraintType(theConstraint.getNetlipID(), 0);
 			}
 			else if (theConstraint is COptQuestEQConstraint)
 			{
-				afb(theConstraint.getNetlipID(), 1);
+				SetConstraintType(theConstraint.getNetlipID(), 1);
 			}
 			else
 			{
-				afb(theConstraint.getNetlipID(), 2);
+				SetConstraintType(theConstraint.getNetlipID(), 2);
 			}
-			afd(theConstraint.getNetlipID(), theConstraint.getNetlipRHS()/calculatedPart);
+			SetRightHandSide(theConstraint.getNetlipID(), theConstraint.getNetlipRHS()/calculatedPart);
 
 			foreach (ConstraintTerm aVarField in theConstraint.getConstraintVariables())
 			{
@@ -297,7 +297,7 @@ namespace Optimization
 					coefficient = coefficient * calcVariable.GetStepSize();
 				}
 				coefficient = coefficient/calculatedPart;
-				aff(theConstraint.getNetlipID(), calcVariable.getNetlipID(), coefficient);
+				SetConstraintCoefficient(theConstraint.getNetlipID(), calcVariable.getNetlipID(), coefficient);
 			}
 		}
 
@@ -306,7 +306,7 @@ namespace Optimization
 			int varCount = variables.Count;
 			for (int index = 0; index < varCount; ++index)
 			{
-				aff(NetlipID, index + 1, 0.0);
+				SetConstraintCoefficient(NetlipID, index + 1, 0.0);
 			}
 		}
 
@@ -315,7 +315,7 @@ namespace Optimization
 			int varCount = variables.Count;
 			for (int index = 0; index < varCount; ++index)
 			{
-				afe(index + 1, 0.0);
+				SetObjectiveCoefficient(index + 1, 0.0);
 			}
 		}
 

@@ -165,8 +165,8 @@ namespace Optimization.Tests
 			solver.ApplyObjectiveAndCoefficients(chosen, new double[3]);
 			solver.SetObjectiveCoefficient(x.GetIndex(), 1);
 			solver.SetObjectiveCoefficient(y.GetIndex(), 1);
-			solver.Solve("or-constraint row");
-			Assert.True(solver.HasFeasibleSolution());
+			solver.Optimize("or-constraint row");
+			Assert.True(solver.IsFeasible());
 			Assert.Equal(4, solver.GetObjectiveValue(), 6);
 		}
 	}

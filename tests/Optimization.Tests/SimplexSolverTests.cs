@@ -17,7 +17,7 @@ namespace Optimization.Tests
 			solver.SetConstraintCoefficient(row, 1, a);
 			solver.SetConstraintCoefficient(row, 2, b);
 			solver.SetConstraintType(row, type);
-			solver.SetConstraintRhs(row, rhs);
+			solver.SetRightHandSide(row, rhs);
 		}
 
 		[Fact]

@@ -39,7 +39,7 @@ namespace Optimization
 				upEstimate=0.0,bestEstimate=0.0,shift=0.0,objectiveScale=0.0,savedValue=0.0,
 				fractionCutoff=0.0,costDamping=0.0,downPivot=0.0,upPivot=0.0;
 			double[] rankScores = new double[34];
-			abz=0; aca=0; degeneracyLimit=riskLimit; varIdx=1;
+			branchingCount=0; branchingCountAtLastSolution=0; degeneracyLimit=riskLimit; varIdx=1;
 			for(;varIdx<=tableauStride;varIdx++){rowPrices[varIdx]=0.0;}
 			if (traceAll)
 			{
@@ -47,8 +47,8 @@ namespace Optimization
 				Console.WriteLine( " %%%% LAUNCH NEWIPSUB %%%% ");
 			}
 			lateSearch=0;
-			if (lowerIndex>0){lateThreshold=lowerIndex-10;}else{lateThreshold=aco;}
-			pivotLimit=aco;
+			if (lowerIndex>0){lateThreshold=lowerIndex-10;}else{lateThreshold=pivotCountLimit;}
+			pivotLimit=pivotCountLimit;
 			restoreMode=1; costDamping=0.0;
 			pivotRowSave=1;
 			if (solveMode==0 && useAuxColumns==1){pivotRowSave=0;}
@@ -59,29 +59,29 @@ namespace Optimization
 			basisIndex[1]=0;
 			stride=tableauStride;
 			objectiveCell=stride+1;
-			tolDual=-PositiveInfinity;
-			sumValue=-ObjectiveThreshold;
+			incumbentObjective=-PositiveInfinity;
+			objectiveCutoff=-ObjectiveThreshold;
 			tightenFirst=0;
 			gapScale=-pivotScale;
 			pendingCount=0;
 			stepTargetIndex=0;
-			markedPivots[maxIterations]=0;
-			markedColumns[maxIterations]=0;
+			branchSavedRanges[maxIterations]=0;
+			branchSavedLowerBounds[maxIterations]=0;
 			objectiveSlack=0;
-			lastPivotIndex=boundCheckIndex;
+			lastPivotIndex=pivotCount;
 			varIdx=1;
-			for(;varIdx<=numConstraints;varIdx++){orderPriority[varIdx]=0;}
+			for(;varIdx<=structuralCount;varIdx++){orderPriority[varIdx]=0;}
 			rescuePivot=0;
 			reoptEnabled=useAuxColumns;
 			switchPivot=limitPivot+1;
 			if (hasUpperBounds==1){checkPivot=6000;}else{checkPivot=200000;}
 			pivotInterval=checkPivot;
-			savedGap=bestObjective;
+			savedGap=optimalityGap;
 			ratioValue=0.0;
 			swapCount=0;
 			shiftCount=0;
 			loopCounter=0;
-			aas=0.0;
+			unusedResetValue=0.0;
 			markCount=0;
 			scaleFactor=1.0;
 			noProgressCount=0;
@@ -92,36 +92,36 @@ namespace Optimization
 			largestSkippedB=0.0;
 			innerLoopCounter=0;
 			largestSkippedC=0.0;
-			aaw=0.0;
+			largestSkippedD=0.0;
 			sweepCount=0;
 			reductionPasses=0;reducedRows=0;fixedIntegers=0;droppedColumns=0;fixedInPass=0;
 			pseudoCostRounds=1;tableRounds=1;lpCount=0;
 			iter=1;
 			for(;iter<=20;iter++){probeB[iter]=0;probeC[iter]=0;probeA[iter]=0;}
 			mismatchCount=0;
-			rowTally=0;tableStart=1;maxDepth=0;refactorCount=0;primalSteps=0;isFixedRun=false;boundCheckIndex=0;prevPivot=0;
-			backtrackCount=0;branchCount=0;upperBound=PositiveInfinity;columnTally=0;enteringColumn=0;leavingRow2=0;
+			rowTally=0;tableStart=1;maxDepth=0;refactorCount=0;primalSteps=0;isFixedRun=false;pivotCount=0;prevPivot=0;
+			backtrackCount=0;branchCount=0;upperBound=PositiveInfinity;columnTally=0;selectedRow=0;selectedColumn=0;
 			if (hasRetried)
 			{
-				agz();
+				InitializeFromModel();
 			}
 			else if (hasUpperBounds<=0)
 			{
-				ags();
+				InitializeFromModel();
 			}
 			else
 			{
-				agx();
+				InitializeFromModel();
 			}
 			varIdx=1;
-			for(;varIdx<=auxRowCount+1;varIdx++){leavingRow[varIdx]=0;enteringRow[varIdx]=0;}
+			for(;varIdx<=totalVariableCount+1;varIdx++){leavingRow[varIdx]=0;enteringRow[varIdx]=0;}
 			skipRowCheck=true; useAuxPath=true;
 			if (useDualPath)
 			{
 				phase=2;
 				if (verbose)
 				{
-					agu();
+					PrintWrapUpReport();
 				}
 				if (traceAll)
 				{
@@ -130,62 +130,62 @@ namespace Optimization
 				}
 				isRestarted=false;
 			}
-			if (boundCheckIndex>=lowerIndex && boundCheckIndex<=stopRow && replayIndex==0)
+			if (pivotCount>=lowerIndex && pivotCount<=stopRow && replayIndex==0)
 			{
 				return;
 			}
 			colSweep=200; auxLimit=40;
-			abi=0.5;
-			rowSweep=pivotStep; auxSweep=riskThreshold;abh=abg;
-			if (riskCount<=auxRiskIndex){riskFlag=1;}
-			loopState=1; maxLoops=2000000000;acb=boundCheckIndex; riskCount=1;
-			while(riskCount<=maxLoops)
+			laterLoopSetting=0.5;
+			rowSweep=pivotStep; auxSweep=riskThreshold;firstLoopSetting=currentLoopSetting;
+			if (mainLoopCount<=auxRiskIndex){riskFlag=1;}
+			loopState=1; maxLoops=2000000000;pivotCountAtFirstRelaxation=pivotCount; mainLoopCount=1;
+			while(mainLoopCount<=maxLoops)
 			{
-				if (riskCount>rp)
+				if (mainLoopCount>mainLoopLimit)
 				{
 					return;
 				}
 				backtrackDone=false;
-				if (boundCheckIndex>checkPivot && primalSteps>0)
+				if (pivotCount>checkPivot && primalSteps>0)
 				{
-					ratio=boundCheckIndex/pivotInterval;
-					value=ratio*0.02*Math.Abs(tolDual);
+					ratio=pivotCount/pivotInterval;
+					value=ratio*0.02*Math.Abs(incumbentObjective);
 					value=Math.Max(value,0.005*ratio);
-					bestObjective+=value;
-					if (ado)
+					optimalityGap+=value;
+					if (useGapFloor)
 					{
-						if (vq==1)
+						if (integralObjective==1)
 						{
-							bestObjective=Math.Max(adp-adq,bestObjective);
+							optimalityGap=Math.Max(gapFloorBase-gapFloorReduction,optimalityGap);
 						}
 						else
 						{
-							bestObjective=Math.Max(adp/2.0,bestObjective);
+							optimalityGap=Math.Max(gapFloorBase/2.0,optimalityGap);
 						}
 					}
-					if (aei || (verbose && ado))
+					if (traceGap || (verbose && useGapFloor))
 					{
 						Console.WriteLine();
-						Console.Write(" *** WITHIN NEWIPSUB: X0GAP= "+bestObjective);
-						Console.Write(  "   IPURE = "+vq);
-						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						Console.Write(" *** WITHIN NEWIPSUB: X0GAP= "+optimalityGap);
+						Console.Write(  "   IPURE = "+integralObjective);
+						Console.WriteLine( "   IPIV = "+pivotCount);
 						Console.WriteLine( "   CHECKPIV = "+checkPivot);
 					}
-					tolPrimal=tolDual+bestObjective;
-					if (vq==1)
+					requiredObjective=incumbentObjective+optimalityGap;
+					if (integralObjective==1)
 					{
-						iter=(int)(Math.Abs(tolPrimal)+0.99999);
-						if (tolPrimal<0.0){iter=-iter;} tolPrimal=iter;
+						iter=(int)(Math.Abs(requiredObjective)+0.99999);
+						if (requiredObjective<0.0){iter=-iter;} requiredObjective=iter;
 					}
-					sumValue=tolPrimal;
+					objectiveCutoff=requiredObjective;
 					checkPivot+=6000;
 				}
 				riskFlag=0;
-				if (riskCount>1)
+				if (mainLoopCount>1)
 				{
 					pivotStep=colSweep;
 					riskThreshold=auxLimit;
-					abg=abi;
+					currentLoopSetting=laterLoopSetting;
 				}
 				finished=false; branched=false; stopBranch=false; placed=false; found=false;
 				if (loopState==3 && reoptEnabled==0)
@@ -194,50 +194,50 @@ namespace Optimization
 				}
 				if (loopState==3)
 				{
-					if (aek)
+					if (traceSteps)
 					{
 						Console.WriteLine();
 						Console.Write(" TRACE (3a) START LP_REOPT: NFEAS = "+phase);
-						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						Console.WriteLine( "   IPIV = "+pivotCount);
 					}
-					agw();
-					if (aek)
+					PrepareReoptimization();
+					if (traceSteps)
 					{
 						Console.WriteLine();
 						Console.Write(" TRACE (3b) END LP_REOPT: NFEAS = "+phase);
-						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						Console.WriteLine( "   IPIV = "+pivotCount);
 					}
-					columnTally=0; enteringColumn=0;
-					postOptCount=0;lastReoptPivot=boundCheckIndex;lastPivotIndex=boundCheckIndex;loopState=2;
+					columnTally=0; selectedRow=0;
+					postOptCount=0;lastReoptPivot=pivotCount;lastPivotIndex=pivotCount;loopState=2;
 				}
 				if (loopState==1)
 				{
-					if (riskCount>1)
+					if (mainLoopCount>1)
 					{
 						if (hasUpperBounds==0 && targetCount==0)
 						{
-							if (aek)
+							if (traceSteps)
 							{
 								Console.WriteLine();
 								Console.WriteLine(
 									" TRACE (5a) FOR LOOPSTATE = 1 & LOOP > 1, CALL RESET");
 								Console.WriteLine();
 							}
-							agt();
+							ResetToFirstOptimalBasis();
 						}
 						else
 						{
-							if (aek)
+							if (traceSteps)
 							{
 								Console.WriteLine();
 								Console.WriteLine(
 									" TRACE (5b) FOR LOOPSTATE = 1 & LOOP > 1, CALL NEWREMAP");
 								Console.WriteLine();
 							}
-							agy();
+							ResetToFirstOptimalBasis();
 						}
 					}
-					columnTally=0; enteringColumn=0;
+					columnTally=0; selectedRow=0;
 					if (dualSteps!=1 || degeneracyLimit<100)
 					{
 						dualSteps=1;
@@ -245,7 +245,7 @@ namespace Optimization
 						rowCounter=2;
 						while (rowCounter <= colLimitPlusOne)
 						{
-							value=reducedCosts[stride+rowCounter];
+							value=tableauCells[stride+rowCounter];
 							if (Math.Abs(value)<feasTolerance){nearZeroCount++;}
 							if (value< -feasTolerance){dualSteps=0;break;}
 							rowCounter++;
@@ -254,25 +254,25 @@ namespace Optimization
 					}
 					if (dualSteps==1)
 					{
-						if (aek || traceRisk)
+						if (traceSteps || traceRisk)
 						{
 							Console.WriteLine();
 							Console.Write("MIP - FROM SCRATCH - START DUALA: NFEAS = "+phase);
-							Console.WriteLine( "   IPIV = "+boundCheckIndex);
+							Console.WriteLine( "   IPIV = "+pivotCount);
 						}
-						agl();
-						if (aek || traceRisk)
+						RunDualSimplex();
+						if (traceSteps || traceRisk)
 						{
 							Console.Write("MIP - FROM SCRATCH - END DUALA: NFEAS = "+phase);
-							Console.WriteLine( "   IPIV = "+boundCheckIndex);
+							Console.WriteLine( "   IPIV = "+pivotCount);
 						}
-						if (riskFlag==1 && riskCount<=auxRiskIndex)
+						if (riskFlag==1 && mainLoopCount<=auxRiskIndex)
 						{
-							if (aek || traceRisk)
+							if (traceSteps || traceRisk)
 							{
 								Console.WriteLine( " *** CALL (5ab) NEWINVERT2 ***");
 							}
-							agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+							RebuildTableau(); riskFlag=2; postOptCount=0; lastReoptPivot=pivotCount; lastPivotIndex=pivotCount;
 						}
 					}
 					else
@@ -283,9 +283,9 @@ namespace Optimization
 						for(;iter<=rowLimitPlusOne;iter++)
 						{
 							rowOffset+=stride;
-							value=reducedCosts[rowOffset+1];
+							value=tableauCells[rowOffset+1];
 							temp=basisIndex[iter];
-							if (value < -boundTolerance || value>(limitValues[temp]+boundTolerance))
+							if (value < -boundTolerance || value>(currentRanges[temp]+boundTolerance))
 							{
 								primalFeasible=false;
 								break;
@@ -293,102 +293,102 @@ namespace Optimization
 						}
 						if (primalFeasible)
 						{
-							if (aek || traceRisk)
+							if (traceSteps || traceRisk)
 							{
 								Console.WriteLine();
 								Console.WriteLine( " TRACE (6) solve by Primal0C");
 								Console.WriteLine();
 							}
-							agn();
-							if (riskFlag==1 && riskCount<=auxRiskIndex)
+							RunPrimalSimplex();
+							if (riskFlag==1 && mainLoopCount<=auxRiskIndex)
 							{
-								if (aek || traceRisk)
+								if (traceSteps || traceRisk)
 								{
 									Console.WriteLine(" *** Trace (7) NEWINVERT2 ***");
 								}
-								agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+								RebuildTableau(); riskFlag=2; postOptCount=0; lastReoptPivot=pivotCount; lastPivotIndex=pivotCount;
 							}
 						}
 						else
 						{
-							if (aek || traceRisk)
+							if (traceSteps || traceRisk)
 							{
 								Console.WriteLine();
 								Console.WriteLine( " TRACE (7a) solve by DualB");
 								Console.WriteLine();
 							}
-							enteringColumn=0;
-							agm();
-							if (riskFlag==1 && riskCount<=auxRiskIndex)
+							selectedRow=0;
+							RunDualSimplexOnClippedCosts();
+							if (riskFlag==1 && mainLoopCount<=auxRiskIndex)
 							{
-								if (aek || traceRisk)
+								if (traceSteps || traceRisk)
 								{
 									Console.WriteLine( " *** Trace (7ab) NEWINVERT2 ***");
 								}
-								agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+								RebuildTableau(); riskFlag=2; postOptCount=0; lastReoptPivot=pivotCount; lastPivotIndex=pivotCount;
 							}
 							if (phase!=0 && riskFlag!=2)
 							{
-								if (aek || traceRisk)
+								if (traceSteps || traceRisk)
 								{
 									Console.WriteLine();
 									Console.WriteLine( " TRACE (7b) solve by Primal0C");
 									Console.WriteLine();
 								}
-								agn();
-								if (riskFlag==1 && riskCount<=auxRiskIndex)
+								RunPrimalSimplex();
+								if (riskFlag==1 && mainLoopCount<=auxRiskIndex)
 								{
-									if (aek || traceRisk)
+									if (traceSteps || traceRisk)
 									{
 										Console.WriteLine( " *** Trace (7bb) NEWINVERT2 ***");
 									}
-									agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+									RebuildTableau(); riskFlag=2; postOptCount=0; lastReoptPivot=pivotCount; lastPivotIndex=pivotCount;
 								}
 							}
 						}
 					}
-					if (riskFlag==0 && objectiveSlack>riskThreshold && riskCount<=auxRiskIndex)
+					if (riskFlag==0 && objectiveSlack>riskThreshold && mainLoopCount<=auxRiskIndex)
 					{
-						if (aek || traceRisk)
+						if (traceSteps || traceRisk)
 						{
 							Console.WriteLine( " *** Trace (5-7) NEWINVERT2 ***");
 						}
-						agp();
+						RebuildTableau();
 					}
 					riskFlag=0;columnTally=0;
 				}
 				else if (loopState==2)
 				{
-					pivotDelta=boundCheckIndex;
-					enteringColumn=columnTally;
-					if (aek)
+					pivotDelta=pivotCount;
+					selectedRow=columnTally;
+					if (traceSteps)
 					{
 						Console.WriteLine();
 						Console.WriteLine( "           LOOPSTATE = 2 - TRACE (8)");
 						Console.Write("MIP - POST-OPT - START DUALA: NFEAS = "+phase);
-						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						Console.WriteLine( "   IPIV = "+pivotCount);
 					}
-					agl();
-					if (aek)
+					RunDualSimplex();
+					if (traceSteps)
 					{
 						Console.Write("MIP - POST-OPT - END DUALA:  NFEAS = "+phase);
-						Console.WriteLine( "   IPIV = "+boundCheckIndex);
+						Console.WriteLine( "   IPIV = "+pivotCount);
 					}
-					columnTally=0; enteringColumn=0;leavingRow2=0;
+					columnTally=0; selectedRow=0;selectedColumn=0;
 					if (riskFlag==1)
 					{
-						if (aek)
+						if (traceSteps)
 						{
 							Console.WriteLine( " TRACE (9) - POST-OPTIMIZE - CALL NEWINVERT2 ***");
 						}
-						agp(); riskFlag=2; postOptCount=0; lastReoptPivot=boundCheckIndex; lastPivotIndex=boundCheckIndex;
+						RebuildTableau(); riskFlag=2; postOptCount=0; lastReoptPivot=pivotCount; lastPivotIndex=pivotCount;
 					}
 				}
 				if (skipRowCheck)
 				{
 					if (phase==0)
 					{
-						if (aek)
+						if (traceSteps)
 						{
 							Console.WriteLine();
 							Console.WriteLine(
@@ -397,7 +397,7 @@ namespace Optimization
 						}
 						return;
 					}
-					if (aek)
+					if (traceSteps)
 					{
 						Console.WriteLine();
 						Console.WriteLine( " TRACE (11) STORE CURRENT OPTIMIZED LP TABLEAU IN A2 MATRIX");
@@ -408,63 +408,63 @@ namespace Optimization
 					for(;iter<=rowLimitPlusOne;iter++)
 					{
 						rowOffset+=stride;
-						columnCost[iter]=basisIndex[iter];
+						firstOptimalBasisRows[iter]=basisIndex[iter];
 						varIdx=1;
 						for(;varIdx<=colLimitPlusOne;varIdx++)
 						{
-							pivotScores[rowOffset+varIdx]=reducedCosts[rowOffset+varIdx];
+							firstOptimalTableau[rowOffset+varIdx]=tableauCells[rowOffset+varIdx];
 						}
 					}
 					varIdx=2;
 					for(;varIdx<=colLimitPlusOne;varIdx++)
 					{
-						rowBasicCount[varIdx]=columnIndex[varIdx];
+						firstOptimalBasisColumns[varIdx]=columnIndex[varIdx];
 					}
 					varIdx=1;
-					for(;varIdx<=auxRowCount;varIdx++)
+					for(;varIdx<=totalVariableCount;varIdx++)
 					{
-						cycleGuard[varIdx]=rowState[varIdx];
+						firstOptimalStates[varIdx]=rowState[varIdx];
 					}
-					if (boundCheckIndex<lowerIndex || boundCheckIndex>stopRow)
+					if (pivotCount<lowerIndex || pivotCount>stopRow)
 					{
-						if (lastColumnIndex<3 && boundCheckIndex>=replayIndex)
+						if (lastColumnIndex<3 && pivotCount>=replayIndex)
 						{
 							return;
 						}
 					}
 				}
 				riskFlag=0;
-				if (boundCheckIndex>=pivotLimit)
+				if (pivotCount>=pivotLimit)
 				{
 					return;
 				}
 				if (phase<20)
 				{
-					aah=reducedCosts[objectiveCell];
-					pivotDelta=boundCheckIndex-prevPivot;
+					relaxationObjective=tableauCells[objectiveCell];
+					pivotDelta=pivotCount-prevPivot;
 					if (refactorCount==0)
 					{
-						acb=boundCheckIndex;
-						if (aek)
+						pivotCountAtFirstRelaxation=pivotCount;
+						if (traceSteps)
 						{
 							Console.WriteLine();
 							Console.WriteLine( " TRACE (15) NUMLP = 0");
 							Console.WriteLine();
 						}
-						switchPivot=boundCheckIndex+limitPivot;
+						switchPivot=pivotCount+limitPivot;
 					}
 					else if (pivotDelta>switchPivot && postOptCount==0 && useAuxColumns==1)
 					{
 						reoptEnabled=1-reoptEnabled;
 						if (phase==20 || phase==30)
 						{
-							limitPivot=boundCheckIndex-1;
+							limitPivot=pivotCount-1;
 						}
 					}
-					if (lastColumnIndex>=1 && boundCheckIndex>=checkPivot)
+					if (lastColumnIndex>=1 && pivotCount>=checkPivot)
 					{
-						if (boundCheckIndex<10000){checkPivot+=5000;}else{checkPivot+=20000;}
-						pivotDelta=boundCheckIndex-prevPivot;
+						if (pivotCount<10000){checkPivot+=5000;}else{checkPivot+=20000;}
+						pivotDelta=pivotCount-prevPivot;
 						iter=0;
 						temp=shiftCount+swapCount+zeroPivotCount+loopCounter;
 						if (temp>=1){iter=1;}
@@ -483,39 +483,39 @@ namespace Optimization
 						if (pseudoCostRounds<=bestColumn || bestColumn==0)
 						{
 							lateSearch=0;
-							if (boundCheckIndex>lateThreshold)
+							if (pivotCount>lateThreshold)
 							{
 								lateSearch=1;
 							}
 						}
 					}
-					prevPivot=boundCheckIndex;
+					prevPivot=pivotCount;
 					if (refactorCount==0)
 					{
-						acb=boundCheckIndex;
-						if (aek)
+						pivotCountAtFirstRelaxation=pivotCount;
+						if (traceSteps)
 						{
 							Console.WriteLine();
 							Console.WriteLine(
-								" TRACE (16): RECORD FIRST LP:  NUMLP = 0, IPIV= "+boundCheckIndex);
+								" TRACE (16): RECORD FIRST LP:  NUMLP = 0, IPIV= "+pivotCount);
 							Console.WriteLine();
 						}
-						firstObjective=aah;
+						firstObjective=relaxationObjective;
 						value=Math.Abs(firstObjective);
 						if (tightenFirst==1)
 						{
 							isFixedRun=true;
 							if (firstObjective>=0.0)
 							{
-								sumValue=Math.Min(0.9*firstObjective,firstObjective-12.0);
+								objectiveCutoff=Math.Min(0.9*firstObjective,firstObjective-12.0);
 							}
 							else
 							{
-								sumValue=Math.Min(1.1*firstObjective,firstObjective-12.0);
+								objectiveCutoff=Math.Min(1.1*firstObjective,firstObjective-12.0);
 							}
 						}
 						objectiveScale=1.0;
-						ratio=value/aae;
+						ratio=value/objectiveDivisor;
 						if (boundCount<=2)
 						{
 							found=false;
@@ -551,32 +551,32 @@ namespace Optimization
 								if (!found){objectiveScale=factor*10.0;}
 							}
 						}
-						objectiveScale/=aae;
-						if (vq==0)
+						objectiveScale/=objectiveDivisor;
+						if (integralObjective==0)
 						{
 							upperBound=firstObjective;
 						}
 						else
 						{
-							intPart=(int)(Math.Abs(firstObjective)+bestBound);
+							intPart=(int)(Math.Abs(firstObjective)+integerTolerance);
 							if (firstObjective<0.0)
 							{
 								intPart = -intPart;
 								value = intPart;
-								if (Math.Abs(firstObjective - value) > bestBound){intPart--;}
+								if (Math.Abs(firstObjective - value) > integerTolerance){intPart--;}
 							}
 							upperBound=intPart;
 						}
-						if (aei)
+						if (traceGap)
 						{
 							Console.WriteLine();
 							Console.Write(" *** WITHIN NEWIPSUB: X0XUP= "+upperBound);
-							Console.Write(  "   IPURE = "+vq);
-							Console.WriteLine( "   IPIV = "+boundCheckIndex);
+							Console.Write(  "   IPURE = "+integralObjective);
+							Console.WriteLine( "   IPIV = "+pivotCount);
 						}
 						if (phase==0)
 						{
-							if (aek)
+							if (traceSteps)
 							{
 								Console.WriteLine();
 								Console.WriteLine( " %%%% NFEAS = 0 - end NEWIPSUB - 1st LP not feasible %%%% ");
@@ -585,7 +585,7 @@ namespace Optimization
 						}
 						if (phase==1)
 						{
-							if (aek)
+							if (traceSteps)
 							{
 								Console.WriteLine();
 								Console.WriteLine(" TRACE (19) BRANCH NFEAS == 1, BREAK TO JUMP OUT OF MAIN LOOP");
@@ -600,32 +600,32 @@ namespace Optimization
 						{
 							tolRatio=0.0;
 							varIdx=1;
-							for(;varIdx<=numConstraints;varIdx++)
+							for(;varIdx<=structuralCount;varIdx++)
 							{
 								if (rowState[varIdx]<=100)
 								{
-									basisRow=artificialIndex[varIdx];
+									basisRow=variablePositions[varIdx];
 									value=0.0;
 									if (basisRow>0)
 									{
-										value=reducedCosts[basisRow*stride+1];
+										value=tableauCells[basisRow*stride+1];
 										if (Math.Abs(value)<boundTolerance){value=0.0;}
-										if (Math.Abs(value-limitValues[varIdx])<boundTolerance){value=limitValues[varIdx];}
+										if (Math.Abs(value-currentRanges[varIdx])<boundTolerance){value=currentRanges[varIdx];}
 									}
-									if (rowState[varIdx]<0){value=limitValues[varIdx]-value;}
+									if (rowState[varIdx]<0){value=currentRanges[varIdx]-value;}
 									tolRatio+=value;
 								}
 							}
 						}
 					}
-					if (refactorCount>0 && boundCheckIndex-acb>50)
+					if (refactorCount>0 && pivotCount-pivotCountAtFirstRelaxation>50)
 					{
-						aek=false; traceRisk=false;
+						traceSteps=false; traceRisk=false;
 					}
 					refactorCount+=1;
-					if (aah<sumValue || phase==0)
+					if (relaxationObjective<objectiveCutoff || phase==0)
 					{
-						if (aek)
+						if (traceSteps)
 						{
 							Console.WriteLine();
 							Console.WriteLine(
@@ -633,18 +633,18 @@ namespace Optimization
 							Console.WriteLine();
 						}
 						canImprove=0;
-						if (aah<sumValue)
+						if (relaxationObjective<objectiveCutoff)
 						{
-							upperBound=Math.Max(upperBound,aah);
+							upperBound=Math.Max(upperBound,relaxationObjective);
 						}
 					}
 					else
 					{
 						canImprove=1;
 					}
-					if (boundCheckIndex>limitPivot)
+					if (pivotCount>limitPivot)
 					{
-						bestTally=Math.Max(aah,upperBound);
+						bestTally=Math.Max(relaxationObjective,upperBound);
 						if (rowTally<=0)
 						{
 							break;
@@ -652,7 +652,7 @@ namespace Optimization
 						tallyIdx=1;
 						for(;tallyIdx<=rowTally;tallyIdx++)
 						{
-							bestTally=Math.Max(bestTally,slackValues[tallyIdx]);
+							bestTally=Math.Max(bestTally,branchNodeBounds[tallyIdx]);
 						}
 						upperBound=bestTally;
 						break;
@@ -662,7 +662,7 @@ namespace Optimization
 					{
 						if (canImprove==0)
 						{
-							if (aek)
+							if (traceSteps)
 							{
 								Console.WriteLine();
 								Console.WriteLine( " TRACE (21A) GO BACKTRACK FOR IFEAS == 0");
@@ -672,22 +672,22 @@ namespace Optimization
 						}
 						rankedCount=0;
 						stopBranch=false;
-						if (unboundedCount!=0)
+						if (integerCount!=0)
 						{
 							if (colLimitPlusOne<2)
 							{
 								pos=1;
-								for(;pos<=unboundedCount;pos++)
+								for(;pos<=integerCount;pos++)
 								{
-									varIdx=auxPivotIndex[pos];
-									basisRow=artificialIndex[varIdx];
+									varIdx=integerVariableList[pos];
+									basisRow=variablePositions[varIdx];
 									if (basisRow>0)
 									{
 										rowOffset=basisRow*stride;
-										value=reducedCosts[rowOffset+1];
-										intPart=(int)(value+bestBound);
+										value=tableauCells[rowOffset+1];
+										intPart=(int)(value+integerTolerance);
 										fraction=value-intPart;
-										if (fraction>bestBound)
+										if (fraction>integerTolerance)
 										{
 											stopBranch=true;
 											break;
@@ -698,7 +698,7 @@ namespace Optimization
 							else
 							{
 								fixedInPass=0;
-								if (boundCheckIndex< -100)
+								if (pivotCount< -100)
 								{
 									reductionPasses+=1;
 									rowOffset=stride; tightRows=0; found=false;
@@ -707,14 +707,14 @@ namespace Optimization
 									{
 										rowOffset+=stride;
 										iter=basisIndex[temp];
-										if (limitValues[iter]<aaj)
+										if (currentRanges[iter]<halfUnit)
 										{
 											tightRows+=1;
 											positiveCount=0; negativeCount=0;
 											rowCounter=2;
 											while (rowCounter <= colLimitPlusOne)
 											{
-												value=reducedCosts[rowOffset+rowCounter];
+												value=tableauCells[rowOffset+rowCounter];
 												if (value< -negativeTolerance)
 												{
 													if (positiveCount>0){found=true;break;}
@@ -730,22 +730,22 @@ namespace Optimization
 											if (!found)
 											{
 												reducedRows+=1;
-												if (iter>numConstraints)
+												if (iter>structuralCount)
 												{
-													limitValues[iter]=PositiveInfinity;
+													currentRanges[iter]=PositiveInfinity;
 												}
-												reducedCosts[rowOffset+1]=0.0;
+												tableauCells[rowOffset+1]=0.0;
 												rowCounter=colLimitPlusOne;
 												while (rowCounter >= 2)
 												{
-													if (Math.Abs(reducedCosts[rowOffset+rowCounter])>negativeTolerance)
+													if (Math.Abs(tableauCells[rowOffset+rowCounter])>negativeTolerance)
 													{
 														varIdx=columnIndex[rowCounter];
 														if (Math.Abs(rowState[varIdx])==2)
 														{
 															fixedIntegers+=1;
 															fixedInPass+=1;
-															reducedCosts[stride+rowCounter]=PositiveInfinity;
+															tableauCells[stride+rowCounter]=PositiveInfinity;
 														}
 														else
 														{
@@ -757,19 +757,19 @@ namespace Optimization
 																for(;rowIdx<=rowLimitPlusOne;rowIdx++)
 																{
 																	colOffset+=stride;
-																	reducedCosts[colOffset+rowCounter]=reducedCosts[colOffset+colLimitPlusOne];
+																	tableauCells[colOffset+rowCounter]=tableauCells[colOffset+colLimitPlusOne];
 																}
 																swapVar=columnIndex[colLimitPlusOne];
-																artificialIndex[swapVar]= -rowCounter;
+																variablePositions[swapVar]= -rowCounter;
 																columnIndex[rowCounter]=swapVar;
 															}
-															artificialIndex[varIdx]=0;
+															variablePositions[varIdx]=0;
 															colLimitPlusOne-=1;
 														}
 													}
 													else
 													{
-														reducedCosts[rowOffset+rowCounter]=0.0;
+														tableauCells[rowOffset+rowCounter]=0.0;
 													}
 													rowCounter--;
 												}
@@ -777,23 +777,23 @@ namespace Optimization
 										}
 									}
 								}
-								aam=aah-sumValue;
-								if (aam>ObjectiveThreshold){aam=ObjectiveThreshold;}
+								allowedDegradation=relaxationObjective-objectiveCutoff;
+								if (allowedDegradation>ObjectiveThreshold){allowedDegradation=ObjectiveThreshold;}
 								candidates=0; infeasibleCount=0; checkObjective=true; columnTally=0; bestScore=-PositiveInfinity; chosenVar=0; rankedCount=0;
 								minRanked=0.0; overflowCount=0; integralCount=0; skippedCount=0; fractionalSeen=0; finished=false; stopBranch=false;
 								pos=1;
-								for(;pos<=unboundedCount;pos++)
+								for(;pos<=integerCount;pos++)
 								{
-									varIdx=auxPivotIndex[pos];
-									basisRow=artificialIndex[varIdx];
+									varIdx=integerVariableList[pos];
+									basisRow=variablePositions[varIdx];
 									if (basisRow>0)
 									{
 										fractionalSeen+=1;
 										rowOffset=basisRow*stride;
-										value=reducedCosts[rowOffset+1];
-										intPart=(int)(value+bestBound);
+										value=tableauCells[rowOffset+1];
+										intPart=(int)(value+integerTolerance);
 										fraction=value-intPart;
-										if (fraction<bestBound)
+										if (fraction<integerTolerance)
 										{
 											if (integralCount<integralLimit){integralCount+=1;integralVars[integralCount]=varIdx;}
 										}
@@ -802,9 +802,9 @@ namespace Optimization
 											infeasibility=Math.Min(fraction,1.0-fraction);
 											if (auxFlagA)
 											{
-												ratio=Math.Min(thresholds[varIdx]-basicValues[varIdx],20.0);
-												range=Math.Min(limitValues[varIdx],20.0);
-												if (ratio<1.0+bestBound)
+												ratio=Math.Min(originalUpperBounds[varIdx]-originalLowerBounds[varIdx],20.0);
+												range=Math.Min(currentRanges[varIdx],20.0);
+												if (ratio<1.0+integerTolerance)
 												{
 													ratio=1.0;
 												}
@@ -828,13 +828,13 @@ namespace Optimization
 														if (infeasibility>rankScores[iter])
 														{
 															rankScores[insertPos]=rankScores[iter];
-															integerVariables[insertPos]=integerVariables[iter];
+															branchCandidates[insertPos]=branchCandidates[iter];
 															insertPos=iter;
 														}
 														else
 														{
 															rankScores[insertPos]=infeasibility;
-															integerVariables[insertPos]=varIdx;
+															branchCandidates[insertPos]=varIdx;
 															if (rankedCount==tieCount){minRanked=rankScores[tieCount];}
 															found=true;
 															break;
@@ -846,7 +846,7 @@ namespace Optimization
 													placed=false;
 													overflowCount=Math.Min(overflowCount+1,overflowLimit);
 													skippedCount+=1;
-													stackCounts[overflowCount]=integerVariables[rankedCount];
+													overflowCandidates[overflowCount]=branchCandidates[rankedCount];
 													insertPos=rankedCount;
 													iter=temp;
 													for(;iter>=0;iter--)
@@ -854,13 +854,13 @@ namespace Optimization
 														if (infeasibility>rankScores[iter])
 														{
 															rankScores[insertPos]=rankScores[iter];
-															integerVariables[insertPos]=integerVariables[iter];
+															branchCandidates[insertPos]=branchCandidates[iter];
 															insertPos=iter;
 														}
 														else
 														{
 															rankScores[insertPos]=infeasibility;
-															integerVariables[insertPos]=varIdx;
+															branchCandidates[insertPos]=varIdx;
 															minRanked=rankScores[tieCount];
 															placed=true;
 															break;
@@ -872,47 +872,47 @@ namespace Optimization
 											{
 												overflowCount=Math.Min(overflowCount+1,overflowLimit);
 												skippedCount+=1;
-												stackCounts[overflowCount]=varIdx;
+												overflowCandidates[overflowCount]=varIdx;
 											}
 										}
 									}
 									else if (basisRow<0)
 									{
 										basisRow=Math.Abs(basisRow);
-										downRatio=reducedCosts[stride+basisRow];
-										if (downRatio>aam)
+										downRatio=tableauCells[stride+basisRow];
+										if (downRatio>allowedDegradation)
 										{
 											candidates+=1;
 											downBound=0.0;
-											if (residuals[varIdx]<0.0)
+											if (currentLowerBounds[varIdx]<0.0)
 											{
-												rounded=(int)(residuals[varIdx]-abs);
+												rounded=(int)(currentLowerBounds[varIdx]-roundingOffset);
 											}
 											else
 											{
-												rounded=(int)(residuals[varIdx]+abs);
+												rounded=(int)(currentLowerBounds[varIdx]+roundingOffset);
 											}
-											markedColumns[rowTally+1]=rounded;
-											markedPivots[rowTally+1]=(int)(limitValues[varIdx]+abs);
-											nodeBound=aah-downRatio*(downBound+1.0);
+											branchSavedLowerBounds[rowTally+1]=rounded;
+											branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+roundingOffset);
+											nodeBound=relaxationObjective-downRatio*(downBound+1.0);
 											upperBound=Math.Max(upperBound,nodeBound);
 											infeasibleCount+=1; checkObjective=false; rowPrices[varIdx]=1.0; fixedInPass=-1;
 											if (rowState[varIdx]>0)
 											{
-												aaz=downBound-limitValues[varIdx];
+												boundShift=downBound-currentRanges[varIdx];
 											}
 											else
 											{
-												aaz=limitValues[varIdx]-downBound;residuals[varIdx]+=aaz;
+												boundShift=currentRanges[varIdx]-downBound;currentLowerBounds[varIdx]+=boundShift;
 											}
-											rounded=(int)(downBound+bestBound); limitValues[varIdx]=rounded;
+											rounded=(int)(downBound+integerTolerance); currentRanges[varIdx]=rounded;
 											rowTally+=1; maxDepth=Math.Max(maxDepth,rowTally);
 											if (rowTally>=maxIterations)
 											{
 												finished=true;
 												break;
 											}
-											pivotHistory[rowTally]=-varIdx;slackValues[rowTally]=nodeBound;
+											branchVariables[rowTally]=-varIdx;branchNodeBounds[rowTally]=nodeBound;
 										}
 									}
 								}
@@ -926,97 +926,97 @@ namespace Optimization
 								{
 									boundCount=0; bestRow=1;
 								}
-								primalSteps+=1; checkPivot=Math.Max(checkPivot,boundCheckIndex+500);pivotInterval=checkPivot;
-								bestObjective=savedGap;
-								if (ado)
+								primalSteps+=1; checkPivot=Math.Max(checkPivot,pivotCount+500);pivotInterval=checkPivot;
+								optimalityGap=savedGap;
+								if (useGapFloor)
 								{
-									if (vq==1)
+									if (integralObjective==1)
 									{
-										bestObjective=Math.Max(adp-adq,bestObjective);
+										optimalityGap=Math.Max(gapFloorBase-gapFloorReduction,optimalityGap);
 									}
 									else
 									{
-										bestObjective=Math.Max(adp/2.0,bestObjective);
+										optimalityGap=Math.Max(gapFloorBase/2.0,optimalityGap);
 									}
 								}
-								if (aei || (verbose && ado))
+								if (traceGap || (verbose && useGapFloor))
 								{
 									Console.WriteLine();
-									Console.Write(" *** WITHIN NEWIPSUB (after 5.0): X0GAP= "+bestObjective);
-									Console.WriteLine(  " RETURNS TO PREVIOUS VALUE FOR  IPIV = "+boundCheckIndex);
+									Console.Write(" *** WITHIN NEWIPSUB (after 5.0): X0GAP= "+optimalityGap);
+									Console.WriteLine(  " RETURNS TO PREVIOUS VALUE FOR  IPIV = "+pivotCount);
 								}
-								savedGap=bestObjective;
-								isFixedRun=true;aca=abz;
-								if (vq==1)
+								savedGap=optimalityGap;
+								isFixedRun=true;branchingCountAtLastSolution=branchingCount;
+								if (integralObjective==1)
 								{
-									iter=(int)(Math.Abs(aah)+0.5);
-									if (aah<0.0){iter=-iter;}aah=iter;
-									tolDual=aah;
-									value=bestObjective+1.0;
+									iter=(int)(Math.Abs(relaxationObjective)+0.5);
+									if (relaxationObjective<0.0){iter=-iter;}relaxationObjective=iter;
+									incumbentObjective=relaxationObjective;
+									value=optimalityGap+1.0;
 									intPart=(int)(value+0.5);
-									tolPrimal=iter+intPart;
+									requiredObjective=iter+intPart;
 								}
 								else
 								{
-									tolDual=aah;tolPrimal=tolDual+bestObjective;
+									incumbentObjective=relaxationObjective;requiredObjective=incumbentObjective+optimalityGap;
 								}
-								upperBound=tolDual;
-								if (vq==0)
+								upperBound=incumbentObjective;
+								if (integralObjective==0)
 								{
-									sumValue=Math.Max(tolDual+100.0*boundTolerance,tolPrimal-tolPivot);
+									objectiveCutoff=Math.Max(incumbentObjective+100.0*boundTolerance,requiredObjective-tolPivot);
 								}
 								else
 								{
-									sumValue=tolPrimal-tolPivot;
+									objectiveCutoff=requiredObjective-tolPivot;
 								}
-								if (aei)
+								if (traceGap)
 								{
 									Console.WriteLine();
 									Console.Write(" *** WITHIN NEWIPSUB AFTER (5.1): X0XUP= "+upperBound);
-									Console.Write(  "   IPURE = "+vq);
-									Console.WriteLine( "   IPIV = "+boundCheckIndex);
-									Console.WriteLine( "   X0MEET = "+sumValue);
+									Console.Write(  "   IPURE = "+integralObjective);
+									Console.WriteLine( "   IPIV = "+pivotCount);
+									Console.WriteLine( "   X0MEET = "+objectiveCutoff);
 								}
-								if (tolPrimal==-PositiveInfinity+1.0 || primalSteps==0)
+								if (requiredObjective==-PositiveInfinity+1.0 || primalSteps==0)
 								{
-									aaf=gapScale*tolPrimal;
+									scaledRequiredObjective=gapScale*requiredObjective;
 								}
 								else
 								{
-									aaf=gapScale*tolPrimal/aae;
+									scaledRequiredObjective=gapScale*requiredObjective/objectiveDivisor;
 								}
 								varIdx=1;
 								for(;varIdx<=baseColumns;varIdx++)
 								{
-									basisRow=artificialIndex[varIdx];
+									basisRow=variablePositions[varIdx];
 									if (basisRow>0)
 									{
-										value=reducedCosts[basisRow*stride+1];
+										value=tableauCells[basisRow*stride+1];
 										if (Math.Abs(value)<boundTolerance){value=0.0;}
-										if (Math.Abs(value-limitValues[varIdx])<boundTolerance){value=limitValues[varIdx];}
+										if (Math.Abs(value-currentRanges[varIdx])<boundTolerance){value=currentRanges[varIdx];}
 									}
 									else
 									{
 										value=0.0;
 									}
 									offset=0.0;
-									if (rowState[varIdx]<0){value=limitValues[varIdx]-value;}
+									if (rowState[varIdx]<0){value=currentRanges[varIdx]-value;}
 									if (hasInfeasibility==1)
 									{
-										offset=residuals[varIdx];
+										offset=currentLowerBounds[varIdx];
 									}
 									else
 									{
-										offset=basicValues[varIdx];
+										offset=originalLowerBounds[varIdx];
 									}
 									value+=offset;
 									if (Math.Abs(rowState[varIdx])==2 || Math.Abs(rowState[varIdx])==3)
 									{
 										if (value>smallValueTolerance)
 										{
-											intPart=(int)(value+abs);
+											intPart=(int)(value+roundingOffset);
 											check=intPart;
-											if (Math.Abs(check-value)>abu && traceAll)
+											if (Math.Abs(check-value)>roundingErrorTolerance && traceAll)
 											{
 												Console.WriteLine();
 												Console.WriteLine( " %%%% ROUNDING ERROR %%%%  X = "+value);
@@ -1026,9 +1026,9 @@ namespace Optimization
 										}
 										else
 										{
-											intPart=(int)(-value+abs);
+											intPart=(int)(-value+roundingOffset);
 											check= -intPart;
-											if (Math.Abs(check-value)>abu && traceAll)
+											if (Math.Abs(check-value)>roundingErrorTolerance && traceAll)
 											{
 												Console.WriteLine();
 												Console.WriteLine( " %%%% ROUNDING ERROR %%%%  X = "+value);
@@ -1037,31 +1037,31 @@ namespace Optimization
 											value= -intPart;
 										}
 									}
-									ur=sideTags[varIdx];
-									if (ur>0)
+									companionVariable=sideTags[varIdx];
+									if (companionVariable>0)
 									{
-										basisRow=artificialIndex[ur];
+										basisRow=variablePositions[companionVariable];
 										if (basisRow>0)
 										{
-											ratio=reducedCosts[basisRow*stride+1];
+											ratio=tableauCells[basisRow*stride+1];
 											if (Math.Abs(ratio)<boundTolerance){ratio=0.0;}
-											if (Math.Abs(ratio-limitValues[ur])<boundTolerance){ratio=limitValues[ur];}
+											if (Math.Abs(ratio-currentRanges[companionVariable])<boundTolerance){ratio=currentRanges[companionVariable];}
 										}
 										else
 										{
 											ratio=0.0;
 										}
-										if (rowState[ur]<0){ratio=limitValues[ur]-ratio;}
+										if (rowState[companionVariable]<0){ratio=currentRanges[companionVariable]-ratio;}
 										offset=0.0;
-										if (hasInfeasibility==1){offset=residuals[ur];}
+										if (hasInfeasibility==1){offset=currentLowerBounds[companionVariable];}
 										ratio=offset+ratio;
 										if (Math.Abs(rowState[varIdx])==2 || Math.Abs(rowState[varIdx])==3)
 										{
 											if (ratio>smallValueTolerance)
 											{
-												intPart=(int)(ratio+abs);
+												intPart=(int)(ratio+roundingOffset);
 												check=intPart;
-												if (Math.Abs(check-ratio)>abu && traceAll)
+												if (Math.Abs(check-ratio)>roundingErrorTolerance && traceAll)
 												{
 													Console.WriteLine();
 													Console.WriteLine(" %%%% ROUNDING ERROR %%%%  XX = "+ratio);
@@ -1071,9 +1071,9 @@ namespace Optimization
 											}
 											else
 											{
-												intPart=(int)(-ratio+abs);
+												intPart=(int)(-ratio+roundingOffset);
 												check= -intPart;
-												if (Math.Abs(check-ratio)>abu && traceAll)
+												if (Math.Abs(check-ratio)>roundingErrorTolerance && traceAll)
 												{
 													Console.WriteLine();
 													Console.WriteLine(" %%%% ROUNDING ERROR %%%%  XX = "+ratio);
@@ -1084,21 +1084,21 @@ namespace Optimization
 										}
 										value+=ratio;
 									}
-									lowerBounds[varIdx]=value;
-									upperBounds[varIdx]=value;
+									incumbentValues[varIdx]=value;
+									incumbentValuesCopy[varIdx]=value;
 								}
-								stopRequested=true;isBounded=true;
+								stopRequested=true;hasSolution=true;
 								if (traceAll)
 								{
 									Console.WriteLine();
-									Console.WriteLine( " ##### NEW MIP SOLUTION OBTAINED: IPIV = "+boundCheckIndex);
+									Console.WriteLine( " ##### NEW MIP SOLUTION OBTAINED: IPIV = "+pivotCount);
 									Console.WriteLine();
 								}
 								if (boundCount<=3 && primalSteps<5)
 								{
 									rowIdx=0;
 									varIdx=1;
-									for(;varIdx<=numConstraints;varIdx++)
+									for(;varIdx<=structuralCount;varIdx++)
 									{
 										if (Math.Abs(rowState[varIdx])==2)
 										{
@@ -1106,22 +1106,22 @@ namespace Optimization
 											if (rowIdx>20){break;}
 										}
 									}
-									bestTally=Math.Max(aah,upperBound);
+									bestTally=Math.Max(relaxationObjective,upperBound);
 									if (rowTally>0)
 									{
 										tallyIdx=1;
 										for(;tallyIdx<=rowTally;tallyIdx++)
 										{
-											bestTally=Math.Max(bestTally,slackValues[tallyIdx]);
+											bestTally=Math.Max(bestTally,branchNodeBounds[tallyIdx]);
 										}
 									}
 								}
 								if (refactorCount==1)
 								{
-									tolPrimal=tolDual;
+									requiredObjective=incumbentObjective;
 									finished=true;
 								}
-								else if (tolPrimal>=firstObjective)
+								else if (requiredObjective>=firstObjective)
 								{
 									finished=true;
 								}
@@ -1139,24 +1139,24 @@ namespace Optimization
 									iter=rankedCount+1;
 									for(;iter<=candidateCount;iter++)
 									{
-										integerVariables[iter]=stackCounts[iter-rankedCount];
+										branchCandidates[iter]=overflowCandidates[iter-rankedCount];
 									}
 								}
 								strongLimit=colRefIndex; strongLimit=Math.Max(strongLimit,4); strongLimit=Math.Min(strongLimit,rankedCount);
 								colTargetIndex = Math.Min(strongLimit,30);
-								varIdx=integerVariables[1];
-								basisRow=artificialIndex[varIdx];
+								varIdx=branchCandidates[1];
+								basisRow=variablePositions[varIdx];
 								rowOffset=basisRow*stride;
-								value=reducedCosts[rowOffset+1];
-								intPart=(int)(value+bestBound);
+								value=tableauCells[rowOffset+1];
+								intPart=(int)(value+integerTolerance);
 								fraction=value-intPart;
 								infeasibility=Math.Min(fraction,1.0-fraction);
 								ratio=1.0;
 								if (auxFlagA)
 								{
-									ratio=Math.Min(thresholds[varIdx]-basicValues[varIdx],20.0);
-									range=Math.Min(limitValues[varIdx],20.0);
-									if (ratio<1.0+bestBound)
+									ratio=Math.Min(originalUpperBounds[varIdx]-originalLowerBounds[varIdx],20.0);
+									range=Math.Min(currentRanges[varIdx],20.0);
+									if (ratio<1.0+integerTolerance)
 									{
 										ratio=1.0;
 									}
@@ -1179,21 +1179,21 @@ namespace Optimization
 								{
 									fractionCutoff = Math.Min(0.06 / ratio, 0.50 * infeasibility);
 								}
-								if (boundCheckIndex<lowerIndex || boundCheckIndex>stopRow)
+								if (pivotCount<lowerIndex || pivotCount>stopRow)
 								{
-									if (boundCheckIndex>=replayIndex){return;}
+									if (pivotCount>=replayIndex){return;}
 								}
 								maxPenalty=0.0;
 								bestEstimate=PositiveInfinity; candidate=1;
 								for(;candidate<=candidateCount;candidate++)
 								{
-									varIdx=integerVariables[candidate];
+									varIdx=branchCandidates[candidate];
 									downRatio=PositiveInfinity;
 									upRatio=PositiveInfinity;
-									basisRow=artificialIndex[varIdx];
+									basisRow=variablePositions[varIdx];
 									rowOffset=basisRow*stride;
-									value=reducedCosts[rowOffset+1];
-									intPart=(int)(value+bestBound);
+									value=tableauCells[rowOffset+1];
+									intPart=(int)(value+integerTolerance);
 									fraction=value-intPart;
 									upFixed=0;
 									downBound=PositiveInfinity;
@@ -1201,29 +1201,29 @@ namespace Optimization
 									{
 										if (rowState[varIdx]>0)
 										{
-											rowPrices[varIdx]=value+residuals[varIdx];
+											rowPrices[varIdx]=value+currentLowerBounds[varIdx];
 										}
 										else
 										{
-											rowPrices[varIdx]=limitValues[varIdx]-value+residuals[varIdx];
+											rowPrices[varIdx]=currentRanges[varIdx]-value+currentLowerBounds[varIdx];
 										}
 									}
 									downPivot=0.0;upPivot=0.0;placed=false;stopBranch=false;
-									if (value<limitValues[varIdx]-bestBound && value>bestBound)
+									if (value<currentRanges[varIdx]-integerTolerance && value>integerTolerance)
 									{
 										rowCounter=2;
 										while (rowCounter <= colLimitPlusOne)
 										{
 											swapVar=columnIndex[rowCounter];
-											if (limitValues[swapVar]>basisThreshold)
+											if (currentRanges[swapVar]>basisThreshold)
 											{
-												ratio=reducedCosts[rowOffset+rowCounter];
+												ratio=tableauCells[rowOffset+rowCounter];
 												if (ratio< -negativeTolerance)
 												{
-													step=-Math.Abs(reducedCosts[stride+rowCounter])/ratio;
-													if (step < downRatio + baseObjective)
+													step=-Math.Abs(tableauCells[stride+rowCounter])/ratio;
+													if (step < downRatio + ratioTieTolerance)
 													{
-														if (step < downRatio - baseObjective)
+														if (step < downRatio - ratioTieTolerance)
 														{
 															downRatio=step; downPivot=ratio;
 														}
@@ -1240,10 +1240,10 @@ namespace Optimization
 												}
 												else if (ratio > negativeTolerance)
 												{
-													step = Math.Abs(reducedCosts[stride + rowCounter]) / ratio;
-													if (step < upRatio + baseObjective)
+													step = Math.Abs(tableauCells[stride + rowCounter]) / ratio;
+													if (step < upRatio + ratioTieTolerance)
 													{
-														if (step < upRatio - baseObjective)
+														if (step < upRatio - ratioTieTolerance)
 														{
 															upRatio = step; upPivot = ratio;
 														}
@@ -1258,21 +1258,21 @@ namespace Optimization
 											rowCounter++;
 										}
 									}
-									else if (value<limitValues[varIdx]-bestBound)
+									else if (value<currentRanges[varIdx]-integerTolerance)
 									{
 										rowCounter=2;
 										while (rowCounter <= colLimitPlusOne)
 										{
 											swapVar=columnIndex[rowCounter];
-											if (limitValues[swapVar]>basisThreshold)
+											if (currentRanges[swapVar]>basisThreshold)
 											{
-												ratio=reducedCosts[rowOffset+rowCounter];
+												ratio=tableauCells[rowOffset+rowCounter];
 												if (ratio< -negativeTolerance)
 												{
-													step=-Math.Abs(reducedCosts[stride+rowCounter])/ratio;
-													if (step < downRatio + baseObjective)
+													step=-Math.Abs(tableauCells[stride+rowCounter])/ratio;
+													if (step < downRatio + ratioTieTolerance)
 													{
-														if (step < downRatio - baseObjective)
+														if (step < downRatio - ratioTieTolerance)
 														{
 															downRatio=step; downPivot=ratio;
 														}
@@ -1291,21 +1291,21 @@ namespace Optimization
 											rowCounter++;
 										}
 									}
-									else if (value>bestBound)
+									else if (value>integerTolerance)
 									{
 										rowCounter=2;
 										while (rowCounter <= colLimitPlusOne)
 										{
 											swapVar=columnIndex[rowCounter];
-											if (limitValues[swapVar]>basisThreshold)
+											if (currentRanges[swapVar]>basisThreshold)
 											{
-												ratio=reducedCosts[rowOffset+rowCounter];
+												ratio=tableauCells[rowOffset+rowCounter];
 												if (ratio>negativeTolerance)
 												{
-													step=Math.Abs(reducedCosts[stride+rowCounter])/ratio;
-													if (step < upRatio + baseObjective)
+													step=Math.Abs(tableauCells[stride+rowCounter])/ratio;
+													if (step < upRatio + ratioTieTolerance)
 													{
-														if (step < upRatio - baseObjective)
+														if (step < upRatio - ratioTieTolerance)
 														{
 															upRatio=step; upPivot=ratio;
 														}
@@ -1324,19 +1324,19 @@ namespace Optimization
 										}
 									}
 									upShift=0.0;
-									if (fraction>bestBound)
+									if (fraction>integerTolerance)
 									{
 										if (isContinuous)
 										{
 											rowBase=rowOffset;
-											savedValue=reducedCosts[rowBase+1];
+											savedValue=tableauCells[rowBase+1];
 											shift=intPart+1;
-											reducedCosts[rowBase+1]=savedValue-shift;
-											costBase=limitValues[varIdx];
-											downLimit=(int)(costBase-shift+bestBound);
-											limitValues[varIdx]=downLimit;
-											enteringColumn=basisRow;
-											leavingRow2= -10;
+											tableauCells[rowBase+1]=savedValue-shift;
+											costBase=currentRanges[varIdx];
+											downLimit=(int)(costBase-shift+integerTolerance);
+											currentRanges[varIdx]=downLimit;
+											selectedRow=basisRow;
+											selectedColumn= -10;
 											if (candidate<=stallCount)
 											{
 												auxTargetIndex=20;
@@ -1353,7 +1353,7 @@ namespace Optimization
 												}
 											}
 											SolveBounded();
-											value=act+costShift;
+											value=probeIntegerInfeasibility+probeBoundViolation;
 											if (value < boundTolerance)
 											{
 												downEstimate = -ObjectiveThreshold + objectiveValue;
@@ -1367,21 +1367,21 @@ namespace Optimization
 												}
 												else
 												{
-													downEstimate=100.0+abm*act+abn*costShift+abo*objectiveValue;
+													downEstimate=100.0+integerInfeasibilityWeight*probeIntegerInfeasibility+boundViolationWeight*probeBoundViolation+degradationWeight*objectiveValue;
 												}
 											}
 											else
 											{
-												downEstimate=100.0+abm*act+abn*costShift+abo*objectiveValue;
+												downEstimate=100.0+integerInfeasibilityWeight*probeIntegerInfeasibility+boundViolationWeight*probeBoundViolation+degradationWeight*objectiveValue;
 											}
-											enteringColumn=0;leavingRow2=0;
-											reducedCosts[rowBase+1]=savedValue;
-											rounded=(int)(costBase+bestBound);limitValues[varIdx]=rounded;downPenalty=objectiveValue;
+											selectedRow=0;selectedColumn=0;
+											tableauCells[rowBase+1]=savedValue;
+											rounded=(int)(costBase+integerTolerance);currentRanges[varIdx]=rounded;downPenalty=objectiveValue;
 										}
 										else
 										{
 											downFraction=1.0-fraction;
-											if (downRatio>acl)
+											if (downRatio>infinitePenaltyThreshold)
 											{
 												downPenalty=PositiveInfinity;
 											}
@@ -1393,31 +1393,31 @@ namespace Optimization
 										if (auxStepIndex>=1 && stallCount==0)
 										{
 											rowBase=rowOffset;
-											savedValue=reducedCosts[rowBase+1];
+											savedValue=tableauCells[rowBase+1];
 											shift=intPart+1;
-											reducedCosts[rowBase+1]=savedValue-shift;
-											costBase=limitValues[varIdx];
-											rounded=(int)(costBase-shift+bestBound);limitValues[varIdx]=rounded;
-											enteringColumn = basisRow;ago(probeA,probeB);
-											if (boundCheckIndex== -100){auxStepIndex=0;}
-											enteringColumn=0;leavingRow2=0;
-											reducedCosts[rowBase+1]=savedValue;
-											rounded=(int)(costBase+bestBound);limitValues[varIdx]=rounded;
-											if (tolCheckA[completedIterations]<previousObjective-boundTolerance || tolCheckA[completedIterations]>previousObjective+boundTolerance)
+											tableauCells[rowBase+1]=savedValue-shift;
+											costBase=currentRanges[varIdx];
+											rounded=(int)(costBase-shift+integerTolerance);currentRanges[varIdx]=rounded;
+											selectedRow = basisRow;ProbeDualSteps(probeA,probeB);
+											if (pivotCount== -100){auxStepIndex=0;}
+											selectedRow=0;selectedColumn=0;
+											tableauCells[rowBase+1]=savedValue;
+											rounded=(int)(costBase+integerTolerance);currentRanges[varIdx]=rounded;
+											if (probeObjectiveDrops[completedIterations]<previousObjective-boundTolerance || probeObjectiveDrops[completedIterations]>previousObjective+boundTolerance)
 											{
 												iter=1;mismatchCount+=1;
-												if (mismatchCount==5){baseObjective=0.0;rescuePivot=boundCheckIndex;}
-												if (mismatchCount>20 && boundCheckIndex>rescuePivot){return;}
+												if (mismatchCount==5){ratioTieTolerance=0.0;rescuePivot=pivotCount;}
+												if (mismatchCount>20 && pivotCount>rescuePivot){return;}
 											}
 										}
-										tempCosts[varIdx]=downPenalty;
-										if (downPenalty>aam)
+										downPenalties[varIdx]=downPenalty;
+										if (downPenalty>allowedDegradation)
 										{
 											infeasibleCount+=1;checkObjective=false;upFixed=1;downBound=intPart;degradation=downPenalty;
 										}
-										else if (downRatio*(aai+downFraction)>aam)
+										else if (downRatio*(unitStep+downFraction)>allowedDegradation)
 										{
-											downSteps=(int)(aam/downRatio-downFraction+abe);
+											downSteps=(int)(allowedDegradation/downRatio-downFraction+stepRoundingTolerance);
 											downBound=intPart+1+downSteps;
 											degradation=downPenalty+(downSteps+1)*downRatio;
 										}
@@ -1425,66 +1425,66 @@ namespace Optimization
 									else
 									{
 										fraction=0.0;downFraction=0.0;value=intPart;
-										if (downRatio>acl)
+										if (downRatio>infinitePenaltyThreshold)
 										{
 											downBound=intPart;degradation=downRatio;
 										}
-										else if (downRatio*(aai+1.0)>aam)
+										else if (downRatio*(unitStep+1.0)>allowedDegradation)
 										{
-											downSteps=(int)(aam/downRatio+abe);
+											downSteps=(int)(allowedDegradation/downRatio+stepRoundingTolerance);
 											downBound=downSteps+intPart;
 											degradation=downRatio*(downSteps+1);
 										}
-										tempCosts[varIdx]=downRatio;
+										downPenalties[varIdx]=downRatio;
 									}
 									innerPass=1;
 									for(;innerPass<=1;innerPass++)
 									{
-										if (downBound<limitValues[varIdx]+smallValueTolerance)
+										if (downBound<currentRanges[varIdx]+smallValueTolerance)
 										{
 											candidates+=1;
 											if (restoreMode==1)
 											{
-												if (residuals[varIdx]<0.0)
+												if (currentLowerBounds[varIdx]<0.0)
 												{
-													rounded=(int)(residuals[varIdx]-bestBound);
+													rounded=(int)(currentLowerBounds[varIdx]-integerTolerance);
 												}
 												else
 												{
-													rounded=(int)(residuals[varIdx]+bestBound);
+													rounded=(int)(currentLowerBounds[varIdx]+integerTolerance);
 												}
-												markedColumns[rowTally+1]=rounded;
-												markedPivots[rowTally+1]=(int)(limitValues[varIdx]+bestBound);
+												branchSavedLowerBounds[rowTally+1]=rounded;
+												branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+integerTolerance);
 											}
 											if (upFixed==1)
 											{
-												columnTally=artificialIndex[varIdx];
+												columnTally=variablePositions[varIdx];
 											}
 											if (rowState[varIdx]>0)
 											{
-												rounded=(int)(limitValues[varIdx]-downBound+bestBound);aaz= -rounded;
+												rounded=(int)(currentRanges[varIdx]-downBound+integerTolerance);boundShift= -rounded;
 												if (boundCount<=0 || lateSearch==1)
 												{
-													iter=(int)(residuals[varIdx]+downBound);
+													iter=(int)(currentLowerBounds[varIdx]+downBound);
 												}
 											}
 											else
 											{
-												rounded=(int)(limitValues[varIdx]-downBound+bestBound);aaz=rounded;
-												residuals[varIdx]+=aaz;
+												rounded=(int)(currentRanges[varIdx]-downBound+integerTolerance);boundShift=rounded;
+												currentLowerBounds[varIdx]+=boundShift;
 												if (boundCount<=0 || lateSearch>=1)
 												{
-													iter=(int)residuals[varIdx];
+													iter=(int)currentLowerBounds[varIdx];
 												}
 											}
-											limitValues[varIdx]=downBound;
-											if (degradation>acl)
+											currentRanges[varIdx]=downBound;
+											if (degradation>infinitePenaltyThreshold)
 											{
 												nodeBound= -PositiveInfinity;
 											}
 											else
 											{
-												nodeBound=aah-degradation;
+												nodeBound=relaxationObjective-degradation;
 												upperBound=Math.Max(upperBound,nodeBound);
 											}
 											rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
@@ -1493,27 +1493,27 @@ namespace Optimization
 												finished=true;
 												continue;
 											}
-											iter = 2; pivotHistory[rowTally] = -varIdx;
-											slackValues[rowTally] = nodeBound;
+											iter = 2; branchVariables[rowTally] = -varIdx;
+											branchNodeBounds[rowTally] = nodeBound;
 											if (restoreMode == 0)
 											{
-												if (aaz > smallValueTolerance)
+												if (boundShift > smallValueTolerance)
 												{
-													rounded = (int)(aaz + bestBound);
-													permutationA[rowTally] = rounded;
+													rounded = (int)(boundShift + integerTolerance);
+													branchBoundShifts[rowTally] = rounded;
 												}
 												else
 												{
-													rounded = (int)(Math.Abs(aaz) + bestBound);
-													permutationA[rowTally] = -rounded;
+													rounded = (int)(Math.Abs(boundShift) + integerTolerance);
+													branchBoundShifts[rowTally] = -rounded;
 												}
 											}
-											columnMap[rowTally] = (int)residuals[varIdx];
-											permutationB[rowTally] = (int)(residuals[varIdx] + limitValues[varIdx]);
+											branchLowerBounds[rowTally] = (int)currentLowerBounds[varIdx];
+											branchUpperBounds[rowTally] = (int)(currentLowerBounds[varIdx] + currentRanges[varIdx]);
 											if (rowTally < auxIndex)
 											{
-												if (residuals[varIdx] > weightRow[varIdx] ||
-													residuals[varIdx] + limitValues[varIdx] < weightRow[varIdx])
+												if (currentLowerBounds[varIdx] > weightRow[varIdx] ||
+													currentLowerBounds[varIdx] + currentRanges[varIdx] < weightRow[varIdx])
 												{
 													iter = 2;
 													boundCount = 0;
@@ -1525,14 +1525,14 @@ namespace Optimization
 											}
 										}
 										downBound = PositiveInfinity;
-										if (fraction > bestBound)
+										if (fraction > integerTolerance)
 										{
 											if (isContinuous)
 											{
-												costBase = limitValues[varIdx];
-												limitValues[varIdx] = intPart;
-												enteringColumn = basisRow;
-												leavingRow2 = -20;
+												costBase = currentRanges[varIdx];
+												currentRanges[varIdx] = intPart;
+												selectedRow = basisRow;
+												selectedColumn = -20;
 												if (candidate <= stallCount)
 												{
 													auxTargetIndex = 20;
@@ -1549,7 +1549,7 @@ namespace Optimization
 													}
 												}
 												SolveBounded();
-												value = act + costShift;
+												value = probeIntegerInfeasibility + probeBoundViolation;
 												if (value < boundTolerance)
 												{
 													upEstimate = -ObjectiveThreshold + objectiveValue;
@@ -1563,20 +1563,20 @@ namespace Optimization
 													}
 													else
 													{
-														upEstimate = 100.0+abm*act+abn*costShift+abo*objectiveValue;
+														upEstimate = 100.0+integerInfeasibilityWeight*probeIntegerInfeasibility+boundViolationWeight*probeBoundViolation+degradationWeight*objectiveValue;
 													}
 												}
 												else
 												{
-													upEstimate = 100.0+abm*act+abn*costShift+abo*objectiveValue;
+													upEstimate = 100.0+integerInfeasibilityWeight*probeIntegerInfeasibility+boundViolationWeight*probeBoundViolation+degradationWeight*objectiveValue;
 												}
-												rounded = (int)(costBase + bestBound);
-												limitValues[varIdx] = rounded;
-												enteringColumn = 0;
-												leavingRow2 = 0;
+												rounded = (int)(costBase + integerTolerance);
+												currentRanges[varIdx] = rounded;
+												selectedRow = 0;
+												selectedColumn = 0;
 												upPenalty = objectiveValue;
 											}
-											else if (upRatio>acl)
+											else if (upRatio>infinitePenaltyThreshold)
 											{
 												upPenalty = PositiveInfinity;
 											}
@@ -1586,21 +1586,21 @@ namespace Optimization
 											}
 											if (auxStepIndex >= 1 && stallCount == 0)
 											{
-												costBase = limitValues[varIdx];limitValues[varIdx] = intPart;
-												enteringColumn = basisRow;ago(probeA,probeB);rounded = (int)(costBase + bestBound);
-												limitValues[varIdx] = rounded;enteringColumn = 0;leavingRow2 = 0;
-												if (tolCheckA[completedIterations]<previousObjective-boundTolerance || tolCheckA[completedIterations]>previousObjective+boundTolerance)
+												costBase = currentRanges[varIdx];currentRanges[varIdx] = intPart;
+												selectedRow = basisRow;ProbeDualSteps(probeA,probeB);rounded = (int)(costBase + integerTolerance);
+												currentRanges[varIdx] = rounded;selectedRow = 0;selectedColumn = 0;
+												if (probeObjectiveDrops[completedIterations]<previousObjective-boundTolerance || probeObjectiveDrops[completedIterations]>previousObjective+boundTolerance)
 												{
 													iter=1; mismatchCount+=1;
-													if (mismatchCount==5){baseObjective=0.0;rescuePivot=boundCheckIndex;}
-													if (mismatchCount>20 && boundCheckIndex>rescuePivot)
+													if (mismatchCount==5){ratioTieTolerance=0.0;rescuePivot=pivotCount;}
+													if (mismatchCount>20 && pivotCount>rescuePivot)
 													{return;}
 												}
 											}
-											scaledCosts[varIdx]=upPenalty;
-											if (upPenalty>aam)
+											upPenalties[varIdx]=upPenalty;
+											if (upPenalty>allowedDegradation)
 											{
-												nodeBound=aah-upPenalty;
+												nodeBound=relaxationObjective-upPenalty;
 												upperBound=Math.Max(upperBound,nodeBound);
 												if (upFixed==1)
 												{
@@ -1616,105 +1616,105 @@ namespace Optimization
 													if (auxStepIndex==4){return;}
 												}
 											}
-											else if (upRatio*(aai+fraction)>aam)
+											else if (upRatio*(unitStep+fraction)>allowedDegradation)
 											{
-												upSteps=(int)(aam/upRatio-fraction+abe);
+												upSteps=(int)(allowedDegradation/upRatio-fraction+stepRoundingTolerance);
 												upShift=intPart-upSteps;
 												degradation=upPenalty+(upSteps+1)*upRatio;
 											}
 										}
 										else
 										{
-											if (upRatio>acl)
+											if (upRatio>infinitePenaltyThreshold)
 											{
 												upShift=intPart;degradation=upRatio;
 											}
-											else if (upRatio*(aai+1.0)>aam)
+											else if (upRatio*(unitStep+1.0)>allowedDegradation)
 											{
 												candidates+=1;
-												upSteps=(int)(aam/upRatio+abe);
+												upSteps=(int)(allowedDegradation/upRatio+stepRoundingTolerance);
 												upShift=intPart-upSteps;
 												degradation=upRatio*(upSteps+1);
 											}
-											scaledCosts[varIdx]=upRatio;
+											upPenalties[varIdx]=upRatio;
 										}
 									}
 									if (stopBranch || finished){break;}
-									if (upShift>aaj)
+									if (upShift>halfUnit)
 									{
 										candidates+=1;
 										if (restoreMode==1)
 										{
-											if (residuals[varIdx]<0.0)
+											if (currentLowerBounds[varIdx]<0.0)
 											{
-												rounded=(int)(residuals[varIdx]-bestBound);
+												rounded=(int)(currentLowerBounds[varIdx]-integerTolerance);
 											}
 											else
 											{
-												rounded=(int)(residuals[varIdx]+bestBound);
+												rounded=(int)(currentLowerBounds[varIdx]+integerTolerance);
 											}
-											markedColumns[rowTally+1]=rounded;
-											markedPivots[rowTally+1]=(int)(limitValues[varIdx]+bestBound);
+											branchSavedLowerBounds[rowTally+1]=rounded;
+											branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+integerTolerance);
 										}
 										if (upFixed==1)
 										{
-											columnTally=artificialIndex[varIdx];
+											columnTally=variablePositions[varIdx];
 										}
 										if (rowState[varIdx]>0)
 										{
-											aaz=upShift;
-											residuals[varIdx]+=upShift;
-											rounded=(int)(limitValues[varIdx]-upShift+bestBound);limitValues[varIdx]=rounded;
+											boundShift=upShift;
+											currentLowerBounds[varIdx]+=upShift;
+											rounded=(int)(currentRanges[varIdx]-upShift+integerTolerance);currentRanges[varIdx]=rounded;
 											if (boundCount<=0 || lateSearch==1)
 											{
-												iter=(int)residuals[varIdx];
+												iter=(int)currentLowerBounds[varIdx];
 											}
 										}
 										else
 										{
-											aaz= -upShift;
-											rounded=(int)(limitValues[varIdx]-upShift+bestBound);limitValues[varIdx]=rounded;
+											boundShift= -upShift;
+											rounded=(int)(currentRanges[varIdx]-upShift+integerTolerance);currentRanges[varIdx]=rounded;
 											if (boundCount<=0 || lateSearch==1)
 											{
-												iter=(int)(residuals[varIdx]+limitValues[varIdx]);
+												iter=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
 											}
 										}
-										reducedCosts[rowOffset+1]=reducedCosts[rowOffset+1]-upShift;
-										if (degradation>acl)
+										tableauCells[rowOffset+1]=tableauCells[rowOffset+1]-upShift;
+										if (degradation>infinitePenaltyThreshold)
 										{
 											nodeBound= -PositiveInfinity;
 										}
 										else
 										{
-											nodeBound=aah-degradation;
+											nodeBound=relaxationObjective-degradation;
 											upperBound=Math.Max(upperBound,nodeBound);
 										}
-										if (upFixed==0){abz+=1;}
+										if (upFixed==0){branchingCount+=1;}
 										rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
 										if (rowTally>=maxIterations)
 										{
 											finished=true;
 											break;
 										}
-										iter=3;pivotHistory[rowTally]= -varIdx;
+										iter=3;branchVariables[rowTally]= -varIdx;
 										if (restoreMode==0)
 										{
-											if (aaz>smallValueTolerance)
+											if (boundShift>smallValueTolerance)
 											{
-												rounded=(int)(aaz+bestBound);
+												rounded=(int)(boundShift+integerTolerance);
 											}
 											else
 											{
-												rounded=(int)(Math.Abs(aaz)+bestBound);rounded= -rounded;
+												rounded=(int)(Math.Abs(boundShift)+integerTolerance);rounded= -rounded;
 											}
-											permutationA[rowTally]=rounded;
+											branchBoundShifts[rowTally]=rounded;
 										}
-										slackValues[rowTally]=nodeBound;
-										columnMap[rowTally]=(int)residuals[varIdx];permutationB[rowTally]=(int)(residuals[varIdx]+limitValues[varIdx]);
+										branchNodeBounds[rowTally]=nodeBound;
+										branchLowerBounds[rowTally]=(int)currentLowerBounds[varIdx];branchUpperBounds[rowTally]=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
 										if (rowTally<auxIndex)
 										{
-											if (residuals[varIdx]>weightRow[varIdx] ||
-												residuals[varIdx]+limitValues[varIdx]<weightRow[varIdx])
+											if (currentLowerBounds[varIdx]>weightRow[varIdx] ||
+												currentLowerBounds[varIdx]+currentRanges[varIdx]<weightRow[varIdx])
 											{
 												iter=3;boundCount=0;tableRounds= -100;tableStart=1;stopBranch=true;
 												break;
@@ -1731,9 +1731,9 @@ namespace Optimization
 												infeasibility=Math.Min(fraction,1.0-fraction);
 												if (auxFlagA)
 												{
-													ratio=Math.Min(thresholds[varIdx]-basicValues[varIdx],20.0);
-													range=Math.Min(limitValues[varIdx],20.0);
-													if (ratio<1.0+bestBound)
+													ratio=Math.Min(originalUpperBounds[varIdx]-originalLowerBounds[varIdx],20.0);
+													range=Math.Min(currentRanges[varIdx],20.0);
+													if (ratio<1.0+integerTolerance)
 													{
 														ratio=1.0;
 													}
@@ -1787,18 +1787,18 @@ namespace Optimization
 									{
 										candidateLimit = Math.Min(candidateCount, cutCount);
 										pseudoCostRounds+=1;
-										if (costDamping < aaj)
+										if (costDamping < halfUnit)
 										{
 											costDamping = 1.0;largerPenalty = 1.0;candidate = 1;
 											for(;candidate<=candidateLimit;candidate++)
 											{
-												varIdx = integerVariables[candidate];
-												if (artificialIndex[varIdx] == 0) { continue; }
-												upCost = scaledCosts[varIdx];downCost = tempCosts[varIdx];
+												varIdx = branchCandidates[candidate];
+												if (variablePositions[varIdx] == 0) { continue; }
+												upCost = upPenalties[varIdx];downCost = downPenalties[varIdx];
 												value = rowPrices[varIdx] + 100000.0;
-												intPart = (int)(value+bestBound);
+												intPart = (int)(value+integerTolerance);
 												fraction = value - intPart;
-												if (fraction <= bestBound) { continue; }
+												if (fraction <= integerTolerance) { continue; }
 												downFraction = 1.0 - fraction;
 												fraction = Math.Max(fraction, 0.15);
 												downFraction = Math.Max(downFraction, 0.15);
@@ -1819,21 +1819,21 @@ namespace Optimization
 										candidate = 1;
 										for (; candidate <= candidateLimit; candidate++)
 										{
-											varIdx = integerVariables[candidate];
-											factor = Math.Min(residuals[varIdx]+limitValues[varIdx],99999.99);
-											ratio = Math.Min(thresholds[varIdx],99999.99);
+											varIdx = branchCandidates[candidate];
+											factor = Math.Min(currentLowerBounds[varIdx]+currentRanges[varIdx],99999.99);
+											ratio = Math.Min(originalUpperBounds[varIdx],99999.99);
 											step = 1.0;
-											if (artificialIndex[varIdx] == 0)
+											if (variablePositions[varIdx] == 0)
 											{
 												upCost = 99999.99;downCost = 99999.99;
 												rowPrices[varIdx] = factor;fraction = 0.0;
 											}
 											else if (rowState[varIdx] > 0)
 											{
-												upCost = scaledCosts[varIdx]*costDamping;downCost = tempCosts[varIdx]*costDamping;
+												upCost = upPenalties[varIdx]*costDamping;downCost = downPenalties[varIdx]*costDamping;
 												value = rowPrices[varIdx] + 100000.0;
-												intPart = (int)(value + bestBound);fraction = value - intPart;
-												if (fraction > bestBound)
+												intPart = (int)(value + integerTolerance);fraction = value - intPart;
+												if (fraction > integerTolerance)
 												{
 													if (upCost < ObjectiveThreshold)
 													{
@@ -1849,10 +1849,10 @@ namespace Optimization
 											}
 											else
 											{
-												downCost = costDamping*scaledCosts[varIdx];upCost = costDamping*tempCosts[varIdx];
+												downCost = costDamping*upPenalties[varIdx];upCost = costDamping*downPenalties[varIdx];
 												value = rowPrices[varIdx] + 100000.0;
-												intPart = (int)(value + bestBound);fraction = value - intPart;
-												if (fraction > bestBound)
+												intPart = (int)(value + integerTolerance);fraction = value - intPart;
+												if (fraction > integerTolerance)
 												{
 													if (downCost < ObjectiveThreshold)
 													{
@@ -1874,7 +1874,7 @@ namespace Optimization
 									}
 									if (infeasibleCount>0)
 									{
-										if (boundCheckIndex>lastReoptPivot+limitIndex)
+										if (pivotCount>lastReoptPivot+limitIndex)
 										{
 											loopState=3;
 										}
@@ -1894,21 +1894,21 @@ namespace Optimization
 									}
 									else
 									{
-										branchCount+=1; varIdx=Math.Abs(chosenVar); columnTally=artificialIndex[varIdx];
+										branchCount+=1; varIdx=Math.Abs(chosenVar); columnTally=variablePositions[varIdx];
 										if (restoreMode==1)
 										{
-											if (residuals[varIdx]<0.0)
+											if (currentLowerBounds[varIdx]<0.0)
 											{
-												rounded=(int)(residuals[varIdx]-bestBound);
+												rounded=(int)(currentLowerBounds[varIdx]-integerTolerance);
 											}
 											else
 											{
-												rounded=(int)(residuals[varIdx]+bestBound);
+												rounded=(int)(currentLowerBounds[varIdx]+integerTolerance);
 											}
-											markedColumns[rowTally+1]=rounded;
-											markedPivots[rowTally+1]=(int)(limitValues[varIdx]+bestBound);
+											branchSavedLowerBounds[rowTally+1]=rounded;
+											branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+integerTolerance);
 										}
-										leavingRow2= 0; rowOffset=columnTally*stride; value=reducedCosts[rowOffset+1];intPart=(int)(value+bestBound);
+										selectedColumn= 0; rowOffset=columnTally*stride; value=tableauCells[rowOffset+1];intPart=(int)(value+integerTolerance);
 										if (basicCount==0)
 										{
 											if (chosenVar<0){direction= -1;}else{direction=1;}
@@ -1927,47 +1927,47 @@ namespace Optimization
 											upShift=intPart+1;degradation=Math.Max(bestUp,maxPenalty);
 											if (rowState[varIdx]>0)
 											{
-												aaz=upShift;
-												residuals[varIdx]+=upShift; rounded=(int)(limitValues[varIdx]-upShift+bestBound);
-												limitValues[varIdx]=rounded;
+												boundShift=upShift;
+												currentLowerBounds[varIdx]+=upShift; rounded=(int)(currentRanges[varIdx]-upShift+integerTolerance);
+												currentRanges[varIdx]=rounded;
 												if (boundCount<=1 || lateSearch==1)
 												{
-													iter=(int)residuals[varIdx];
+													iter=(int)currentLowerBounds[varIdx];
 												}
 											}
 											else
 											{
-												aaz= -upShift;
-												rounded=(int)(limitValues[varIdx]-upShift+bestBound);limitValues[varIdx]=rounded;
+												boundShift= -upShift;
+												rounded=(int)(currentRanges[varIdx]-upShift+integerTolerance);currentRanges[varIdx]=rounded;
 												if (boundCount<=1 || lateSearch==1)
 												{
-													iter=(int)(residuals[varIdx]+limitValues[varIdx]);
+													iter=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
 												}
 											}
-											reducedCosts[rowOffset+1]=reducedCosts[rowOffset+1]-upShift;
+											tableauCells[rowOffset+1]=tableauCells[rowOffset+1]-upShift;
 										}
 										else
 										{
 											downBound=intPart;degradation=Math.Max(bestDown,maxPenalty);
 											if (rowState[varIdx]>0)
 											{
-												aaz=downBound-limitValues[varIdx];
+												boundShift=downBound-currentRanges[varIdx];
 												if (boundCount<=1 || lateSearch==1)
 												{
-													iter=(int)(residuals[varIdx]+downBound);
+													iter=(int)(currentLowerBounds[varIdx]+downBound);
 												}
 											}
 											else
 											{
-												aaz=limitValues[varIdx]-downBound;residuals[varIdx]+=aaz;
+												boundShift=currentRanges[varIdx]-downBound;currentLowerBounds[varIdx]+=boundShift;
 												if (boundCount<=1 || lateSearch==1)
 												{
-													iter=(int)residuals[varIdx];
+													iter=(int)currentLowerBounds[varIdx];
 												}
 											}
-											rounded=(int)(downBound+bestBound);limitValues[varIdx]=rounded;
+											rounded=(int)(downBound+integerTolerance);currentRanges[varIdx]=rounded;
 										}
-										if (upFixed==0){abz+=1;}
+										if (upFixed==0){branchingCount+=1;}
 										rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
 										if (rowTally>=maxIterations)
 										{
@@ -1975,35 +1975,35 @@ namespace Optimization
 										}
 										else
 										{
-											pivotHistory[rowTally]=varIdx;
+											branchVariables[rowTally]=varIdx;
 											if (restoreMode==0)
 											{
-												if (aaz>smallValueTolerance)
+												if (boundShift>smallValueTolerance)
 												{
-													rounded=(int)(aaz+bestBound);
+													rounded=(int)(boundShift+integerTolerance);
 												}
 												else
 												{
-													rounded=(int)(Math.Abs(aaz)+bestBound);
+													rounded=(int)(Math.Abs(boundShift)+integerTolerance);
 													rounded= -rounded;
 												}
-												permutationA[rowTally]=rounded;
+												branchBoundShifts[rowTally]=rounded;
 											}
-											slackValues[rowTally]=aah-degradation;
-											columnMap[rowTally]=(int)residuals[varIdx];permutationB[rowTally]=(int)(residuals[varIdx]+limitValues[varIdx]);
+											branchNodeBounds[rowTally]=relaxationObjective-degradation;
+											branchLowerBounds[rowTally]=(int)currentLowerBounds[varIdx];branchUpperBounds[rowTally]=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
 											if (rowTally<auxIndex)
 											{
-												if (residuals[varIdx]>weightRow[varIdx] ||
-													residuals[varIdx]+limitValues[varIdx]<weightRow[varIdx])
+												if (currentLowerBounds[varIdx]>weightRow[varIdx] ||
+													currentLowerBounds[varIdx]+currentRanges[varIdx]<weightRow[varIdx])
 												{
-													auxIndex=rowTally;ratio=slackValues[rowTally];
-													if (ratio<abf || ratio<sumValue)
+													auxIndex=rowTally;ratio=branchNodeBounds[rowTally];
+													if (ratio<referenceObjective || ratio<objectiveCutoff)
 													{
 														boundCount=0;tableRounds= -100;tableStart=1;continue;
 													}
 												}
 											}
-											if (boundCheckIndex>lastReoptPivot+limitIndex)
+											if (pivotCount>lastReoptPivot+limitIndex)
 											{
 												loopState=1;
 											}
@@ -2036,7 +2036,7 @@ namespace Optimization
 							{
 								bestRow=0;boundCount=0;tableRounds=1;
 							}
-							chunkSize=9;scaledGap=Math.Max(aaf,-99999.99);scaledGap=Math.Min(scaledGap,99999.99);
+							chunkSize=9;scaledGap=Math.Max(scaledRequiredObjective,-99999.99);scaledGap=Math.Min(scaledGap,99999.99);
 							chunkStart=tableStart;
 							if (chunkStart==1)
 							{
@@ -2085,21 +2085,21 @@ namespace Optimization
 									for(;pos<=chunkEnd;pos++)
 									{
 										rowCounter+=1;
-										entry=pivotHistory[pos];
+										entry=branchVariables[pos];
 										tableVars[rowCounter]=Math.Abs(entry);
-										tableBounds[rowCounter]=permutationB[pos];
+										tableBounds[rowCounter]=branchUpperBounds[pos];
 										bool useLower;
 										if (restoreMode==0)
 										{
-											useLower=permutationA[pos]>=0;
+											useLower=branchBoundShifts[pos]>=0;
 										}
 										else
 										{
-											useLower=!(restoreMode==1 && (entry==0 || residuals[Math.Abs(entry)]<markedColumns[pos]+0.5));
+											useLower=!(restoreMode==1 && (entry==0 || currentLowerBounds[Math.Abs(entry)]<branchSavedLowerBounds[pos]+0.5));
 										}
 										if (useLower)
 										{
-											tableBounds[rowCounter]=columnMap[pos];
+											tableBounds[rowCounter]=branchLowerBounds[pos];
 										}
 									}
 								}
@@ -2109,7 +2109,7 @@ namespace Optimization
 								rowIdx=chunkStart;
 								for(;rowIdx<=valueEnd;rowIdx++)
 								{
-									value=slackValues[rowIdx];
+									value=branchNodeBounds[rowIdx];
 									if (Math.Abs(value)<ObjectiveThreshold){value*=objectiveScale;}
 									if (value< -9999.99)
 									{
@@ -2149,12 +2149,12 @@ namespace Optimization
 						insertPos=1;
 						for(;insertPos<=count;insertPos++)
 						{
-							varIdx=pivotHistory[rowTally];
+							varIdx=branchVariables[rowTally];
 							if (restoreMode==0)
 							{
-								aaz=permutationA[rowTally];
+								boundShift=branchBoundShifts[rowTally];
 							}
-							if (varIdx>0 && slackValues[rowTally]>=sumValue)
+							if (varIdx>0 && branchNodeBounds[rowTally]>=objectiveCutoff)
 							{
 								break;
 							}
@@ -2167,18 +2167,18 @@ namespace Optimization
 							varIdx=Math.Abs(varIdx);
 							if (restoreMode==0)
 							{
-								if (aaz>0.0)
+								if (boundShift>0.0)
 								{
-									rounded=(int)(limitValues[varIdx]+aaz+bestBound);limitValues[varIdx]=rounded;residuals[varIdx]-=aaz;
+									rounded=(int)(currentRanges[varIdx]+boundShift+integerTolerance);currentRanges[varIdx]=rounded;currentLowerBounds[varIdx]-=boundShift;
 								}
 								else
 								{
-									rounded=(int)(limitValues[varIdx]-aaz+bestBound);limitValues[varIdx]=rounded;
+									rounded=(int)(currentRanges[varIdx]-boundShift+integerTolerance);currentRanges[varIdx]=rounded;
 								}
 							}
 							else if (restoreMode==1)
 							{
-								residuals[varIdx]=markedColumns[rowTally];limitValues[varIdx]=markedPivots[rowTally];
+								currentLowerBounds[varIdx]=branchSavedLowerBounds[rowTally];currentRanges[varIdx]=branchSavedRanges[rowTally];
 							}
 							rowTally-=1;
 							if (rowTally==0){backtrackDone=true;break;}
@@ -2189,45 +2189,45 @@ namespace Optimization
 						}
 						if (restoreMode == 0)
 						{
-							if (aaz>0.0)
+							if (boundShift>0.0)
 							{
-								permutationA[rowTally] = (int)(-(limitValues[varIdx]+1.0));
-								rounded=(int)(aaz-1.0+bestBound);limitValues[varIdx]=rounded;
-								residuals[varIdx]-=aaz;
+								branchBoundShifts[rowTally] = (int)(-(currentRanges[varIdx]+1.0));
+								rounded=(int)(boundShift-1.0+integerTolerance);currentRanges[varIdx]=rounded;
+								currentLowerBounds[varIdx]-=boundShift;
 							}
 							else
 							{
-								permutationA[rowTally] = (int)(limitValues[varIdx] + 1.0);
-								residuals[varIdx] += limitValues[varIdx]+1.0;
-								rounded=(int)(-(aaz+1.0)+bestBound);limitValues[varIdx]=rounded;
+								branchBoundShifts[rowTally] = (int)(currentRanges[varIdx] + 1.0);
+								currentLowerBounds[varIdx] += currentRanges[varIdx]+1.0;
+								rounded=(int)(-(boundShift+1.0)+integerTolerance);currentRanges[varIdx]=rounded;
 							}
 						}
 						else if (restoreMode == 1)
 						{
-							if (residuals[varIdx] > markedColumns[rowTally]+0.5)
+							if (currentLowerBounds[varIdx] > branchSavedLowerBounds[rowTally]+0.5)
 							{
-								rounded = (int)(residuals[varIdx] - markedColumns[rowTally] - 1.0 + bestBound);
-								limitValues[varIdx] = rounded;
-								residuals[varIdx] = markedColumns[rowTally];
+								rounded = (int)(currentLowerBounds[varIdx] - branchSavedLowerBounds[rowTally] - 1.0 + integerTolerance);
+								currentRanges[varIdx] = rounded;
+								currentLowerBounds[varIdx] = branchSavedLowerBounds[rowTally];
 							}
 							else
 							{
-								rounded = (int)(limitValues[varIdx] + 1.0 + bestBound);
-								residuals[varIdx] = markedColumns[rowTally] + rounded;
-								limitValues[varIdx] = markedPivots[rowTally] - rounded;
+								rounded = (int)(currentRanges[varIdx] + 1.0 + integerTolerance);
+								currentLowerBounds[varIdx] = branchSavedLowerBounds[rowTally] + rounded;
+								currentRanges[varIdx] = branchSavedRanges[rowTally] - rounded;
 							}
 						}
-						pivotHistory[rowTally] = -varIdx;
-						slackValues[rowTally] = -PositiveInfinity;
-						columnMap[rowTally] = (int)residuals[varIdx];
-						permutationB[rowTally] = (int)(residuals[varIdx] + limitValues[varIdx]);
+						branchVariables[rowTally] = -varIdx;
+						branchNodeBounds[rowTally] = -PositiveInfinity;
+						branchLowerBounds[rowTally] = (int)currentLowerBounds[varIdx];
+						branchUpperBounds[rowTally] = (int)(currentLowerBounds[varIdx] + currentRanges[varIdx]);
 						tableStart = rowTally;
 						backtrackCount += 1;
 						if (rowTally == auxIndex)
 						{
-							auxIndex = aco;
+							auxIndex = pivotCountLimit;
 						}
-						else if (rowTally < auxIndex && tolDual < abf - tolPivot)
+						else if (rowTally < auxIndex && incumbentObjective < referenceObjective - tolPivot)
 						{
 							iter = 2;
 							boundCount = 0;
@@ -2238,9 +2238,9 @@ namespace Optimization
 						loopState = 3;
 					}
 				}
-				riskCount+=1;
+				mainLoopCount+=1;
 			}
-			if (aek)
+			if (traceSteps)
 			{
 				Console.WriteLine();
 				Console.WriteLine( "      %%%% end NEWIPSUB solution completed %%%% ");
@@ -2257,22 +2257,22 @@ namespace Optimization
 			if (primalSteps>0){phase=2;}else{phase=0;}
 			if (refactorCount==1){return;}
 			boundMax=upperBound;
-			if (boundMax>firstObjective && vq==0){boundMax=firstObjective;}
+			if (boundMax>firstObjective && integralObjective==0){boundMax=firstObjective;}
 			if (primalSteps==boundIndex){boundMax=bestTally;}
-			if (vq==1)
+			if (integralObjective==1)
 			{
 				if (boundMax<0.0){intPart=(int)(boundMax-1.0+tolPivot/2.0);}else{intPart=(int)(boundMax+tolPivot/2.0);}
 				boundMax=intPart;
 			}
-			deviation=(boundMax-tolDual)/aae;
-			if (aei)
+			deviation=(boundMax-incumbentObjective)/objectiveDivisor;
+			if (traceGap)
 			{
 				Console.Write(" *** WITHIN NEWIPSUB AFTER (11.0): X0DEV= "+deviation);
-				Console.Write(  "   IPURE = "+vq);
-				Console.WriteLine( "   IPIV = "+boundCheckIndex);
+				Console.Write(  "   IPURE = "+integralObjective);
+				Console.WriteLine( "   IPIV = "+pivotCount);
 				Console.WriteLine( "   BNDMAX = "+boundMax);
 			}
-			if (deviation>boundTolerance*100.0){phase=3;}ratio=bestObjective/aae;
+			if (deviation>boundTolerance*100.0){phase=3;}ratio=optimalityGap/objectiveDivisor;
 			if (boundCount<=6)
 			{
 				if (lastColumnIndex>=3 || auxStepIndex>=2 || boundCount<=0){temp=maxDepth+1;}
