@@ -62,8 +62,6 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual int GetSize() { return GetCount(); }
-
   /// <summary>
   /// Returns number of feasible solutions.
   /// </summary>
@@ -160,8 +158,6 @@ internal class EvaluatedSolutionManager
       return d;
     }
   }
-
-  internal virtual Solution GetAt(int index) { return GetSolutionAt(index); }
 
   /// <summary>
   /// Return the best feasible or infeasible solution.

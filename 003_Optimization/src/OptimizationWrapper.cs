@@ -683,7 +683,7 @@ namespace Optimization
 				{
 					if (Context.GetIterationLimit() != SearchEngine.DefaultMaxIterations)
 					{
-						if (constraint.asz(Context.CurrentIteration, Context.GetIterationLimit()))
+						if (constraint.isNextBoundDueByIteration(Context.CurrentIteration, Context.GetIterationLimit()))
 						{
 							UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
 							constraint.moveToNextBound();
@@ -695,7 +695,7 @@ namespace Optimization
 					else
 					{
 						int num = GetElapsedSeconds();
-						if (constraint.atb(num, Context.MaximumTime))
+						if (constraint.isNextBoundDueByTime(num, Context.MaximumTime))
 						{
 							UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
 							constraint.moveToNextBound();
@@ -1924,11 +1924,7 @@ namespace Optimization
 		{
 			Search = 0,
 			Replications = 1,
-			AdditionalReplications = 2,
-			// the names the solution managers and SearchEngine use for the same phases
-			NONE = Search, One_solution_at_a_time = Search,
-			CDB_ONLY = Replications,
-			NSD_ONLY = AdditionalReplications, Parallel_Replication = AdditionalReplications
+			AdditionalReplications = 2
 		}
 	}
 }

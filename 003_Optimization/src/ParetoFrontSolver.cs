@@ -47,7 +47,7 @@ namespace Optimization
 		private void setDimensions(COptQuestMultiObjective multObj)
 		{
 			SetVariableCount(multObj.GetObjectiveCount() + 1);
-			SetConstraintCount(Definition.GetElitePool().GetSize() + 1);
+			SetConstraintCount(Definition.GetElitePool().GetCount() + 1);
 			SetObjectiveConstant(0.0);
 		}
 
@@ -79,9 +79,9 @@ namespace Optimization
 
 		private void setConstraints(COptQuestMultiObjective multObj, Solution sol)
 		{
-			for (int i = 0; i < Definition.GetElitePool().GetSize(); i++)
+			for (int i = 0; i < Definition.GetElitePool().GetCount(); i++)
 			{
-				Solution rsSolution = Definition.GetElitePool().GetAt(i);
+				Solution rsSolution = Definition.GetElitePool().GetSolutionAt(i);
 				SetConstraintCoefficient(i + 1, 1, 1.0);
 				for (int j = 0; j < multObj.GetObjectiveCount(); j++)
 				{
@@ -97,13 +97,13 @@ namespace Optimization
 				SetConstraintType(i + 1, 2);
 			}
 
-			SetConstraintCoefficient(Definition.GetElitePool().GetSize() + 1, 1, 0.0);
+			SetConstraintCoefficient(Definition.GetElitePool().GetCount() + 1, 1, 0.0);
 			for (int j = 0; j < multObj.GetObjectiveCount(); j++)
 			{
-				SetConstraintCoefficient(Definition.GetElitePool().GetSize() + 1, 2 + j, 1.0);
+				SetConstraintCoefficient(Definition.GetElitePool().GetCount() + 1, 2 + j, 1.0);
 			}
-			SetRightHandSide(Definition.GetElitePool().GetSize() + 1, 1.0);
-			SetConstraintType(Definition.GetElitePool().GetSize() + 1, 1);
+			SetRightHandSide(Definition.GetElitePool().GetCount() + 1, 1.0);
+			SetConstraintType(Definition.GetElitePool().GetCount() + 1, 1);
 		}
 	}
 }

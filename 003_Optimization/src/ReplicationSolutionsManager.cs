@@ -8,7 +8,7 @@ namespace Optimization
 
 		internal ReplicationSolutionsManager(SearchEngine oqDefinition) : base(oqDefinition)
 		{
-			searchMode = OptimizationWrapper.RunPhase.Parallel_Replication;
+			searchMode = OptimizationWrapper.RunPhase.AdditionalReplications;
 		}
 
 		internal virtual void InitializeReplications()

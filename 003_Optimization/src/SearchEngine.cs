@@ -1041,15 +1041,15 @@ namespace Optimization {
 
 			if (SearchParameters.META_DEFAULT == 15)
 			{
-				solutionSource = OptimizationWrapper.RunPhase.CDB_ONLY;
+				solutionSource = OptimizationWrapper.RunPhase.Replications;
 				solutionManager = new ReplicationCacheManager(this);
 				return ;
 			}
-			else if (solutionSource == OptimizationWrapper.RunPhase.NONE)
+			else if (solutionSource == OptimizationWrapper.RunPhase.Search)
 			{
 				solutionManager = new SolutionManagerBase(this);
 			}
-			else if (solutionSource == OptimizationWrapper.RunPhase.CDB_ONLY)
+			else if (solutionSource == OptimizationWrapper.RunPhase.Replications)
 			{
 				if (secondaryMode)
 				{
@@ -1060,7 +1060,7 @@ namespace Optimization {
 					solutionManager = new SolutionManagerBase(this);
 				}
 			}
-			else if (solutionSource == OptimizationWrapper.RunPhase.NSD_ONLY)
+			else if (solutionSource == OptimizationWrapper.RunPhase.AdditionalReplications)
 			{
 				solutionManager = new ReplicationSolutionsManager(this);
 			}

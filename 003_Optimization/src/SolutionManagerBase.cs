@@ -49,7 +49,7 @@ namespace Optimization
 				upperIteration = maxParallel;
 			}
 
-			searchMode = OptimizationWrapper.RunPhase.One_solution_at_a_time;
+			searchMode = OptimizationWrapper.RunPhase.Search;
 			replicatingSolutions = new ConcurrentDictionary<int, Solution>();
 			if (definition.IsFreshSearch)
 			{

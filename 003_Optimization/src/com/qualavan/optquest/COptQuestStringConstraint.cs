@@ -377,13 +377,13 @@ namespace com.qualavan.optquest
         }
 
         /// <summary> True when the iterations done reach the share of the iteration limit that the current bound had. </summary>
-        internal virtual bool asz(int iteration, int iterationLimit)
+        internal virtual bool isNextBoundDueByIteration(int iteration, int iterationLimit)
         {
             return IsDue(iteration, iterationLimit);
         }
 
         /// <summary> True when the seconds elapsed reach the share of the time limit that the current bound had. </summary>
-        internal virtual bool atb(int seconds, int timeLimit)
+        internal virtual bool isNextBoundDueByTime(int seconds, int timeLimit)
         {
             return IsDue(seconds, timeLimit);
         }
