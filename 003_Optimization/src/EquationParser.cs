@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using C=com.qualavan.optquest;
-using O=OQConfig;
 
 namespace Optimization {
 	internal class EquationParser {

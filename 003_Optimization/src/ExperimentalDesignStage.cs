@@ -31,7 +31,7 @@ namespace Optimization {
 			int doeType = searchParameters.DOE_TYPE;
 			if (doeType == 1)
 			{
-				ExperimentSet experimentSet = new ExperimentSource(definition).FindBest(2);
+				Template experimentSet = new ExperimentSource(definition).FindBest(2);
 				if (experimentSet == null) {
 					return;
 				}

@@ -37,7 +37,7 @@ namespace Optimization {
 			return searchParameters.bDOE;
 		}
 
-		internal virtual void AddExperiments(ExperimentSet exp) {
+		internal virtual void AddExperiments(Template exp) {
 			if (!TryGenerate()) {
 				return;
 			}
@@ -54,7 +54,7 @@ namespace Optimization {
 			}
 		}
 
-		private int[] GetLevels(ExperimentSet exp, int experiementId) {
+		private int[] GetLevels(Template exp, int experiementId) {
 			String binStr = exp.GetRow(experiementId);
 			if (exp.IsDelimited) {
 				binStr = TextUtil.RemoveSpaces(binStr);

@@ -1,5 +1,4 @@
 using C=com.qualavan.optquest;
-using O=OQConfig;
 
 namespace Optimization {
 	internal class OptFolioSolver : SolutionMapper {

@@ -7,13 +7,13 @@ namespace Optimization
 	/// </summary>
 	internal class PopulationData
 	{
-		internal RandomSource BinaryData;
+		internal RandomGenerator BinaryData;
 		/// <summary>
 		/// sequence of sample points </summary>
 		public RecurrenceSequence Sampler;
 		internal IList<Solution> Solutions = new List<Solution>();
 
-		internal PopulationData(RandomSource binaryData)
+		internal PopulationData(RandomGenerator binaryData)
 		{
 			this.BinaryData = binaryData;
 		}

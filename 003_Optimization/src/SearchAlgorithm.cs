@@ -13,7 +13,7 @@ namespace Optimization
         protected internal VariableClassifier variables;
         internal SearchState searchState;
         internal EnumerationState moveTracker;
-        internal RandomSource randomSource;
+        internal RandomGenerator randomSource;
         internal PopulationData sequenceGenerator;
         internal RegressionState resultCache;
         internal KrigingData primaryLimit;
@@ -52,7 +52,7 @@ namespace Optimization
             searchState = new SearchState();
             moveTracker = new EnumerationState();
             moveTracker.IsEnabled = allVariablesValid;
-            randomSource = new RandomSource();
+            randomSource = new RandomGenerator();
             sequenceGenerator = new PopulationData(randomSource);
             resultCache = new RegressionState();
             primaryLimit = new KrigingData(optQuestLicense);

@@ -162,10 +162,10 @@ namespace Optimization.Tests
 		}
 
 		[Fact]
-		public void RandomSourceRepeatsItsStreamWithinRange()
+		public void RandomGeneratorRepeatsItsStreamWithinRange()
 		{
-			RandomSource first = new RandomSource();
-			RandomSource second = new RandomSource();
+			RandomGenerator first = new RandomGenerator();
+			RandomGenerator second = new RandomGenerator();
 			for (int i = 0; i < 1000; i++)
 			{
 				double value = first.NextDouble();
