@@ -276,16 +276,16 @@ namespace Optimization
 					remaining = Equation.ToLower();
 				
 				remaining = remaining.Trim();				
-				bool fqa = true;
+				bool unaryAllowed = true;
 				while (remaining.Length > 0)
 				{
-					if (!ParseTerm(fqa, 0))
+					if (!ParseTerm(unaryAllowed, 0))
 					{
 						if (errorFragment.Length == 0)
 							errorFragment = remaining;
 						return false;
 					}
-					fqa = false;
+					unaryAllowed = false;
 				}
 				
 				if (collectingNames == true)
@@ -705,10 +705,10 @@ namespace Optimization
 						remaining = remaining.Substring(1);
 						int parenCount = parenDepth;
 						parenDepth++;
-						bool qa = true; //unary allowed on the first term
+						bool unaryAllowed = true; //unary allowed on the first term
 						while (parenDepth > parenCount)
 						{
-							if (!ParseTerm(qa, 0))
+							if (!ParseTerm(unaryAllowed, 0))
 								return false; 
 							if (parenDepth == parenCount)
 								break;
@@ -717,7 +717,7 @@ namespace Optimization
 								errorCode = ErrorParenMismatch;
 								return false;
 							}
-							qa = false;
+							unaryAllowed = false;
 						}
 						break;
 					case ')': 

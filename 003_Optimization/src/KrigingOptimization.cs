@@ -43,9 +43,9 @@ namespace Optimization
 
 				AddConstraint(newCon);
 			}
-			foreach (COptQuestRequirement cqr in modelData.GetRequirements())
+			foreach (COptQuestRequirement requirement in modelData.GetRequirements())
 			{
-				AddRequirement(cqr);
+				AddRequirement(requirement);
 			}
 
 			userObjective = new COptQuestUserControlledObjective();

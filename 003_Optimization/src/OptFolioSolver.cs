@@ -30,7 +30,7 @@ namespace Optimization {
 				foreach(OrConstraintVariable i in this.constraintLinks) {
 					
 					// clear the variable's constraint row
-					ClearConstraintRow(i.GetNetlipId());
+					ClearConstraintRow(i.GetFirstConstraintNetlipID());
 					
 					// fill in the row of the constraint chosen by the solution
 					int index = (int)theSolution.getVariableValue(i);

@@ -1373,7 +1373,7 @@ namespace Optimization
 			return Context.GetReplicationSettings().GetMaxPrecisionReplications();
 		}
 		
-		internal virtual void SetCurrentReplication(int Value)
+		internal virtual void SetBestNSolutions(int Value)
 		{
 			if (!Context.IsFreshSearch)
 				throw new COptQuestException(-11092);
@@ -1618,7 +1618,7 @@ namespace Optimization
 			return GetNthSolution(1);
 		}
 		
-		internal virtual COptQuestSolution GetCurrentSolution()
+		internal virtual COptQuestSolution GetWorstFeasibleSolution()
 		{
 			if (Context.GetWorstFeasible() == null)
 				return null;
@@ -1663,7 +1663,7 @@ namespace Optimization
 			return Context.GetElitePool().GetInfeasibleCount();
 		}
 		
-		internal virtual int GetPendingCount()
+		internal virtual int GetRejectedCount()
 		{
 			return Context.GetElitePool().GetRejectedCount();
 		}

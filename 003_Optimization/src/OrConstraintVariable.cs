@@ -109,7 +109,7 @@ namespace Optimization
 		{
 			return OrConstraint.GetConstraintAt(index);
 		}
-		internal virtual int GetNetlipId()
+		internal virtual int GetFirstConstraintNetlipID()
 		{
 			return OrConstraint.GetConstraintAt(0).getNetlipID();
 		}

@@ -685,7 +685,7 @@ namespace Optimization
 		// flag if we notice it headed in the wrong directions
 		private bool repairWithTabuSearch(double varPrecision)
 		{
-			long kt = Clock.CurrentTimeMillis();
+			long startTime = Clock.CurrentTimeMillis();
 			if (engine.AllowNonEnumeration)
 			{
 				return repairByRounding(varPrecision);
@@ -912,13 +912,13 @@ namespace Optimization
 						if (isValidSolution())
 						{
 							engine.Config.TabuRepairSuccesses++;
-							engine.StartTicks += Clock.CurrentTimeMillis() - kt;
+							engine.StartTicks += Clock.CurrentTimeMillis() - startTime;
 							return true;
 						}
 						else
 						{
 							engine.Config.TabuRepairFailures++;
-							engine.StartTicks += Clock.CurrentTimeMillis() - kt;
+							engine.StartTicks += Clock.CurrentTimeMillis() - startTime;
 							return false;
 						}
 					}
@@ -948,7 +948,7 @@ namespace Optimization
 			} // end while
 
 			engine.Config.TabuRepairFailures++;
-			engine.StartTicks += Clock.CurrentTimeMillis() - kt;
+			engine.StartTicks += Clock.CurrentTimeMillis() - startTime;
 			if (engine.AllowNonEnumeration && repairByRounding(varPrecision))
 			{
 				return true;

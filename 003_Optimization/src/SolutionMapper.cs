@@ -140,7 +140,7 @@ namespace Optimization
 			{
 				foreach (OrConstraintVariable link in constraintLinks)
 				{
-					ClearConstraintRow(link.GetNetlipId());
+					ClearConstraintRow(link.GetFirstConstraintNetlipID());
 					int choice = (int) theSolution.getVariableValue((com.qualavan.optquest.COptQuestVariable) link);
 					SetConstraintRow(link.GetConstraint(choice));
 				}
