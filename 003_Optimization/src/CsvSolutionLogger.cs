@@ -98,7 +98,7 @@ namespace Optimization
 						com.qualavan.optquest.COptQuestSingleObjective objective;
 						while (definitionEnumerator.MoveNext())
 						{
-							objective = (com.qualavan.optquest.COptQuestSingleObjective)definitionEnumerator.Current;
+							objective = definitionEnumerator.Current;
 							buffer.Append(Convert.ToString(sol.getObjectiveValue(objective), CultureInfo.InvariantCulture)).Append(",");
 						}
 					}
@@ -114,7 +114,7 @@ namespace Optimization
 					COptQuestRequirement requirement;
 					while (definitionEnumerator.MoveNext())
 					{
-						requirement = (COptQuestRequirement)definitionEnumerator.Current;
+						requirement = definitionEnumerator.Current;
 						buffer.Append(Convert.ToString(sol.getRequirementValue(requirement), CultureInfo.InvariantCulture)).Append(",");
 					}
 				}
@@ -123,7 +123,7 @@ namespace Optimization
 					COptQuestConstraint constraint;
 					while (definitionEnumerator.MoveNext())
 					{
-						constraint = (COptQuestConstraint)definitionEnumerator.Current;
+						constraint = definitionEnumerator.Current;
 						buffer.Append(Convert.ToString(constraint.getLHSValue(sol), CultureInfo.InvariantCulture)).Append(",");
 					}
 				}
@@ -132,7 +132,7 @@ namespace Optimization
 					COptQuestVariable theVariable;
 					while (defEenum.MoveNext())
 					{
-						theVariable = (COptQuestVariable)defEenum.Current;
+						theVariable = defEenum.Current;
 						if (theVariable is COptQuestUserControlledVariable)
 						{
 							buffer.Append(Convert.ToString(sol.getVariableValue(theVariable), CultureInfo.InvariantCulture)).Append(",");
@@ -145,7 +145,7 @@ namespace Optimization
 					COptQuestVariable theVariable;
 					while (defEenum.MoveNext())
 					{
-						theVariable = (COptQuestVariable)defEenum.Current;
+						theVariable = defEenum.Current;
 						if (theVariable is COptQuestUserControlledVariable || theVariable is OrConstraintVariable)
 						{
 							continue;
@@ -219,7 +219,7 @@ namespace Optimization
 					COptQuestSingleObjective objective;
 					while (definitionEnumerator.MoveNext())
 					{
-						objective = (COptQuestSingleObjective)definitionEnumerator.Current;
+						objective = definitionEnumerator.Current;
 						name = objective.GetName();
 						if (name.Length == 0)
 						{
@@ -237,7 +237,7 @@ namespace Optimization
 				COptQuestRequirement requirement;
 				while (definitionEnumerator.MoveNext())
 				{
-					requirement = (COptQuestRequirement)definitionEnumerator.Current;
+					requirement = definitionEnumerator.Current;
 					name = requirement.GetName();
 					if (name.Length == 0)
 					{
@@ -253,7 +253,7 @@ namespace Optimization
 				COptQuestConstraint constraint;
 				while (definitionEnumerator.MoveNext())
 				{
-					constraint = (COptQuestConstraint)definitionEnumerator.Current;
+					constraint = definitionEnumerator.Current;
 					name = constraint.GetName();
 					if (name.Length == 0)
 					{
@@ -269,7 +269,7 @@ namespace Optimization
 				COptQuestVariable theVariable;
 				while (defEenum.MoveNext())
 				{
-					theVariable = (COptQuestVariable)defEenum.Current;
+					theVariable = defEenum.Current;
 					if (theVariable is COptQuestUserControlledVariable)
 					{
 						name = theVariable.GetName();
@@ -288,7 +288,7 @@ namespace Optimization
 				COptQuestVariable theVariable;
 				while (defEenum.MoveNext())
 				{
-					theVariable = (COptQuestVariable)defEenum.Current;
+					theVariable = defEenum.Current;
 					if (theVariable is COptQuestUserControlledVariable || theVariable is OrConstraintVariable)
 					{
 						continue;
@@ -341,7 +341,7 @@ namespace Optimization
 				COptQuestVariable theVariable;
 				while (defEenum.MoveNext())
 				{
-					theVariable = (COptQuestVariable)defEenum.Current;
+					theVariable = defEenum.Current;
 					if (theVariable is COptQuestUserControlledVariable)
 					{
 						sb.Append(",");
@@ -354,7 +354,7 @@ namespace Optimization
 				COptQuestVariable theVariable;
 				while (defEenum.MoveNext())
 				{
-					theVariable = (COptQuestVariable)defEenum.Current;
+					theVariable = defEenum.Current;
 					if (theVariable is COptQuestUserControlledVariable)
 					{
 						continue;

@@ -57,7 +57,7 @@ namespace Optimization
 				int varToMove = X.DrawRandom();
 				if (varToMove >= 0)
 				{
-                    COptQuestVariable var = (COptQuestVariable)variables[varToMove];
+                    COptQuestVariable var = variables[varToMove];
 					double val = newSol.getVariableValue(var);
 					if (SearchEngine.IsNear(val, 0.0))
                     {
@@ -86,7 +86,7 @@ namespace Optimization
                 {
                     break;
                 }
-                COptQuestVariable var = (COptQuestVariable)variables[varToMove];
+                COptQuestVariable var = variables[varToMove];
                 if (var is COptQuestDesignVariable)
                 {
                     double currVal = bestSolution.getVariableValue(var);

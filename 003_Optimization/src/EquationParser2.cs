@@ -1082,7 +1082,7 @@ namespace Optimization
 						break;
 					
 					case FunctionSumProduct:
-						int dimCount = (int) (int) Pop();
+						int dimCount = (int) Pop();
 						
 						//Check if all are same size, and if not give error
 						if ((dimCount != (arrayCounter + 1)))
@@ -1094,7 +1094,7 @@ namespace Optimization
 							int size = - 1;
 							for (int i = 0; i <= arrayCounter; i++)
 							{
-								int currSize = (int) (int) arraySizes[i];
+								int currSize = (int) arraySizes[i];
 								if ((size != - 1) && size != currSize)
 								{
 									throw new COptQuestException(- 11063, "Arrays are not the same length");
@@ -1145,7 +1145,7 @@ namespace Optimization
 					
 					case FunctionSum: //"sum"
 					case FunctionAverage: //average
-						int readCount = (int) (int) Pop();
+						int readCount = (int) Pop();
 						for (int i = 0; i <= arrayCounter; i++)
 						{
 							readCount = readCount + (int) (arraySizes[i] - 1);
@@ -1166,7 +1166,7 @@ namespace Optimization
 						break; 
 					
 					case FunctionArray:  //Start array notation
-						int doLaterCheck = (int) (int) Pop();
+						int doLaterCheck = (int) Pop();
 						arrayCounter++;
 						if (arrayCounter < 0 || arrayCounter > arrayCount)
 						{

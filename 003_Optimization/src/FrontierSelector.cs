@@ -104,15 +104,15 @@ namespace Optimization
 		}
 		private void SelectLargestGap()
 		{
-			System.Collections.Generic.List<Solution> solutions = (System.Collections.Generic.List<Solution>)frontier.GetSolutionList();
+			System.Collections.Generic.List<Solution> solutions = frontier.GetSolutionList();
 
 			int targetIndex = - 1;
 			double targetWeightedGap = 0;
 
 			for (int i = 0; i < solutions.Count - 1; i++)
 			{
-				Solution sol1 = (Solution)solutions[i];
-				Solution sol2 = (Solution)solutions[i + 1];
+				Solution sol1 = solutions[i];
+				Solution sol2 = solutions[i + 1];
 
 				if (IsTabu(sol1, sol2))
 				{
@@ -129,8 +129,8 @@ namespace Optimization
 				for (int j = 0; j < multiObjective.GetObjectiveCount(); j++)
 				{
 					// assumes both values are in the range of 0...1.  Otherwise relative amounts are skewed by the range of the objective
-					double obj1 = (double)sol1.getObjectiveValue(multiObjective.GetObjectiveAt(j)) - frontier.GetMinObjective(j);
-					double obj2 = (double)sol2.getObjectiveValue(multiObjective.GetObjectiveAt(j)) - frontier.GetMinObjective(j);
+					double obj1 = sol1.getObjectiveValue(multiObjective.GetObjectiveAt(j)) - frontier.GetMinObjective(j);
+					double obj2 = sol2.getObjectiveValue(multiObjective.GetObjectiveAt(j)) - frontier.GetMinObjective(j);
 
 					double aspirationLevel = frontier.GetObjectiveRange(j);
 					// too close to 0
@@ -266,7 +266,7 @@ namespace Optimization
 
 		private void SelectRandom()
 		{
-			System.Collections.Generic.List<Solution> solutions = (System.Collections.Generic.List<Solution>)frontier.GetSolutionList();
+			System.Collections.Generic.List<Solution> solutions = frontier.GetSolutionList();
 			int indexA = engine.RandomSource.NextUniformInt(0, solutions.Count - 1);
 			int indexB = engine.RandomSource.NextUniformInt(0, solutions.Count - 1);
 

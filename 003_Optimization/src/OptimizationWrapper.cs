@@ -1610,7 +1610,7 @@ namespace Optimization
 		{
 			if (index >= Context.StringConstraints.Count)
 				return null;
-			return (COptQuestStringConstraint) Context.StringConstraints[index];
+			return Context.StringConstraints[index];
 		}
 		
 		internal virtual COptQuestSolution GetBestSolution()

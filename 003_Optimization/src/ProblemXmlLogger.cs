@@ -176,7 +176,7 @@ namespace Optimization
 				com.qualavan.optquest.COptQuestVariable variable;
 				while (k.MoveNext())
 				{
-					variable = (com.qualavan.optquest.COptQuestVariable)k.Current;
+					variable = k.Current;
 					if (variable is com.qualavan.optquest.COptQuestUserControlledVariable)
 					{
 						continue;
@@ -446,7 +446,7 @@ namespace Optimization
 				com.qualavan.optquest.COptQuestVariable theVariable;
 				while (defEenum.MoveNext())
 				{
-					theVariable = (com.qualavan.optquest.COptQuestVariable)defEenum.Current;
+					theVariable = defEenum.Current;
 					this.LogVariable(theVariable);
 				}
 			}
@@ -461,7 +461,7 @@ namespace Optimization
 				com.qualavan.optquest.COptQuestConstraint theConstraint;
 				while (definitionEnumerator.MoveNext())
 				{
-					theConstraint = (com.qualavan.optquest.COptQuestConstraint)definitionEnumerator.Current;
+					theConstraint = definitionEnumerator.Current;
 					this.LogConstraint(theConstraint);
 				}
 			}
@@ -471,7 +471,7 @@ namespace Optimization
 				com.qualavan.optquest.COptQuestStringConstraint constraint;
 				while (scenEnum.MoveNext())
 				{
-					constraint = (com.qualavan.optquest.COptQuestStringConstraint)scenEnum.Current;
+					constraint = scenEnum.Current;
 					this.LogConstraint(constraint);
 				}
 			}
@@ -481,7 +481,7 @@ namespace Optimization
 				com.qualavan.optquest.COptQuestOrConstraint orConstraint;
 				while (definitionEnumerator.MoveNext())
 				{
-					orConstraint = (com.qualavan.optquest.COptQuestOrConstraint)definitionEnumerator.Current;
+					orConstraint = definitionEnumerator.Current;
 					this.LogConstraint((COptQuestCompoundConstraint)orConstraint);
 				}
 			}
@@ -491,7 +491,7 @@ namespace Optimization
 				com.qualavan.optquest.COptQuestRequirement req;
 				while (enumerator.MoveNext())
 				{
-					req = (com.qualavan.optquest.COptQuestRequirement)enumerator.Current;
+					req = enumerator.Current;
 					LogRequirement(req);
 				}
 			}
@@ -501,7 +501,7 @@ namespace Optimization
 				com.qualavan.optquest.COptQuestOrRequirement orReq;
 				while (enumerator.MoveNext())
 				{
-					orReq = (com.qualavan.optquest.COptQuestOrRequirement)enumerator.Current;
+					orReq = enumerator.Current;
 					LogRequirement(orReq);
 				}
 			}
@@ -512,7 +512,7 @@ namespace Optimization
 				Solution suggested;
 				while (iterator.MoveNext())
 				{
-					suggested = (Solution)iterator.Current;
+					suggested = iterator.Current;
 					this.LogSuggestedSolution(suggested);
 				}
 			}
