@@ -83,7 +83,7 @@ namespace Optimization
 		internal static void WriteStepSizes(SearchEngine def)
 		{
 			System.Text.StringBuilder line = new System.Text.StringBuilder();
-			System.Collections.Generic.IList<COptQuestVariable> vars = def.GetVariablesByType(2);
+			System.Collections.Generic.IList<COptQuestVariable> vars = def.GetVariablesByType(VariableClassifier.RealVariables);
 			var val = vars.GetEnumerator();
 			while (val.MoveNext())
 			{

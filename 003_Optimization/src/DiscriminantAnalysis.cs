@@ -66,7 +66,7 @@ namespace Optimization {
 			// best sol so far
 			definition = def;
 			bestSoFar = bestSolution;
-			variables = def.GetVariablesByType(1);
+			variables = def.GetVariablesByType(VariableClassifier.AllVariables);
 		}
 
 		/// <summary>

@@ -46,7 +46,7 @@ namespace Optimization
             }
 
             variablePrecision = searchParameters.ENDING_VARIABLE_PRECISION;
-            m_vars = definition.GetVariablesByType(8);
+            m_vars = definition.GetVariablesByType(VariableClassifier.SearchVariables);
 
             if (definition.GetCombinationCount() <= definition.GetIterationLimit() || m_data.ScanExhausted)
             {

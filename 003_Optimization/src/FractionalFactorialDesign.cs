@@ -30,7 +30,7 @@ namespace Optimization {
 		internal int MaxAttempts = 8192;
 
 		internal FractionalFactorialDesign(SearchEngine def, double varPrecision) : base(def, varPrecision) {
-			factors = def.GetVariablesByType(10);
+			factors = def.GetVariablesByType(VariableClassifier.NonIdVariables);
 		}
 
 		protected internal override bool TryGenerate() {

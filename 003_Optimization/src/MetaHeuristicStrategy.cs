@@ -241,7 +241,7 @@ namespace Optimization
 			for (int n = 0; n < elite.Count && elite.Count > 1; n++)
 			{
 				Solution sol = new Solution(definition);
-				foreach (COptQuestVariable var in definition.VariableGroups.GetVariables(2))
+				foreach (COptQuestVariable var in definition.VariableGroups.GetVariables(VariableClassifier.RealVariables))
 				{
 					if (var is OrConstraintVariable)
 					{

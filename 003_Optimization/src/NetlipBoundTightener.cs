@@ -25,7 +25,7 @@ namespace Optimization
         /// </summary>
         override internal void Initialize()
         {
-            foreach (COptQuestVariable var in problem.GetVariablesByType(1))
+            foreach (COptQuestVariable var in problem.GetVariablesByType(VariableClassifier.AllVariables))
             {
                 var.SetLowerBound(var.GetRangeLowerBound());
                 var.SetUpperBound(var.GetRangeUpperBound());
@@ -39,7 +39,7 @@ namespace Optimization
         /// </summary>
         internal virtual void TightenBounds()
         {
-            IList<COptQuestVariable> vars = problem.GetVariablesByType(1);
+            IList<COptQuestVariable> vars = problem.GetVariablesByType(VariableClassifier.AllVariables);
 
             double[] newLowerBound = new double[vars.Count + 1];
             double[] newUpperBound = new double[vars.Count + 1];
@@ -333,7 +333,7 @@ namespace Optimization
                 return;
             }
 
-            IList<COptQuestVariable> vars = problem.GetVariablesByType(1);
+            IList<COptQuestVariable> vars = problem.GetVariablesByType(VariableClassifier.AllVariables);
 
             double[] newLowerBound = new double[vars.Count + 1];
             double[] newUpperBound = new double[vars.Count + 1];

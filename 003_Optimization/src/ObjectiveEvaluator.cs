@@ -37,7 +37,7 @@ private int maxPeriods = -1; // Maximum number of periods
 internal ObjectiveEvaluator(SearchEngine def)
 {
 	definition = def;
-	projectVariables = definition.GetVariablesByType(3);
+	projectVariables = definition.GetVariablesByType(VariableClassifier.ProjectVariables);
 }
 
 internal virtual void Evaluate() // also validates the Portfolio Measures

@@ -40,7 +40,7 @@ namespace Optimization
 		
 		internal PortfolioOptimizer(SearchEngine def, double varPrecision) : base(def, varPrecision)
 		{
-			projectVariables = def.GetVariablesByType(3);
+			projectVariables = def.GetVariablesByType(VariableClassifier.ProjectVariables);
 		}
 		
 		protected internal override bool TryGenerate()
@@ -62,7 +62,7 @@ namespace Optimization
 			{
 				return;
 			}
-			projectVariables = definition.GetVariablesByType(3);
+			projectVariables = definition.GetVariablesByType(VariableClassifier.ProjectVariables);
 			if (projectVariables.Count <= 0)
 			{
 				return;

@@ -18,7 +18,7 @@ namespace Optimization
 		{
 			this.regressionState = regressionData;
 
-			orVariables = def.GetVariablesByType(4);
+			orVariables = def.GetVariablesByType(VariableClassifier.IdVariables);
 			this.sampleSize = (int)(variables.Count * searchParameters.REGRESSION_MULT);
 		}
 

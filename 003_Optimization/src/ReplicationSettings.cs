@@ -81,7 +81,7 @@ namespace Optimization
 				{
 					COptQuestStringObjective strO = (COptQuestStringObjective) tObj;
 					System.Collections.Generic.ISet<string> strVarObj = definition.GetVariableNames(strO);
-					foreach (COptQuestVariable tVar in definition.GetVariablesByType(7))
+					foreach (COptQuestVariable tVar in definition.GetVariablesByType(VariableClassifier.UserControlledVariables))
 					{
 						// Make the distinction based on whether it is in the variable objective
 						if (strVarObj.Contains(tVar.GetName()) && ((COptQuestUserControlledVariable) tVar).GetReplicationStatistic() != 1)

@@ -90,7 +90,7 @@ namespace Optimization
             }
 
             validityChecked = true;
-            foreach (com.qualavan.optquest.COptQuestVariable var in variables.GetVariables(5))
+            foreach (com.qualavan.optquest.COptQuestVariable var in variables.GetVariables(VariableClassifier.NonUserVariables))
             {
                 if (!var.isEnumerable())
                 {

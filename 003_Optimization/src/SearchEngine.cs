@@ -429,7 +429,7 @@ namespace Optimization {
 			{
 				// here we have variables in the problem
 				System.Int64 prodCount = (System.Int64) 1;
-				System.Collections.Generic.IList<COptQuestVariable> vars = GetVariablesByType(5);
+				System.Collections.Generic.IList<COptQuestVariable> vars = GetVariablesByType(VariableClassifier.NonUserVariables);
 				foreach (COptQuestVariable var in vars)
 				{
 					if (var is OrConstraintVariable)
@@ -520,7 +520,7 @@ namespace Optimization {
 			// create this here, as we need it first
 			VariableGroups = new VariableClassifier(this);
 
-			AllVariables = GetVariablesByType(9);
+			AllVariables = GetVariablesByType(VariableClassifier.OptimizableVariables);
 			for (System.Collections.IEnumerator variables = AllVariables.GetEnumerator(); variables.MoveNext(); )
 			{
 				COptQuestVariable var = (COptQuestVariable) variables.Current;
@@ -922,7 +922,7 @@ namespace Optimization {
 			int id;
 			COptQuestConstraint c;
 
-			System.Collections.Generic.IList<COptQuestVariable> vars = GetVariablesByType(1);
+			System.Collections.Generic.IList<COptQuestVariable> vars = GetVariablesByType(VariableClassifier.AllVariables);
 			id = 1;
 			foreach (COptQuestVariable var in vars)
 			{
@@ -1214,7 +1214,7 @@ namespace Optimization {
 			VariableGroups.SetOnlyPermutationVariables(true);
 
 			// look to see if there any permutation variables in the problem
-			System.Collections.Generic.IList<COptQuestVariable> allVars = GetVariablesByType(5);
+			System.Collections.Generic.IList<COptQuestVariable> allVars = GetVariablesByType(VariableClassifier.NonUserVariables);
 			bool createdGroup = false;
 			System.Int32 numVars2 = allVars.Count;
 			// the new group holds the permutation variables that are in no user-defined group
@@ -2148,7 +2148,7 @@ namespace Optimization {
 		{
 			ValidateUserVariables();
 
-			System.Collections.IEnumerator varIt = GetVariablesByType(7).GetEnumerator();
+			System.Collections.IEnumerator varIt = GetVariablesByType(VariableClassifier.UserControlledVariables).GetEnumerator();
 
 			COptQuestUserControlledVariable var;
 			while (varIt.MoveNext())
@@ -2269,7 +2269,7 @@ namespace Optimization {
 		private void ValidateUserVariables()
 		{
 			// user-controlled variables used in string objectives must not have a replication statistic
-			System.Collections.IEnumerator varIt = GetVariablesByType(7).GetEnumerator();
+			System.Collections.IEnumerator varIt = GetVariablesByType(VariableClassifier.UserControlledVariables).GetEnumerator();
 			COptQuestVariable var;
 			while (varIt.MoveNext())
 			{

@@ -12,7 +12,7 @@ namespace Optimization
         internal SimplexState(SearchEngine def)
             : base()
         {
-            Variables = def.GetVariablesByType(2); // user controlled variables
+            Variables = def.GetVariablesByType(VariableClassifier.RealVariables); // user controlled variables
             Simplex = new Solution[Variables.Count + 1];
             VertexValues = new double[Variables.Count + 1];
             SumSolution = new Solution(def);

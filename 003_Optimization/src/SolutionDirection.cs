@@ -52,7 +52,7 @@ namespace Optimization {
 			ConstraintHit = new bool[Definition.GetConstraintCount() + 1];
 			for (int i = 0; i <= Definition.GetConstraintCount(); i++)
 				ConstraintHit[i] = false;
-			variables = Definition.GetVariablesByType(1);
+			variables = Definition.GetVariablesByType(VariableClassifier.AllVariables);
 			ComputeDeltas(fromSoln, toSoln);
 		}
 

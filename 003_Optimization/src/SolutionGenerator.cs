@@ -23,7 +23,7 @@ namespace Optimization
             this.variablePrecision = variablePrecision;
 
             problemVariables = def.VariableGroups;
-            variables = problemVariables.GetVariables(2);
+            variables = problemVariables.GetVariables(VariableClassifier.RealVariables);
 
             historyPool = definition.GetWorkerFactory().GetHistoryPool();
             solutionPool = definition.GetWorkerFactory().GetSolutionPool();

@@ -31,12 +31,12 @@ namespace Optimization
 			this.mapperName = mapperName;
 
 			// problem variables
-			variables = def.GetVariablesByType(1);
+			variables = def.GetVariablesByType(VariableClassifier.AllVariables);
 
 			// or-constraint variables (only when the problem has or-constraints)
 			if (def.GetOrConstraintCount() > 0)
 			{
-				constraintLinks = def.GetVariablesByType(4);
+				constraintLinks = def.GetVariablesByType(VariableClassifier.IdVariables);
 			}
 		}
 

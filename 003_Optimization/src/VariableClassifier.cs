@@ -32,7 +32,7 @@ namespace Optimization
 		internal const int ProjectVariables = 3;
 		/// <summary>
 		/// Identifier variables. </summary>
-		internal const int IntegerVariables = 4;
+		internal const int IdVariables = 4;
 		/// <summary>
 		/// Variables that are not user controlled. </summary>
 		internal const int NonUserVariables = 5;
@@ -50,7 +50,7 @@ namespace Optimization
 		public const int OptimizableVariables = 9;
 		/// <summary>
 		/// Variables that are neither user controlled nor identifier variables. </summary>
-		internal const int NonIntegerVariables = 10;
+		internal const int NonIdVariables = 10;
 
 		/// <summary>
 		/// List of all variables </summary>
@@ -221,7 +221,7 @@ namespace Optimization
 					return exceptIdVariables;
 				case ProjectVariables:
 					return projectVariables;
-				case IntegerVariables:
+				case IdVariables:
 					return idVariables;
 				case NonUserVariables:
 					return nonUserVariables;
@@ -233,7 +233,7 @@ namespace Optimization
 					return permutatedVariables;
 				case OptimizableVariables:
 					return permutatedExceptDesignVariables;
-				case NonIntegerVariables:
+				case NonIdVariables:
 					return nonIdVariables;
 				default:
 					return new List<com.qualavan.optquest.COptQuestVariable>();

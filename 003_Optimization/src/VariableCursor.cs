@@ -15,7 +15,7 @@ internal class VariableCursor
 
   internal VariableCursor(SearchEngine def)
   {
-    variables = def.GetVariablesByType(2);
+    variables = def.GetVariablesByType(VariableClassifier.RealVariables);
   }
 
   internal virtual void Advance()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Optimization.Tests
 {
-	/// <summary>The library's way (job 17): a subclass built with the search parameters evaluates each solution.</summary>
+	/// <summary>The library's way: a subclass built with the search parameters evaluates each solution.</summary>
 	internal class SearchProblem : COptQuestOptimization
 	{
 		internal COptQuestUserControlledObjective Objective = new COptQuestUserControlledObjective("f");
