@@ -19,14 +19,14 @@ internal class BoundarySeedHeuristic : SolutionGenerator
   {
   }
 
-  protected internal override bool TryGenerate()
+  protected internal override bool IsEnabled()
   {
     return true;
   }
 
   public override void Generate()
   {
-    if (!TryGenerate())
+    if (!IsEnabled())
     {
       return;
     }
@@ -47,8 +47,8 @@ internal class BoundarySeedHeuristic : SolutionGenerator
 
     if (definition.HasConstraints() && !definition.UseSelectionHeuristic)
     {
-      BinaryTester cLP = new BinaryTester(definition, "Binary");
-      cLP.Initialize();
+      BinaryTester binaryTester = new BinaryTester(definition, "Binary");
+      binaryTester.Initialize();
 
       sol = new Solution(definition);
       foreach (COptQuestVariable varOpt in variables)
@@ -59,18 +59,18 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       {
         SolutionOperators.AssignAscending(definition, sol);
       }
-      cLP.SetZeroOneVariablesInteger(true);
-      if (cLP.TryMapSolution(sol, null))
+      binaryTester.SetZeroOneVariablesInteger(true);
+      if (binaryTester.TryMapSolution(sol, null))
       {
         solInfo = new SolutionInfo(4, definition.CurrentIteration, solutionPool.GetSolutions());
         sol.setSolutionInfo(solInfo);
         if (problemVariables.HasPermutationVariables())
         {
-          solInfo.SetParentAlgorithm(1002);
+          solInfo.SetPartialAlgorithm(1002);
         }
         TryAddSolution(sol);
       }
-      cLP.SetZeroOneVariablesInteger(false);
+      binaryTester.SetZeroOneVariablesInteger(false);
 
       sol = new Solution(definition);
       foreach (COptQuestVariable varOpt in variables)
@@ -82,13 +82,13 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       {
         SolutionOperators.AssignAscending(definition, sol);
       }
-      if (cLP.TryMapSolution(sol, null))
+      if (binaryTester.TryMapSolution(sol, null))
       {
         solInfo = new SolutionInfo(1, definition.CurrentIteration, solutionPool.GetSolutions());
         sol.setSolutionInfo(solInfo);
         if (problemVariables.HasPermutationVariables())
         {
-          solInfo.SetParentAlgorithm(1002);
+          solInfo.SetPartialAlgorithm(1002);
         }
         TryAddSolution(sol);
       }
@@ -99,7 +99,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
   /// Adds a solution with all the variables at their lower bounds. </summary>
   internal virtual void AddLowerBoundSolution()
   {
-    if (!TryGenerate())
+    if (!IsEnabled())
     {
       return;
     }
@@ -115,7 +115,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
 
     if (problemVariables.HasPermutationVariables())
     {
-      solInfo.SetParentAlgorithm(1002);
+      solInfo.SetPartialAlgorithm(1002);
       SolutionOperators.AssignAscending(definition, newSol);
     }
 
@@ -124,7 +124,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
 
   internal virtual void AddUpperBoundSolution()
   {
-    if (!TryGenerate())
+    if (!IsEnabled())
     {
       return;
     }
@@ -140,16 +140,16 @@ internal class BoundarySeedHeuristic : SolutionGenerator
 
     if (problemVariables.HasPermutationVariables())
     {
-      solInfo.SetParentAlgorithm(1001);
+      solInfo.SetPartialAlgorithm(1001);
       SolutionOperators.AssignDescending(definition, newSol);
     }
 
     TryAddSolution(newSol);
   }
 
-  internal virtual void AddMidpointSolution(double mid)
+  internal virtual void AddMidpointSolution(double fraction)
   {
-    if (!TryGenerate())
+    if (!IsEnabled())
     {
       return;
     }
@@ -157,7 +157,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
     Solution newSol = new Solution(definition);
     foreach (COptQuestVariable varOpt in variables)
     {
-      double val = varOpt.GetLowerBound() + (varOpt.GetUpperBound() - varOpt.GetLowerBound()) * mid;
+      double val = varOpt.GetLowerBound() + (varOpt.GetUpperBound() - varOpt.GetLowerBound()) * fraction;
       newSol.setVariableValue(varOpt, val);
     }
 
@@ -166,7 +166,7 @@ internal class BoundarySeedHeuristic : SolutionGenerator
 
     if (problemVariables.HasPermutationVariables())
     {
-      solInfo.SetParentAlgorithm(1003);
+      solInfo.SetPartialAlgorithm(1003);
       SolutionOperators.AssignZigzag(definition, newSol);
     }
 

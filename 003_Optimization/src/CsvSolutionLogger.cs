@@ -88,7 +88,7 @@ namespace Optimization
 				{
 					buffer.Append(",");
 				}
-				double totalUserControlledValues;
+				double decisionVariableSum;
 
 				if (engine.GetObjective() is COptQuestMultiObjective)
 				{
@@ -139,7 +139,7 @@ namespace Optimization
 						}
 					}
 				}
-				totalUserControlledValues = 0.0;
+				decisionVariableSum = 0.0;
 				using (List<COptQuestVariable>.Enumerator defEenum = engine.GetVariables().GetEnumerator())
 				{
 					COptQuestVariable theVariable;
@@ -152,11 +152,11 @@ namespace Optimization
 						}
 
 						buffer.Append(Convert.ToString(sol.getVariableValue(theVariable), CultureInfo.InvariantCulture)).Append(",");
-						totalUserControlledValues += sol.getVariableValue(theVariable);
+						decisionVariableSum += sol.getVariableValue(theVariable);
 					}
 				}
 
-				if (SearchEngine.LogEnabled == false)
+				if (SearchEngine.DiagnosticsHidden == false)
 				{
 					if (engine.GetRequirements().Count > 0)
 					{
@@ -171,12 +171,12 @@ namespace Optimization
 					if (engine.GetObjective() is COptQuestFrontierMultiObjective)
 					{
 						buffer.Append(",");
-						buffer.Append(sol.getMultiComponentsXML());
+						buffer.Append(sol.getMultiObjectiveComponentsCsv());
 					}
 					if (engine.AllBinary == true)
 					{
 
-						buffer.Append("," + totalUserControlledValues);
+						buffer.Append("," + decisionVariableSum);
 					}
 				}
 
@@ -304,7 +304,7 @@ namespace Optimization
 				}
 			}
 
-			if (SearchEngine.LogEnabled == false)
+			if (SearchEngine.DiagnosticsHidden == false)
 			{
 				if (engine.GetRequirements().Count > 0)
 				{

@@ -9,7 +9,7 @@ namespace Optimization
 		{
 		}
 		
-		override protected internal bool TryGenerate()
+		override protected internal bool IsEnabled()
 		{
 			if (!searchParameters.bDISCRETEMOVE)
 			{
@@ -24,7 +24,7 @@ namespace Optimization
 		
 		override public void Generate()
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
             {
 				return ;
             }
@@ -49,12 +49,12 @@ namespace Optimization
 		
 		private void FlipBinaryVariables(Solution bestSolution)
 		{
-			SeededPermutation X = new SeededPermutation(23156 * definition.CurrentIteration);
+			SeededPermutation variableOrder = new SeededPermutation(23156 * definition.CurrentIteration);
 			for (int ii = 0; ii < searchParameters.DISCRETEMOVE_NUMBER; ii++)
 			{
 				Solution newSol = new Solution(definition, bestSolution);
-				X.Reset(0, variables.Count - 1);
-				int varToMove = X.DrawRandom();
+				variableOrder.InitRandom(0, variables.Count - 1);
+				int varToMove = variableOrder.DrawRandom();
 				if (varToMove >= 0)
 				{
                     COptQuestVariable var = variables[varToMove];
@@ -74,14 +74,14 @@ namespace Optimization
 		
 		private void MoveDiscreteVariables(Solution bestSolution)
 		{
-			SeededPermutation X = new SeededPermutation(23156 * definition.CurrentIteration);
-			X.Reset(0, variables.Count - 1);
+			SeededPermutation variableOrder = new SeededPermutation(23156 * definition.CurrentIteration);
+			variableOrder.InitRandom(0, variables.Count - 1);
 			int count = 0;
 			while (count < searchParameters.DISCRETEMOVE_NUMBER)
 			{
                 Solution newSol = new Solution(definition, bestSolution);
                 Solution newSol2 = new Solution(definition, bestSolution);
-                int varToMove = X.DrawRandom();
+                int varToMove = variableOrder.DrawRandom();
                 if (varToMove < 0)
                 {
                     break;
@@ -90,10 +90,10 @@ namespace Optimization
                 if (var is COptQuestDesignVariable)
                 {
                     double currVal = bestSolution.getVariableValue(var);
-                    SeededPermutation X_ = new SeededPermutation(25346 * definition.CurrentIteration);
-                    X_.Reset((int)var.GetLowerBound(), (int)var.GetUpperBound());
+                    SeededPermutation firstValueOrder = new SeededPermutation(25346 * definition.CurrentIteration);
+                    firstValueOrder.InitRandom((int)var.GetLowerBound(), (int)var.GetUpperBound());
                     int newVal;
-                    while ((newVal = X_.DrawRandom()) >= var.GetLowerBound())
+                    while ((newVal = firstValueOrder.DrawRandom()) >= var.GetLowerBound())
                     {
                         if (!SearchEngine.IsNear(currVal, newVal))
                         {
@@ -102,9 +102,9 @@ namespace Optimization
                         }
                     }
                     currVal = bestSolution.getVariableValue(var);
-                    SeededPermutation X__ = new SeededPermutation(25226 * definition.CurrentIteration);
-                    X__.Reset((int)var.GetLowerBound(), (int)var.GetUpperBound());
-                    while ((newVal = X__.DrawRandom()) >= var.GetLowerBound())
+                    SeededPermutation secondValueOrder = new SeededPermutation(25226 * definition.CurrentIteration);
+                    secondValueOrder.InitRandom((int)var.GetLowerBound(), (int)var.GetUpperBound());
+                    while ((newVal = secondValueOrder.DrawRandom()) >= var.GetLowerBound())
                     {
                         if (!SearchEngine.IsNear(currVal, newVal))
                         {

@@ -244,10 +244,10 @@ namespace Optimization {
 				int badCount = (int)(feasCount * (definition.SearchParameters.DA_BAD / 100.0));
 				// Add the solution to our list until we get the number in our sublist
 				for (int i = 1; i <= goodCount; i++) {
-					goodGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i - 1));
+					goodGroup.Add(definition.GetSearchAlgorithm().GetHistoryPool().GetSolutionAt(i - 1));
 				}
 				for (int i = ((feasCount - badCount) + 1); i <= feasCount; i++) {
-					badGroup.Add(definition.GetWorkerFactory().GetHistoryPool().GetSolutionAt(i - 1));
+					badGroup.Add(definition.GetSearchAlgorithm().GetHistoryPool().GetSolutionAt(i - 1));
 				}
 			} else {
 				List<Solution> newBad = new List<Solution>();
@@ -333,9 +333,9 @@ namespace Optimization {
 			SetConstraintCount(goodGroup.Count + badGroup.Count + 1);
 
 			// Add the Constraints for the good and bad solution groups
-			int cons_cnt = GoodSlackStart;
+			int goodSlackColumn = GoodSlackStart;
 			// Actual Constraint
-			int e1_cons_cnt = ViolationStart;
+			int violationColumn = ViolationStart;
 			int rrow = 1;
 
 			// Set up a constraint for each good solution
@@ -351,8 +351,8 @@ namespace Optimization {
 					SetConstraintCoefficient(rrow, colno, coeff);
 				}
 				// Set the Good constraint slack variable
-				SetConstraintCoefficient(rrow, cons_cnt, 1);
-				cons_cnt++;
+				SetConstraintCoefficient(rrow, goodSlackColumn, 1);
+				goodSlackColumn++;
 				SetConstraintCoefficient(rrow, AllSlackStart, 1);
 				SetConstraintCoefficient(rrow, RhsColumn, -1);
 				SetRightHandSide(rrow, 0);
@@ -361,8 +361,8 @@ namespace Optimization {
 			}
 
 			// Set up a constraint for each bad solution
-			int ocons_cnt = BadSlackStart;
-			e1_cons_cnt = ViolationStart;
+			int badSlackColumn = BadSlackStart;
+			violationColumn = ViolationStart;
 			for (i = 0; i < badGroup.Count; i++) {
 				Solution sol = badGroup[i];
 				int colno = 0;
@@ -375,10 +375,10 @@ namespace Optimization {
 					SetConstraintCoefficient(rrow, colno, coeff);
 				}
 				// Set the Bad constraint slack variable
-				SetConstraintCoefficient(rrow, ocons_cnt, -1);
-				ocons_cnt++;
-				SetConstraintCoefficient(rrow, e1_cons_cnt, 1);
-				e1_cons_cnt++;
+				SetConstraintCoefficient(rrow, badSlackColumn, -1);
+				badSlackColumn++;
+				SetConstraintCoefficient(rrow, violationColumn, 1);
+				violationColumn++;
 				SetConstraintCoefficient(rrow, AllSlackStart, -1);
 				SetConstraintCoefficient(rrow, AllViolationStart, 1);
 				SetConstraintCoefficient(rrow, RhsColumn, -1);
@@ -391,18 +391,18 @@ namespace Optimization {
 			// Constraint for the old constraint error and the constraint violation equality
 			int tn1 = goodGroup.Count;
 			int tn2 = badGroup.Count;
-			cons_cnt = GoodSlackStart;
+			goodSlackColumn = GoodSlackStart;
 			for (i = 0; i < tn1; i++) {
-				SetConstraintCoefficient(rrow, cons_cnt, tn1);
-				cons_cnt++;
+				SetConstraintCoefficient(rrow, goodSlackColumn, tn1);
+				goodSlackColumn++;
 			}
-			ocons_cnt = BadSlackStart;
-			e1_cons_cnt = ViolationStart;
+			badSlackColumn = BadSlackStart;
+			violationColumn = ViolationStart;
 			for (i = 0; i < tn2; i++) {
-				SetConstraintCoefficient(rrow, ocons_cnt, tn2);
-				ocons_cnt++;
-				SetConstraintCoefficient(rrow, e1_cons_cnt, -tn2);
-				e1_cons_cnt++;
+				SetConstraintCoefficient(rrow, badSlackColumn, tn2);
+				badSlackColumn++;
+				SetConstraintCoefficient(rrow, violationColumn, -tn2);
+				violationColumn++;
 			}
 			// Set the old constraint error value
 			SetConstraintCoefficient(rrow, AllViolationStart, -tn2);
@@ -411,23 +411,23 @@ namespace Optimization {
 			SetRightHandSide(rrow, 1);
 			SetConstraintType(rrow, 1);
 
-			int bG = 10;
-			int bB = 1;
+			int violationWeight = 10;
+			int slackWeight = 1;
 			int big_m = 10 * (goodGroup.Count + badGroup.Count);
 			int big_m2 = 10 * (goodGroup.Count + badGroup.Count) - 1;
 			// Set the violation and constraint slack multipliers
-			ocons_cnt = BadSlackStart;
-			cons_cnt = GoodSlackStart;
-			e1_cons_cnt = ViolationStart;
+			badSlackColumn = BadSlackStart;
+			goodSlackColumn = GoodSlackStart;
+			violationColumn = ViolationStart;
 			for (i = 0; i < goodGroup.Count; i++) {
-				SetObjectiveCoefficient(cons_cnt, -bB);
-				cons_cnt++;
+				SetObjectiveCoefficient(goodSlackColumn, -slackWeight);
+				goodSlackColumn++;
 			}
 			for (i = 0; i < badGroup.Count; i++) {
-				SetObjectiveCoefficient(ocons_cnt, -bB);
-				ocons_cnt++;
-				SetObjectiveCoefficient(e1_cons_cnt, bG);
-				e1_cons_cnt++;
+				SetObjectiveCoefficient(badSlackColumn, -slackWeight);
+				badSlackColumn++;
+				SetObjectiveCoefficient(violationColumn, violationWeight);
+				violationColumn++;
 			}
 			SetObjectiveCoefficient(AllSlackStart, -big_m2);
 			SetObjectiveCoefficient(AllViolationStart, big_m);

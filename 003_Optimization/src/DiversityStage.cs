@@ -11,14 +11,14 @@ namespace Optimization {
 		/// Tries to evaluate many solutions </summary>
 		protected internal override void OnBegin() {
 			// END_DIVERSIFICATION
-			if (isPendingRestart) {
-				new EnumerationSearch(definition, variablePrecision, moveTracker).Generate();
+			if (isEnumerating) {
+				new EnumerationSearch(definition, variablePrecision, enumerationState).Generate();
 				return;
 			}
 
 			variablePrecision = searchParameters.ENDING_VARIABLE_PRECISION;
-			if (!isSuspended) {
-				isSuspended = true;
+			if (!isSeeded) {
+				isSeeded = true;
 				new BoundarySeedHeuristic(definition, variablePrecision).Generate();
 			}
 
@@ -27,13 +27,13 @@ namespace Optimization {
 				if (maxSize > searchParameters.DIVERSITY_MEGA_MAX) {
 					break;
 				}
-				new PopulationInitializer(definition, maxSize, searchParameters.DIVERSITY_NUMSOLUTIONS, variablePrecision, sequenceGenerator).Generate();
+				new PopulationInitializer(definition, maxSize, searchParameters.DIVERSITY_NUMSOLUTIONS, variablePrecision, populationData).Generate();
 				maxSize = (int)(maxSize * searchParameters.DIVERSITY_EXPANSION_FACTOR);
 			}
 			// End diversification if we can't find any solutions
 			if (definition.GetUnevaluatedSolutions().GetCount() <= 0 && AreAllVariablesValid()) {
-				EnumerationSearch search = new EnumerationSearch(definition, variablePrecision, moveTracker);
-				isPendingRestart = true;
+				EnumerationSearch search = new EnumerationSearch(definition, variablePrecision, enumerationState);
+				isEnumerating = true;
 				search.Generate();
 				return;
 			}

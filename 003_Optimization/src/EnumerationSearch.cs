@@ -12,7 +12,7 @@ namespace Optimization
     {
         private IList<COptQuestVariable> m_vars;
         private double[] m_valueArray;
-        private int m_true;
+        private int m_acceptedCount;
         private EnumerationState m_data;
 
         internal EnumerationSearch(SearchEngine def, double varPrecision, EnumerationState enumerationData)
@@ -24,7 +24,7 @@ namespace Optimization
         // Used to verify if this strategy can enumerate the
         // decision domain
         //
-        protected internal override bool TryGenerate()
+        protected internal override bool IsEnabled()
         {
             return m_data.IsEnabled;
         }
@@ -36,7 +36,7 @@ namespace Optimization
          */
         public override void Generate()
         {
-            if (!TryGenerate())
+            if (!IsEnabled())
             {
                 return;
             }
@@ -54,10 +54,10 @@ namespace Optimization
                 //
                 initializeEnumerationDataIfNecessary();
                 while (definition.GetUnevaluatedSolutions().GetCount() <= searchParameters.ENUM_SUBSET_MAX_TRUE
-                    && !definition.IsStarted)
+                    && !definition.IsEnumerationComplete)
                 {
-                    m_true = 0;
-                    definition.IsStarted = enumerate();
+                    m_acceptedCount = 0;
+                    definition.IsEnumerationComplete = enumerate();
                     if (definition.IsStopRequested())
                     {
                         return;
@@ -86,7 +86,7 @@ namespace Optimization
 
                         if (m_data.SubsetSize > definition.UpperBound)
                         {
-                            definition.IsStarted = true; // Indicates that we can't enumerate or we have enumerated all we should.
+                            definition.IsEnumerationComplete = true; // Indicates that we can't enumerate or we have enumerated all we should.
                             return;
                         }
 
@@ -108,7 +108,7 @@ namespace Optimization
                     while (definition.GetUnevaluatedSolutions().GetCount() <= searchParameters.ENUM_SUBSET_MAX_TRUE
                         && !m_data.SubsetComplete)
                     {
-                        m_true = 0; // this is reset per combination of Ones
+                        m_acceptedCount = 0; // this is reset per combination of Ones
 
                         m_data.SubsetComplete = enumerateSubset();
                     }
@@ -165,10 +165,10 @@ namespace Optimization
                 else if (var is COptQuestEnumerationVariable)
                 {
                     m_data.Values[i] = new double[var.GetValueCount()];
-                    List<double> avec = ((COptQuestEnumerationVariable)var).GetValues();
-                    for (int k = 0; k < avec.Count; k++)
+                    List<double> enumerationValues = ((COptQuestEnumerationVariable)var).GetValues();
+                    for (int k = 0; k < enumerationValues.Count; k++)
                     {
-                        m_data.Values[i][k] = avec[k];
+                        m_data.Values[i][k] = enumerationValues[k];
                     }
                 }
                 else if (var.allowsOnlyZeroes())
@@ -209,7 +209,7 @@ namespace Optimization
 
             try
             {
-                return enumerateNestedLoopsB(0);
+                return enumerateNestedLoops(0);
             }
             catch (Exception e)
             {
@@ -225,7 +225,7 @@ namespace Optimization
          * @param varIndex index of the current nested for loop
          * @return false if construction stops, true if it continues
          */
-        private bool enumerateNestedLoopsB(int varIndex)
+        private bool enumerateNestedLoops(int varIndex)
         {
             if (definition.IsStopRequested())
             {
@@ -238,7 +238,7 @@ namespace Optimization
                     if (i >= m_data.Indices[varIndex])
                     {
                         m_data.Indices[varIndex] = i;
-                        if (!enumerateNestedLoopsB(varIndex + 1))
+                        if (!enumerateNestedLoops(varIndex + 1))
                         {
                             return false;
                         }
@@ -261,10 +261,10 @@ namespace Optimization
                     // evaluate the solution
                     if (evaluateValues(m_valueArray))
                     {
-                        m_true++;
+                        m_acceptedCount++;
                     }
 
-                    if (m_true >= searchParameters.ENUM_SUBSET_MAX_TRUE)
+                    if (m_acceptedCount >= searchParameters.ENUM_SUBSET_MAX_TRUE)
                     {
                         return false;
                     }
@@ -358,27 +358,27 @@ namespace Optimization
                     {
                         // any other var...
                         // ...determine the likelihood of choosing each possible value
-                        int numVars = var.GetValueCount();
-                        double[] relativeProbabilities = new double[numVars];
+                        int valueCount = var.GetValueCount();
+                        double[] relativeProbabilities = new double[valueCount];
 
                         int[] valueCounts = varsValueIndexValueCountMap[var];
 
                         // Values that have not been chosen much before
                         //  are relatively more likely to be chosen now.
-                        double sumOfValueCounts = 0;
-                        sumOfValueCounts = Combinatorics.ArrayMax(valueCounts);
+                        double maxValueCount = 0;
+                        maxValueCount = Combinatorics.ArrayMax(valueCounts);
                         double sum = 0;
-                        for (int i = 0; i < numVars; i++)
+                        for (int i = 0; i < valueCount; i++)
                         {
-                            relativeProbabilities[i] = sumOfValueCounts + 1 - valueCounts[i];
+                            relativeProbabilities[i] = maxValueCount + 1 - valueCounts[i];
                         }
                         sum = Combinatorics.ArraySum(relativeProbabilities);
-                        for (int i = 0; i < numVars; i++)
+                        for (int i = 0; i < valueCount; i++)
                         {
                             relativeProbabilities[i] = relativeProbabilities[i] / sum;
                         }
 
-                        int valIndex = definition.RandomSource.PickIndex(relativeProbabilities, numVars);
+                        int valIndex = definition.RandomSource.PickIndex(relativeProbabilities, valueCount);
                         // Trust this variable to provide the value from the variable
                         // or map the point -> variable range -> value in the variable.
                         if (var is COptQuestEnumerationVariable)
@@ -457,7 +457,7 @@ namespace Optimization
         {
             for (int num = m_data.SubsetIndices[0]; num <= variables.Count - m_data.SubsetSize; num++)
             {
-                if (!enumerateSubsetNestedLoopsB(0, num))
+                if (!enumerateSubsetNestedLoops(0, num))
                 {
                     return false;
                 }
@@ -474,7 +474,7 @@ namespace Optimization
          * @param varNumber index of the current binary variable to iterate
          * @return false if construction stops, true if it continues
          */
-        private bool enumerateSubsetNestedLoopsB(int varIndex, int varNumber)
+        private bool enumerateSubsetNestedLoops(int varIndex, int varNumber)
         {
             m_data.SubsetIndices[varIndex] = varNumber;
             if (varIndex < m_data.SubsetIndices.Length - 1)
@@ -482,7 +482,7 @@ namespace Optimization
                 // the next index follows this one; a resumed enumeration goes on from the next index it stopped at
                 for (int iVar = Math.Max(m_data.SubsetIndices[varIndex] + 1, m_data.SubsetIndices[varIndex + 1]); iVar < variables.Count; iVar++)
                 {
-                    if (!enumerateSubsetNestedLoopsB(varIndex + 1, iVar))
+                    if (!enumerateSubsetNestedLoops(varIndex + 1, iVar))
                     {
                         return false;
                     }
@@ -520,10 +520,10 @@ namespace Optimization
                     // evaluate the decision
                     if (TryAcceptSolution(decision))
                     {
-                        m_true++;
+                        m_acceptedCount++;
                     }
 
-                    if (m_true >= searchParameters.ENUM_SUBSET_MAX_TRUE)
+                    if (m_acceptedCount >= searchParameters.ENUM_SUBSET_MAX_TRUE)
                     {
                         return false;
                     }

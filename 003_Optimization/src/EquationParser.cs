@@ -295,17 +295,17 @@ namespace Optimization {
 			}
 			
 			// rhs
-			int rhsStart = end - 1;
+			int lastIndex = end - 1;
 			
 			// append them into a string
 			OQString = "";
 			
-			if (rhslast != rhsStart) {
+			if (rhslast != lastIndex) {
 				if (which == 1) {
 					OQString = Equation.Substring(lhsfirst, rhslast + 1 - lhsfirst);
 				}
 				else if (which == 2) {
-					OQString = Equation.Substring(rhsfirst, rhsStart + 1 - rhsfirst);
+					OQString = Equation.Substring(rhsfirst, lastIndex + 1 - rhsfirst);
 				}
 			}
 			

@@ -121,15 +121,15 @@ namespace Optimization
 		
 		private int functionLength = - 1;
 		
-		internal const int ConstraintKindNone = 0;
+		internal const int ConstraintKindUpper = 0;
 		
 		internal const int ConstraintKindEqual = 1;
 		
 		internal const int ConstraintKindLower = 2;
 		
-		internal const int ConstraintKindUpper = 3;
+		internal const int ConstraintKindRangeLowerFirst = 3;
 		
-		internal const int ConstraintKindRange = 4;
+		internal const int ConstraintKindRangeUpperFirst = 4;
 		
 		private int constraintKind = - 99;
 		
@@ -151,7 +151,7 @@ namespace Optimization
 		
 		private bool upperIsList;
 		
-		private int leftTermCount = 1;
+		private int listTermCount = 1;
 		
 		private int parsedTermCount = 0;
 		
@@ -221,9 +221,9 @@ namespace Optimization
 			return errorFragment;
 		}
 		
-		internal virtual int GetLeftTermCount()
+		internal virtual int GetListTermCount()
 		{
-			return leftTermCount;
+			return listTermCount;
 		}
 		
 		internal virtual int GetParsedTermCount()
@@ -249,7 +249,7 @@ namespace Optimization
 		private bool Parse(String Equation)
 		{
 			CultureInfo orgCulture = null;
-			if (engine.IsEvaluationPaused)
+			if (engine.UseEnglishOnly)
 			{
 				orgCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
@@ -294,13 +294,13 @@ namespace Optimization
 				if (stackPointer != 0)
 				{
 					// all opcodes are constants
-					bool temp_bool = true;
+					bool allConstants = true;
 					for (int i = 0; i <= opcodePointer; i++)
 					{
 						if (((opcodes[i] & 1048576) == 0))
-							temp_bool = false;
+							allConstants = false;
 					}
-					if (temp_bool)
+					if (allConstants)
 					{
 						opcodes[0] = opcodes[stackPointer];
 						stackPointer = 0;
@@ -322,7 +322,7 @@ namespace Optimization
 			}
 			finally
 			{
-				if (engine.IsEvaluationPaused)
+				if (engine.UseEnglishOnly)
 				{
 					System.Threading.Thread.CurrentThread.CurrentCulture = orgCulture;
 				}
@@ -493,15 +493,15 @@ namespace Optimization
 			}
 			remaining = remaining.Substring(1);             // remove '(', prepare to read first parameter
 			
-			int myParamCount = parenDepth;
+			int startDepth = parenDepth;
 			parenDepth++;
 			bool unary = true;
 			int stackBegin = stackPointer;
-			while (parenDepth > myParamCount)
+			while (parenDepth > startDepth)
 			{
 				if (!ParseTerm(unary, 0))
 					return false;
-				if (parenDepth == myParamCount)
+				if (parenDepth == startDepth)
 					break;
 				//end of function
 				if (remaining.Length == 0)
@@ -546,11 +546,11 @@ namespace Optimization
 		
 		private bool ParseName(char c)
 		{
-			int functionValues = 0;
+			int functionNameLength = 0;
 			int varLength = 0;
-			int constTLength = 0;
-			int constELength = 0;
-			int constOrLength = 0;
+			int collectedNameLength = 0;
+			int piLength = 0;
+			int eLength = 0;
 			COptQuestVariable tempV = null;
 			tempV = MatchingVariable;
 			if (tempV != null)
@@ -585,7 +585,7 @@ namespace Optimization
 						c = equation[0];
 					}
 					collectedNames.Add(name.ToString());
-					constTLength = name.Length;
+					collectedNameLength = name.Length;
 				}
 				else
 				{
@@ -595,40 +595,40 @@ namespace Optimization
 			else
 			{
 				if (StartsWithFunction(remaining))
-					functionValues = functionLength;
+					functionNameLength = functionLength;
 				if (StartsWithPi(remaining))
-					constELength = 2;
+					piLength = 2;
 				if (StartsWithE(remaining))
-					constOrLength = 1;
+					eLength = 1;
 			}
 
-			if (varLength > functionValues && varLength > constELength)
+			if (varLength > functionNameLength && varLength > piLength)
 			{
 				EmitOpcode(2097152 + tempV.getID(), 1);
 				remaining = remaining.Substring(varLength);
 			}
-			else if (functionValues > varLength && functionValues > constELength)
+			else if (functionNameLength > varLength && functionNameLength > piLength)
 			{
 				return ParseFunctionCall();
 			}
-			else if (constELength > 0)
+			else if (piLength > 0)
 			{
 				remaining = remaining.Substring(2);
 				//push pi
 				AddConstant(3.14159265358979d);
 				EmitOpcode(1048576 + constantPointer, 1);
 			}
-			else if (constOrLength > 0)
+			else if (eLength > 0)
 			{
 				remaining = remaining.Substring(1);
 				//push e
 				AddConstant(2.71828182845905d);
 				EmitOpcode(1048576 + constantPointer, 1);
 			}
-			else if (constTLength > 0)
+			else if (collectedNameLength > 0)
 			{
 				EmitOpcode(2097152, 1);
-				remaining = remaining.Substring(constTLength);
+				remaining = remaining.Substring(collectedNameLength);
 			}
 			else
 			{
@@ -703,14 +703,14 @@ namespace Optimization
 					
 					case '(': 
 						remaining = remaining.Substring(1);
-						int parenCount = parenDepth;
+						int startDepth = parenDepth;
 						parenDepth++;
 						bool unaryAllowed = true; //unary allowed on the first term
-						while (parenDepth > parenCount)
+						while (parenDepth > startDepth)
 						{
 							if (!ParseTerm(unaryAllowed, 0))
 								return false; 
-							if (parenDepth == parenCount)
+							if (parenDepth == startDepth)
 								break;
 							if ((remaining.Length == 0))
 							{
@@ -843,11 +843,11 @@ namespace Optimization
 		
 		private bool StartsWithFunction(String equation)
 		{
-			int moreAfter = equation.Length;
+			int equationLength = equation.Length;
 			for (int i = 0; i < functions.Length; i++)
 			{
 				functionLength = functions[i].nameLength;
-				if (functionLength <= moreAfter)
+				if (functionLength <= equationLength)
 				{
 					if (equation.Substring(0, (functionLength) - (0)).Equals(functions[i].name))
 					{
@@ -864,17 +864,17 @@ namespace Optimization
 		internal virtual double GetMaxConstant()
 		{
 			int formulaID;
-			double total = 0.0;
+			double maxConstant = 0.0;
 			for (int index = 0; index <= opcodePointer; index++)
 			{
 				if ((opcodes[index] & 1048576) > 0)
 				{
 					formulaID = opcodes[index] & - 1048577;
-					if (System.Math.Abs(constants[formulaID]) > total)
-						total = System.Math.Abs(constants[formulaID]);
+					if (System.Math.Abs(constants[formulaID]) > maxConstant)
+						maxConstant = System.Math.Abs(constants[formulaID]);
 				}
 			}
-			return total;
+			return maxConstant;
 		}
 
 		internal virtual double Evaluate(Solution sol)
@@ -888,7 +888,7 @@ namespace Optimization
 					
 					lock (this)
 					{
-						if (engine.IsEvaluationPaused)
+						if (engine.UseEnglishOnly)
 						{
 							orgCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 							System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
@@ -957,7 +957,7 @@ namespace Optimization
 				}
 				finally
 				{
-					if (engine.IsEvaluationPaused)
+					if (engine.UseEnglishOnly)
 					{
 						System.Threading.Thread.CurrentThread.CurrentCulture = orgCulture;
 					}
@@ -1123,7 +1123,7 @@ namespace Optimization
 								}
 							}
 							
-							double sumeropolis = 0.00;
+							double sumOfProducts = 0.00;
 							
 							//Now compute Sum(a*b*...)
 							for (int j = 0; j < size; j++)
@@ -1135,11 +1135,11 @@ namespace Optimization
 								{
 									myVal = myVal * dims[i][j];
 								}
-								sumeropolis = sumeropolis + myVal;
+								sumOfProducts = sumOfProducts + myVal;
 							}
 							
 							//push the result back on the stack
-							Push(sumeropolis);
+							Push(sumOfProducts);
 						}
                         break;  
 					
@@ -1166,7 +1166,7 @@ namespace Optimization
 						break; 
 					
 					case FunctionArray:  //Start array notation
-						int doLaterCheck = (int) Pop();
+						int arraySize = (int) Pop();
 						arrayCounter++;
 						if (arrayCounter < 0 || arrayCounter > arrayCount)
 						{
@@ -1174,7 +1174,7 @@ namespace Optimization
 						}
 						else
 						{
-							arraySizes[arrayCounter] = doLaterCheck;
+							arraySizes[arrayCounter] = arraySize;
 							break;
 						}
 				}
@@ -1206,7 +1206,7 @@ namespace Optimization
 			upperLimit = System.Int32.MaxValue;
 			lowerLinearBound = System.Int32.MinValue;
 			upperLinearBound = System.Int32.MaxValue;
-			leftTermCount = 1;
+			listTermCount = 1;
 			parsedTermCount = 0;
 			lowerIsList = false;
 			upperIsList = false;
@@ -1214,7 +1214,7 @@ namespace Optimization
 			
 			char ch;
 			CultureInfo orgCulture = null;
-			if (engine.IsEvaluationPaused)
+			if (engine.UseEnglishOnly)
 			{
 				orgCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 				System.Threading.Thread.CurrentThread.CurrentCulture = englishCulture;
@@ -1378,7 +1378,7 @@ namespace Optimization
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
 						if (lowerIsList)
 						{
-							leftTermCount = CountTerms(myS);
+							listTermCount = CountTerms(myS);
 							lowerText = myS;
 							if (!NextLowerValue)
 							{
@@ -1395,7 +1395,7 @@ namespace Optimization
 						myS = Equation.Substring(rightStart, (rightEnd + 1) - (rightStart));
 						if (upperIsList)
 						{
-							leftTermCount = CountTerms(myS);
+							listTermCount = CountTerms(myS);
 							upperText = myS;
 							if (!NextUpperValue())
 							{
@@ -1417,7 +1417,7 @@ namespace Optimization
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
 						if (upperIsList)
 						{
-							leftTermCount = CountTerms(myS);
+							listTermCount = CountTerms(myS);
 							upperText = myS;
 							if (!NextUpperValue())
 							{
@@ -1434,7 +1434,7 @@ namespace Optimization
 						myS = Equation.Substring(rightStart, (rightEnd + 1) - (rightStart));
 						if (lowerIsList)
 						{
-							leftTermCount = CountTerms(myS);
+							listTermCount = CountTerms(myS);
 							lowerText = myS;
 							if (!NextLowerValue)
 							{
@@ -1457,51 +1457,51 @@ namespace Optimization
 					return constraintExpression;
 				}
 				
-				bool isAfter = true;
-				bool isBefore = false;
+				bool leftIsConstant = true;
+				bool leftHasSeparator = false;
 				for (int i = leftStart; i <= leftEnd; i++)
 				{
 					ch = Equation[i];
 					if (!Localization.IsDecimalSeparator(ch) && !(System.Char.IsWhiteSpace(ch)) && ch != '-' && !(System.Char.IsDigit(ch)) && !(Localization.IsListSeparator(ch)) && ch != '(' && ch != ')' && ch != 'e')
-						isAfter = false;
+						leftIsConstant = false;
 					else if (ch == 'e')
 					{
 						if (Equation.Length <= i + 1)
 						{
-							isAfter = false;
+							leftIsConstant = false;
 						}
 						else
 						{
 							char ne = Equation[i + 1];
 							if (ne != '-' && !System.Char.IsDigit(ne))
 							{
-								isAfter = false;
+								leftIsConstant = false;
 							}
 						}
 					}
 					if (Localization.IsListSeparator(ch) || ch == '(' || ch == ')')
 					{
-						isBefore = true;
+						leftHasSeparator = true;
 					}
 				}
-				bool isOther = true;
+				bool middleIsConstant = true;
 				for (int i = middleStart; i <= middleEnd; i++)
 				{
 					ch = Equation[i];
 					if (!Localization.IsDecimalSeparator(ch) && !(System.Char.IsWhiteSpace(ch)) && ch != '-' && !(System.Char.IsDigit(ch)) && !(Localization.IsListSeparator(ch)) && ch != '(' && ch != ')' && ch != 'e')
-						isOther = false;
+						middleIsConstant = false;
 					else if (ch == 'e')
 					{
 						if (Equation.Length <= i + 1)
 						{
-							isOther = false;
+							middleIsConstant = false;
 						}
 						else
 						{
 							char ne = Equation[i + 1];
 							if (ne != '-' && !System.Char.IsDigit(ne))
 							{
-								isOther = false;
+								middleIsConstant = false;
 							}
 						}
 					}
@@ -1511,22 +1511,22 @@ namespace Optimization
 					}
 				}
 				
-				if (isAfter && isBefore && isOther && middleHasListSeparator)
+				if (leftIsConstant && leftHasSeparator && middleIsConstant && middleHasListSeparator)
 				{
 					errorCode = ErrorDescriptor;
 					return constraintExpression;
 				}
 				
 				// constant on the left side
-				if (isAfter)
+				if (leftIsConstant)
 				{
 					if (op == '>')
 					{
 						lowerLimit = System.Int32.MinValue;
 						SetConstraintKind(0);
-						upperIsList = isBefore;
+						upperIsList = leftHasSeparator;
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
-						leftTermCount = CountTerms(myS);
+						listTermCount = CountTerms(myS);
 						upperText = myS;
 						if (!NextUpperValue())
 						{
@@ -1538,9 +1538,9 @@ namespace Optimization
 					{
 						upperLimit = System.Int32.MaxValue;
 						SetConstraintKind(2);
-						lowerIsList = isBefore;
+						lowerIsList = leftHasSeparator;
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
-						leftTermCount = CountTerms(myS);
+						listTermCount = CountTerms(myS);
 						lowerText = myS;
 						if (!NextLowerValue)
 						{
@@ -1551,9 +1551,9 @@ namespace Optimization
 					else
 					{
 						SetConstraintKind(1);
-						upperIsList = isBefore;
+						upperIsList = leftHasSeparator;
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
-						leftTermCount = CountTerms(myS);
+						listTermCount = CountTerms(myS);
 						upperText = myS;
 						if (!NextUpperValue())
 						{
@@ -1573,7 +1573,7 @@ namespace Optimization
 				}
 				
 				// constant on the right side
-				if (isOther)
+				if (middleIsConstant)
 				{
 					if (op == '>')
 					{
@@ -1581,7 +1581,7 @@ namespace Optimization
 						SetConstraintKind(2);
 						lowerIsList = middleHasListSeparator;
 						System.String myS = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
-						leftTermCount = CountTerms(myS);
+						listTermCount = CountTerms(myS);
 						lowerText = myS;
 						if (!NextLowerValue)
 						{
@@ -1595,7 +1595,7 @@ namespace Optimization
 						SetConstraintKind(0);
 						upperIsList = middleHasListSeparator;
 						System.String myS = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
-						leftTermCount = CountTerms(myS);
+						listTermCount = CountTerms(myS);
 						upperText = myS;
 						if (!NextUpperValue())
 						{
@@ -1608,7 +1608,7 @@ namespace Optimization
 						SetConstraintKind(1);
 						upperIsList = middleHasListSeparator;
 						System.String myS = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
-						leftTermCount = CountTerms(myS);
+						listTermCount = CountTerms(myS);
 						upperText = myS;
 						if (!NextUpperValue())
 						{
@@ -1647,7 +1647,7 @@ namespace Optimization
 			}
 			finally
 			{
-				if (engine.IsEvaluationPaused)
+				if (engine.UseEnglishOnly)
 				{
 					System.Threading.Thread.CurrentThread.CurrentCulture = orgCulture;
 				}
@@ -1729,7 +1729,7 @@ namespace Optimization
 			}
 		}
 
-		private bool EstimateCoefficients(Solution lbounds, Solution ubounds, Solution scratch, double[] coefficients, double block)
+		private bool EstimateCoefficients(Solution lbounds, Solution ubounds, Solution scratch, double[] coefficients, double divisor)
 		{
 			for (int i = 0; i < variables.Count; i++)
 			{
@@ -1744,7 +1744,7 @@ namespace Optimization
 				if (!NearlyEqual(coefficients[i], 0.0))
 				{
 					//check that an intermediate point lies on the same line
-					scratch.setVariableValue(i, lbounds.getVariableValue(i) + (ubounds.getVariableValue(i) - lbounds.getVariableValue(i)) / block);
+					scratch.setVariableValue(i, lbounds.getVariableValue(i) + (ubounds.getVariableValue(i) - lbounds.getVariableValue(i)) / divisor);
 					if (!NearlyEqual((Evaluate(scratch) - yLo), (coefficients[i]) * (scratch.getVariableValue(i) - lbounds.getVariableValue(i))))
 					{
 						return false;
@@ -1791,55 +1791,55 @@ namespace Optimization
 				
 				linearized = false;
 
-				Solution d1 = new Solution(engine);
-				Solution d2 = new Solution(engine);
+				Solution lowerProbe = new Solution(engine);
+				Solution upperProbe = new Solution(engine);
 
 				linearCoefficients = new double[variables.Count + 1];
 
-				SetProbeBounds(d1, d2, 1);
+				SetProbeBounds(lowerProbe, upperProbe, 1);
 
-				Solution scr = new Solution(engine);
-				scr.copyValuesFrom(d1);
+				Solution scratch = new Solution(engine);
+				scratch.copyValuesFrom(lowerProbe);
 
-				if (!EstimateCoefficients(d1, d2, scr, linearCoefficients, 2))
+				if (!EstimateCoefficients(lowerProbe, upperProbe, scratch, linearCoefficients, 2))
 				{
 					return false;
 				}
-				double[] co2 = new double[variables.Count];
+				double[] checkCoefficients = new double[variables.Count];
 				
-				SetProbeBounds(d1, d2, 2);
+				SetProbeBounds(lowerProbe, upperProbe, 2);
 				
-				scr.copyValuesFrom(d2);
+				scratch.copyValuesFrom(upperProbe);
 
-				if (!EstimateCoefficients(d1, d2, scr, co2, 3))
+				if (!EstimateCoefficients(lowerProbe, upperProbe, scratch, checkCoefficients, 3))
 				{
 					return false;
 				}
-				if (!CoefficientsMatch(linearCoefficients, co2))
+				if (!CoefficientsMatch(linearCoefficients, checkCoefficients))
 				{
 					return false;
 				}
 
 
-				SetProbeBounds(d1, d2, 3);
-				scr.copyValuesFrom(d2);
+				SetProbeBounds(lowerProbe, upperProbe, 3);
+				scratch.copyValuesFrom(upperProbe);
 
-				if (!EstimateCoefficients(d1, d2, scr, co2, 3))
+				if (!EstimateCoefficients(lowerProbe, upperProbe, scratch, checkCoefficients, 3))
 				{
 					return false;
 				}
-				if (!CoefficientsMatch(linearCoefficients, co2))
+				if (!CoefficientsMatch(linearCoefficients, checkCoefficients))
 				{
 					return false;
 				}
-				SetProbeBounds(d1, d2, 1);
+				SetProbeBounds(lowerProbe, upperProbe, 1);
 
 				//  Get bounds
-				scr.copyValuesFrom(d1);
-				double offset = Evaluate(scr);
+				scratch.copyValuesFrom(lowerProbe);
+				double offset = Evaluate(scratch);
 				for (int i = 0; i < variables.Count; i++)
 				{
-					offset = offset - (linearCoefficients[i]) * d1.getVariableValue(i);
+					offset = offset - (linearCoefficients[i]) * lowerProbe.getVariableValue(i);
 				}
 				lowerLinearBound = lowerLimit - offset;
 				upperLinearBound = upperLimit - offset;
@@ -2035,7 +2035,7 @@ namespace Optimization
 			{
 				char chrx;
 				int i;
-				int lftV, rghtV;
+				int numberStart, numberEnd;
 				System.String num;
 
 				int length = lowerText.Length;
@@ -2053,7 +2053,7 @@ namespace Optimization
 					chrx = lowerText[i];
 				}
 				
-				lftV = i;
+				numberStart = i;
 				
 				//skip the number
 				chrx = lowerText[i];
@@ -2067,36 +2067,36 @@ namespace Optimization
 				
 				if (i == length)
 				{
-					rghtV = i - 1;
+					numberEnd = i - 1;
 				}
 				else
 				{
-					rghtV = i;
+					numberEnd = i;
 				}
 				
-				if (lftV == rghtV)
+				if (numberStart == numberEnd)
 				{
-					num = lowerText.Substring(lftV, (rghtV + 1) - (lftV));
+					num = lowerText.Substring(numberStart, (numberEnd + 1) - (numberStart));
 				}
 				else if (Localization.IsListSeparator(chrx) || chrx == ')')
 				{
-					num = lowerText.Substring(lftV, ((rghtV - 1) + 1) - (lftV));
+					num = lowerText.Substring(numberStart, ((numberEnd - 1) + 1) - (numberStart));
 				}
 				else
 				{
-					num = lowerText.Substring(lftV, (rghtV + 1) - (lftV));
+					num = lowerText.Substring(numberStart, (numberEnd + 1) - (numberStart));
 				}
 				
 				num = TextUtil.RemoveSpaces(num);
 				
 				lowerLimit = ParseValue(num);
-				if (rghtV >= length - 1)
+				if (numberEnd >= length - 1)
 				{
 					lowerText = "";
 				}
 				else
 				{
-					lowerText = lowerText.Substring(rghtV, ((length - 1) + 1) - (rghtV));
+					lowerText = lowerText.Substring(numberEnd, ((length - 1) + 1) - (numberEnd));
 				}
 				parsedTermCount++;
 				return true;
@@ -2107,7 +2107,7 @@ namespace Optimization
 		{
 			char chrx;
 			int i;
-			int lftV, rghtV;
+			int numberStart, numberEnd;
 			System.String num;
 			
 			
@@ -2126,7 +2126,7 @@ namespace Optimization
 				chrx = upperText[i];
 			}
 			
-			lftV = i;
+			numberStart = i;
 			
 			//skip the number
 			chrx = upperText[i];
@@ -2140,36 +2140,36 @@ namespace Optimization
 			
 			if (i == length)
 			{
-				rghtV = i - 1;
+				numberEnd = i - 1;
 			}
 			else
 			{
-				rghtV = i;
+				numberEnd = i;
 			}
 			
-			if (lftV == rghtV)
+			if (numberStart == numberEnd)
 			{
-				num = upperText.Substring(lftV, (rghtV + 1) - (lftV));
+				num = upperText.Substring(numberStart, (numberEnd + 1) - (numberStart));
 			}
 			else if (Localization.IsListSeparator(chrx) || chrx == ')')
 			{
-				num = upperText.Substring(lftV, ((rghtV - 1) + 1) - (lftV));
+				num = upperText.Substring(numberStart, ((numberEnd - 1) + 1) - (numberStart));
 			}
 			else
 			{
-				num = upperText.Substring(lftV, (rghtV + 1) - (lftV));
+				num = upperText.Substring(numberStart, (numberEnd + 1) - (numberStart));
 			}
 			
 			num = TextUtil.RemoveSpaces(num);
 			
 			upperLimit = ParseValue(num);
-			if (rghtV >= length - 1)
+			if (numberEnd >= length - 1)
 			{
 				upperText = "";
 			}
 			else
 			{
-				upperText = upperText.Substring(rghtV, ((length - 1) + 1) - (rghtV));
+				upperText = upperText.Substring(numberEnd, ((length - 1) + 1) - (numberEnd));
 			}
 			parsedTermCount++;
 			return true;
@@ -2183,10 +2183,10 @@ namespace Optimization
 			}
 			catch (System.Exception)
 			{
-				EquationParser2 b = new EquationParser2(engine);
-				if (!b.ParseExpression(str))
-					throw new COptQuestException(- 11064, b.GetErrorCode(), str);
-				return b.Evaluate(null);
+				EquationParser2 parser = new EquationParser2(engine);
+				if (!parser.ParseExpression(str))
+					throw new COptQuestException(- 11064, parser.GetErrorCode(), str);
+				return parser.Evaluate(null);
 			}
 		}
 		
@@ -2204,7 +2204,7 @@ namespace Optimization
 		internal virtual void  ReparseSides()
 		{
 			CultureInfo orgCulture = null;
-			if (engine.IsEvaluationPaused)
+			if (engine.UseEnglishOnly)
 			{
 				orgCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 				System.Threading.Thread.CurrentThread.CurrentCulture = englishCulture;
@@ -2230,7 +2230,7 @@ namespace Optimization
 			}
 			finally
 			{
-				if (engine.IsEvaluationPaused)
+				if (engine.UseEnglishOnly)
 				{
 					System.Threading.Thread.CurrentThread.CurrentCulture = orgCulture;
 				}

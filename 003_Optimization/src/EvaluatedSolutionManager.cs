@@ -42,7 +42,7 @@ internal class EvaluatedSolutionManager
     }
   }
 
-  internal virtual void ReleaseSolution(Solution sol)
+  internal virtual void AddRejectedSolution(Solution sol)
   {
     lock (this)
     {
@@ -266,7 +266,7 @@ internal class EvaluatedSolutionManager
         sol = FeasibleSolutions.GetAt(i);
         if (!sol.areVariablesValid(1e-05))
         {
-          FeasibleSolutions.Remove2(sol);
+          FeasibleSolutions.Remove(sol);
           RejectedSolutions.Add(sol);
           continue;
         }
@@ -279,12 +279,12 @@ internal class EvaluatedSolutionManager
         }
         if (!sol.areConstraintsValid(false))
         {
-          FeasibleSolutions.Remove2(sol);
+          FeasibleSolutions.Remove(sol);
           RejectedSolutions.Add(sol);
         }
         else if (!sol.isFeasible())
         {
-          FeasibleSolutions.Remove2(sol);
+          FeasibleSolutions.Remove(sol);
           InfeasibleSolutions.Add(sol);
         }
         UpdateObjectives(sol);
@@ -295,7 +295,7 @@ internal class EvaluatedSolutionManager
         sol = InfeasibleSolutions.GetAt(i);
         if (!sol.areVariablesValid(1e-05))
         {
-          InfeasibleSolutions.Remove2(sol);
+          InfeasibleSolutions.Remove(sol);
           RejectedSolutions.Add(sol);
           continue;
         }
@@ -308,12 +308,12 @@ internal class EvaluatedSolutionManager
         }
         if (!sol.areVariablesValid(1e-05) || !sol.areConstraintsValid(false))
         {
-          InfeasibleSolutions.Remove2(sol);
+          InfeasibleSolutions.Remove(sol);
           RejectedSolutions.Add(sol);
         }
         else if (sol.isFeasible())
         {
-          InfeasibleSolutions.Remove2(sol);
+          InfeasibleSolutions.Remove(sol);
           FeasibleSolutions.Add(sol);
         }
         UpdateObjectives(sol);
@@ -334,7 +334,7 @@ internal class EvaluatedSolutionManager
           LHS because of the missing information*/
         if (sol.areVariablesValid(1e-05) && sol.areConstraintsValid(false) && !sol.isRejected())
         {
-          RejectedSolutions.Remove2(sol);
+          RejectedSolutions.Remove(sol);
           if (sol.isFeasible())
           {
             FeasibleSolutions.Add(sol);

@@ -33,12 +33,12 @@ namespace Optimization {
 			factors = def.GetVariablesByType(VariableClassifier.NonIdVariables);
 		}
 
-		protected internal override bool TryGenerate() {
+		protected internal override bool IsEnabled() {
 			return searchParameters.bDOE;
 		}
 
 		internal virtual void AddExperiments(Template exp) {
-			if (!TryGenerate()) {
+			if (!IsEnabled()) {
 				return;
 			}
 			for (int i = 0; i < exp.GetRowCount(); i++) {
@@ -66,7 +66,7 @@ namespace Optimization {
 		}
 
 		internal virtual void AnalyzeMainEffects() {
-			if (!TryGenerate()) {
+			if (!IsEnabled()) {
 				return;
 			}
 			if (problemVariables.HasDesignVariables() || problemVariables.HasPermutationVariables()) {
@@ -172,7 +172,7 @@ namespace Optimization {
 		/// Do a two level fractional factorial design
 		/// </summary>
 		public override void Generate() {
-			if (!TryGenerate()) {
+			if (!IsEnabled()) {
 				return;
 			}
 			BuildOrthogonalArray(false);

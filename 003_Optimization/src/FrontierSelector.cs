@@ -132,13 +132,13 @@ namespace Optimization
 					double obj1 = sol1.getObjectiveValue(multiObjective.GetObjectiveAt(j)) - frontier.GetMinObjective(j);
 					double obj2 = sol2.getObjectiveValue(multiObjective.GetObjectiveAt(j)) - frontier.GetMinObjective(j);
 
-					double aspirationLevel = frontier.GetObjectiveRange(j);
+					double objectiveRange = frontier.GetObjectiveRange(j);
 					// too close to 0
-					if (aspirationLevel < 0.0001)
+					if (objectiveRange < 0.0001)
 					{
-						aspirationLevel = 1;
+						objectiveRange = 1;
 					}
-					weightedGap += System.Math.Abs(obj1 - obj2) / aspirationLevel;
+					weightedGap += System.Math.Abs(obj1 - obj2) / objectiveRange;
 
 				}
 				if (weightedGap > targetWeightedGap)
@@ -223,7 +223,7 @@ namespace Optimization
 			// replace a solution if needed
 			if (leftSolution == null || rightSolution == null)
 			{
-				foreach (Solution sol in engine.GetWorkerFactory().GetHistoryPool().GetSolutions())
+				foreach (Solution sol in engine.GetSearchAlgorithm().GetHistoryPool().GetSolutions())
 				{
 					if (!sol.isFeasible() || !IsWithinBounds(multiObjective, sol))
 					{

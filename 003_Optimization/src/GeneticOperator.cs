@@ -18,7 +18,7 @@ namespace Optimization
 		{
 		}
 		
-		override protected internal bool TryGenerate()
+		override protected internal bool IsEnabled()
 		{
             return (true);
 		}
@@ -191,7 +191,7 @@ namespace Optimization
 		
 		private void OrderCrossover1(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetParentAlgorithm(1014);
+			info.SetPartialAlgorithm(1014);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -258,7 +258,7 @@ namespace Optimization
 		
 		private void OrderCrossover2(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetParentAlgorithm(1018);
+			info.SetPartialAlgorithm(1018);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -322,7 +322,7 @@ namespace Optimization
 		
 		private void PartiallyMappedCrossover(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetParentAlgorithm(1019);
+			info.SetPartialAlgorithm(1019);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -399,7 +399,7 @@ namespace Optimization
 		
 		private void CycleCrossover(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetParentAlgorithm(1020);
+			info.SetPartialAlgorithm(1020);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader c = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -448,7 +448,7 @@ namespace Optimization
 		
 		private void PositionCrossover(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetParentAlgorithm(1021);
+			info.SetPartialAlgorithm(1021);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -509,7 +509,7 @@ namespace Optimization
 		
 		internal virtual void CombineSolutions(Solution s1, Solution s2)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 				return ;
 			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s1.getIteration());
@@ -548,7 +548,7 @@ namespace Optimization
 		
 		internal virtual void CombineByVariableType(Solution s1, Solution s2)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
             {
 				return ;
             }
@@ -604,7 +604,7 @@ namespace Optimization
 		
 		internal virtual void CopyParents(Solution s1, Solution s2)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 				return ;
 			Solution newSol = new Solution(definition);
 			foreach (COptQuestVariable var in variables)
@@ -627,7 +627,7 @@ namespace Optimization
 		
 		internal virtual void BlendCrossover(Solution s1, Solution s2)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 				return ;
 			long beginTime = Clock.CurrentTimeMillis();
 			Solution newSol1 = new Solution(definition);
@@ -655,19 +655,19 @@ namespace Optimization
 			newSol2.setSolutionInfo(info2);
 			if (problemVariables.HasPermutationVariables())
 			{
-				info1.SetParentAlgorithm(1007);
+				info1.SetPartialAlgorithm(1007);
 				SolutionOperators.CrossoverPermutations(definition, newSol1, s1, s2, 0.5, 0.5, true, false);
-				info2.SetParentAlgorithm(1007);
+				info2.SetPartialAlgorithm(1007);
 				SolutionOperators.CrossoverPermutations(definition, newSol2, s1, s2, 0.5, 0.5, true, false);
             }
 			TryAddSolution(newSol1);
 			TryAddSolution(newSol2);
-			definition.Config.StepTimings[14] += Clock.CurrentTimeMillis() - beginTime;
+			definition.SolutionStatistics.StepTimings[14] += Clock.CurrentTimeMillis() - beginTime;
 		}
 		
 		internal virtual void MutateLimit(Solution s)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 				return ;
 			Solution newSol = CopySolution(s);
 			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
@@ -684,7 +684,7 @@ namespace Optimization
 		
 		internal virtual void MutateNormal(Solution s)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 				return ;
 			Solution newSol = CopySolution(s);
 			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
@@ -701,7 +701,7 @@ namespace Optimization
 		
 		internal virtual void MutateUniform(Solution s)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 				return ;
 			Solution newSol = CopySolution(s);
 			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
@@ -718,7 +718,7 @@ namespace Optimization
 		
 		internal virtual void Mutate(Solution s)
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 				return ;
 			Solution newSol = CopySolution(s);
 			SolutionInfo info = new SolutionInfo(0, definition.CurrentIteration, solutionPool.GetSolutions());
@@ -727,13 +727,13 @@ namespace Optimization
 			if (variables.Count > 0)
 			{
 				int varToMutate = SelectVariableIndex();
-				COptQuestVariable vars = definition.GetVariableAt(varToMutate);
-				if (vars.isZeroOne())
+				COptQuestVariable variable = definition.GetVariableAt(varToMutate);
+				if (variable.isZeroOne())
                 {
 					FlipBinary(newSol, s, varToMutate);
 					info.SetAlgorithm(39);
                 }
-				else if (vars is COptQuestDesignVariable)
+				else if (variable is COptQuestDesignVariable)
 				{
 					MutateDesign(newSol, varToMutate);
 					info.SetAlgorithm(40);
@@ -828,7 +828,7 @@ namespace Optimization
 		
 		private void SwapValues(Solution newSol, SolutionInfo info, Solution s)
 		{
-			info.SetParentAlgorithm(1017);
+			info.SetPartialAlgorithm(1017);
 			for (int g = 0; g < definition.PermutationGroups.Count; g++)
 			{
 				SelectPositions(s, g);
@@ -839,7 +839,7 @@ namespace Optimization
 		
 		private void MoveAndInsert(Solution newSol, SolutionInfo info, Solution s)
 		{
-			info.SetParentAlgorithm(1016);
+			info.SetPartialAlgorithm(1016);
 			for (int g = 0; g < definition.PermutationGroups.Count; g++)
 			{
 				SelectPositions(s, g);
@@ -857,7 +857,7 @@ namespace Optimization
 		
 		private void ReverseSubsequence(Solution newSol, SolutionInfo info, Solution s)
 		{
-			info.SetParentAlgorithm(1015);
+			info.SetPartialAlgorithm(1015);
 			for (int g = 0; g < definition.PermutationGroups.Count; g++)
 			{
 				SelectPositions(s, g);

@@ -22,7 +22,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
   /// <summary>
   /// This method returns true if the gradient analysis is allowed to run. </summary>
-  protected internal override bool TryGenerate()
+  protected internal override bool IsEnabled()
   {
     if (!searchParameters.bGRADIENTANALYSIS)
     {
@@ -34,21 +34,21 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
   public override void Generate()
   {
-    if (!TryGenerate())
+    if (!IsEnabled())
     {
       return;
     }
 
-    long thisTimer = Clock.CurrentTimeMillis();
+    long startTime = Clock.CurrentTimeMillis();
 
-    int numberNonDom = definition.GetEffectiveIterations();
-    numberNonDom = (int)(numberNonDom * searchParameters.GRADIENT_START);
-    if (definition.CurrentIteration < numberNonDom)
+    int startIteration = definition.GetEffectiveIterations();
+    startIteration = (int)(startIteration * searchParameters.GRADIENT_START);
+    if (definition.CurrentIteration < startIteration)
     {
       return;
     }
 
-    if (isRestricted)
+    if (traceEnabled)
     {
       DebugLog.WriteText("\nGradient Analysis ===========================================\n");
     }
@@ -61,7 +61,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
     CreateGradientSolution(bestSolution);
 
-    definition.Config.StepTimings[21] = definition.Config.StepTimings[21] + (Clock.CurrentTimeMillis() - thisTimer);
+    definition.SolutionStatistics.StepTimings[21] = definition.SolutionStatistics.StepTimings[21] + (Clock.CurrentTimeMillis() - startTime);
   }
 
   /// <summary>

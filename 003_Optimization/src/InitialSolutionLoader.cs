@@ -18,9 +18,9 @@ namespace Optimization
 		{
 		}
 
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
-			return definition.Solutions.Count > 0;
+			return definition.PendingSuggestedSolutions.Count > 0;
 		}
 
 		/// <summary>
@@ -38,13 +38,13 @@ namespace Optimization
 		/// </summary>
 		internal virtual void FlushPendingSolutions()
 		{
-			if (! TryGenerate())
+			if (! IsEnabled())
 			{
 				return;
 			}
 
 			// go through and fire each initial solution and process...
-			foreach (Solution theSolution in definition.Solutions)
+			foreach (Solution theSolution in definition.PendingSuggestedSolutions)
 			{
 				if (theSolution.getVarValueLength() != definition.GetVariableCount())
 				{
@@ -55,7 +55,7 @@ namespace Optimization
 				ProcessInitialSolution(theSolution);
 			}
 
-			definition.Solutions.Clear();
+			definition.PendingSuggestedSolutions.Clear();
 			processedIterations = null;
 		} // end of ProcessSetSolutions
 
@@ -89,7 +89,7 @@ namespace Optimization
 					}
 					else
 					{
-						definition.Config.DuplicateCount += 1;
+						definition.SolutionStatistics.DuplicateCount += 1;
 						return false;
 					}
 				}

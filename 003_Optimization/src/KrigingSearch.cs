@@ -22,7 +22,7 @@ namespace Optimization
 			}
 		}
 
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			return true;
 		}
@@ -58,7 +58,7 @@ namespace Optimization
 
 		public override void Generate()
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 			{
 				return;
 			}
@@ -72,20 +72,20 @@ namespace Optimization
 
 			definition.SearchMode = SearchEngine.SearchModeKind.KrigingSubSearch;
 
-			KrigingOptimization temp = new KrigingOptimization(sp, krigData.licenseId);
+			KrigingOptimization krigingOptimization = new KrigingOptimization(sp, krigData.licenseId);
 
-			temp.SetModel(definition.GetUserModel(), useSolutions);
+			krigingOptimization.SetModel(definition.GetUserModel(), useSolutions);
 
-			temp.SetErrorEstimate(0.0001);
-			AddTopSolutions(temp);
+			krigingOptimization.SetErrorEstimate(0.0001);
+			AddTopSolutions(krigingOptimization);
 			if (runRefinements == true)
 			{
-				temp.SetErrorEstimate(0.001);
-				AddTopSolutions(temp);
-				temp.SetErrorEstimate(0.01);
-				AddTopSolutions(temp);
-				temp.SetErrorEstimate(0.1);
-				AddTopSolutions(temp);
+				krigingOptimization.SetErrorEstimate(0.001);
+				AddTopSolutions(krigingOptimization);
+				krigingOptimization.SetErrorEstimate(0.01);
+				AddTopSolutions(krigingOptimization);
+				krigingOptimization.SetErrorEstimate(0.1);
+				AddTopSolutions(krigingOptimization);
 			}
 
 			definition.SearchMode = SearchEngine.SearchModeKind.Standard;

@@ -11,45 +11,45 @@ namespace Optimization
 		internal LinearProgramSearch(SearchEngine def, double varPrecision) : base(def, varPrecision)
 		{
 		}
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			return definition.IsLinearProblem();
 		}
 
 		internal virtual void Solve()
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 			{
 				return;
 			}
 
 			definition.AssignIds();
-			LinearSolver feasibilityPump = new LinearSolver(definition);
-			feasibilityPump.Initialize();
+			LinearSolver solver = new LinearSolver(definition);
+			solver.Initialize();
 			Solution x = new Solution(definition);
-			feasibilityPump.SolveInto(x);
-			if (!feasibilityPump.IsSolved())
+			solver.SolveInto(x);
+			if (!solver.IsSolved())
 			{
 				definition.SetTerminationReason(12);
 				throw new COptQuestException(-1201);
 			}
 
 			x.setSolutionInfo(new SolutionInfo(50));
-			if (TryAddSolution(x) && !feasibilityPump.IsNotProvenOptimal())
+			if (TryAddSolution(x) && !solver.IsNotProvenOptimal())
 			{
-				definition.ResetRequested = true;
+				definition.SolvedByLinearProgram = true;
 			}
 		}
 
 		internal virtual void Solve(double[] coefficients, int infoAlgorithm)
 		{
 			definition.AssignIds();
-			LinearSolver fp = new LinearSolver(definition);
-			fp.Prepare(coefficients);
-			fp.SetOptimalityGap(0);
+			LinearSolver solver = new LinearSolver(definition);
+			solver.Prepare(coefficients);
+			solver.SetOptimalityGap(0);
 			Solution @new = new Solution(definition);
-			fp.SolveInto(@new);
-			if (fp.IsSolved())
+			solver.SolveInto(@new);
+			if (solver.IsSolved())
 			{
 				@new.setSolutionInfo(new SolutionInfo(infoAlgorithm));
 				TryAddSolution(@new);
@@ -64,11 +64,11 @@ namespace Optimization
 			}
 
 			definition.AssignIds();
-			LinearSolver fp = new LinearSolver(definition);
-			fp.Initialize();
+			LinearSolver solver = new LinearSolver(definition);
+			solver.Initialize();
 			Solution solution = new Solution(definition);
-			fp.SolveInto(solution);
-			if (fp.IsSolved())
+			solver.SolveInto(solution);
+			if (solver.IsSolved())
 			{
 				solution.setSolutionInfo(new SolutionInfo(27));
 				TryAddSolution(solution);

@@ -102,13 +102,13 @@ internal class LinearSolver : SolutionMapper
     }
     else if (problem.GetObjective() is COptQuestStringObjective)
     {
-      COptQuestStringObjective strings = (COptQuestStringObjective)problem.GetObjective();
+      COptQuestStringObjective stringObjective = (COptQuestStringObjective)problem.GetObjective();
       for (int j = 0; j < problem.GetVariableCount(); j++)
       {
         COptQuestVariable v = problem.GetVariableAt(j);
         if (!(v is COptQuestUserControlledVariable) && !(v is OrConstraintVariable))
         {
-          double coeff = strings.getLinearCoefficient(v);
+          double coeff = stringObjective.getLinearCoefficient(v);
           if (v is COptQuestDiscreteVariable)
           {
             coeff *= v.GetStepSize();

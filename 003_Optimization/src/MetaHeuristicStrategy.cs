@@ -25,13 +25,13 @@ namespace Optimization
 		protected internal override void OnBegin()
 		{
 			// nothing more once a MILP solved the problem and the user asked to stop on it
-			if (!searchParameters.generateNewSolutions || (definition.ResetRequested && definition.PreferSingleThread))
+			if (!searchParameters.generateNewSolutions || (definition.SolvedByLinearProgram && definition.StopOnSuccessfulMILP))
 			{
 				return;
 			}
-			if (!isSuspended)
+			if (!isSeeded)
 			{
-				isSuspended = true;
+				isSeeded = true;
 				Seed();
 			}
 			else if (!StepSimplex())
@@ -48,7 +48,7 @@ namespace Optimization
 			// a small discrete space is finally enumerated
 			if (QueuedCount() <= 0 && AreAllVariablesValid())
 			{
-				new EnumerationSearch(definition, variablePrecision, moveTracker).Generate();
+				new EnumerationSearch(definition, variablePrecision, enumerationState).Generate();
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace Optimization
 			if (definition.IsLinearProblem())
 			{
 				lp.Solve();
-				if (definition.ResetRequested && definition.PreferSingleThread)
+				if (definition.SolvedByLinearProgram && definition.StopOnSuccessfulMILP)
 				{
 					return;
 				}
@@ -103,7 +103,7 @@ namespace Optimization
 			int maxSize = searchParameters.DIVERSITY_MEGA_INIT;
 			while (QueuedCount() <= queued && maxSize <= searchParameters.DIVERSITY_MEGA_MAX)
 			{
-				new PopulationInitializer(definition, maxSize, count, variablePrecision, sequenceGenerator).Generate();
+				new PopulationInitializer(definition, maxSize, count, variablePrecision, populationData).Generate();
 				maxSize = (int)(maxSize * searchParameters.DIVERSITY_EXPANSION_FACTOR);
 			}
 		}
@@ -184,7 +184,7 @@ namespace Optimization
 			if (anyNew)
 			{
 				new SwapSolutionGenerator(definition, variablePrecision).Generate();
-				new RegressionSolver(definition, variablePrecision, resultCache).Generate();
+				new RegressionSolver(definition, variablePrecision, regressionState).Generate();
 			}
 			return anyNew;
 		}
@@ -209,7 +209,7 @@ namespace Optimization
 		{
 			if (searchParameters.bKRIG_GENERATOR && !definition.IsFrontierMultiObjective() && definition.GetCombinationCount() < 0 && solutionPool.Count() > 1)
 			{
-				new KrigingSearch(definition, variablePrecision, solutionPool.GetSolutions(), primaryLimit).Generate();
+				new KrigingSearch(definition, variablePrecision, solutionPool.GetSolutions(), krigingData).Generate();
 			}
 			if (searchParameters.bCROSSENTROPY)
 			{

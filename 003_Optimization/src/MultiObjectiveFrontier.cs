@@ -80,7 +80,7 @@ namespace Optimization
 			}
 			else
 			{
-				ObjectiveBounds compo = CreateGapComponents(optQuestDef, sol);
+				MultiObjectiveComponents compo = CreateGapComponents(optQuestDef, sol);
 				double wmin = 0;
 				double wmax = 100;
 				double wgap = 0;
@@ -91,11 +91,11 @@ namespace Optimization
 				wgap = 0;
 				wnon = 0;
 				wres = 1;
-				objMultiplied += wres * compo.MaximumValue;
-				objMultiplied += wmax * compo.MinimumValue;
-				objMultiplied += wgap * compo.ScaleFactor;
-				objMultiplied += wnon * compo.OffsetValue;
-				objMultiplied += wmin * compo.Spread;
+				objMultiplied += wres * compo.WeightedSum;
+				objMultiplied += wmax * compo.MinimumRatio;
+				objMultiplied += wgap * compo.ResidualSum;
+				objMultiplied += wnon * compo.WeightedResidualSum;
+				objMultiplied += wmin * compo.DistanceToFrontier;
 			}
 
 			sol.setObjectiveValue(optQuestDef.GetObjective(), objMultiplied);
@@ -169,9 +169,9 @@ namespace Optimization
 
 		internal virtual void ClearPool(SearchEngine optQuestDef)
 		{
-			SearchAlgorithm history = optQuestDef.GetWorkerFactory();
+			SearchAlgorithm algorithm = optQuestDef.GetSearchAlgorithm();
 
-			history.TrimPool();
+			algorithm.TrimPool();
 		}
 
 		internal virtual bool HasReferenceBounds()
@@ -247,7 +247,7 @@ namespace Optimization
 			COptQuestSingleObjective obj;
 			double value1, value2;
 			Solution solution;
-			bool allMore, anyLess, foundDuplicate;
+			bool allMore, anyLess, isNonDominated;
 			double totalDist = 0, bestDist = double.PositiveInfinity, objRange;
 			if (!rangesValid)
 			{
@@ -290,7 +290,7 @@ namespace Optimization
 				return false;
 			}
 
-			foundDuplicate = true;
+			isNonDominated = true;
 
 			for (int i = 0; i < solutions.Count; i++)
 			{
@@ -349,11 +349,11 @@ namespace Optimization
 						bestDist = totalDist;
 					}
 
-					foundDuplicate = false;
+					isNonDominated = false;
 				}
 			}
 
-			return foundDuplicate;
+			return isNonDominated;
 		}
 
 		private static System.Collections.Generic.List<COptQuestSolution> ToOptQuestSolutions(System.Collections.Generic.List<Solution> list)
@@ -432,27 +432,27 @@ namespace Optimization
 
 		private void StartObjectivePhase(SearchEngine optQuestDef, int numRemainInRefSet)
 		{
-			SearchAlgorithm history = optQuestDef.GetWorkerFactory();
+			SearchAlgorithm algorithm = optQuestDef.GetSearchAlgorithm();
 
-			history.TrimPool();
+			algorithm.TrimPool();
 			optQuestDef.GetElitePool().RevalidateSolutions();
 			for (int i = 1; i < numRemainInRefSet + 1; i++)
 			{
-				Solution solToAdd = history.GetHistoryPool().GetSolutionAt(i);
+				Solution solToAdd = algorithm.GetHistoryPool().GetSolutionAt(i);
 
-				history.AddToPool(solToAdd);
+				algorithm.AddToPool(solToAdd);
 			}
 		}
 
 		private void RefillPool(SearchEngine optQuestDef)
 		{
-			SearchAlgorithm history = optQuestDef.GetWorkerFactory();
+			SearchAlgorithm algorithm = optQuestDef.GetSearchAlgorithm();
 
-			history.TrimPool();
+			algorithm.TrimPool();
 			foreach (Solution sol in selector.GetSelected())
 			{
 				EvaluateSolution(optQuestDef, sol);
-				history.AddToPool(sol);
+				algorithm.AddToPool(sol);
 			}
 		}
 
@@ -467,7 +467,7 @@ namespace Optimization
 				phaseCounter = 0;
 				cycleCount++;
 
-				optQuestDef.GetWorkerFactory().IncrementStopCycles();
+				optQuestDef.GetSearchAlgorithm().IncrementStopCycles();
 			}
 
 			AdjustPrecision(optQuestDef);
@@ -506,13 +506,13 @@ namespace Optimization
 
 		private void AdjustPrecision(SearchEngine optQuestDef)
 		{
-			SearchAlgorithm history = optQuestDef.GetWorkerFactory();
+			SearchAlgorithm algorithm = optQuestDef.GetSearchAlgorithm();
 
-			history.ResetPrecision();
+			algorithm.ResetPrecision();
 
 			for (int i = 0; i < cycleCount; i++)
 			{
-				history.ReducePrecision();
+				algorithm.ReducePrecision();
 			}
 		}
 
@@ -599,11 +599,11 @@ namespace Optimization
 			this.addNewUnevaluated = addNewUnevaluated;
 		}
 
-		internal virtual ObjectiveBounds CreateComponents(SearchEngine optQuestDef, Solution sol)
+		internal virtual MultiObjectiveComponents CreateComponents(SearchEngine optQuestDef, Solution sol)
 		{
-			ObjectiveBounds compo = new ObjectiveBounds(frontier.GetObjectiveCount());
-			compo.IterationMarker = GetCurrentPhase();
-			compo.BestIndex = solutions.Count;
+			MultiObjectiveComponents compo = new MultiObjectiveComponents(frontier.GetObjectiveCount());
+			compo.Phase = GetCurrentPhase();
+			compo.FrontierSize = solutions.Count;
 
 			for (int j = 0; j < frontier.GetObjectiveCount(); j++)
 			{
@@ -619,18 +619,18 @@ namespace Optimization
 			return compo;
 		}
 
-		private ObjectiveBounds CreateGapComponents(SearchEngine optQuestDef, Solution sol)
+		private MultiObjectiveComponents CreateGapComponents(SearchEngine optQuestDef, Solution sol)
 		{
-			ObjectiveBounds compo = new ObjectiveBounds(frontier.GetObjectiveCount());
-			compo.IterationMarker = GetCurrentPhase();
-			compo.BestIndex = solutions.Count;
+			MultiObjectiveComponents compo = new MultiObjectiveComponents(frontier.GetObjectiveCount());
+			compo.Phase = GetCurrentPhase();
+			compo.FrontierSize = solutions.Count;
 
 			if (!HasReferenceBounds())
 			{
 				return compo;
 			}
 
-			compo.MinimumValue = double.PositiveInfinity;
+			compo.MinimumRatio = double.PositiveInfinity;
 			for (int j = 0; j < frontier.GetObjectiveCount(); j++)
 			{
 				COptQuestSingleObjective obj = frontier.GetObjectiveAt(j);
@@ -644,21 +644,21 @@ namespace Optimization
 				}
 				compo.ObjectiveValues[j] = tmp;
 
-				compo.MaximumValue = compo.MaximumValue + compo.ObjectiveWeights[j] * compo.ObjectiveValues[j];
+				compo.WeightedSum = compo.WeightedSum + compo.ObjectiveWeights[j] * compo.ObjectiveValues[j];
 
 				if (compo.ObjectiveWeights[j] != 0)
 				{
-					compo.MinimumValue = Math.Min(compo.MinimumValue, compo.ObjectiveValues[j] / compo.ObjectiveWeights[j]);
+					compo.MinimumRatio = Math.Min(compo.MinimumRatio, compo.ObjectiveValues[j] / compo.ObjectiveWeights[j]);
 				}
 			}
 
 			for (int j = 0; j < frontier.GetObjectiveCount(); j++)
 			{
-				compo.ScaleFactor = compo.ScaleFactor + compo.ObjectiveValues[j] - compo.MinimumValue * compo.ObjectiveWeights[j];
-				compo.OffsetValue = compo.OffsetValue + compo.ObjectiveWeights[j] * (compo.ObjectiveValues[j] - compo.MinimumValue * compo.ObjectiveWeights[j]);
+				compo.ResidualSum = compo.ResidualSum + compo.ObjectiveValues[j] - compo.MinimumRatio * compo.ObjectiveWeights[j];
+				compo.WeightedResidualSum = compo.WeightedResidualSum + compo.ObjectiveWeights[j] * (compo.ObjectiveValues[j] - compo.MinimumRatio * compo.ObjectiveWeights[j]);
 			}
 
-			compo.Spread = GetDistanceToFrontier(optQuestDef, sol);
+			compo.DistanceToFrontier = GetDistanceToFrontier(optQuestDef, sol);
 
 			sol.addMultiObjectiveComponents(compo);
 
@@ -716,7 +716,7 @@ namespace Optimization
 		private bool RefineGridSize(double[] minObjs, double[] maxObjs)
 		{
 			double spaceSize = 1;
-			double oldGridSize;
+			double exponent;
 			for (int j = 0; j < frontier.GetObjectiveCount(); j++)
 			{
 				double tmp = maxObjs[j] - minObjs[j];
@@ -724,10 +724,10 @@ namespace Optimization
 				spaceSize = spaceSize * tmp;
 			}
 
-			oldGridSize = Math.Ceiling(Math.Log10(spaceSize));
-			oldGridSize = -oldGridSize - 3;
+			exponent = Math.Ceiling(Math.Log10(spaceSize));
+			exponent = -exponent - 3;
 
-			double newGridSize = Math.Pow(10, oldGridSize);
+			double newGridSize = Math.Pow(10, exponent);
 			if (newGridSize < gridSize)
 			{
 				gridSize = newGridSize;

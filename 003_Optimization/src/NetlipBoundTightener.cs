@@ -61,8 +61,8 @@ namespace Optimization
                 /* Second, solve the region equation for the upper bounds*/
                 SetMaximize();
 
-                int variableNumberX = variable.getNetlipID();
-                CheckVariableBound(variableNumberX, variable, variable.GetUpperBound(), vars, newLowerBound, newUpperBound, BoundType.Upper);
+                int variableNumber = variable.getNetlipID();
+                CheckVariableBound(variableNumber, variable, variable.GetUpperBound(), vars, newLowerBound, newUpperBound, BoundType.Upper);
             }
 
             /* Now do the same to get the lower bounds*/
@@ -140,13 +140,13 @@ namespace Optimization
                 tmpBound = GetVariableValue(varID);
 
                 /* Feasible region */
-                problem.Config.FeasibleBoundChecks++;
+                problem.SolutionStatistics.FeasibleBoundChecks++;
                 foreach (COptQuestVariable tempVar in vars)
                 {
                     if ((System.Object)theVar != (System.Object)tempVar)
                     {
-                        int varNumberY = tempVar.getNetlipID();
-                        double value = GetVariableValue(varNumberY);
+                        int otherVariableNumber = tempVar.getNetlipID();
+                        double value = GetVariableValue(otherVariableNumber);
 
                         /* Make sure we're only dealing in continuous space */
                         if ((System.Object)tempVar is COptQuestDiscreteVariable)
@@ -157,11 +157,11 @@ namespace Optimization
                         /* if the solution is at a bound, we can't learn anything!*/
                         if (SearchEngine.IsNear(value, tempVar.GetLowerBound()))
                         {
-                            newLowerBound[varNumberY] = tempVar.GetLowerBound();
+                            newLowerBound[otherVariableNumber] = tempVar.GetLowerBound();
                         }
                         if (SearchEngine.IsNear(value, tempVar.GetUpperBound()))
                         {
-                            newUpperBound[varNumberY] = tempVar.GetUpperBound();
+                            newUpperBound[otherVariableNumber] = tempVar.GetUpperBound();
                         }
                     }
                 }
@@ -170,7 +170,7 @@ namespace Optimization
             {
                 if (IsUnbounded())
                 {
-                    problem.Config.FeasibleBoundChecks++;
+                    problem.SolutionStatistics.FeasibleBoundChecks++;
                     if (boundType == BoundType.Upper)
                     {
                         newUpperBound[varID] = currentBound;
@@ -183,7 +183,7 @@ namespace Optimization
                 }
                 else
                 {
-                    problem.Config.InfeasibleBoundChecks++;
+                    problem.SolutionStatistics.InfeasibleBoundChecks++;
                     /* Infeasible solution */
                     if (boundType == BoundType.Upper)
                     {
@@ -211,10 +211,10 @@ namespace Optimization
             /* now set the ranges to the new bounds */
             foreach (COptQuestVariable variable in vars)
             {
-                int varNumberZ = variable.getNetlipID();
-                if (newUpperBound[varNumberZ] < newLowerBound[varNumberZ])
+                int variableNumber = variable.getNetlipID();
+                if (newUpperBound[variableNumber] < newLowerBound[variableNumber])
                 {
-                    problem.Config.CrossedBoundCount++;
+                    problem.SolutionStatistics.CrossedBoundCount++;
                 }
                 else
                 {
@@ -228,48 +228,48 @@ namespace Optimization
                             highBound = variable.GetExclusiveUpperBoundAt(i);
 
                             /* Original low bound in the 'exclusive' range? */
-                            if (SearchEngine.IsNear(newLowerBound[varNumberZ], lowBound))
+                            if (SearchEngine.IsNear(newLowerBound[variableNumber], lowBound))
                             {
-                                newLowerBound[varNumberZ] = lowBound;
+                                newLowerBound[variableNumber] = lowBound;
                             }
-                            if (SearchEngine.IsNear(newLowerBound[varNumberZ], highBound))
+                            if (SearchEngine.IsNear(newLowerBound[variableNumber], highBound))
                             {
-                                newLowerBound[varNumberZ] = highBound;
+                                newLowerBound[variableNumber] = highBound;
                             }
 
                             /* Original upper bound in the 'exclusive' range? */
-                            if (SearchEngine.IsNear(newUpperBound[varNumberZ], lowBound))
+                            if (SearchEngine.IsNear(newUpperBound[variableNumber], lowBound))
                             {
-                                newUpperBound[varNumberZ] = lowBound;
+                                newUpperBound[variableNumber] = lowBound;
                             }
-                            if (SearchEngine.IsNear(newUpperBound[varNumberZ], highBound))
+                            if (SearchEngine.IsNear(newUpperBound[variableNumber], highBound))
                             {
-                                newUpperBound[varNumberZ] = highBound;
+                                newUpperBound[variableNumber] = highBound;
                             }
 
                             /* Lower region bound in the 'exclusive' range? */
-                            if ((newLowerBound[varNumberZ] > (lowBound + 1e-05))
-                               && (newLowerBound[varNumberZ] < (highBound - 1e-05)))
+                            if ((newLowerBound[variableNumber] > (lowBound + 1e-05))
+                               && (newLowerBound[variableNumber] < (highBound - 1e-05)))
                             {
-                                newLowerBound[varNumberZ] = highBound;
+                                newLowerBound[variableNumber] = highBound;
                             }
 
                             /* Upper region bound in the 'exclusive' range? */
-                            if ((newUpperBound[varNumberZ] > (lowBound + 1e-05))
-                               && (newUpperBound[varNumberZ] < (highBound - 1e-05)))
+                            if ((newUpperBound[variableNumber] > (lowBound + 1e-05))
+                               && (newUpperBound[variableNumber] < (highBound - 1e-05)))
                             {
-                                newUpperBound[varNumberZ] = lowBound;
+                                newUpperBound[variableNumber] = lowBound;
                             }
                         }
 
-                        if (newLowerBound[varNumberZ] > newUpperBound[varNumberZ] + 1e-05)
+                        if (newLowerBound[variableNumber] > newUpperBound[variableNumber] + 1e-05)
                         {
                             throw new COptQuestException(-1202);
                         }
                     }
 
-                    variable.SetWorkingLowerBound(newLowerBound[varNumberZ]);
-                    variable.SetWorkingUpperBound(newUpperBound[varNumberZ]);
+                    variable.SetWorkingLowerBound(newLowerBound[variableNumber]);
+                    variable.SetWorkingUpperBound(newUpperBound[variableNumber]);
                 }
             }
         }

@@ -238,12 +238,12 @@ namespace Optimization
                     double value = bestCOQSolution.GetVariableValue(var);
                     originalSolution.setVariableValue(var, value);
                 }
-                originalSolution.engine.Config.NonlinearRepairSuccesses++;
+                originalSolution.engine.SolutionStatistics.NonlinearRepairSuccesses++;
                 return true;
             }
 
-            originalSolution.engine.Config.NonlinearRepairFailures++;
-            if ((originalSolution.engine.Config.NonlinearRepairSuccesses == 0) && (originalSolution.engine.Config.NonlinearRepairFailures >= 500))
+            originalSolution.engine.SolutionStatistics.NonlinearRepairFailures++;
+            if ((originalSolution.engine.SolutionStatistics.NonlinearRepairSuccesses == 0) && (originalSolution.engine.SolutionStatistics.NonlinearRepairFailures >= 500))
             {
                 throw new COptQuestException(-1204, "No feasible solutions can be found for the nonlinear input constraints.");
             }

@@ -40,7 +40,7 @@ internal ObjectiveEvaluator(SearchEngine def)
 	projectVariables = definition.GetVariablesByType(VariableClassifier.ProjectVariables);
 }
 
-internal virtual void Evaluate() // also validates the Portfolio Measures
+internal virtual void Prepare() // also validates the Portfolio Measures
 {
 	int numPSamples = -1; // Projection samples
 	int numOSamples = -1; // Observation samples

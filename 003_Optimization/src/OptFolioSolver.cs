@@ -9,8 +9,8 @@ namespace Optimization {
 		internal virtual void ConfigureProblem(int extraVars, int extraCons) {
 			SetVariableCount(this.variables.Count + extraVars);
 			int numCons = this.problem.GetConstraintCount();
-			int numObjs = this.problem.GetOrConstraintCount();
-			SetConstraintCount(numCons + numObjs + extraCons);
+			int orConstraintCount = this.problem.GetOrConstraintCount();
+			SetConstraintCount(numCons + orConstraintCount + extraCons);
 			SetVariableRanges();
 			SetConstraintCoefficients();
 		}
@@ -27,15 +27,15 @@ namespace Optimization {
 			
 			// set the constraint rows of the or-constraint variables from the solution
 			if (this.constraintLinks != null) {
-				foreach(OrConstraintVariable i in this.constraintLinks) {
+				foreach(OrConstraintVariable orVariable in this.constraintLinks) {
 					
 					// clear the variable's constraint row
-					ClearConstraintRow(i.GetFirstConstraintNetlipID());
+					ClearConstraintRow(orVariable.GetFirstConstraintNetlipID());
 					
 					// fill in the row of the constraint chosen by the solution
-					int index = (int)theSolution.getVariableValue(i);
-					C.COptQuestConstraint value = i.GetConstraint(index);
-					SetConstraintRow(value);
+					int index = (int)theSolution.getVariableValue(orVariable);
+					C.COptQuestConstraint constraint = orVariable.GetConstraint(index);
+					SetConstraintRow(constraint);
 				}
 			}
 		}

@@ -44,7 +44,7 @@ namespace Optimization
 
 		/// <summary>
 		/// Set up the step by step optimization. </summary>
-		internal virtual void Run2()
+		internal virtual void Start()
 		{
 			try
 			{
@@ -59,7 +59,7 @@ namespace Optimization
 				Initialize();
 
 				// Validate optimization settings.
-				optSettings = Context.Config;
+				optSettings = Context.SolutionStatistics;
 
 				optSettings.AllocateCounterArrays();
 				Context.SetTerminationReason(1);

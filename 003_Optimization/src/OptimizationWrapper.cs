@@ -58,19 +58,19 @@ namespace Optimization
 			Context.SearchParameters.bKRIG_GENERATOR = ! onOff;
 		}
 		
-		internal virtual bool IsKrigingActive()
+		internal virtual bool IsDirectOnly()
 		{
 			return Context.IsSemaphoreDisabled();
 		}
 		
 		internal virtual void SetBatchMode(bool onOff)
 		{
-			Context.SetSecondaryMode(onOff);
+			Context.SetBatchMode(onOff);
 		}
 		
 		internal virtual bool IsBatchMode()
 		{
-			return Context.IsSecondaryMode();
+			return Context.IsBatchMode();
 		}
 		
 		internal virtual void ResetModel()
@@ -81,12 +81,12 @@ namespace Optimization
 		
 		internal virtual void SetRunName(System.String name)
 		{
-			Context.Tag = name;
+			Context.RunName = name;
 		}
 		
 		internal virtual System.String GetRunName()
 		{
-			return Context.Tag;
+			return Context.RunName;
 		}
 		
 		internal virtual void SetCrossEntropy(bool useCrossEntropy)
@@ -112,7 +112,7 @@ namespace Optimization
 			return Context.GetElitePool().GetTotalCount();
 		}
 		
-		internal virtual bool IsModelReady()
+		internal virtual bool IsRunFinished()
 		{
 			return Context.IsTerminating();
 		}
@@ -123,19 +123,19 @@ namespace Optimization
 			Context.FinalizeArchive();
 		}
 		
-		internal virtual int GetIterationCount()
+		internal virtual int GetArchiveCount()
 		{
 			return this.Context.GetArchiveCount();
 		}
 		
-		internal virtual COptQuestSolution GetSolutionAt(int n)
+		internal virtual COptQuestSolution GetEfficientFrontierSolution(int n)
 		{
 			return this.Context.GetSolution(n);
 		}
 		
-		internal virtual bool HasSolutionAt(int n)
+		internal virtual bool IsArchivedSolutionFeasible(int n)
 		{
-			return this.Context.DeleteSolution(n);
+			return this.Context.IsArchivedSolutionFeasible(n);
 		}
 		
 		internal virtual void RecordSolution(COptQuestSolution solution)
@@ -178,19 +178,19 @@ namespace Optimization
 			return timer.GetElapsedSeconds();
 		}
 		
-		internal virtual void  SetStopRequested(bool stop)
+		internal virtual void  SetUserControlledStop(bool stop)
 		{
-			Context.UseSeedSolution = stop;
+			Context.UserControlledStop = stop;
 		}
 		
-		internal virtual bool IsStopRequested()
+		internal virtual bool IsUserControlledStop()
 		{
-			return Context.UseSeedSolution;
+			return Context.UserControlledStop;
 		}
 		
 		internal virtual void AddVariable(COptQuestVariable variable)
 		{
-			if (Context.Solutions.Count > 0)
+			if (Context.PendingSuggestedSolutions.Count > 0)
 				throw new COptQuestException(-11070);
 			System.String name = "";
 			name = variable.GetName();
@@ -213,7 +213,7 @@ namespace Optimization
 				}
 			}
 			variable.setID(Context.GetVariableCount());
-			Context.AddVariable2(variable);
+			Context.AddVariable(variable);
 			this.model.AddVariable(variable);
 		}
 		
@@ -239,10 +239,10 @@ namespace Optimization
 		
 		internal virtual void SetDiscountRateVariable(COptQuestVariable discountRate)
 		{
-			if (Context.IsWarmStarted)
+			if (Context.HasDiscountRateVariable)
 				throw new COptQuestException(-11086);
 			Context.DiscountRateVariable = (COptQuestDiscountRateVariable) discountRate;
-			Context.IsWarmStarted = true;
+			Context.HasDiscountRateVariable = true;
 		}
 		
 		internal virtual void AddConstraint(COptQuestConstraint constraint)
@@ -324,9 +324,9 @@ namespace Optimization
 			Context.RelaxRequirement(requirement);
 		}
 		
-		internal virtual void PrepareConstraints()
+		internal virtual void MoveVariableConstraintsToNextBound()
 		{
-			if (!Context.IsRestarted)
+			if (!Context.UserControlledVariableConstraint)
 				throw new COptQuestException(-11091);
 			UpdateEfficientFrontier();
 			foreach(COptQuestStringConstraint constraint in Context.StringConstraints)
@@ -349,17 +349,17 @@ namespace Optimization
 			{
 				var.SetSuggestedValue(suggSol.GetRawSolution());
 			}
-			Context.Solutions.Add(suggSol.GetRawSolution());
+			Context.PendingSuggestedSolutions.Add(suggSol.GetRawSolution());
 			if (Logger != null && initialized)
 				Logger.LogSuggestedSolution(suggSol.GetRawSolution());
 		}
 		
-		internal virtual void Restart()
+		internal virtual void StopOptimization()
 		{
 			Context.RequestPause();
 			Context.RequestStop();
 			Context.SetTerminationReason(8);
-			Context.GetReplicationSettings().SetReplicationCount(- 1);
+			Context.GetReplicationSettings().SetAdditionalReplications(- 1);
 			additionalIterations = - 1;
 			additionalSeconds = - 1;
 			if (Logger != null)
@@ -414,13 +414,13 @@ namespace Optimization
 			}
 			Context.ResetVariables();
 			Context.ProcessStringConstraints();
-			if (Context.IsFreshSearch)
+			if (Context.UseReplications)
 			{
 				Context.ReplicateStatistics();
 				Context.GetReplicationSettings().ValidateReplications();
 			}
 			RunPhase phase = RunPhase.Search;
-			if (Context.IsFreshSearch)
+			if (Context.UseReplications)
 				phase = RunPhase.Replications;
 			Context.SelectSolutionSource(phase);
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
@@ -428,7 +428,7 @@ namespace Optimization
 			Context.AddExclusiveRangeConstraints();
 			Context.GetObjective().prepareForRun(Context);
 			Context.Evaluator = new ObjectiveEvaluator(Context);
-			Context.Evaluator.Evaluate();
+			Context.Evaluator.Prepare();
 			CheckLicense(LicenseId);
 			Context.CreateOrConstraintVariables();
 			Context.AssignPermutationGroups();
@@ -467,18 +467,18 @@ namespace Optimization
 		
 		private void ReloadSeedSolutions()
 		{
-			int count = Context.Solutions.Count;
+			int count = Context.PendingSuggestedSolutions.Count;
 			if (count == 0)
 				return ;
 			InitialSolutionLoader loader = new InitialSolutionLoader(Context, Context.SearchParameters.ENDING_VARIABLE_PRECISION);
 			for (int i = 0; i < count; i++)
 			{
-				Solution original = Context.Solutions[i];
+				Solution original = Context.PendingSuggestedSolutions[i];
 				Solution copy = new Solution(Context, original);
 				copy.copyUserControlledFrom(original);
 				copy.setIteration(original.getIteration());
 				copy.setReplicationId(original.getReplicationId());
-				Context.Solutions[i] = copy;
+				Context.PendingSuggestedSolutions[i] = copy;
 			}
 			loader.FlushPendingSolutions();
 		}
@@ -490,21 +490,21 @@ namespace Optimization
 		
 		private bool BuildNewSolutions()
 		{
-			SearchAlgorithm iEvolAlgorithm = this.Context.GetWorkerFactory();
+			SearchAlgorithm algorithm = this.Context.GetSearchAlgorithm();
 			
 			//Loop building new algorithms until a solution is found, and we can create a new solution
 			while (GetQueuedSolutionCount() <= 0)
 			{
-				if (! iEvolAlgorithm.IsFinished())
+				if (! algorithm.IsFinished())
 				{
-					iEvolAlgorithm.OnBegin();
+					algorithm.OnBegin();
 					if (this.Context.IsStopFlagSet())
 						return false;
 				}
-				this.Context.IsRestartPending = this.Context.GetWorkerFactory().IsFinished();
-				if (iEvolAlgorithm.IsFinished() && iEvolAlgorithm.IsStalled())
+				this.Context.IsSearchAlgorithmFinished = this.Context.GetSearchAlgorithm().IsFinished();
+				if (algorithm.IsFinished() && algorithm.IsStalled())
 				{
-					iEvolAlgorithm.OnIterate();
+					algorithm.OnIterate();
 					ClearRunState();
 				}
 				if (GetQueuedSolutionCount() <= 0)
@@ -534,16 +534,16 @@ namespace Optimization
 		
 		protected internal virtual void FinishPendingSolutions()
 		{
-			if (this.Context.Solutions.Count > 0)
+			if (this.Context.PendingSuggestedSolutions.Count > 0)
 			{
-				InitialSolutionLoader indexer = new InitialSolutionLoader(this.Context, this.Context.SearchParameters.ENDING_VARIABLE_PRECISION);
-				indexer.FlushPendingSolutions();
+				InitialSolutionLoader loader = new InitialSolutionLoader(this.Context, this.Context.SearchParameters.ENDING_VARIABLE_PRECISION);
+				loader.FlushPendingSolutions();
 			}
 		}
 		
 		private int GetQueuedSolutionCount()
 		{
-			return Context.GetUnevaluatedSolutions().Size() + Context.GetSuggestedSolutions().Size();
+			return Context.GetUnevaluatedSolutions().GetCount() + Context.GetSuggestedSolutions().GetCount();
 		}
 		
 		protected internal virtual bool EnsureSolutionAvailable()
@@ -554,7 +554,7 @@ namespace Optimization
 				BuildNewSolutions();
 				
 				//At this point, we have tried to create a new solution
-				if (GetQueuedSolutionCount() <= 0 && !restartAttempted && !Context.ResetRequested && !Context.IsStarted)
+				if (GetQueuedSolutionCount() <= 0 && !restartAttempted && !Context.SolvedByLinearProgram && !Context.IsEnumerationComplete)
 				{
 					Context.Reset();
 					//Only give this a shot once
@@ -587,23 +587,23 @@ namespace Optimization
 				Context.SetTerminationReason(12);
 				throw new COptQuestException(-1201);
 			}
-			if (Context.IsStarted)
+			if (Context.IsEnumerationComplete)
 			{
 				this.Context.SetTerminationReason(5);
 				this.Context.RequestPause();
 				return ;
 			}
-			if ((this.Context.IsRestartPending))
+			if ((this.Context.IsSearchAlgorithmFinished))
 			{
 				this.Context.SetTerminationReason(11);
 				return ;
 			}
-			if (Context.ResetRequested)
+			if (Context.SolvedByLinearProgram)
 			{
 				this.Context.SetTerminationReason(3);
 				return ;
 			}
-			if (Context.UseExtendedSearch)
+			if (Context.CannotGenerateAsTerminationReason)
 			{
 				this.Context.SetTerminationReason(13);
 				return ;
@@ -623,15 +623,15 @@ namespace Optimization
 		
 		private bool HasNoFeasibleSolution()
 		{
-			if (Context.IsStarted && Context.GetElitePool().GetTotalCount() <= 0 && ! Context.GetSolutionSource().HasActiveSolutions())
+			if (Context.IsEnumerationComplete && Context.GetElitePool().GetTotalCount() <= 0 && ! Context.GetSolutionSource().HasActiveSolutions())
 				return true;
 			
 			return false;
 		}
 		
-		internal virtual void  SetSolutionsExhausted(bool set)
+		internal virtual void  SetCannotGenerateAsTerminationReason(bool set)
 		{
-			Context.UseExtendedSearch = set;
+			Context.CannotGenerateAsTerminationReason = set;
 		}
 		
 		private bool UpdateVariableConstraints()
@@ -640,7 +640,7 @@ namespace Optimization
 				return false;
 			if (! Context.HasVariableStrings())
 				return false;
-			if (IsModelFinalized())
+			if (IsUserControlledVariableConstraint())
 				return false;
 			
 			bool updated = false;
@@ -653,19 +653,19 @@ namespace Optimization
 			if (updated)
 				UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
 			
-			bool update_no_penalties;
-			update_no_penalties = false;
+			bool anyMoved;
+			anyMoved = false;
 			foreach(COptQuestStringConstraint constraint in Context.StringConstraints)
 			{
 				if (constraint.IsVariable())
 				{
 					if (constraint.moveToNextBound())
-						update_no_penalties = true;
+						anyMoved = true;
 					if (!hasLinearStringConstraint)
 						hasLinearStringConstraint = constraint.IsLinear();
 				}
 			}
-			return update_no_penalties;
+			return anyMoved;
 		}
 		
 		private void  UpdateScheduledConstraints()
@@ -674,7 +674,7 @@ namespace Optimization
 				return ;
 			if (! Context.HasVariableStrings())
 				return ;
-			if (IsModelFinalized())
+			if (IsUserControlledVariableConstraint())
 				return ;
 			
 			foreach(COptQuestStringConstraint constraint in Context.StringConstraints)
@@ -694,8 +694,8 @@ namespace Optimization
 					}
 					else
 					{
-						int num = GetElapsedSeconds();
-						if (constraint.isNextBoundDueByTime(num, Context.MaximumTime))
+						int elapsedSeconds = GetElapsedSeconds();
+						if (constraint.isNextBoundDueByTime(elapsedSeconds, Context.MaximumTime))
 						{
 							UpdateEfficientFrontier();  //Reconstruct the penalty in case is_feasible changed
 							constraint.moveToNextBound();
@@ -736,23 +736,23 @@ namespace Optimization
 				return ;
 			}
 		
-			if (Context.SearchParameters.bAUTOSTOPCYCLES && Context.AllowRestart && Context.GetWorkerFactory().HasReachedAutoStop())
+			if (Context.SearchParameters.bAUTOSTOPCYCLES && Context.AllowAutoStop && Context.GetSearchAlgorithm().HasReachedAutoStop())
 			{
 				this.Context.RequestPause();
 				this.Context.SetTerminationReason(4);
 				return ;
 			}
 			
-			if (this.Context.SearchParameters.bAUTOSTOPPERCENTIMPROVE && this.Context.AllowRestart && Context.IsSingleObjective())
+			if (this.Context.SearchParameters.bAUTOSTOPPERCENTIMPROVE && this.Context.AllowAutoStop && Context.IsSingleObjective())
 			{
-				int num = GetSolutionCount() - Context.SearchParameters.AUTOSTOPNUMSOLUTIONS;
-				if (num > 0)
+				int earlierIteration = GetSolutionCount() - Context.SearchParameters.AUTOSTOPNUMSOLUTIONS;
+				if (earlierIteration > 0)
 				{
-					double num2 = Context.GetObjectiveAtIteration(num);
-					if (!num2.Equals(double.NaN))
+					double earlierObjective = Context.GetObjectiveAtIteration(earlierIteration);
+					if (!earlierObjective.Equals(double.NaN))
 					{
-						double num3 = Math.Abs(Context.GetEliteBest().getObjectiveValue() - Context.GetWorstFeasible().getObjectiveValue());
-						if (Math.Abs(Context.GetEliteBest().getObjectiveValue() - num2) / num3 <= Context.SearchParameters.AUTOSTOPPERCENTIMPROVE)
+						double objectiveRange = Math.Abs(Context.GetEliteBest().getObjectiveValue() - Context.GetWorstFeasible().getObjectiveValue());
+						if (Math.Abs(Context.GetEliteBest().getObjectiveValue() - earlierObjective) / objectiveRange <= Context.SearchParameters.AUTOSTOPPERCENTIMPROVE)
 						{
 							this.Context.RequestPause();
 							this.Context.SetTerminationReason(4);
@@ -765,7 +765,7 @@ namespace Optimization
 		
 		private void  PrepareAdditionalOptimization()
 		{
-			if (additionalIterations <= 0 && additionalSeconds <= 0 && !Context.UseSeedSolution && Context.GetIterationLimit() < Context.CurrentIteration)
+			if (additionalIterations <= 0 && additionalSeconds <= 0 && !Context.UserControlledStop && Context.GetIterationLimit() < Context.CurrentIteration)
 			{
 				throw new COptQuestException(-15100);
 			}
@@ -781,13 +781,13 @@ namespace Optimization
 			
 			if (Context.GetObjective() is COptQuestFrontierMultiObjective)
 				((COptQuestFrontierMultiObjective) Context.GetObjective()).RestartPhases();
-			Context.AllowRestart = false;
+			Context.AllowAutoStop = false;
 			Context.ResetFlags();
 			additionalIterations = 0;
 			additionalSeconds = 0;
 			Context.SetTerminationReason(0);
 			timer = new ElapsedTimer();
-			Context.GetWorkerFactory().ResetPrecision();
+			Context.GetSearchAlgorithm().ResetPrecision();
 			UpdateModel();
 		}
 		
@@ -797,11 +797,11 @@ namespace Optimization
 			((ReplicationSolutionsManager) Context.GetSolutionSource()).InitializeReplications();
 			Context.SetIterationLimit(- 1);
 			Context.MaximumTime = - 1;
-			Context.AllowRestart = false;
+			Context.AllowAutoStop = false;
 			Context.ResetFlags();
 			Context.SetTerminationReason(0);
 			timer = new ElapsedTimer();
-			Context.GetWorkerFactory().ResetPrecision();
+			Context.GetSearchAlgorithm().ResetPrecision();
 			UpdateModel();
 		}
 		
@@ -812,7 +812,7 @@ namespace Optimization
 			
 			if (additionalSeconds > 0)
 				Context.MaximumTime += additionalSeconds;
-			Context.GetWorkerFactory().ResetStopCycles();
+			Context.GetSearchAlgorithm().ResetStopCycles();
 			Context.ResetFlags();
 			additionalIterations = 0;
 			additionalSeconds = 0;
@@ -844,34 +844,34 @@ namespace Optimization
 		private void  CreateSearchAlgorithm()
 		{
 			// Assign current meta-heuristic to the data structure
-			SearchAlgorithm xMH = null;
+			SearchAlgorithm algorithm = null;
 			switch (Context.SearchParameters.META_DEFAULT)
 			{
 				
 				case 0: 
-					xMH = new MetaHeuristicStrategy(this.Context, this.LicenseId);
+					algorithm = new MetaHeuristicStrategy(this.Context, this.LicenseId);
 					break;
 				
 				
 				case 1: 
-					xMH = new MetaHeuristicStrategy(this.Context, this.LicenseId);
+					algorithm = new MetaHeuristicStrategy(this.Context, this.LicenseId);
 					break;
 				
 				
 				case 8: 
-					xMH = new ExperimentalDesignStage(this.Context);
+					algorithm = new ExperimentalDesignStage(this.Context);
 					break;
 				
 				
 				case 15: 
-					xMH = new KrigingOptimizer(Context);
-					Context.SetWorkerFactory(xMH);
-					((KrigingOptimizer)xMH).Initialize();
+					algorithm = new KrigingOptimizer(Context);
+					Context.SetSearchAlgorithm(algorithm);
+					((KrigingOptimizer)algorithm).Initialize();
 					break;
 				
 				
 				case 2: 
-					xMH = new DiversityStage(this.Context);
+					algorithm = new DiversityStage(this.Context);
 					break;
 				
 				
@@ -879,7 +879,7 @@ namespace Optimization
 					return ;
 				
 			}
-			this.Context.SetWorkerFactory(xMH);
+			this.Context.SetSearchAlgorithm(algorithm);
 		}
 		
 		internal virtual void  Begin()
@@ -932,7 +932,7 @@ namespace Optimization
 		private void  RunLoop()
 		{
 			optimization.testMonitorInitialization();
-			Context.Config.AllocateCounterArrays();
+			Context.SolutionStatistics.AllocateCounterArrays();
 			Context.SetTerminationReason(1);
 			while (ShouldContinue())
 			{
@@ -947,10 +947,10 @@ namespace Optimization
 				}
 				UpdateModel();
 			}
-			if (this.Context.IsRestartPending)
+			if (this.Context.IsSearchAlgorithmFinished)
 			{
 				this.Context.SetTerminationReason(11);
-				SearchAlgorithm algorithm = Context.GetWorkerFactory();
+				SearchAlgorithm algorithm = Context.GetSearchAlgorithm();
 				if (algorithm.IsFinished() && algorithm.IsStalled())
 					algorithm.OnIterate();
 			}
@@ -1064,7 +1064,7 @@ namespace Optimization
 			}
 			Context.GetElitePool().RevalidateSolutions();
 			Context.GetUnevaluatedSolutions().RemoveInvalidSolutions();
-			Context.GetWorkerFactory().ResetPoolKeepingBest();
+			Context.GetSearchAlgorithm().ResetPoolKeepingBest();
 			Context.ResetSearch(any_changed);
 		}
 		
@@ -1155,9 +1155,9 @@ namespace Optimization
 			Context.SearchParameters.bHANDLE_NONLINEAR = onOff;
 		}
 		
-		internal virtual void SetModelFinalized(bool Value)
+		internal virtual void SetUserControlledVariableConstraint(bool Value)
 		{
-			Context.IsRestarted = Value;
+			Context.UserControlledVariableConstraint = Value;
 		}
 		
 		internal virtual void SetRandomSeed(int seed)
@@ -1226,9 +1226,9 @@ namespace Optimization
 			return Context.SearchParameters.bHANDLE_NONLINEAR;
 		}
 		
-		internal virtual bool IsModelFinalized()
+		internal virtual bool IsUserControlledVariableConstraint()
 		{
-			return Context.IsRestarted;
+			return Context.UserControlledVariableConstraint;
 		}
 		
 		internal virtual int GetStatusCode()
@@ -1325,12 +1325,12 @@ namespace Optimization
 		
 		internal virtual void SetReplicated(bool Value)
 		{
-			Context.IsFreshSearch = Value;
+			Context.UseReplications = Value;
 		}
 		
 		internal virtual bool IsReplicated()
 		{
-			return Context.IsFreshSearch;
+			return Context.UseReplications;
 		}
 		
 		internal virtual void SetMinReplications(int minimum)
@@ -1375,14 +1375,14 @@ namespace Optimization
 		
 		internal virtual void SetBestNSolutions(int Value)
 		{
-			if (!Context.IsFreshSearch)
+			if (!Context.UseReplications)
 				throw new COptQuestException(-11092);
 			Context.GetReplicationSettings().SetBestNSolutions(Value);
 		}
 		
 		internal virtual void CheckReplicationIteration(int iteration)
 		{
-			if (!Context.IsFreshSearch)
+			if (!Context.UseReplications)
 				throw new COptQuestException(-11092);
 
 			if (Context.GetElitePool().GetByIteration(iteration) == null)
@@ -1401,9 +1401,9 @@ namespace Optimization
 
 		internal virtual void AddReplications(int MoreReplications)
 		{
-			if (! Context.IsFreshSearch)
+			if (! Context.UseReplications)
 				throw new COptQuestException(-11092);
-			Context.GetReplicationSettings().SetReplicationCount(MoreReplications);
+			Context.GetReplicationSettings().SetAdditionalReplications(MoreReplications);
 			if (Logger != null)
 				Logger.LogSetAdditionalReplications(MoreReplications);
 		}
@@ -1422,7 +1422,7 @@ namespace Optimization
 				Logger.LogSetAdditionalTime(NumberOfSeconds);
 		}
 		
-		internal virtual void  Resume()
+		internal virtual void  OptimizeAdditional()
 		{
 			try
 			{
@@ -1433,7 +1433,7 @@ namespace Optimization
 				}
 				Context.ClearTerminationReason();
 				ValidateBestSolution();
-				if (Context.GetReplicationSettings().GetReplicationCount() > 0)
+				if (Context.GetReplicationSettings().GetAdditionalReplications() > 0)
 				{
 					PrepareAdditionalReplications();
 					RunLoop();
@@ -1452,7 +1452,7 @@ namespace Optimization
 			}
 		}
 		
-		internal virtual void ContinueReplications()
+		internal virtual void ContinueOptimization()
 		{
 			try
 			{
@@ -1632,10 +1632,10 @@ namespace Optimization
 			if (nth > Context.GetElitePool().GetTotalCount() || nth < 1)
 				return null;
 			
-			Solution iBest = this.Context.GetElitePool().GetNthBest(nth);
-			if (iBest == null)
+			Solution solution = this.Context.GetElitePool().GetNthBest(nth);
+			if (solution == null)
 				return null;
-			return new COptQuestSolution(iBest);
+			return new COptQuestSolution(solution);
 		}
 		
 		internal virtual COptQuestSolution GetSolutionAtIteration(int iteration)
@@ -1681,12 +1681,12 @@ namespace Optimization
 			return true;
 		}
 		
-		internal virtual int GetSuggestedIndex()
+		internal virtual int GetCombinationCount()
 		{
-			if (SearchEngine.LogEnabled)
+			if (SearchEngine.DiagnosticsHidden)
 				return - 1;
 			//The set of variables must be unchanged
-			if (!Context.GetWorkerFactory().AreAllVariablesValid())
+			if (!Context.GetSearchAlgorithm().AreAllVariablesValid())
 				return - 1;
 			return Context.GetCombinationCount();
 		}
@@ -1722,42 +1722,42 @@ namespace Optimization
 				throw new COptQuestException(-11045);
 		}
 		
-		internal virtual void  SetStopWhenFeasible(bool stop)
+		internal virtual void  SetStopOnSuccessfulMILP(bool stop)
 		{
-			Context.PreferSingleThread = stop;
+			Context.StopOnSuccessfulMILP = stop;
 		}
 		
-		internal virtual void SetSurrogateUsed(bool use)
+		internal virtual void SetInfeasibilityIndexUsed(bool use)
 		{
 			Context.SetInfeasibilityIndexUsage(use);
 		}
 		
-		internal virtual bool IsSurrogateUsed()
+		internal virtual bool IsInfeasibilityIndexUsed()
 		{
 			return Context.IsInfeasibilityIndexUsed();
 		}
 		
 		internal virtual void SetRandomStart(bool use)
 		{
-			if (SearchEngine.LogEnabled)
+			if (SearchEngine.DiagnosticsHidden)
 				return ;
 			Context.HasPendingRestart = use;
 		}
 		
-		internal virtual SolutionStatistics GetProgressMonitor()
+		internal virtual SolutionStatistics GetSolutionStatistics()
 		{
 			Context.ComputeBucketStatistics();
-			return Context.Config;
+			return Context.SolutionStatistics;
 		}
 		
-		internal virtual void SetCacheEnabled(bool onOff)
+		internal virtual void SetEnglishOnly(bool onOff)
 		{
-			Context.IsEvaluationPaused = onOff;
+			Context.UseEnglishOnly = onOff;
 		}
 		
 		internal virtual System.String GetSearchMethodName()
 		{
-			if (SearchEngine.LogEnabled)
+			if (SearchEngine.DiagnosticsHidden)
 				return "";
 			else if (!Context.HasConstraints())
 				return "None";
@@ -1772,33 +1772,33 @@ namespace Optimization
 			return "MIP";
 		}
 		
-		internal virtual bool IsPartitioned()
+		internal virtual bool IsAllBinary()
 		{
 			return Context.AllBinary;
 		}
 		
 		internal virtual int GetMemoryEstimate()
 		{
-			int jsonReplacement = 0;
+			int solutionSize = 0;
 			
 			int sizeOfDouble = 8;
 			int sizeOfInt = 4;
 			int sizeOfCompl = 8;
 			int sizeOfCPtr = 8;
 			
-			jsonReplacement += 2 * sizeOfDouble;
-			jsonReplacement += Context.GetVariableCount() * sizeOfDouble;
-			jsonReplacement += Context.GetVariableCount() * sizeOfDouble;
-			jsonReplacement += Context.GetRequirements().Count * sizeOfDouble;
-			jsonReplacement += 2 * sizeOfInt + sizeOfCPtr;
+			solutionSize += 2 * sizeOfDouble;
+			solutionSize += Context.GetVariableCount() * sizeOfDouble;
+			solutionSize += Context.GetVariableCount() * sizeOfDouble;
+			solutionSize += Context.GetRequirements().Count * sizeOfDouble;
+			solutionSize += 2 * sizeOfInt + sizeOfCPtr;
 			if (Context.GetObjective() != null && Context.IsFrontierMultiObjective())
 			{
-				jsonReplacement += 2 * sizeOfInt + 5 * sizeOfDouble;
-				jsonReplacement += ((COptQuestFrontierMultiObjective)Context.GetObjective()).GetObjectiveCount();
+				solutionSize += 2 * sizeOfInt + 5 * sizeOfDouble;
+				solutionSize += ((COptQuestFrontierMultiObjective)Context.GetObjective()).GetObjectiveCount();
 			}
-			jsonReplacement += sizeOfCompl;
-			jsonReplacement += sizeOfCompl;
-			return jsonReplacement;
+			solutionSize += sizeOfCompl;
+			solutionSize += sizeOfCompl;
+			return solutionSize;
 		}
 		
 		internal virtual IList<int> GetSampleSizes()

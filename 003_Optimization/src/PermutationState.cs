@@ -15,15 +15,15 @@ namespace Optimization
 		/// <summary>
 		/// marks the values already used
 		/// </summary>
-		private bool[] check;
+		private bool[] used;
 		/// <summary>
 		/// the number of votes for each value
 		/// </summary>
-		private int[] gap;
+		private int[] votes;
 		/// <summary>
 		/// the lowest solution number that voted for each value
 		/// </summary>
-		private int[] from;
+		private int[] lowestVoter;
 		/// <summary>
 		/// the first randomly picked position
 		/// </summary>
@@ -40,12 +40,12 @@ namespace Optimization
 		internal PermutationState(COptQuestPermutationGroup group)
 		{
 			this.group = new PermutationGroupReader(group);
-			check = new bool[this.group.GetVariableCount() + 1];
+			used = new bool[this.group.GetVariableCount() + 1];
 			//Because ArrayIndexOfBounds exception was appear, when we use array[position] check method.
 			//We make the array[position + 1] check method.
 			for (int i = 0; i < this.group.GetVariableCount(); i++)
 			{
-				check[i + 1] = false;
+				used[i + 1] = false;
 			}
 		}
 		/// <summary>
@@ -53,13 +53,13 @@ namespace Optimization
 		/// </summary>
 		internal virtual void InitVoteTables()
 		{
-			gap = new int[this.group.GetVariableCount() + 1];
-			from = new int[this.group.GetVariableCount() + 1];
+			votes = new int[this.group.GetVariableCount() + 1];
+			lowestVoter = new int[this.group.GetVariableCount() + 1];
 
 			for (int i = 0; i < this.group.GetVariableCount(); i++)
 			{
-				gap[i + 1] = 0;
-				from[i + 1] = this.group.GetVariableCount() + 2;
+				votes[i + 1] = 0;
+				lowestVoter[i + 1] = this.group.GetVariableCount() + 2;
 			}
 		}
 
@@ -70,8 +70,8 @@ namespace Optimization
 		{
 			for (int i = 0; i < this.group.GetVariableCount(); i++)
 			{
-				gap[i + 1] = 0;
-				from[i + 1] = this.group.GetVariableCount() + 2;
+				votes[i + 1] = 0;
+				lowestVoter[i + 1] = this.group.GetVariableCount() + 2;
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace Optimization
 				return false;
 			}
 
-			return check[index];
+			return used[index];
 		}
 
 
@@ -112,7 +112,7 @@ namespace Optimization
 				return;
 			}
 
-			check[index] = true;
+			used[index] = true;
 		}
 
 		/// <summary>
@@ -131,10 +131,10 @@ namespace Optimization
 				return;
 			}
 
-			gap[index]++;
-			if (solNumber < from[index])
+			votes[index]++;
+			if (solNumber < lowestVoter[index])
 			{
-				from[index] = solNumber;
+				lowestVoter[index] = solNumber;
 			}
 		}
 
@@ -145,17 +145,17 @@ namespace Optimization
 		/// <returns> the value with the best vote </returns>
 		internal virtual int PickBestVoted()
 		{
-			int bestPos = 1, maxgap, minFrom, k;
+			int bestPos = 1, maxVotes, minFrom, k;
 
-			maxgap = gap[1];
-			minFrom = from[1];
+			maxVotes = votes[1];
+			minFrom = lowestVoter[1];
 
 			for (k = 0; k < this.group.GetVariableCount(); k++)
 			{
-				if (gap[k + 1] > maxgap || (gap[k + 1] == maxgap && from[k + 1] < minFrom))
+				if (votes[k + 1] > maxVotes || (votes[k + 1] == maxVotes && lowestVoter[k + 1] < minFrom))
 				{
-					maxgap = gap[k + 1];
-					minFrom = from[k + 1];
+					maxVotes = votes[k + 1];
+					minFrom = lowestVoter[k + 1];
 					bestPos = k + 1;
 				}
 			}

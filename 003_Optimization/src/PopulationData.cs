@@ -7,15 +7,15 @@ namespace Optimization
 	/// </summary>
 	internal class PopulationData
 	{
-		internal RandomGenerator BinaryData;
+		internal RandomGenerator RandomSource;
 		/// <summary>
 		/// sequence of sample points </summary>
 		public RecurrenceSequence Sampler;
 		internal IList<Solution> Solutions = new List<Solution>();
 
-		internal PopulationData(RandomGenerator binaryData)
+		internal PopulationData(RandomGenerator randomSource)
 		{
-			this.BinaryData = binaryData;
+			this.RandomSource = randomSource;
 		}
 	}
 }

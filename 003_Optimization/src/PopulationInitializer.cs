@@ -47,7 +47,7 @@ namespace Optimization
 		/// </summary>
 		/// <returns> true iff the Population method is ready
 		/// </returns>
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			return true;
 		}
@@ -58,7 +58,7 @@ namespace Optimization
 		/// </summary>
 		public override void Generate()
 		{
-			if (!this.TryGenerate())
+			if (!this.IsEnabled())
 			{
 				return;
 			}
@@ -76,7 +76,7 @@ namespace Optimization
 			// determine starting time
 			long startTime = Clock.CurrentTimeMillis();
 
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText(" ");
 				DebugLog.WriteText("CPopulate ================================================");
@@ -119,7 +119,7 @@ namespace Optimization
 				// create permutation value
 				if (problemVariables.HasPermutationVariables())
 				{
-					solutionInformation.SetParentAlgorithm(1004);
+					solutionInformation.SetPartialAlgorithm(1004);
 					SolutionOperators.AssignRandomValues(definition, newSol);
 				}
 
@@ -134,7 +134,7 @@ namespace Optimization
 				}
 			}
 			// accumulate the time spent
-			definition.Config.StepTimings[6] += Clock.CurrentTimeMillis() - startTime;
+			definition.SolutionStatistics.StepTimings[6] += Clock.CurrentTimeMillis() - startTime;
 		}
 	}
 }

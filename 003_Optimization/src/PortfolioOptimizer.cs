@@ -43,7 +43,7 @@ namespace Optimization
 			projectVariables = def.GetVariablesByType(VariableClassifier.ProjectVariables);
 		}
 		
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			if (!definition.UseRandomStart)
 			{
@@ -58,7 +58,7 @@ namespace Optimization
 		
 		public override void Generate()
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 			{
 				return;
 			}
@@ -74,7 +74,7 @@ namespace Optimization
 					return;
 				}
 			}
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText(" ");
 				DebugLog.WriteText("COptFolio Start ================================================");
@@ -113,7 +113,7 @@ namespace Optimization
 			}
 			text = text.Substring(0, text.Length - 1);
 			text += ")";
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("COptFolioStart" + text + ": added " + added + " solutions.");
 			}
@@ -560,7 +560,7 @@ namespace Optimization
 				}
 				index++;
 			}
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("\nExtra Vars = " + extraVariables);
 				DebugLog.WriteText("Extra Cons = " + extraConstraints);
@@ -574,7 +574,7 @@ namespace Optimization
 				double coefficientSum = 0.0;
 				com.qualavan.optquest.COptQuestPortfolioObjective objective = (com.qualavan.optquest.COptQuestPortfolioObjective) definition.GetObjective();
 				com.qualavan.optquest.COptQuestProjectVariable projectVariable = null;
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nPortfolio Statistic = " + objective.GetPortfolioStatistic());
 				}
@@ -643,7 +643,7 @@ namespace Optimization
 								throw new com.qualavan.optquest.COptQuestException(- 13102);
 							
 						}
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteText("Variable " + variable.GetIndex() + " = " + coefficient);
 						}
@@ -651,7 +651,7 @@ namespace Optimization
 						solver.SetObjectiveCoefficient(variable.GetIndex(), coefficient);
 					}
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\n");
 				}
@@ -670,7 +670,7 @@ namespace Optimization
 						if (requirement.GetPortfolioStatistic() != 0)
 						{
 							column++;
-							if (isRestricted)
+							if (traceEnabled)
 							{
 								DebugLog.WriteText("Sum Coeff Variable " + column + " = " + coefficientSum);
 							}
@@ -679,7 +679,7 @@ namespace Optimization
 					}
 					index++;
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\n");
 				}
@@ -694,7 +694,7 @@ namespace Optimization
 						if (requirement.GetPortfolioStatistic() != 0)
 						{
 							row++;
-							if (isRestricted)
+							if (traceEnabled)
 							{
 								DebugLog.WriteText("Constraint Num = " + row);
 							}
@@ -763,7 +763,7 @@ namespace Optimization
 											throw new com.qualavan.optquest.COptQuestException(- 13102);
 										
 									}
-									if (isRestricted)
+									if (traceEnabled)
 									{
 										DebugLog.WriteText("Constraint Variable " + variable.GetIndex() + " = " + value);
 									}
@@ -774,7 +774,7 @@ namespace Optimization
 							if (requirement is com.qualavan.optquest.COptQuestPortfolioLowerRequirement)
 							{
 								solver.SetConstraintCoefficient(row, slackColumn, 1.0);
-								if (isRestricted)
+								if (traceEnabled)
 								{
 									DebugLog.WriteText("\nRight-Hand Side: " + requirement.GetLowerBound() + requirement.GetLowerBound() * (double) i / (double) searchParameters.PORTFOLIO_MAX_SOLUTION);
 								}
@@ -784,7 +784,7 @@ namespace Optimization
 							else
 							{
 								solver.SetConstraintCoefficient(row, slackColumn,  - 1.0);
-								if (isRestricted)
+								if (traceEnabled)
 								{
 									DebugLog.WriteText("\nRight-Hand Side: " + requirement.GetLowerBound() + requirement.GetLowerBound() * (double) i / (double) searchParameters.PORTFOLIO_MAX_SOLUTION);
 								}
@@ -796,7 +796,7 @@ namespace Optimization
 					index++;
 				}
 				solver.Optimize("OptFolio Start Default");
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nObjective value from solver = " + solver.GetObjectiveValue() + "\n");
 				}
@@ -806,14 +806,14 @@ namespace Optimization
 				}
 				double[] weights = new double[projectVariables.Count + 1];
 				double[] returns = new double[((com.qualavan.optquest.COptQuestProjectVariable) projectVariables[0]).GetNumberOfObservations()];
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nSolution");
 				}
 				foreach (com.qualavan.optquest.COptQuestVariable variable in projectVariables)
 				{
 					weights[variable.GetIndex()] = solver.GetVariableValue(variable.GetIndex());
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("Variable " + variable.GetIndex() + " = " + weights[variable.GetIndex()]);
 					}
@@ -918,7 +918,7 @@ namespace Optimization
 		
 		private int MinStdDevMeanAtLeast(double[][] solutions, double meanGoal, int useSemi)
 		{
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("\nMinStdDevSTMeanGE Called\n");
 			}
@@ -942,7 +942,7 @@ namespace Optimization
 					}
 					weights[variable.GetIndex()] = initialValue;
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("initialValues[" + variable.GetIndex() + "] = " + weights[variable.GetIndex()]);
 				}
@@ -964,7 +964,7 @@ namespace Optimization
 			count = 0;
 			for (int iteration = 1; iteration <= searchParameters.PORTFOLIO_MAX_SOLUTION; iteration++)
 			{
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nNumber of constraints + 1 = " + (constraintCount + 1) + "\n");
 				}
@@ -973,7 +973,7 @@ namespace Optimization
 					if (variable is com.qualavan.optquest.COptQuestProjectVariable)
 					{
 						com.qualavan.optquest.COptQuestProjectVariable projectVariable = (com.qualavan.optquest.COptQuestProjectVariable) variable;
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteText("Mean of variable " + variable.GetIndex() + " = " + projectVariable.GetMean());
 						}
@@ -982,7 +982,7 @@ namespace Optimization
 				}
 				solver.SetRightHandSide(constraintCount + 1, meanGoal);
 				solver.SetConstraintType(constraintCount + 1, 2);
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\n>= " + meanGoal);
 				}
@@ -1005,11 +1005,11 @@ namespace Optimization
 						}
 					}
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nminCoefficient = " + minCoefficient);
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nObjectives");
 				}
@@ -1022,7 +1022,7 @@ namespace Optimization
 							coefficients[variable.GetIndex()] /= minCoefficient;
 						}
 						solver.SetObjectiveCoefficient(variable.GetIndex(), coefficients[variable.GetIndex()]);
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteText("Variable " + variable.GetIndex() + " = " + coefficients[variable.GetIndex()]);
 						}
@@ -1031,7 +1031,7 @@ namespace Optimization
 				solver.Optimize("OptFolio Start Min StdDev ST Mean GE");
 				if (!solver.IsFeasible())
 				{
-					if (!isRestricted)
+					if (!traceEnabled)
 					{
 						break;
 					}
@@ -1125,21 +1125,21 @@ namespace Optimization
 						}
 						previousObjective = trialObjective;
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("\nBest Obj = " + bestObjective);
 						DebugLog.WriteText("Worst Obj = " + currentObjective);
 					}
 					if (bestObjective + 0.0001 > currentObjective)
 					{
-						if (!isRestricted)
+						if (!traceEnabled)
 						{
 							break;
 						}
 						DebugLog.WriteText("\nCannot improve\n");
 						break;
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("\nBest Increment = " + bestStep);
 						DebugLog.WriteText("Number of Increment = " + increments);
@@ -1149,7 +1149,7 @@ namespace Optimization
 						if (variable is com.qualavan.optquest.COptQuestProjectVariable)
 						{
 							double value = weights[variable.GetIndex()] + (double) bestStep / (double) increments * (solver.GetVariableValue(variable.GetIndex()) - weights[variable.GetIndex()]);
-							if (isRestricted)
+							if (traceEnabled)
 							{
 								DebugLog.WriteText("Variable " + variable.GetIndex() + ": " + weights[variable.GetIndex()] + " | " + value);
 							}
@@ -1157,14 +1157,14 @@ namespace Optimization
 						}
 					}
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nStoring solution.\n");
 				}
 				foreach (com.qualavan.optquest.COptQuestVariable variable in projectVariables)
 				{
 					solutions[count][variable.GetIndex()] = weights[variable.GetIndex()];
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("Variable " + variable.GetIndex() + ": " + weights[variable.GetIndex()]);
 					}
@@ -1189,7 +1189,7 @@ namespace Optimization
 				candidates[i] = new double[projectVariables.Count + 1];
 			}
 			double[] returns = new double[observationCount];
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("\nMinStdDevSTMeanLE Called\n");
 				DebugLog.WriteText("Std Dev = " + stddev);
@@ -1207,14 +1207,14 @@ namespace Optimization
 				double midpoint = (high + low) / 2.0;
 				int added = 1;
 				added = MinStdDevMeanAtLeast(candidates, midpoint, useSemi);
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nNew Num Added for " + midpoint + " = " + added);
 				}
 				for (int j = 0; j < added; j++)
 				{
 					ComputePortfolioReturns(candidates[j], returns);
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						double realMean = Statistics.Mean(returns);
 						DebugLog.WriteArray(candidates[j]);
@@ -1258,13 +1258,13 @@ namespace Optimization
 							risk = Statistics.VarianceAboutMean(returns, target);
 						}
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("\nVariance: " + risk + " < Std Dev: " + stddev);
 					}
 					if (risk < stddev)
 					{
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteText("\nStoring Solution");
 							DebugLog.WriteArray(candidates[j]);
@@ -1298,7 +1298,7 @@ namespace Optimization
 		private int MaxPercentileMeanAtLeast(double[][] solutions, double meanGoal, int grouping)
 		{
 			int constraintCount = definition.GetConstraintCount();
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("\nMaxPercentileSTMeanGE called\n");
 				DebugLog.WriteText("meanGoal = " + meanGoal);
@@ -1321,7 +1321,7 @@ namespace Optimization
 			for (int observation = 0; observation < usedObservations; observation += grouping)
 			{
 				int row = constraintCount + observation + 1;
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("const+index+1 = " + row);
 				}
@@ -1330,7 +1330,7 @@ namespace Optimization
 					if (variable is com.qualavan.optquest.COptQuestProjectVariable)
 					{
 						com.qualavan.optquest.COptQuestProjectVariable projectVariable = (com.qualavan.optquest.COptQuestProjectVariable) variable;
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteHeader(string.Concat(new object[]
 							{
@@ -1347,7 +1347,7 @@ namespace Optimization
 				solver.SetConstraintCoefficient(row, projectVariables.Count + 1,  - 1.0);
 				solver.SetRightHandSide(row, 0.0);
 				solver.SetConstraintType(row, 2);
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteHeader("+ -1.0" + (projectVariables.Count + 1) + " >= 0\n");
 				}
@@ -1355,7 +1355,7 @@ namespace Optimization
 			if (meanGoal >= 0.0)
 			{
 				int meanRow = constraintCount + usedObservations + 1;
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\n\nConstraints + Observations + 1 = " + meanRow);
 				}
@@ -1364,7 +1364,7 @@ namespace Optimization
 					if (variable is com.qualavan.optquest.COptQuestProjectVariable)
 					{
 						com.qualavan.optquest.COptQuestProjectVariable projectVariable = (com.qualavan.optquest.COptQuestProjectVariable) variable;
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteHeader(" + " + projectVariable.GetMean() + " " + variable.GetIndex());
 						}
@@ -1373,20 +1373,20 @@ namespace Optimization
 				}
 				solver.SetRightHandSide(meanRow, meanGoal);
 				solver.SetConstraintType(meanRow, 2);
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\n\nmeanGoal " + meanGoal);
 				}
 			}
 			solver.SetObjectiveCoefficient(projectVariables.Count + 1, 1.0);
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("Solve...\n");
 			}
 			solver.Optimize("OptFolio Start Max Percentile ST Mean GE");
 			if (solver.IsFeasible())
 			{
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteText("\nValue of variable " + (projectVariables.Count + 1) + " = " + solver.GetVariableValue(projectVariables.Count + 1));
 				}
@@ -1394,13 +1394,13 @@ namespace Optimization
 				{
 					solutions[0][variable.GetIndex()] = solver.GetVariableValue(variable.GetIndex());
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteArray(solutions[0]);
 				}
 				return 1;
 			}
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("Infeasible\n");
 			}
@@ -1440,7 +1440,7 @@ namespace Optimization
 					{
 						value = Statistics.Percentile(returns, percentile);
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText(string.Concat(new object[]
 						{
@@ -1452,7 +1452,7 @@ namespace Optimization
 							"\n"
 						}));
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("Storing Solution\n");
 					}
@@ -1460,7 +1460,7 @@ namespace Optimization
 					{
 						solutions[count][variable.GetIndex()] = candidates[j][variable.GetIndex()];
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteArray(solutions[count]);
 					}
@@ -1486,7 +1486,7 @@ namespace Optimization
 			double[] returns = new double[observationCount];
 			int count = 0;
 			double best =  - 1.0;
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("\nMinCoeffOfVarSTMeanGE called\n");
 				DebugLog.WriteText("reqGoal = " + reqGoal);
@@ -1514,7 +1514,7 @@ namespace Optimization
 					{
 						coefficient = Statistics.StandardDeviationAboutMean(returns, mean) / mean;
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("\nbest = " + best);
 						DebugLog.WriteText("coeff = " + coefficient);
@@ -1522,7 +1522,7 @@ namespace Optimization
 					}
 					if (mean >= reqGoal)
 					{
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteText("Storing Solution\n");
 						}
@@ -1531,7 +1531,7 @@ namespace Optimization
 							solutions[count][variable.GetIndex()] = candidates[j][variable.GetIndex()];
 						}
 						count++;
-						if (isRestricted)
+						if (traceEnabled)
 						{
 							DebugLog.WriteArray(solutions[count - 1]);
 						}
@@ -1550,7 +1550,7 @@ namespace Optimization
 		
 		private int MaxMean(double[][] solutions)
 		{
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("MaxMean Called\n");
 			}
@@ -1562,14 +1562,14 @@ namespace Optimization
 				if (variable is com.qualavan.optquest.COptQuestProjectVariable)
 				{
 					com.qualavan.optquest.COptQuestProjectVariable projectVariable = (com.qualavan.optquest.COptQuestProjectVariable) variable;
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteHeader("+ " + projectVariable.GetMean() + " " + variable.GetIndex());
 					}
 					solver.SetObjectiveCoefficient(variable.GetIndex(), projectVariable.GetMean());
 				}
 			}
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText(" ");
 			}
@@ -1583,7 +1583,7 @@ namespace Optimization
 						solutions[0][variable.GetIndex()] = solver.GetVariableValue(variable.GetIndex());
 					}
 				}
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteArray(solutions[0]);
 				}
@@ -1594,7 +1594,7 @@ namespace Optimization
 		
 		private int MinStdDevPercentileAtLeast(double[][] solutions, double reqGoal, double percentile)
 		{
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("\nMinStdDevSTPerGE called\n");
 				DebugLog.WriteText("reqGoal = " + reqGoal);
@@ -1616,7 +1616,7 @@ namespace Optimization
 				{
 					ComputePortfolioReturns(candidates[j], returns);
 					double value = Statistics.Percentile(returns, percentile);
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText(string.Concat(new object[]
 						{
@@ -1628,7 +1628,7 @@ namespace Optimization
 							"\n"
 						}));
 					}
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("Storing Solution\n");
 					}
@@ -1637,7 +1637,7 @@ namespace Optimization
 						solutions[count][variable.GetIndex()] = candidates[j][variable.GetIndex()];
 					}
 					count++;
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteArray(solutions[count - 1]);
 					}
@@ -1759,7 +1759,7 @@ namespace Optimization
 					}
 				}
 			}
-			if (isRestricted)
+			if (traceEnabled)
 			{
 				DebugLog.WriteText("minAbs = " + minAbs);
 			}
@@ -1781,7 +1781,7 @@ namespace Optimization
 			}
 			foreach (com.qualavan.optquest.COptQuestVariable row in projectVariables)
 			{
-				if (isRestricted)
+				if (traceEnabled)
 				{
 					DebugLog.WriteArray(covariance[row.GetIndex()]);
 				}

@@ -4,10 +4,10 @@ namespace Optimization
 	{
 		private readonly double value;
 		private readonly double error;
-		internal PredictionResult(double yin, double errorin)
+		internal PredictionResult(double predictedValue, double predictedError)
 		{
-			value = yin;
-			error = errorin;
+			value = predictedValue;
+			error = predictedError;
 		}
 		public virtual double GetValue()
 		{

@@ -247,7 +247,7 @@ namespace Optimization
 				sb.Append(XmlHelper.ElementWithValue("PercentImprove", Convert.ToString(engine.SearchParameters.AUTOSTOPPERCENTIMPROVE, CultureInfo.InvariantCulture)));
 			}
 
-			if (engine.UseSeedSolution)
+			if (engine.UserControlledStop)
 			{
 				sb.Append(XmlHelper.ElementWithValue("UserStop", "true"));
 			}
@@ -261,13 +261,13 @@ namespace Optimization
 				}
 			}
 
-			if (engine.PreferSingleThread)
+			if (engine.StopOnSuccessfulMILP)
 			{
 				sb.Append(XmlHelper.ElementWithValue("StopOnSuccessfulLP", "true"));
 			}
 
 
-			if (engine.IsFreshSearch)
+			if (engine.UseReplications)
 			{
 				sb.Append(XmlHelper.OpenTag("ReplicationSettings"));
 				sb.Append(XmlHelper.ElementWithValue("MinimumReplications", Convert.ToString(engine.GetReplicationSettings().GetMinReplications())));
@@ -303,7 +303,7 @@ namespace Optimization
 				sb.Append(XmlHelper.ElementWithValue("UsePortfolioAlgorithms", "true"));
 			}
 
-			if (engine.IsRestarted)
+			if (engine.UserControlledVariableConstraint)
 			{
 				sb.Append(XmlHelper.ElementWithValue("UserControlledVariableConstraint", "true"));
 			}
@@ -451,7 +451,7 @@ namespace Optimization
 				}
 			}
 
-			if (engine.IsWarmStarted)
+			if (engine.HasDiscountRateVariable)
 			{
 				this.LogVariable(engine.DiscountRateVariable);
 			}
@@ -507,7 +507,7 @@ namespace Optimization
 			}
 
 			this.LogObjective(engine.GetObjective());
-			using (IEnumerator<Solution> iterator = engine.Solutions.GetEnumerator())
+			using (IEnumerator<Solution> iterator = engine.PendingSuggestedSolutions.GetEnumerator())
 			{
 				Solution suggested;
 				while (iterator.MoveNext())

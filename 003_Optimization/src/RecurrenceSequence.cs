@@ -13,18 +13,18 @@ namespace Optimization
 		public RecurrenceSequence(int ndim)
 		{
 			dimension = ndim;
-			double sum = 2.0;
+			double ratio = 2.0;
 			for (int i = 0; i < 100; i++)
 			{
-				sum = System.Math.Pow(1.0 + sum, 1.0 / (dimension + 1));
+				ratio = System.Math.Pow(1.0 + ratio, 1.0 / (dimension + 1));
 			}
-			sum = 1.0 / sum;
+			ratio = 1.0 / ratio;
 
 			increments = new double[dimension];
 			current = new double[dimension];
 			for (int i = 0; i < dimension; i++)
 			{
-				increments[i] = System.Math.Pow(sum, i + 1) % 1.0;
+				increments[i] = System.Math.Pow(ratio, i + 1) % 1.0;
 				current[i] = 0.5 - increments[i];
 			}
 

@@ -28,7 +28,7 @@ namespace Optimization
 
 		private void ConfigureSizes(COptQuestSearchParameters searchParams)
 		{
-			if (definition.HasPendingSolutions())
+			if (definition.IsLargeParallel())
 			{
 				startingSize = searchParams.REFSET_LG_PRLL_STARTING_SIZE;
 				endingSize = searchParams.REFSET_LG_PRLL_ENDING_SIZE;
@@ -124,7 +124,7 @@ namespace Optimization
 
 		internal virtual bool IsUnderfilled()
 		{
-			return referenceSet.GetCount() < currentSize && !definition.HasPendingSolutions();
+			return referenceSet.GetCount() < currentSize && !definition.IsLargeParallel();
 		}
 
 		internal virtual Solution GetBestSolution()
@@ -158,9 +158,9 @@ namespace Optimization
 			{
 				return sol.getObjectiveValue();
 			}
-			double aggFeasibility = ComputeInfeasibility(sol);
+			double infeasibility = ComputeInfeasibility(sol);
 
-			if (aggFeasibility == 0)
+			if (infeasibility == 0)
 			{
 				return sol.getObjectiveValue();
 			}
@@ -176,7 +176,7 @@ namespace Optimization
 			double gamma = 0;
 
 
-			aggFeasibility = System.Math.Max(aggFeasibility, 0.001);
+			infeasibility = System.Math.Max(infeasibility, 0.001);
 
 			if (definition.GetObjective().IsMinimize())
 			{
@@ -190,7 +190,7 @@ namespace Optimization
 				{
 					penaltyScore = objValue;
 				}
-				return penaltyScore + objRange * aggFeasibility * (1 - gamma);
+				return penaltyScore + objRange * infeasibility * (1 - gamma);
 			}
 			// maximize
 			if (theBestFound.isFeasible() && objValue > theBestValue)
@@ -204,38 +204,38 @@ namespace Optimization
 				penaltyScore = objValue;
 			}
 
-			return penaltyScore - objRange * aggFeasibility * (1 - gamma);
+			return penaltyScore - objRange * infeasibility * (1 - gamma);
 
 		}
 
 		private double ComputeInfeasibility(Solution sol)
 		{
-			double aggFeasibility = 0.0;
+			double infeasibility = 0.0;
 
 			foreach (COptQuestRequirement r in definition.GetRequirements())
 			{
 				if (r.isStandalone())
 				{
-					aggFeasibility = System.Math.Max(sol.getPercentDeviation(r, r.GetLowerBound(), r.GetUpperBound()), aggFeasibility);
+					infeasibility = System.Math.Max(sol.getPercentDeviation(r, r.GetLowerBound(), r.GetUpperBound()), infeasibility);
 				}
 			}
 
 			foreach (COptQuestOrRequirement or in definition.GetOrRequirements())
 			{
-				double lOrFeas = 0;
+				double orInfeasibility = 0;
 				foreach (COptQuestRequirement r in or.GetRequirements())
 				{
-					double lReqFeas = sol.getPercentDeviation(r, r.GetLowerBound(), r.GetUpperBound());
-					if (SearchEngine.IsNear(lReqFeas, 0.0))
+					double requirementInfeasibility = sol.getPercentDeviation(r, r.GetLowerBound(), r.GetUpperBound());
+					if (SearchEngine.IsNear(requirementInfeasibility, 0.0))
 					{
-						lOrFeas = 0;
+						orInfeasibility = 0;
 						break;
 					}
-					lOrFeas = System.Math.Max(lReqFeas, lOrFeas); // maxFeas across OrRequirement
+					orInfeasibility = System.Math.Max(requirementInfeasibility, orInfeasibility); // maxFeas across OrRequirement
 				}
-				aggFeasibility = System.Math.Max(lOrFeas, aggFeasibility);
+				infeasibility = System.Math.Max(orInfeasibility, infeasibility);
 			}
-			return aggFeasibility;
+			return infeasibility;
 		}
 
 		internal virtual double GetObjectiveRange()

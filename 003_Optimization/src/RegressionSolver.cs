@@ -22,7 +22,7 @@ namespace Optimization
 			this.sampleSize = (int)(variables.Count * searchParameters.REGRESSION_MULT);
 		}
 
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			if (!searchParameters.bREGRESSIONANALYSIS)
 			{
@@ -54,7 +54,7 @@ namespace Optimization
 
 		public override void Generate()
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 			{
 				return;
 			}
@@ -105,7 +105,7 @@ namespace Optimization
 				{
 					sol.setSolutionInfo(new SolutionInfo(23, definition.CurrentIteration, solutionPool.GetSolutions()));
 					TryAddSolution(sol);
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("\nRegression added the following solution");
 						DebugLog.WriteSolution(sol);
@@ -113,7 +113,7 @@ namespace Optimization
 				}
 				else
 				{
-					if (isRestricted)
+					if (traceEnabled)
 					{
 						DebugLog.WriteText("\nSolutionMapper could not find feasible solution for the following solution from regression.");
 						DebugLog.WriteSolution(sol);
@@ -195,9 +195,9 @@ namespace Optimization
 			LinearAlgebra.Matrix X = new LinearAlgebra.Matrix(matX);
 			LinearAlgebra.Matrix y = (new LinearAlgebra.Matrix(new double[][]{vecY})).Transpose();
 
-			double[] aEs = X.Solve(y).Transpose().GetArray()[0];
+			double[] interceptAndCoefficients = X.Solve(y).Transpose().GetArray()[0];
 
-			Array.Copy(aEs, 1, coefficients, 0, aEs.Length - 1);
+			Array.Copy(interceptAndCoefficients, 1, coefficients, 0, interceptAndCoefficients.Length - 1);
 
 			return true;
 		}

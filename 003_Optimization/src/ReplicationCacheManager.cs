@@ -24,12 +24,12 @@ namespace Optimization
 
 			if (solutionTracker == null)
 			{
-				KrigingOptimizer eSM = (KrigingOptimizer)definition.GetWorkerFactory();
-				solutionTracker = eSM.CreateKrigingEvaluator();
+				KrigingOptimizer krigingOptimizer = (KrigingOptimizer)definition.GetSearchAlgorithm();
+				solutionTracker = krigingOptimizer.GetKrigingEvaluator();
 			}
 
-			int? num = NextFreeIndex();
-			if (!num.HasValue)
+			int? slotIndex = NextFreeIndex();
+			if (!slotIndex.HasValue)
 			{
 				return null;
 			}
@@ -48,9 +48,9 @@ namespace Optimization
 					return null;
 				}
 
-				candidate.setEvaluationIndex(num);
+				candidate.setEvaluationIndex(slotIndex);
 				candidate.clearEvaluated();
-				evaluatingSolutions[num.Value] = candidate;
+				evaluatingSolutions[slotIndex.Value] = candidate;
 				com.qualavan.optquest.COptQuestSolution oQSolution = new com.qualavan.optquest.COptQuestSolution(candidate);
 				LogState("getNewSolution():");
 				return oQSolution;
@@ -75,7 +75,7 @@ namespace Optimization
 			if (solution.isRejected())
 			{
 				RemoveRejected(solution);
-				definition.GetElitePool().ReleaseSolution(solution);
+				definition.GetElitePool().AddRejectedSolution(solution);
 				optQuest.ReportStatus(new com.qualavan.optquest.COptQuestSolution(solution));
 				solutionTracker.OnRejected(solution);
 				return;
@@ -83,7 +83,7 @@ namespace Optimization
 
 			solution.completeEvaluation();
 			solutionTracker.OnRevisited(solution);
-			evaluatingSolutions[solution.getParallelIndex().Value] = null;
+			evaluatingSolutions[solution.getEvaluationIndex().Value] = null;
 
 			if (IsExtraReplication(solution))
 			{
@@ -91,7 +91,7 @@ namespace Optimization
 				if (dup != null)
 				{
 					dup.unlock();
-					dup.aggregrateReplicationSolutions(solution);
+					dup.aggregateReplicationSolutions(solution);
 					dup.setReplicationId(solution.getReplicationId());
 					dup.@lock();
 					optQuest.ReportStatus(new com.qualavan.optquest.COptQuestSolution(dup));
@@ -107,7 +107,7 @@ namespace Optimization
 					val = solution;
 				}
 
-				val.aggregrateReplicationSolutions(solution);
+				val.aggregateReplicationSolutions(solution);
 				if (AllReplicationsDone(val) && val.replicationsComplete())
 				{
 					val.setEvaluated();

@@ -10,7 +10,7 @@ namespace Optimization
 		private int maxReplications = -1;
 
 		private int batchSize = 1;
-		private int replicationCount;
+		private int additionalReplications;
 		private int bestNSolutions;
 		private bool isComplete;
 		private bool useReplicationRange;
@@ -177,14 +177,14 @@ namespace Optimization
 			return true;
 		}
 
-		internal virtual void SetReplicationCount(int replications)
+		internal virtual void SetAdditionalReplications(int replications)
 		{
-			replicationCount = replications;
+			additionalReplications = replications;
 		}
 
-		internal virtual int GetReplicationCount()
+		internal virtual int GetAdditionalReplications()
 		{
-			return replicationCount;
+			return additionalReplications;
 		}
 
 		internal virtual void SetBestNSolutions(int bestNSolutions)
@@ -205,7 +205,7 @@ namespace Optimization
 		internal virtual void ResetAddedReplications()
 		{
 			isComplete = false; // reset adding
-			replicationCount = 0;
+			additionalReplications = 0;
 		}
 
 		public virtual int GetBatchSize()
@@ -220,21 +220,21 @@ namespace Optimization
 
 		internal virtual void AddReplications()
 		{
-			if (!definition.IsFreshSearch)
+			if (!definition.UseReplications)
 			{
 				throw new COptQuestException(-11092);
 			}
-			if (GetReplicationCount() <= 0)
+			if (GetAdditionalReplications() <= 0)
 			{
 				throw new COptQuestException(-15005);
 			}
 			if (!HasConfidenceTesting())
 			{ // not stochastic
-				minReplications += replicationCount;
+				minReplications += additionalReplications;
 			}
 			else
 			{
-				maxReplications += replicationCount;
+				maxReplications += additionalReplications;
 				minReplications = maxReplications;
 			}
 			isComplete = true;

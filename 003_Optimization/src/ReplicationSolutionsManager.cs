@@ -14,10 +14,10 @@ namespace Optimization
 		internal virtual void InitializeReplications()
 		{
 			replicationSolutions = new SolutionManager(definition, "ReplicationSolutions", SolutionManager.SortType.SORT_TAIL);
-			ReplicationSettings solutionSet = definition.GetReplicationSettings();
+			ReplicationSettings replicationSettings = definition.GetReplicationSettings();
 			definition.GetReplicationSettings().AddReplications();
-			replicationCount = solutionSet.GetMinReplications();
-			int num = solutionSet.GetBestNSolutions();
+			replicationCount = replicationSettings.GetMinReplications();
+			int num = replicationSettings.GetBestNSolutions();
 			if (num <= 0)
 			{
 				num = definition.GetElitePool().GetTotalCount();
@@ -73,7 +73,7 @@ namespace Optimization
 				return null;
 			}
 
-			Solution solution = replicationSolutions.RemoveSolutionFromHead2();
+			Solution solution = replicationSolutions.RemoveSolutionFromHead();
 			solution.setEvaluationIndex(num);
 			evaluatingSolutions[num.Value] = solution;
 			return new com.qualavan.optquest.COptQuestSolution(solution);
@@ -92,7 +92,7 @@ namespace Optimization
 			}
 
 			solution.completeEvaluation();
-			evaluatingSolutions[solution.getParallelIndex().Value] = null;
+			evaluatingSolutions[solution.getEvaluationIndex().Value] = null;
 			Solution val = null;
 			replicatingSolutions.TryGetValue(solution.getIteration(), out val);
 			if (val == null)
@@ -101,7 +101,7 @@ namespace Optimization
 				val = solution;
 			}
 
-			val.aggregrateReplicationSolutions(solution);
+			val.aggregateReplicationSolutions(solution);
 			if (IsReplicationComplete(val))
 			{
 				val.setEvaluated();

@@ -11,16 +11,16 @@ namespace Optimization
         protected internal bool isPaused;
         protected internal com.qualavan.optquest.COptQuestSearchParameters searchParameters;
         protected internal VariableClassifier variables;
-        internal SearchState searchState;
-        internal EnumerationState moveTracker;
+        internal SelectionRepairState searchState;
+        internal EnumerationState enumerationState;
         internal RandomGenerator randomSource;
-        internal PopulationData sequenceGenerator;
-        internal RegressionState resultCache;
-        internal KrigingData primaryLimit;
+        internal PopulationData populationData;
+        internal RegressionState regressionState;
+        internal KrigingData krigingData;
         internal KrigingData secondaryLimit;
         protected internal bool isConverged;
-        protected internal bool isSuspended;
-        protected internal bool isPendingRestart;
+        protected internal bool isSeeded;
+        protected internal bool isEnumerating;
         protected internal int precisionStep;
         protected internal int stagnationLimit = -1;
         private int stagnationCount;
@@ -49,13 +49,13 @@ namespace Optimization
             historyPool = new SolutionList();
             solutionPool = new ReferenceSetManager(definition);
 
-            searchState = new SearchState();
-            moveTracker = new EnumerationState();
-            moveTracker.IsEnabled = allVariablesValid;
+            searchState = new SelectionRepairState();
+            enumerationState = new EnumerationState();
+            enumerationState.IsEnabled = allVariablesValid;
             randomSource = new RandomGenerator();
-            sequenceGenerator = new PopulationData(randomSource);
-            resultCache = new RegressionState();
-            primaryLimit = new KrigingData(optQuestLicense);
+            populationData = new PopulationData(randomSource);
+            regressionState = new RegressionState();
+            krigingData = new KrigingData(optQuestLicense);
             secondaryLimit = new KrigingData(optQuestLicense);
         }
         internal virtual SolutionList GetHistoryPool () {
@@ -73,12 +73,12 @@ namespace Optimization
 
         protected internal virtual void ResetSearchFlags ()
         {
-            isPendingRestart = false;
-            isSuspended = false;
-            if (moveTracker != null)
+            isEnumerating = false;
+            isSeeded = false;
+            if (enumerationState != null)
             {
-                moveTracker.IsInitialized = false;
-                moveTracker.Indices = null;
+                enumerationState.IsInitialized = false;
+                enumerationState.Indices = null;
             }
         }
 
@@ -322,7 +322,7 @@ namespace Optimization
             {
                 if (definition.SearchParameters.generateNewSolutions)
                 {
-                    if (!definition.ResetRequested || !definition.PreferSingleThread)
+                    if (!definition.SolvedByLinearProgram || !definition.StopOnSuccessfulMILP)
                     {
                         OnStart();
                     }
@@ -366,34 +366,34 @@ namespace Optimization
                     algorithm = 0;
                 }
 
-                if (algorithm < definition.Config.StepCountsA.Length)
+                if (algorithm < definition.SolutionStatistics.AlgorithmSolutionCounts.Length)
                 {
-                    definition.Config.StepCountsA[algorithm]++;
+                    definition.SolutionStatistics.AlgorithmSolutionCounts[algorithm]++;
                     if (info.position >= 0)
                     {
-                        definition.Config.StepCountsB[algorithm]++;
+                        definition.SolutionStatistics.AlgorithmReferenceSetCounts[algorithm]++;
                     }
                     if (isNewBest)
                     {
-                        definition.Config.StepCountsC[algorithm]++;
+                        definition.SolutionStatistics.AlgorithmNewBestCounts[algorithm]++;
                     }
                 }
 
-                int partialAlgorithm = info.GetParentAlgorithm() - 1000;
+                int partialAlgorithm = info.GetPartialAlgorithm() - 1000;
                 if (partialAlgorithm < 0)
                 {
                     partialAlgorithm = 0;
                 }
-                if ((partialAlgorithm > 0) && (partialAlgorithm < definition.Config.SlotCountsA.Length))
+                if ((partialAlgorithm > 0) && (partialAlgorithm < definition.SolutionStatistics.ModifierSolutionCounts.Length))
                 {
-                    definition.Config.SlotCountsA[partialAlgorithm]++;
+                    definition.SolutionStatistics.ModifierSolutionCounts[partialAlgorithm]++;
                     if (info.position >= 0)
                     {
-                        definition.Config.SlotCountsB[partialAlgorithm]++;
+                        definition.SolutionStatistics.ModifierReferenceSetCounts[partialAlgorithm]++;
                     }
                     if (isNewBest)
                     {
-                        definition.Config.SlotCountsC[partialAlgorithm]++;
+                        definition.SolutionStatistics.ModifierNewBestCounts[partialAlgorithm]++;
                     }
                 }
             }

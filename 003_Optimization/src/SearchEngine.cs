@@ -12,15 +12,15 @@ namespace Optimization {
 	    internal int RandomSeed = 13171191;
 
 	    internal static System.String Version = "9.1.1.5";
-	    internal static bool LogEnabled = true;
+	    internal static bool DiagnosticsHidden = true;
 	    private bool gateCreated = false;
 	    private ProblemModel userModel = null;
 	    private System.Int32 evaluatorCount = - 1;
 	    internal SearchEngine.SearchModeKind SearchMode;
 	    private bool evaluatorCountSet = false;
 	    private bool semaphoreDisabled = false;
-	    private bool secondaryMode = false;
-	    internal long StartTicks;
+	    private bool batchMode = false;
+	    internal long TabuRepairMilliseconds;
 	    private bool terminating;
 	    private bool stopRequested;
 	    private bool pauseRequested;
@@ -29,7 +29,7 @@ namespace Optimization {
 
 	    internal System.Int32 NextConstraintID = 1;
 
-	    internal bool UseSeedSolution = false;
+	    internal bool UserControlledStop = false;
 
 	    /// <summary>
 	    /// A structure to hold the selection groups from your problem.
@@ -90,7 +90,7 @@ namespace Optimization {
 	    /// <summary>
 	    /// A structure to hold the best solutions found from the run.
 	    /// </summary>
-	    internal System.Collections.Generic.IList<Solution> Solutions = new System.Collections.Generic.List<Solution>();
+	    internal System.Collections.Generic.IList<Solution> PendingSuggestedSolutions = new System.Collections.Generic.List<Solution>();
 
 	    /// <summary>
 	    /// The number of iterations to perform.  The
@@ -116,11 +116,11 @@ namespace Optimization {
 
 	    internal COptQuestDiscountRateVariable DiscountRateVariable;
 
-	    internal bool IsWarmStarted = false;
+	    internal bool HasDiscountRateVariable = false;
 
-	    internal bool IsRestarted = false;
+	    internal bool UserControlledVariableConstraint = false;
 
-	    internal bool AllowRestart = true;
+	    internal bool AllowAutoStop = true;
 
 	    private SolutionManager2 suggestedSolutions;
 
@@ -149,8 +149,8 @@ namespace Optimization {
 
 	    public System.Int32 CurrentIteration = - 1;
 
-	    internal System.Boolean IsRestartPending;
-	    internal System.Boolean IsStarted;
+	    internal System.Boolean IsSearchAlgorithmFinished;
+	    internal System.Boolean IsEnumerationComplete;
 	    private System.Boolean linearChecked;
 	    private System.Boolean isLinear;
 
@@ -163,15 +163,15 @@ namespace Optimization {
 	    private System.Int32 terminationReason;
 
 	    internal CsvSolutionLogger SolutionLogger;
-	    internal System.Int32 SearchDepthLimit = 21212;
+	    internal System.Int32 PermutationSeed = 21212;
 	    internal const int PriorityLevels = 2;
-	    internal bool IsFreshSearch;
+	    internal bool UseReplications;
 
 	    private ReplicationSettings replicationSettings;
 	    private int licenseId;
 	    private int completionOrder;
-	    internal SolutionStatistics Config = new SolutionStatistics();
-	    internal System.String Tag;
+	    internal SolutionStatistics SolutionStatistics = new SolutionStatistics();
+	    internal System.String RunName;
 	    private bool hasEqualityConstraint = false;
 	    private System.Collections.Generic.IDictionary<string, object> userData = new System.Collections.Generic.Dictionary<string, object>(0);
 	    private bool useInfeasibilityIndex = false;
@@ -181,21 +181,21 @@ namespace Optimization {
 	    internal bool IsFixedRange = false;
 	    internal int LowerBound = - 1;
 	    internal int UpperBound = - 1;
-	    private SearchState runStatistics;
+	    private SelectionRepairState selectionRepairState;
 	    private const int defaultLimit = 50;
 	    private SolutionManagerBase solutionManager;
-	    private SearchAlgorithm workerFactory;
+	    private SearchAlgorithm searchAlgorithm;
 	    internal SolutionHistory Archive;
 	    internal ObjectiveEvaluator Evaluator;
 	    internal bool IsRefreshed;
-	    public bool ResetRequested = false;
-	    public bool PreferSingleThread = false;
+	    public bool SolvedByLinearProgram = false;
+	    public bool StopOnSuccessfulMILP = false;
 	    internal bool UseGreedy = false;
 	    internal bool AllowNonEnumeration = true;
 	    internal bool UseResourceMapping = false;
 	    internal bool AllBinary = false;
-	    internal bool UseExtendedSearch = false;
-	    internal bool IsEvaluationPaused = false;
+	    internal bool CannotGenerateAsTerminationReason = false;
+	    internal bool UseEnglishOnly = false;
 
 	    internal System.Int32 VariableThreshold = - 1;
 
@@ -217,7 +217,7 @@ namespace Optimization {
 			SearchParameters = search;
 			replicationSettings = new ReplicationSettings(this);
 			RandomSource = new RandomGenerator(RandomSeed);
-			runStatistics = new SearchState();
+			selectionRepairState = new SelectionRepairState();
 		}
 
 	    private void CreateGate()
@@ -276,13 +276,13 @@ namespace Optimization {
 		{
 			return semaphoreDisabled;
 		}
-		internal virtual void SetSecondaryMode(bool onOff)
+		internal virtual void SetBatchMode(bool onOff)
 		{
-			secondaryMode = onOff;
+			batchMode = onOff;
 		}
-		internal virtual bool IsSecondaryMode()
+		internal virtual bool IsBatchMode()
 		{
-			return secondaryMode;
+			return batchMode;
 		}
 		public virtual ReplicationSettings GetReplicationSettings()
 		{
@@ -292,9 +292,9 @@ namespace Optimization {
 		{
 			return hasEqualityConstraint;
 		}
-		internal virtual SearchState GetRunStatistics()
+		internal virtual SelectionRepairState GetSelectionRepairState()
 		{
-			return runStatistics;
+			return selectionRepairState;
 		}
 		internal virtual SolutionManagerBase GetSolutionSource()
 		{
@@ -387,7 +387,7 @@ namespace Optimization {
 
 		private bool RequiresBoundTightening()
 		{
-			if (IsLinearProblem() && PreferSingleThread)
+			if (IsLinearProblem() && StopOnSuccessfulMILP)
 				return false;
 			return true;
 		}
@@ -486,7 +486,7 @@ namespace Optimization {
 		{
 			return variableList[varId];
 		}
-		internal virtual void AddVariable2(COptQuestVariable variable)
+		internal virtual void AddVariable(COptQuestVariable variable)
 		{
 			variableList.Add(variable);
 			if (variable is COptQuestEnumerationVariable)
@@ -843,17 +843,17 @@ namespace Optimization {
 		/// <returns>True - if the removal is successful.</returns>
 		internal virtual bool RemoveConstraint(COptQuestStringConstraint stringConstraint)
 		{
-			bool rtn = StringConstraints.Remove(stringConstraint);
+			bool removed = StringConstraints.Remove(stringConstraint);
 			// the constraints of an or of clauses are held by its or constraint
 			if (stringConstraint.getOrConstraint() != null)
 				return RemoveConstraint(stringConstraint.getOrConstraint());
 			for (System.Int32 i = 0; i < stringConstraint.getNumberOfConstraints(); i++)
 			{
 				RemoveConstraint(stringConstraint.getConstraintAt(i));
-				rtn = true;
+				removed = true;
 			}
 
-			if (rtn)
+			if (removed)
 				return true;
 			else
 			{
@@ -883,17 +883,17 @@ namespace Optimization {
 		/// </summary>
 		internal virtual void SimplifyConstraints()
 		{
-			ConstraintReducer reg = new ConstraintReducer(this);
+			ConstraintReducer reducer = new ConstraintReducer(this);
 
 			// we need to keep track of the temp constraints
 			temporaryConstraints = new System.Collections.Generic.List<COptQuestConstraint>();
 
 			// create some structures for holding information
-			System.Collections.Generic.IList<COptQuestConstraint> newValue = new System.Collections.Generic.List<COptQuestConstraint>();
+			System.Collections.Generic.IList<COptQuestConstraint> reducedConstraints = new System.Collections.Generic.List<COptQuestConstraint>();
 
-			reg.Reduce(linearConstraints, newValue, temporaryConstraints);
+			reducer.Reduce(linearConstraints, reducedConstraints, temporaryConstraints);
 
-			linearConstraints = newValue;
+			linearConstraints = reducedConstraints;
 		}
 
 		internal virtual System.Collections.Generic.IList<COptQuestOrRequirement> GetOrRequirements()
@@ -967,7 +967,7 @@ namespace Optimization {
 
 			if ((GetConstraintCount() > 0) || (GetOrConstraintCount() > 0))
 			{
-				if (!IsLinearProblem() || (!PreferSingleThread))
+				if (!IsLinearProblem() || (!StopOnSuccessfulMILP))
 				{
 					CheckBounds(true);
 				}
@@ -1022,7 +1022,7 @@ namespace Optimization {
 			 return solutionManager.FindDuplicate(newSol , precision);
 		}
 
-	    internal virtual int GetSolutionIndex(Solution sol)
+	    internal virtual int CountMatchingSolutions(Solution sol)
 	    {
 	        return solutionManager.CountMatching(sol);
 	    }
@@ -1032,7 +1032,7 @@ namespace Optimization {
 	    /// </summary>
 	    internal virtual void SelectSolutionSource(OptimizationWrapper.RunPhase solutionSource)
 		{
-			if (!IsFreshSearch)
+			if (!UseReplications)
 			{
 				replicationSettings = new ReplicationSettings(this);
 				replicationSettings.SetMinReplications(1);
@@ -1051,7 +1051,7 @@ namespace Optimization {
 			}
 			else if (solutionSource == OptimizationWrapper.RunPhase.Replications)
 			{
-				if (secondaryMode)
+				if (batchMode)
 				{
 					solutionManager = new StreamingReplicationManager(this);
 				}
@@ -1116,7 +1116,7 @@ namespace Optimization {
 		/// </param>
 		/// <returns> 
 		/// </returns>
-		internal virtual bool DeleteSolution(int n)
+		internal virtual bool IsArchivedSolutionFeasible(int n)
 		{
 			if (Archive == null)
 				return false;
@@ -1132,11 +1132,11 @@ namespace Optimization {
 		internal virtual void RelaxRequirement(COptQuestRequirement requirement)
 		{
 			System.Collections.IEnumerator reqIt = requirementList.GetEnumerator();
-			COptQuestRequirement noConReq;
+			COptQuestRequirement listedRequirement;
 			while (reqIt.MoveNext())
 			{
-				noConReq = (COptQuestRequirement) reqIt.Current;
-				if (requirement == noConReq)
+				listedRequirement = (COptQuestRequirement) reqIt.Current;
+				if (requirement == listedRequirement)
 				{
 					requirement.SetLowerBound(System.Double.MinValue);
 					requirement.SetUpperBound(System.Double.MaxValue);
@@ -1159,12 +1159,12 @@ namespace Optimization {
 		/// </summary>
 		internal virtual void ResetVariables()
 		{
-			System.Collections.IEnumerator dirt = GetVariables().GetEnumerator();
+			System.Collections.IEnumerator variables = GetVariables().GetEnumerator();
 			COptQuestVariable var;
 
-			while (dirt.MoveNext())
+			while (variables.MoveNext())
 			{
-				var = (COptQuestVariable) dirt.Current;
+				var = (COptQuestVariable) variables.Current;
 
 				if (var is COptQuestUserControlledVariable)
 					continue;
@@ -1292,11 +1292,11 @@ namespace Optimization {
 
 			bool onlySmallBinaries = true;
 			bool onlySmallInts = true;
-			bool cp = true;
-			bool resmap = true;
-			bool resmapGreater = true;
+			bool fitsSelectionHeuristic = true;
+			bool resourceMappingLess = true;
+			bool resourceMappingGreater = true;
 			bool containsEnumerationVars = false;
-			bool sp = true;
+			bool noLinearConstraints = true;
 
 			// get the information about the constraints
 			System.Collections.IEnumerator constraints = GetConstraints().GetEnumerator();
@@ -1315,29 +1315,29 @@ namespace Optimization {
 				if (con is COptQuestEQConstraint)
 					hasEqualityConstraint = true;
 
-				System.Collections.IEnumerator varIt = con.getConstraintVariables().GetEnumerator();
-				ConstraintTerm ev;
-				COptQuestVariable q1;
+				System.Collections.IEnumerator varIt = con.getTerms().GetEnumerator();
+				ConstraintTerm term;
+				COptQuestVariable variable;
 				while (varIt.MoveNext()) {
-					ev = ((ConstraintTerm) varIt.Current);
+					term = ((ConstraintTerm) varIt.Current);
 					// get the variable to check its type
-					q1 = ev.getVariable();
+					variable = term.getVariable();
 
 					// set the variable as being in a constraint
-					q1.setInConstraint(true);
-					if (!q1.isZeroOne()) {
+					variable.setInConstraint(true);
+					if (!variable.isZeroOne()) {
 						onlySmallBinaries = false;
 					}
-					if (q1 is COptQuestEnumerationVariable) {
+					if (variable is COptQuestEnumerationVariable) {
 						containsEnumerationVars = true;
 					}
-					if (!q1.isZeroOne() && !q1.isEnumerable()) {
+					if (!variable.isZeroOne() && !variable.isEnumerable()) {
 						onlySmallInts = false;
 					}
 
 
 					// determine what type of coefficient it has.  1) +1, 2) -1, 3) positive, 4) negative.
-					double coef = ev.getCoefficient();
+					double coef = term.getCoefficient();
 					if (IsNear(coef , 1))
 					{
 						numOnes++;
@@ -1425,18 +1425,18 @@ namespace Optimization {
 				// which conditions hold for the selection heuristic?
 				if ((con.getClassification() != 31) && (con.getClassification() != 22) && (con.getClassification() != 11) && (con.getClassification() != 12))
 				{
-					cp = false;
+					fitsSelectionHeuristic = false;
 				}
-				sp = false;
+				noLinearConstraints = false;
 
 				// can we do resource mapping
 				if (con.getClassification() != 31)
 				{
-					resmap = false;
+					resourceMappingLess = false;
 				}
 				if (con.getClassification() != 32)
 				{
-					resmapGreater = false;
+					resourceMappingGreater = false;
 				}
 			} // check next constraint
 
@@ -1470,7 +1470,7 @@ namespace Optimization {
 				if (SearchParameters.bMPICKNHEURISTIC == true)
 					UsePickNHeuristic = true;
 			}
-			else if (((orConsSatDefs && onlySmallBinaries)) && cp && (!HasVariableStrings()))
+			else if (((orConsSatDefs && onlySmallBinaries)) && fitsSelectionHeuristic && (!HasVariableStrings()))
 			{
 		        if ((GetConstraintCount() == 1) && (GetOrConstraintCount() == 0) && onlySmallBinaries && (linearConstraints[0].getClassification() == 22))
                 {
@@ -1486,7 +1486,7 @@ namespace Optimization {
 			{
 				UseTabuHeuristic = true;
 			}
-			else if (SearchParameters.bRESOURCEMAPPING && (resmap || resmapGreater || sp))
+			else if (SearchParameters.bRESOURCEMAPPING && (resourceMappingLess || resourceMappingGreater || noLinearConstraints))
 			{
 				UseResourceMapping = true;
 			}
@@ -1663,14 +1663,14 @@ namespace Optimization {
 			double scoreByIteration = System.Double.NaN;
 
 			// Stop when we get past the given iteration number to compare.
-			for (System.Collections.IEnumerator sorts = solutionRecords.GetEnumerator(); sorts.MoveNext(); )
+			for (System.Collections.IEnumerator records = solutionRecords.GetEnumerator(); records.MoveNext(); )
 			{
-				SearchEngine.SolutionRecord sort = (SearchEngine.SolutionRecord) sorts.Current;
-				if (sort.GetIteration() > compareIteration)
+				SearchEngine.SolutionRecord record = (SearchEngine.SolutionRecord) records.Current;
+				if (record.GetIteration() > compareIteration)
 					break; // stop searching this list
 
 				// record the objective for this iteration
-				scoreByIteration = sort.GetObjectiveValue();
+				scoreByIteration = record.GetObjectiveValue();
 			}
 			return scoreByIteration;
 		}
@@ -1678,20 +1678,20 @@ namespace Optimization {
 
 		internal virtual void ResetSearch(bool resetSolutions)
 		{
-			IsStarted = false;
-			IsRestartPending = false;
+			IsEnumerationComplete = false;
+			IsSearchAlgorithmFinished = false;
 			CachedCombinationCount = - 1;
 
             IsRefreshed = false;
-            ResetRequested = false;
+            SolvedByLinearProgram = false;
 
-			workerFactory.ResetSearchFlags();
+			searchAlgorithm.ResetSearchFlags();
 
 			if (resetSolutions)
 			{
 				suggestedSolutions.Trim(0);
 				unevaluatedSolutions.Trim(0);
-				workerFactory.RestartPool();
+				searchAlgorithm.RestartPool();
 			}
 		}
 
@@ -1703,7 +1703,7 @@ namespace Optimization {
 			suggestedSolutions.Trim(0);
 			unevaluatedSolutions.Trim(0);
 
-			workerFactory.OnFinish();
+			searchAlgorithm.OnFinish();
 		}
 
 		/// <summary> Converts the exclusive ranges of the variables into Or constraints of the form
@@ -1738,11 +1738,11 @@ namespace Optimization {
 								{
 										orCon = new COptQuestOrConstraint(var.GetName());
 										lc = new COptQuestLEConstraint(var.GetExclusiveLowerBoundAt(i));
-										lc.addVariableForExclusive(var, 1);
+										lc.AddVariable(var, 1);
 										lc.setCreatedByExclusiveRange(true, variableIsEnum);
 										orCon.AddConstraint(lc);
 										gc = new COptQuestGEConstraint(var.GetExclusiveUpperBoundAt(i));
-										gc.addVariableForExclusive(var, 1);
+										gc.AddVariable(var, 1);
 										gc.setCreatedByExclusiveRange(true, variableIsEnum);
 										orCon.AddConstraint(gc);
 										orConstraintList.Add(orCon);
@@ -1986,9 +1986,9 @@ namespace Optimization {
 		}
 		private void CheckBounds(bool bFirstCheck)
 		{
-			NetlipBoundTightener cuTempCheckpointMapper = new NetlipBoundTightener(this, "tempMapper");
-			cuTempCheckpointMapper.Initialize();
-			if (bFirstCheck && ((cuTempCheckpointMapper.IsConstraintFeasible() == false)))
+			NetlipBoundTightener boundTightener = new NetlipBoundTightener(this, "tempMapper");
+			boundTightener.Initialize();
+			if (bFirstCheck && ((boundTightener.IsConstraintFeasible() == false)))
 			{
 				terminationReason = 12;
 				throw new COptQuestException(-1201);
@@ -1996,10 +1996,10 @@ namespace Optimization {
 
 			if (RequiresBoundTightening() || HasVariableStrings())
 			{
-				cuTempCheckpointMapper.TightenBounds();
+				boundTightener.TightenBounds();
 			}
 
-			cuTempCheckpointMapper = null;
+			boundTightener = null;
 		}
 
 		private void PrintLargeProblemInfo()
@@ -2049,24 +2049,24 @@ namespace Optimization {
 			return objective is COptQuestFrontierMultiObjective;
 		}
 
-		internal virtual bool HasPendingSolutions()
+		internal virtual bool IsLargeParallel()
 		{
 			return solutionManager.IsLargeParallel();
 		}
 
-		internal virtual SearchAlgorithm GetWorkerFactory()
+		internal virtual SearchAlgorithm GetSearchAlgorithm()
 		{
-			return workerFactory;
+			return searchAlgorithm;
 		}
 
-		internal virtual bool HasWorkerFactory()
+		internal virtual bool HasSearchAlgorithm()
 		{
-			return workerFactory != null;
+			return searchAlgorithm != null;
 		}
 
-		internal virtual void SetWorkerFactory(SearchAlgorithm factory)
+		internal virtual void SetSearchAlgorithm(SearchAlgorithm factory)
 		{
-			workerFactory = factory;
+			searchAlgorithm = factory;
 		}
 
 		/// <summary> returns if there are some requirements without user-controlled variables</summary>

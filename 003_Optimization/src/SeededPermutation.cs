@@ -12,11 +12,11 @@ namespace Optimization
 	/// </summary>
 	internal class SeededPermutation : RandomGenerator
 	{
-		private int preLB;
-		private int preUB;
-		private int ptr;
+		private int lowerBound;
+		private int upperBound;
+		private int cyclePosition;
 		private int[] array;
-		private int[] randomArray;
+		private int[] permutation;
 		private int size;
 
 		/// <summary>
@@ -61,7 +61,7 @@ namespace Optimization
 				temp[i - beg] = values[i];
 			}
 
-			this.Reset(beg, end);
+			this.InitRandom(beg, end);
 			for (i = beg; i <= end; i++)
 			{
 				tempI = this.DrawRandom();
@@ -77,7 +77,7 @@ namespace Optimization
 		/// </summary>
 		/// <param name="min">lower bound of the range of integers</param>
 		/// <param name="max">upper bound of the range of integers</param>
-		internal virtual void Reset(int min, int max)
+		internal virtual void InitRandom(int min, int max)
 		{
 			size = max - min + 1;
 			array = new int[size];
@@ -86,8 +86,8 @@ namespace Optimization
 				array[i -min] = i;
 			}
 			// We don't change values of randomArray[]
-			preLB = min;
-			preUB = max;
+			lowerBound = min;
+			upperBound = max;
 		}
 		/// <summary>
 		/// This method draws the next element in the random sequence,
@@ -99,19 +99,19 @@ namespace Optimization
 		internal virtual int DrawRandom()
 		{
 		int p;
-		int storeArray;
+		int drawnValue;
 
 			if (size <= 0)
 			{
 				// No random value to generate.
-				return preLB -1;
+				return lowerBound -1;
 			}
 
 			 p = this.NextInt(0, size - 1);
-			 storeArray = array[p];
+			 drawnValue = array[p];
 			 array[p] = array[size - 1];
 			 size = size - 1;
-			 return storeArray;
+			 return drawnValue;
 		}
 		/// <summary>
 		/// This method builds a random permutation of all values
@@ -124,24 +124,24 @@ namespace Optimization
 		{
 			size = max - min + 1;
 			array = new int[size];
-			randomArray = new int[size];
+			permutation = new int[size];
 
 			for (int i = min; i <= max; i++)
 			{
 				array[i -min] = i;
 			}
-			preLB = min;
-			preUB = max;
+			lowerBound = min;
+			upperBound = max;
 
 			//construct the permutation
 			for (int i = min; i <= max; i++)
 			{
 				int p = this.NextInt(0,size-1);
-				randomArray[i -min] = array[p];
+				permutation[i -min] = array[p];
 				array[p] = array[size - 1];
 				size = size - 1;
 			}
-			ptr = -1;
+			cyclePosition = -1;
 		}
 		/// <summary>
 		/// This method returns the next value in the
@@ -150,13 +150,13 @@ namespace Optimization
 		/// <returns>the next value of the permutation</returns>
 		internal virtual int NextCycled()
 		{
-			ptr++;
-			if (ptr > preUB - preLB)
+			cyclePosition++;
+			if (cyclePosition > upperBound - lowerBound)
 			{
 				// start a new cycle
-				ptr = 0;
+				cyclePosition = 0;
 			}
-			return randomArray[ptr];
+			return permutation[cyclePosition];
 		}
 	}
 }

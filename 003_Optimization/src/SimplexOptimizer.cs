@@ -17,7 +17,7 @@ namespace Optimization
         {
         }
 
-        override protected internal bool TryGenerate()
+        override protected internal bool IsEnabled()
         {
             return true;
         }
@@ -31,13 +31,13 @@ namespace Optimization
         /// </summary>
         public override void Generate()
         {
-            if (!TryGenerate())
+            if (!IsEnabled())
             {
                 return;
             }
 
-            SimplexState searchParameters = (SimplexState)ownerSearch;
-            if (searchParameters.Variables.Count <= 0)
+            SimplexState state = (SimplexState)ownerSearch;
+            if (state.Variables.Count <= 0)
             {
                 return;
             }
@@ -46,31 +46,31 @@ namespace Optimization
             do
             {
                 //Calculate result, if needed.
-                if ((searchParameters.CurrentSolution != null) && searchParameters.CurrentSolution.isEvaluated())
+                if ((state.CurrentSolution != null) && state.CurrentSolution.isEvaluated())
                 {
                     double tempObjVal = 0;
-                    if (searchParameters.IsMinimizing)
+                    if (state.IncludeObjective)
                     {
                         if (definition.GetObjective().IsMinimize())
                         {
-                            tempObjVal = tempObjVal + searchParameters.CurrentSolution.getObjectiveValue();
+                            tempObjVal = tempObjVal + state.CurrentSolution.getObjectiveValue();
                         }
                         else
                         {
-                            tempObjVal = tempObjVal - searchParameters.CurrentSolution.getObjectiveValue();
+                            tempObjVal = tempObjVal - state.CurrentSolution.getObjectiveValue();
                         }
                     }
 
                     /* calc a temp reqError that excludes the objective function */
                     double tempReqError = 0.0;
-                    if (searchParameters.HasRequirements)
+                    if (state.HasRequirements)
                     {
                         COptQuestRequirement req;
                         double value;
                         for (int i = 0; i < definition.GetRequirements().Count; i++)
                         {
                             req = definition.GetRequirements()[i];
-                            value = searchParameters.CurrentSolution.getRequirementValue(req);
+                            value = state.CurrentSolution.getRequirementValue(req);
 
                             if (value > req.GetUpperBound() + 1e-05)
                             {
@@ -86,32 +86,32 @@ namespace Optimization
 
                     //Stop if the requirements are included, the objective is not,
                     //and there is no requirement error left
-                    if (searchParameters.HasRequirements
-                      && !searchParameters.IsMinimizing
+                    if (state.HasRequirements
+                      && !state.IncludeObjective
                       && SearchEngine.IsNear(tempReqError, 0))
                     {
                         break;
                     }
 
-                    searchParameters.Objective = tempObjVal + tempReqError;
+                    state.Objective = tempObjVal + tempReqError;
                     //Update the vertex in place
-                    nm_sUpdateHighest(searchParameters.Objective, searchParameters.CurrentSolution);
+                    UpdateVertexValue(state.Objective, state.CurrentSolution);
                 }//Result is now calculated
 
                 //Setup state for a new phase
-                newSolution = new Solution(definition, searchParameters.BaseSolution);
+                newSolution = new Solution(definition, state.BaseSolution);
                 //Next_Phase_Search should return true if it succeeds
-                if (!nm_sNextPhaseSearch(searchParameters.Objective, newSolution, searchParameters.BaseSolution))
+                if (!NextPhaseSearch(state.Objective, newSolution, state.BaseSolution))
                 {
                     break;
                 }
                 SolutionInfo solInfo = new SolutionInfo(48);
-                solInfo.AddPathIteration(searchParameters.BaseSolution.getIteration());
+                solInfo.AddPathIteration(state.BaseSolution.getIteration());
                 newSolution.setSolutionInfo(solInfo);
-                searchParameters.IterationCount++;
-                searchParameters.CurrentSolution = newSolution;
+                state.IterationCount++;
+                state.CurrentSolution = newSolution;
             }
-            while (TryAddSolution(newSolution) && searchParameters.CurrentSolution != null && searchParameters.CurrentSolution.isEvaluated());
+            while (TryAddSolution(newSolution) && state.CurrentSolution != null && state.CurrentSolution.isEvaluated());
         }
 
         /// <summary>
@@ -119,32 +119,32 @@ namespace Optimization
         /// @param result The evaluated result
         /// @param newSolution The solution to update
         /// </summary>
-        private void nm_sUpdateHighest(double result, Solution newSolution)
+        private void UpdateVertexValue(double result, Solution newSolution)
         {
-            SimplexState searchParameters = (SimplexState)ownerSearch;
-            switch (searchParameters.State)
+            SimplexState state = (SimplexState)ownerSearch;
+            switch (state.State)
             {
                 case SimplexState.StateSeedVertices:
-                    if (searchParameters.PerturbIndex < 0)
+                    if (state.PerturbIndex < 0)
                     {
                         break;
                     }
                     //Update value to the vertex
-                    searchParameters.VertexValues[searchParameters.PerturbIndex] = result;
+                    state.VertexValues[state.PerturbIndex] = result;
                     break;
 
                 case SimplexState.StateShrink:
-                    if (searchParameters.ShrinkIndex < 0)
+                    if (state.ShrinkIndex < 0)
                     {
                         break;
                     }
-                    searchParameters.VertexValues[searchParameters.ShrinkIndex] = result;
+                    state.VertexValues[state.ShrinkIndex] = result;
                     break;
 
                 case SimplexState.StateReflect:
                 case SimplexState.StateExpand:
                 case SimplexState.StateContract:
-                    nm_sUpdatePoint(searchParameters.HighIndex, result, newSolution, searchParameters.SumSolution);
+                    ReplaceVertexIfBetter(state.HighIndex, result, newSolution, state.SumSolution);
                     break;
 
                 default:
@@ -160,139 +160,139 @@ namespace Optimization
         /// @param originalSolution The original solution
         /// @return Whether or not a new solution was produced.
         /// </summary>
-        private bool nm_sNextPhaseSearch(double ytry, Solution newSolution, Solution originalSolution)
+        private bool NextPhaseSearch(double ytry, Solution newSolution, Solution originalSolution)
         {
-            SimplexState searchParameters = (SimplexState)ownerSearch;
+            SimplexState state = (SimplexState)ownerSearch;
 
             do
             {
-                switch (searchParameters.State)
+                switch (state.State)
                 {
                     // Initial phase, start seeding the vertices.
                     case SimplexState.StateStart:
-                        searchParameters.State = SimplexState.StateSeedVertices;
-                        searchParameters.PerturbIndex = -1;
-                        if (nm_SeedNextVertex(newSolution, originalSolution))
+                        state.State = SimplexState.StateSeedVertices;
+                        state.PerturbIndex = -1;
+                        if (SeedNextVertex(newSolution, originalSolution))
                         {
                             return true;
                         }
                         break;
 
                     case SimplexState.StateSeedVertices:
-                        if (nm_SeedNextVertex(newSolution, originalSolution))
+                        if (SeedNextVertex(newSolution, originalSolution))
                         {
                             return true;
                         }
                         break;
 
                     case SimplexState.StateSort:
-                        if (searchParameters.IterationCount >= searchParameters.MaxIterations)
+                        if (state.IterationCount >= state.MaxIterations)
                         {
-                            newSolution.copyValuesFrom(searchParameters.Simplex[0]);
-                            searchParameters.State = SimplexState.StateDone;
+                            newSolution.copyValuesFrom(state.Simplex[0]);
+                            state.State = SimplexState.StateDone;
                             break;
                         }
 
-                        searchParameters.LowIndex = 0;
+                        state.LowIndex = 0;
 
-                        if (searchParameters.VertexValues[0] > searchParameters.VertexValues[1])
+                        if (state.VertexValues[0] > state.VertexValues[1])
                         {
-                            searchParameters.NextHighIndex = 1;
-                            searchParameters.HighIndex = 0;
+                            state.NextHighIndex = 1;
+                            state.HighIndex = 0;
                         }
                         else
                         {
-                            searchParameters.NextHighIndex = 0;
-                            searchParameters.HighIndex = 1;
+                            state.NextHighIndex = 0;
+                            state.HighIndex = 1;
                         }
 
                         /*Find the lowest, highest and second highest vertices
                          * */
-                        for (int i = 0; i < searchParameters.Variables.Count + 1; i++)
+                        for (int i = 0; i < state.Variables.Count + 1; i++)
                         {
-                            if (searchParameters.VertexValues[i] <= searchParameters.VertexValues[searchParameters.LowIndex])
+                            if (state.VertexValues[i] <= state.VertexValues[state.LowIndex])
                             {
-                                searchParameters.LowIndex = i;
+                                state.LowIndex = i;
                             }
-                            if (searchParameters.VertexValues[i] > searchParameters.VertexValues[searchParameters.HighIndex])
+                            if (state.VertexValues[i] > state.VertexValues[state.HighIndex])
                             {
-                                searchParameters.NextHighIndex = searchParameters.HighIndex;
-                                searchParameters.HighIndex = i;
+                                state.NextHighIndex = state.HighIndex;
+                                state.HighIndex = i;
                             }
-                            else if (searchParameters.VertexValues[i] > searchParameters.VertexValues[searchParameters.NextHighIndex] && i != searchParameters.HighIndex)
+                            else if (state.VertexValues[i] > state.VertexValues[state.NextHighIndex] && i != state.HighIndex)
                             {
-                                searchParameters.NextHighIndex = i;
+                                state.NextHighIndex = i;
                             }
                         }
 
                         /*Algorithm terminating value based off of N.M algorithm itself and the tiny value is to ensure
                          * positiveness
                          * */
-                        if ((2 * Math.Abs(searchParameters.VertexValues[searchParameters.HighIndex] - searchParameters.VertexValues[searchParameters.LowIndex]) / (Math.Abs(searchParameters.VertexValues[searchParameters.HighIndex]) + Math.Abs(searchParameters.VertexValues[searchParameters.LowIndex]) + searchParameters.TinyValue)) < searchParameters.Tolerance)
+                        if ((2 * Math.Abs(state.VertexValues[state.HighIndex] - state.VertexValues[state.LowIndex]) / (Math.Abs(state.VertexValues[state.HighIndex]) + Math.Abs(state.VertexValues[state.LowIndex]) + state.TinyValue)) < state.Tolerance)
                         {
                             // Swap and exit
-                            double temp = searchParameters.VertexValues[0];
-                            searchParameters.VertexValues[0] = searchParameters.VertexValues[searchParameters.LowIndex];
-                            searchParameters.VertexValues[searchParameters.LowIndex] = temp;
-                            Solution swapTemp = searchParameters.Simplex[0];
-                            searchParameters.Simplex[0] = searchParameters.Simplex[searchParameters.LowIndex];
-                            searchParameters.Simplex[searchParameters.LowIndex] = swapTemp;
-                            newSolution.copyValuesFrom(searchParameters.Simplex[0]);
-                            searchParameters.State = SimplexState.StateDone;
+                            double temp = state.VertexValues[0];
+                            state.VertexValues[0] = state.VertexValues[state.LowIndex];
+                            state.VertexValues[state.LowIndex] = temp;
+                            Solution swapTemp = state.Simplex[0];
+                            state.Simplex[0] = state.Simplex[state.LowIndex];
+                            state.Simplex[state.LowIndex] = swapTemp;
+                            newSolution.copyValuesFrom(state.Simplex[0]);
+                            state.State = SimplexState.StateDone;
                             break;
                         }
 
                         /*Reflect the highest vertex through the centroid of the others
                          * */
-                        nm_RecomputeCentroid(newSolution, searchParameters.HighIndex, searchParameters.ReflectionFactor, searchParameters.SumSolution);
+                        MoveThroughCentroid(newSolution, state.HighIndex, state.ReflectionFactor, state.SumSolution);
 
-                        searchParameters.State = SimplexState.StateReflect;
+                        state.State = SimplexState.StateReflect;
                         return true;
 
                     // Check if reflect is better than the best, if it is try an expansion
                     // If it's not better than the second highest, try a contraction
                     case SimplexState.StateReflect:
-                        if (ytry <= searchParameters.VertexValues[searchParameters.LowIndex])
+                        if (ytry <= state.VertexValues[state.LowIndex])
                         {
-                            nm_RecomputeCentroid(newSolution, searchParameters.HighIndex, searchParameters.ExpansionFactor, searchParameters.SumSolution);
+                            MoveThroughCentroid(newSolution, state.HighIndex, state.ExpansionFactor, state.SumSolution);
 
-                            searchParameters.State = SimplexState.StateExpand;
+                            state.State = SimplexState.StateExpand;
                             return true;
                         }
 
-                        if (ytry >= searchParameters.VertexValues[searchParameters.NextHighIndex])
+                        if (ytry >= state.VertexValues[state.NextHighIndex])
                         {
-                            searchParameters.SavedObjective = searchParameters.VertexValues[searchParameters.HighIndex];
-                            nm_RecomputeCentroid(newSolution, searchParameters.HighIndex, searchParameters.ContractionFactor, searchParameters.SumSolution);
+                            state.SavedObjective = state.VertexValues[state.HighIndex];
+                            MoveThroughCentroid(newSolution, state.HighIndex, state.ContractionFactor, state.SumSolution);
 
-                            searchParameters.State = SimplexState.StateContract;
+                            state.State = SimplexState.StateContract;
                             return true;
                         }
 
-                        searchParameters.State = SimplexState.StateSort;
+                        state.State = SimplexState.StateSort;
                         break;
 
                     case SimplexState.StateExpand:
-                        searchParameters.State = SimplexState.StateSort;
+                        state.State = SimplexState.StateSort;
                         break;
 
                     // A successful contraction continues the search, otherwise shrink
                     case SimplexState.StateContract:
-                        if (searchParameters.Objective < searchParameters.SavedObjective)
+                        if (state.Objective < state.SavedObjective)
                         {
-                            searchParameters.State = SimplexState.StateSort;
+                            state.State = SimplexState.StateSort;
                             break;
                         }
-                        searchParameters.ShrinkIndex = -1;
-                        searchParameters.State = SimplexState.StateShrink;
-                        if (nm_ShrinkNextVertex(newSolution))
+                        state.ShrinkIndex = -1;
+                        state.State = SimplexState.StateShrink;
+                        if (ShrinkNextVertex(newSolution))
                         {
                             return true;
                         }
                         break;
 
                     case SimplexState.StateShrink:
-                        if (nm_ShrinkNextVertex(newSolution))
+                        if (ShrinkNextVertex(newSolution))
                         {
                             return true;
                         }
@@ -302,7 +302,7 @@ namespace Optimization
                         break;
                 }
             }
-            while (searchParameters.State == SimplexState.StateSort);
+            while (state.State == SimplexState.StateSort);
             return false;
         }
 
@@ -310,55 +310,55 @@ namespace Optimization
         /// Builds the next vertex of the simplex by moving a single variable.
         /// Once all vertices are built the vertex sums are computed.
         /// </summary>
-        private bool nm_SeedNextVertex(Solution newSolution, Solution originalSolution)
+        private bool SeedNextVertex(Solution newSolution, Solution originalSolution)
         {
-            SimplexState searchParameters = (SimplexState)ownerSearch;
+            SimplexState state = (SimplexState)ownerSearch;
 
-            if (searchParameters.PerturbIndex > 0 && searchParameters.PerturbIndex <= searchParameters.Variables.Count)
+            if (state.PerturbIndex > 0 && state.PerturbIndex <= state.Variables.Count)
             {
-                setOutOfBoundVariable(searchParameters.PerturbIndex - 1, originalSolution, newSolution);
+                CopyVariableValue(state.PerturbIndex - 1, originalSolution, newSolution);
             }
 
-            searchParameters.PerturbIndex++;
-            if (searchParameters.PerturbIndex > searchParameters.Variables.Count)
+            state.PerturbIndex++;
+            if (state.PerturbIndex > state.Variables.Count)
             {
                 /* compute the vertex sums */
-                for (int i = 0; i < searchParameters.Variables.Count; i++)
+                for (int i = 0; i < state.Variables.Count; i++)
                 {
-                    COptQuestVariable var = searchParameters.Variables[i];
+                    COptQuestVariable var = state.Variables[i];
 
                     double total = 0;
-                    for (int j = 0; j < searchParameters.Variables.Count + 1; j++)
+                    for (int j = 0; j < state.Variables.Count + 1; j++)
                     {
-                        total = total + searchParameters.Simplex[j].getVariableValue(var);
+                        total = total + state.Simplex[j].getVariableValue(var);
                     }
-                    searchParameters.SumSolution.setVariableValue(var, total);
+                    state.SumSolution.setVariableValue(var, total);
                 }
 
-                searchParameters.State = SimplexState.StateSort;
+                state.State = SimplexState.StateSort;
                 return false;
             }
 
             /* change the single variable for this vertex */
-            for (int i = 0; i < searchParameters.Variables.Count; i++)
+            for (int i = 0; i < state.Variables.Count; i++)
             {
-                if (i == searchParameters.PerturbIndex - 1)
+                if (i == state.PerturbIndex - 1)
                 {
-                    COptQuestVariable var = searchParameters.Variables[i];
+                    COptQuestVariable var = state.Variables[i];
                     double currentValue = newSolution.getVariableValue(var);
                     if (!SearchEngine.IsNear(currentValue, var.GetUpperBound()))
                     {
-                        currentValue = currentValue + var.getVarRange() / Math.Sqrt(searchParameters.Variables.Count);
+                        currentValue = currentValue + var.getVarRange() / Math.Sqrt(state.Variables.Count);
                     }
                     else
                     {
-                        currentValue = currentValue - var.getVarRange() / Math.Sqrt(searchParameters.Variables.Count);
+                        currentValue = currentValue - var.getVarRange() / Math.Sqrt(state.Variables.Count);
                     }
                     newSolution.setVariableValue(var, currentValue);
                 }
             }
 
-            searchParameters.Simplex[searchParameters.PerturbIndex] = newSolution;
+            state.Simplex[state.PerturbIndex] = newSolution;
             return true;
         }
 
@@ -366,46 +366,46 @@ namespace Optimization
         /// Moves the next vertex halfway towards the lowest vertex.
         /// Once all vertices are moved the vertex sums are computed again.
         /// </summary>
-        private bool nm_ShrinkNextVertex(Solution newSolution)
+        private bool ShrinkNextVertex(Solution newSolution)
         {
-            SimplexState searchParameters = (SimplexState)ownerSearch;
+            SimplexState state = (SimplexState)ownerSearch;
 
-            searchParameters.ShrinkIndex++;
-            while (searchParameters.ShrinkIndex < searchParameters.Variables.Count + 1)
+            state.ShrinkIndex++;
+            while (state.ShrinkIndex < state.Variables.Count + 1)
             {
-                if (searchParameters.ShrinkIndex != searchParameters.LowIndex)
+                if (state.ShrinkIndex != state.LowIndex)
                 {
-                    for (int i = 0; i < searchParameters.Variables.Count; i++)
+                    for (int i = 0; i < state.Variables.Count; i++)
                     {
-                        COptQuestVariable var = searchParameters.Variables[i];
-                        double value = 0.5 * (searchParameters.Simplex[searchParameters.ShrinkIndex].getVariableValue(var) + searchParameters.Simplex[searchParameters.LowIndex].getVariableValue(var));
-                        searchParameters.SumSolution.setVariableValue(var, value);
+                        COptQuestVariable var = state.Variables[i];
+                        double value = 0.5 * (state.Simplex[state.ShrinkIndex].getVariableValue(var) + state.Simplex[state.LowIndex].getVariableValue(var));
+                        state.SumSolution.setVariableValue(var, value);
                     }
-                    newSolution.copyValuesFrom(searchParameters.SumSolution);
-                    searchParameters.Simplex[searchParameters.ShrinkIndex] = newSolution;
-                    searchParameters.State = SimplexState.StateShrink;
+                    newSolution.copyValuesFrom(state.SumSolution);
+                    state.Simplex[state.ShrinkIndex] = newSolution;
+                    state.State = SimplexState.StateShrink;
                     return true;
                 }
-                searchParameters.ShrinkIndex++;
+                state.ShrinkIndex++;
             }
 
             /* compute the vertex sums */
-            for (int i = 0; i < searchParameters.Variables.Count; i++)
+            for (int i = 0; i < state.Variables.Count; i++)
             {
-                COptQuestVariable var = searchParameters.Variables[i];
+                COptQuestVariable var = state.Variables[i];
                 double total = 0;
-                for (int j = 0; j < searchParameters.Variables.Count + 1; j++)
+                for (int j = 0; j < state.Variables.Count + 1; j++)
                 {
-                    total = total + searchParameters.Simplex[j].getVariableValue(var);
+                    total = total + state.Simplex[j].getVariableValue(var);
                 }
-                searchParameters.SumSolution.setVariableValue(var, total);
+                state.SumSolution.setVariableValue(var, total);
             }
 
-            searchParameters.State = SimplexState.StateSort;
+            state.State = SimplexState.StateSort;
             return false;
         }
 
-        private void setOutOfBoundVariable(int idx, Solution fromSolution, Solution toSolution)
+        private void CopyVariableValue(int idx, Solution fromSolution, Solution toSolution)
         {
             COptQuestVariable var = ((SimplexState)ownerSearch).Variables[idx];
 
@@ -416,37 +416,37 @@ namespace Optimization
         /* Moves the vertex ihi through the centroid of the other vertices by the factor fac,
          * using the vertex sums in psum.
          */
-        private void nm_RecomputeCentroid(Solution newSolution, int ihi, double fac, Solution psum)
+        private void MoveThroughCentroid(Solution newSolution, int ihi, double fac, Solution psum)
         {
-            SimplexState myParameters = (SimplexState)ownerSearch;
+            SimplexState state = (SimplexState)ownerSearch;
             /*facdiv = (1-fac)/n
              * facdiv2 = facdiv - fac
              * */
-            double facdiv = (1.0 - fac) / myParameters.Variables.Count;
+            double facdiv = (1.0 - fac) / state.Variables.Count;
             double facdiv2 = facdiv - fac;
 
-            for (int i = 0; i < myParameters.Variables.Count; i++)
+            for (int i = 0; i < state.Variables.Count; i++)
             {
-                COptQuestVariable var = myParameters.Variables[i];
+                COptQuestVariable var = state.Variables[i];
                 newSolution.setVariableValue(var, psum.getVariableValue(var) * facdiv
-                   - myParameters.Simplex[ihi].getVariableValue(var) * facdiv2);
+                   - state.Simplex[ihi].getVariableValue(var) * facdiv2);
             }
         }
 
 
-        private void nm_sUpdatePoint(int ihi, double ytry, Solution newSolution, Solution psum)
+        private void ReplaceVertexIfBetter(int ihi, double ytry, Solution newSolution, Solution psum)
         {
-            SimplexState myParameters = (SimplexState)ownerSearch;
-            if (ytry < myParameters.VertexValues[ihi])
+            SimplexState state = (SimplexState)ownerSearch;
+            if (ytry < state.VertexValues[ihi])
             {
-                myParameters.VertexValues[ihi] = ytry;
+                state.VertexValues[ihi] = ytry;
                 foreach (COptQuestVariable var in variables)
                 {
                     double psumVal = psum.getVariableValue(var) + newSolution.getVariableValue(var)
-                       - myParameters.Simplex[ihi].getVariableValue(var);
+                       - state.Simplex[ihi].getVariableValue(var);
                     psum.setVariableValue(var, psumVal);
                 }
-                myParameters.Simplex[ihi] = newSolution;
+                state.Simplex[ihi] = newSolution;
             }
         }
     }

@@ -24,8 +24,8 @@ namespace Optimization
 			int restoreMode=0;
 			int[] tableBounds = new int[17];
 			int[] tableVars = new int[17];
-			int[] probeA = new int[21];
-			int[] probeB = new int[21];
+			int[] leavingVariables = new int[21];
+			int[] enteringVariables = new int[21];
 			int[] probeC = new int[21];
 			bool primalFeasible=false,found=false,placed=false,stopBranch=false,branched=false,finished=false;
 			int[] integralVars = new int[65];
@@ -65,8 +65,8 @@ namespace Optimization
 			gapScale=-pivotScale;
 			pendingCount=0;
 			stepTargetIndex=0;
-			branchSavedRanges[maxIterations]=0;
-			branchSavedLowerBounds[maxIterations]=0;
+			branchSavedRanges[branchStackCapacity]=0;
+			branchSavedLowerBounds[branchStackCapacity]=0;
 			objectiveSlack=0;
 			lastPivotIndex=pivotCount;
 			varIdx=1;
@@ -97,9 +97,9 @@ namespace Optimization
 			reductionPasses=0;reducedRows=0;fixedIntegers=0;droppedColumns=0;fixedInPass=0;
 			pseudoCostRounds=1;tableRounds=1;lpCount=0;
 			iter=1;
-			for(;iter<=20;iter++){probeB[iter]=0;probeC[iter]=0;probeA[iter]=0;}
+			for(;iter<=20;iter++){enteringVariables[iter]=0;probeC[iter]=0;leavingVariables[iter]=0;}
 			mismatchCount=0;
-			rowTally=0;tableStart=1;maxDepth=0;refactorCount=0;primalSteps=0;isFixedRun=false;pivotCount=0;prevPivot=0;
+			branchDepth=0;tableStart=1;maxDepth=0;relaxationCount=0;integerSolutionCount=0;isFixedRun=false;pivotCount=0;prevPivot=0;
 			backtrackCount=0;branchCount=0;upperBound=PositiveInfinity;columnTally=0;selectedRow=0;selectedColumn=0;
 			if (hasRetried)
 			{
@@ -115,7 +115,7 @@ namespace Optimization
 			}
 			varIdx=1;
 			for(;varIdx<=totalVariableCount+1;varIdx++){leavingRow[varIdx]=0;enteringRow[varIdx]=0;}
-			skipRowCheck=true; useAuxPath=true;
+			storeFirstOptimalTableau=true; useAuxPath=true;
 			if (useDualPath)
 			{
 				phase=2;
@@ -146,7 +146,7 @@ namespace Optimization
 					return;
 				}
 				backtrackDone=false;
-				if (pivotCount>checkPivot && primalSteps>0)
+				if (pivotCount>checkPivot && integerSolutionCount>0)
 				{
 					ratio=pivotCount/pivotInterval;
 					value=ratio*0.02*Math.Abs(incumbentObjective);
@@ -242,13 +242,13 @@ namespace Optimization
 					{
 						dualSteps=1;
 						nearZeroCount=0;
-						rowCounter=2;
-						while (rowCounter <= colLimitPlusOne)
+						columnCounter=2;
+						while (columnCounter <= colLimitPlusOne)
 						{
-							value=tableauCells[stride+rowCounter];
+							value=tableauCells[stride+columnCounter];
 							if (Math.Abs(value)<feasTolerance){nearZeroCount++;}
 							if (value< -feasTolerance){dualSteps=0;break;}
-							rowCounter++;
+							columnCounter++;
 						}
 						if (nearZeroCount>degeneracyLimit){dualSteps=0;}
 					}
@@ -384,7 +384,7 @@ namespace Optimization
 						RebuildTableau(); riskFlag=2; postOptCount=0; lastReoptPivot=pivotCount; lastPivotIndex=pivotCount;
 					}
 				}
-				if (skipRowCheck)
+				if (storeFirstOptimalTableau)
 				{
 					if (phase==0)
 					{
@@ -403,7 +403,7 @@ namespace Optimization
 						Console.WriteLine( " TRACE (11) STORE CURRENT OPTIMIZED LP TABLEAU IN A2 MATRIX");
 						Console.WriteLine();
 					}
-					skipRowCheck=false; printLimit=colLimitPlusOne; rowOffset=0;
+					storeFirstOptimalTableau=false; printLimit=colLimitPlusOne; rowOffset=0;
 					iter=1;
 					for(;iter<=rowLimitPlusOne;iter++)
 					{
@@ -423,7 +423,7 @@ namespace Optimization
 					varIdx=1;
 					for(;varIdx<=totalVariableCount;varIdx++)
 					{
-						firstOptimalStates[varIdx]=rowState[varIdx];
+						firstOptimalStates[varIdx]=variableStates[varIdx];
 					}
 					if (pivotCount<lowerIndex || pivotCount>stopRow)
 					{
@@ -442,7 +442,7 @@ namespace Optimization
 				{
 					relaxationObjective=tableauCells[objectiveCell];
 					pivotDelta=pivotCount-prevPivot;
-					if (refactorCount==0)
+					if (relaxationCount==0)
 					{
 						pivotCountAtFirstRelaxation=pivotCount;
 						if (traceSteps)
@@ -490,7 +490,7 @@ namespace Optimization
 						}
 					}
 					prevPivot=pivotCount;
-					if (refactorCount==0)
+					if (relaxationCount==0)
 					{
 						pivotCountAtFirstRelaxation=pivotCount;
 						if (traceSteps)
@@ -591,7 +591,7 @@ namespace Optimization
 								Console.WriteLine(" TRACE (19) BRANCH NFEAS == 1, BREAK TO JUMP OUT OF MAIN LOOP");
 								Console.WriteLine();
 							}
-							if (!stopRequested){break;}
+							if (!integerSolutionFound){break;}
 							phase=2;
 							break;
 						}
@@ -602,7 +602,7 @@ namespace Optimization
 							varIdx=1;
 							for(;varIdx<=structuralCount;varIdx++)
 							{
-								if (rowState[varIdx]<=100)
+								if (variableStates[varIdx]<=100)
 								{
 									basisRow=variablePositions[varIdx];
 									value=0.0;
@@ -612,17 +612,17 @@ namespace Optimization
 										if (Math.Abs(value)<boundTolerance){value=0.0;}
 										if (Math.Abs(value-currentRanges[varIdx])<boundTolerance){value=currentRanges[varIdx];}
 									}
-									if (rowState[varIdx]<0){value=currentRanges[varIdx]-value;}
+									if (variableStates[varIdx]<0){value=currentRanges[varIdx]-value;}
 									tolRatio+=value;
 								}
 							}
 						}
 					}
-					if (refactorCount>0 && pivotCount-pivotCountAtFirstRelaxation>50)
+					if (relaxationCount>0 && pivotCount-pivotCountAtFirstRelaxation>50)
 					{
 						traceSteps=false; traceRisk=false;
 					}
-					refactorCount+=1;
+					relaxationCount+=1;
 					if (relaxationObjective<objectiveCutoff || phase==0)
 					{
 						if (traceSteps)
@@ -645,12 +645,12 @@ namespace Optimization
 					if (pivotCount>limitPivot)
 					{
 						bestTally=Math.Max(relaxationObjective,upperBound);
-						if (rowTally<=0)
+						if (branchDepth<=0)
 						{
 							break;
 						}
 						tallyIdx=1;
-						for(;tallyIdx<=rowTally;tallyIdx++)
+						for(;tallyIdx<=branchDepth;tallyIdx++)
 						{
 							bestTally=Math.Max(bestTally,branchNodeBounds[tallyIdx]);
 						}
@@ -711,10 +711,10 @@ namespace Optimization
 										{
 											tightRows+=1;
 											positiveCount=0; negativeCount=0;
-											rowCounter=2;
-											while (rowCounter <= colLimitPlusOne)
+											columnCounter=2;
+											while (columnCounter <= colLimitPlusOne)
 											{
-												value=tableauCells[rowOffset+rowCounter];
+												value=tableauCells[rowOffset+columnCounter];
 												if (value< -negativeTolerance)
 												{
 													if (positiveCount>0){found=true;break;}
@@ -725,7 +725,7 @@ namespace Optimization
 													if (negativeCount>0){found=true;break;}
 													positiveCount+=1;
 												}
-												rowCounter++;
+												columnCounter++;
 											}
 											if (!found)
 											{
@@ -735,33 +735,33 @@ namespace Optimization
 													currentRanges[iter]=PositiveInfinity;
 												}
 												tableauCells[rowOffset+1]=0.0;
-												rowCounter=colLimitPlusOne;
-												while (rowCounter >= 2)
+												columnCounter=colLimitPlusOne;
+												while (columnCounter >= 2)
 												{
-													if (Math.Abs(tableauCells[rowOffset+rowCounter])>negativeTolerance)
+													if (Math.Abs(tableauCells[rowOffset+columnCounter])>negativeTolerance)
 													{
-														varIdx=columnIndex[rowCounter];
-														if (Math.Abs(rowState[varIdx])==2)
+														varIdx=columnIndex[columnCounter];
+														if (Math.Abs(variableStates[varIdx])==2)
 														{
 															fixedIntegers+=1;
 															fixedInPass+=1;
-															tableauCells[stride+rowCounter]=PositiveInfinity;
+															tableauCells[stride+columnCounter]=PositiveInfinity;
 														}
 														else
 														{
 															droppedColumns+=1;
-															if (rowCounter<colLimitPlusOne)
+															if (columnCounter<colLimitPlusOne)
 															{
 																colOffset=0;
 																rowIdx=1;
 																for(;rowIdx<=rowLimitPlusOne;rowIdx++)
 																{
 																	colOffset+=stride;
-																	tableauCells[colOffset+rowCounter]=tableauCells[colOffset+colLimitPlusOne];
+																	tableauCells[colOffset+columnCounter]=tableauCells[colOffset+colLimitPlusOne];
 																}
 																swapVar=columnIndex[colLimitPlusOne];
-																variablePositions[swapVar]= -rowCounter;
-																columnIndex[rowCounter]=swapVar;
+																variablePositions[swapVar]= -columnCounter;
+																columnIndex[columnCounter]=swapVar;
 															}
 															variablePositions[varIdx]=0;
 															colLimitPlusOne-=1;
@@ -769,9 +769,9 @@ namespace Optimization
 													}
 													else
 													{
-														tableauCells[rowOffset+rowCounter]=0.0;
+														tableauCells[rowOffset+columnCounter]=0.0;
 													}
-													rowCounter--;
+													columnCounter--;
 												}
 											}
 										}
@@ -800,7 +800,7 @@ namespace Optimization
 										else
 										{
 											infeasibility=Math.Min(fraction,1.0-fraction);
-											if (auxFlagA)
+											if (scaleInfeasibilityByRange)
 											{
 												ratio=Math.Min(originalUpperBounds[varIdx]-originalLowerBounds[varIdx],20.0);
 												range=Math.Min(currentRanges[varIdx],20.0);
@@ -892,12 +892,12 @@ namespace Optimization
 											{
 												rounded=(int)(currentLowerBounds[varIdx]+roundingOffset);
 											}
-											branchSavedLowerBounds[rowTally+1]=rounded;
-											branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+roundingOffset);
+											branchSavedLowerBounds[branchDepth+1]=rounded;
+											branchSavedRanges[branchDepth+1]=(int)(currentRanges[varIdx]+roundingOffset);
 											nodeBound=relaxationObjective-downRatio*(downBound+1.0);
 											upperBound=Math.Max(upperBound,nodeBound);
 											infeasibleCount+=1; checkObjective=false; rowPrices[varIdx]=1.0; fixedInPass=-1;
-											if (rowState[varIdx]>0)
+											if (variableStates[varIdx]>0)
 											{
 												boundShift=downBound-currentRanges[varIdx];
 											}
@@ -906,13 +906,13 @@ namespace Optimization
 												boundShift=currentRanges[varIdx]-downBound;currentLowerBounds[varIdx]+=boundShift;
 											}
 											rounded=(int)(downBound+integerTolerance); currentRanges[varIdx]=rounded;
-											rowTally+=1; maxDepth=Math.Max(maxDepth,rowTally);
-											if (rowTally>=maxIterations)
+											branchDepth+=1; maxDepth=Math.Max(maxDepth,branchDepth);
+											if (branchDepth>=branchStackCapacity)
 											{
 												finished=true;
 												break;
 											}
-											branchVariables[rowTally]=-varIdx;branchNodeBounds[rowTally]=nodeBound;
+											branchVariables[branchDepth]=-varIdx;branchNodeBounds[branchDepth]=nodeBound;
 										}
 									}
 								}
@@ -922,11 +922,11 @@ namespace Optimization
 						{
 							if (rankedCount==0)
 							{
-								if (ratioCount==1 && primalSteps==0)
+								if (ratioCount==1 && integerSolutionCount==0)
 								{
 									boundCount=0; bestRow=1;
 								}
-								primalSteps+=1; checkPivot=Math.Max(checkPivot,pivotCount+500);pivotInterval=checkPivot;
+								integerSolutionCount+=1; checkPivot=Math.Max(checkPivot,pivotCount+500);pivotInterval=checkPivot;
 								optimalityGap=savedGap;
 								if (useGapFloor)
 								{
@@ -977,7 +977,7 @@ namespace Optimization
 									Console.WriteLine( "   IPIV = "+pivotCount);
 									Console.WriteLine( "   X0MEET = "+objectiveCutoff);
 								}
-								if (requiredObjective==-PositiveInfinity+1.0 || primalSteps==0)
+								if (requiredObjective==-PositiveInfinity+1.0 || integerSolutionCount==0)
 								{
 									scaledRequiredObjective=gapScale*requiredObjective;
 								}
@@ -1000,7 +1000,7 @@ namespace Optimization
 										value=0.0;
 									}
 									offset=0.0;
-									if (rowState[varIdx]<0){value=currentRanges[varIdx]-value;}
+									if (variableStates[varIdx]<0){value=currentRanges[varIdx]-value;}
 									if (hasInfeasibility==1)
 									{
 										offset=currentLowerBounds[varIdx];
@@ -1010,7 +1010,7 @@ namespace Optimization
 										offset=originalLowerBounds[varIdx];
 									}
 									value+=offset;
-									if (Math.Abs(rowState[varIdx])==2 || Math.Abs(rowState[varIdx])==3)
+									if (Math.Abs(variableStates[varIdx])==2 || Math.Abs(variableStates[varIdx])==3)
 									{
 										if (value>smallValueTolerance)
 										{
@@ -1051,11 +1051,11 @@ namespace Optimization
 										{
 											ratio=0.0;
 										}
-										if (rowState[companionVariable]<0){ratio=currentRanges[companionVariable]-ratio;}
+										if (variableStates[companionVariable]<0){ratio=currentRanges[companionVariable]-ratio;}
 										offset=0.0;
 										if (hasInfeasibility==1){offset=currentLowerBounds[companionVariable];}
 										ratio=offset+ratio;
-										if (Math.Abs(rowState[varIdx])==2 || Math.Abs(rowState[varIdx])==3)
+										if (Math.Abs(variableStates[varIdx])==2 || Math.Abs(variableStates[varIdx])==3)
 										{
 											if (ratio>smallValueTolerance)
 											{
@@ -1087,36 +1087,36 @@ namespace Optimization
 									incumbentValues[varIdx]=value;
 									incumbentValuesCopy[varIdx]=value;
 								}
-								stopRequested=true;hasSolution=true;
+								integerSolutionFound=true;hasSolution=true;
 								if (traceAll)
 								{
 									Console.WriteLine();
 									Console.WriteLine( " ##### NEW MIP SOLUTION OBTAINED: IPIV = "+pivotCount);
 									Console.WriteLine();
 								}
-								if (boundCount<=3 && primalSteps<5)
+								if (boundCount<=3 && integerSolutionCount<5)
 								{
 									rowIdx=0;
 									varIdx=1;
 									for(;varIdx<=structuralCount;varIdx++)
 									{
-										if (Math.Abs(rowState[varIdx])==2)
+										if (Math.Abs(variableStates[varIdx])==2)
 										{
 											rowIdx+=1;
 											if (rowIdx>20){break;}
 										}
 									}
 									bestTally=Math.Max(relaxationObjective,upperBound);
-									if (rowTally>0)
+									if (branchDepth>0)
 									{
 										tallyIdx=1;
-										for(;tallyIdx<=rowTally;tallyIdx++)
+										for(;tallyIdx<=branchDepth;tallyIdx++)
 										{
 											bestTally=Math.Max(bestTally,branchNodeBounds[tallyIdx]);
 										}
 									}
 								}
-								if (refactorCount==1)
+								if (relaxationCount==1)
 								{
 									requiredObjective=incumbentObjective;
 									finished=true;
@@ -1125,7 +1125,7 @@ namespace Optimization
 								{
 									finished=true;
 								}
-								else if (primalSteps!=boundIndex)
+								else if (integerSolutionCount!=solutionLimit)
 								{
 									canImprove=0;
 								}
@@ -1152,7 +1152,7 @@ namespace Optimization
 								fraction=value-intPart;
 								infeasibility=Math.Min(fraction,1.0-fraction);
 								ratio=1.0;
-								if (auxFlagA)
+								if (scaleInfeasibilityByRange)
 								{
 									ratio=Math.Min(originalUpperBounds[varIdx]-originalLowerBounds[varIdx],20.0);
 									range=Math.Min(currentRanges[varIdx],20.0);
@@ -1199,7 +1199,7 @@ namespace Optimization
 									downBound=PositiveInfinity;
 									if (boundCount<=3)
 									{
-										if (rowState[varIdx]>0)
+										if (variableStates[varIdx]>0)
 										{
 											rowPrices[varIdx]=value+currentLowerBounds[varIdx];
 										}
@@ -1211,16 +1211,16 @@ namespace Optimization
 									downPivot=0.0;upPivot=0.0;placed=false;stopBranch=false;
 									if (value<currentRanges[varIdx]-integerTolerance && value>integerTolerance)
 									{
-										rowCounter=2;
-										while (rowCounter <= colLimitPlusOne)
+										columnCounter=2;
+										while (columnCounter <= colLimitPlusOne)
 										{
-											swapVar=columnIndex[rowCounter];
+											swapVar=columnIndex[columnCounter];
 											if (currentRanges[swapVar]>basisThreshold)
 											{
-												ratio=tableauCells[rowOffset+rowCounter];
+												ratio=tableauCells[rowOffset+columnCounter];
 												if (ratio< -negativeTolerance)
 												{
-													step=-Math.Abs(tableauCells[stride+rowCounter])/ratio;
+													step=-Math.Abs(tableauCells[stride+columnCounter])/ratio;
 													if (step < downRatio + ratioTieTolerance)
 													{
 														if (step < downRatio - ratioTieTolerance)
@@ -1240,7 +1240,7 @@ namespace Optimization
 												}
 												else if (ratio > negativeTolerance)
 												{
-													step = Math.Abs(tableauCells[stride + rowCounter]) / ratio;
+													step = Math.Abs(tableauCells[stride + columnCounter]) / ratio;
 													if (step < upRatio + ratioTieTolerance)
 													{
 														if (step < upRatio - ratioTieTolerance)
@@ -1255,21 +1255,21 @@ namespace Optimization
 													ratioValue = Math.Max(ratio, ratioValue); swapCount += 1;
 												}
 											}
-											rowCounter++;
+											columnCounter++;
 										}
 									}
 									else if (value<currentRanges[varIdx]-integerTolerance)
 									{
-										rowCounter=2;
-										while (rowCounter <= colLimitPlusOne)
+										columnCounter=2;
+										while (columnCounter <= colLimitPlusOne)
 										{
-											swapVar=columnIndex[rowCounter];
+											swapVar=columnIndex[columnCounter];
 											if (currentRanges[swapVar]>basisThreshold)
 											{
-												ratio=tableauCells[rowOffset+rowCounter];
+												ratio=tableauCells[rowOffset+columnCounter];
 												if (ratio< -negativeTolerance)
 												{
-													step=-Math.Abs(tableauCells[stride+rowCounter])/ratio;
+													step=-Math.Abs(tableauCells[stride+columnCounter])/ratio;
 													if (step < downRatio + ratioTieTolerance)
 													{
 														if (step < downRatio - ratioTieTolerance)
@@ -1288,21 +1288,21 @@ namespace Optimization
 													swapCount += 1;
 												}
 											}
-											rowCounter++;
+											columnCounter++;
 										}
 									}
 									else if (value>integerTolerance)
 									{
-										rowCounter=2;
-										while (rowCounter <= colLimitPlusOne)
+										columnCounter=2;
+										while (columnCounter <= colLimitPlusOne)
 										{
-											swapVar=columnIndex[rowCounter];
+											swapVar=columnIndex[columnCounter];
 											if (currentRanges[swapVar]>basisThreshold)
 											{
-												ratio=tableauCells[rowOffset+rowCounter];
+												ratio=tableauCells[rowOffset+columnCounter];
 												if (ratio>negativeTolerance)
 												{
-													step=Math.Abs(tableauCells[stride+rowCounter])/ratio;
+													step=Math.Abs(tableauCells[stride+columnCounter])/ratio;
 													if (step < upRatio + ratioTieTolerance)
 													{
 														if (step < upRatio - ratioTieTolerance)
@@ -1320,7 +1320,7 @@ namespace Optimization
 													ratioValue = Math.Max(ratio, ratioValue); swapCount += 1;
 												}
 											}
-											rowCounter++;
+											columnCounter++;
 										}
 									}
 									upShift=0.0;
@@ -1332,24 +1332,24 @@ namespace Optimization
 											savedValue=tableauCells[rowBase+1];
 											shift=intPart+1;
 											tableauCells[rowBase+1]=savedValue-shift;
-											costBase=currentRanges[varIdx];
-											downLimit=(int)(costBase-shift+integerTolerance);
+											savedRange=currentRanges[varIdx];
+											downLimit=(int)(savedRange-shift+integerTolerance);
 											currentRanges[varIdx]=downLimit;
 											selectedRow=basisRow;
 											selectedColumn= -10;
 											if (candidate<=stallCount)
 											{
-												auxTargetIndex=20;
+												probeStepLimit=20;
 											}
 											else
 											{
 												if (candidate <= pivotRiskIndex)
 												{
-													auxTargetIndex = scanLimit;
+													probeStepLimit = scanLimit;
 												}
 												else if (candidate>pivotRiskIndex)
 												{
-													auxTargetIndex = 3;
+													probeStepLimit = 3;
 												}
 											}
 											SolveBounded();
@@ -1376,7 +1376,7 @@ namespace Optimization
 											}
 											selectedRow=0;selectedColumn=0;
 											tableauCells[rowBase+1]=savedValue;
-											rounded=(int)(costBase+integerTolerance);currentRanges[varIdx]=rounded;downPenalty=objectiveValue;
+											rounded=(int)(savedRange+integerTolerance);currentRanges[varIdx]=rounded;downPenalty=objectiveValue;
 										}
 										else
 										{
@@ -1396,13 +1396,13 @@ namespace Optimization
 											savedValue=tableauCells[rowBase+1];
 											shift=intPart+1;
 											tableauCells[rowBase+1]=savedValue-shift;
-											costBase=currentRanges[varIdx];
-											rounded=(int)(costBase-shift+integerTolerance);currentRanges[varIdx]=rounded;
-											selectedRow = basisRow;ProbeDualSteps(probeA,probeB);
+											savedRange=currentRanges[varIdx];
+											rounded=(int)(savedRange-shift+integerTolerance);currentRanges[varIdx]=rounded;
+											selectedRow = basisRow;ProbeDualSteps(leavingVariables,enteringVariables);
 											if (pivotCount== -100){auxStepIndex=0;}
 											selectedRow=0;selectedColumn=0;
 											tableauCells[rowBase+1]=savedValue;
-											rounded=(int)(costBase+integerTolerance);currentRanges[varIdx]=rounded;
+											rounded=(int)(savedRange+integerTolerance);currentRanges[varIdx]=rounded;
 											if (probeObjectiveDrops[completedIterations]<previousObjective-boundTolerance || probeObjectiveDrops[completedIterations]>previousObjective+boundTolerance)
 											{
 												iter=1;mismatchCount+=1;
@@ -1453,14 +1453,14 @@ namespace Optimization
 												{
 													rounded=(int)(currentLowerBounds[varIdx]+integerTolerance);
 												}
-												branchSavedLowerBounds[rowTally+1]=rounded;
-												branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+integerTolerance);
+												branchSavedLowerBounds[branchDepth+1]=rounded;
+												branchSavedRanges[branchDepth+1]=(int)(currentRanges[varIdx]+integerTolerance);
 											}
 											if (upFixed==1)
 											{
 												columnTally=variablePositions[varIdx];
 											}
-											if (rowState[varIdx]>0)
+											if (variableStates[varIdx]>0)
 											{
 												rounded=(int)(currentRanges[varIdx]-downBound+integerTolerance);boundShift= -rounded;
 												if (boundCount<=0 || lateSearch==1)
@@ -1487,30 +1487,30 @@ namespace Optimization
 												nodeBound=relaxationObjective-degradation;
 												upperBound=Math.Max(upperBound,nodeBound);
 											}
-											rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
-											if (rowTally>=maxIterations)
+											branchDepth+=1;maxDepth=Math.Max(maxDepth,branchDepth);
+											if (branchDepth>=branchStackCapacity)
 											{
 												finished=true;
 												continue;
 											}
-											iter = 2; branchVariables[rowTally] = -varIdx;
-											branchNodeBounds[rowTally] = nodeBound;
+											iter = 2; branchVariables[branchDepth] = -varIdx;
+											branchNodeBounds[branchDepth] = nodeBound;
 											if (restoreMode == 0)
 											{
 												if (boundShift > smallValueTolerance)
 												{
 													rounded = (int)(boundShift + integerTolerance);
-													branchBoundShifts[rowTally] = rounded;
+													branchBoundShifts[branchDepth] = rounded;
 												}
 												else
 												{
 													rounded = (int)(Math.Abs(boundShift) + integerTolerance);
-													branchBoundShifts[rowTally] = -rounded;
+													branchBoundShifts[branchDepth] = -rounded;
 												}
 											}
-											branchLowerBounds[rowTally] = (int)currentLowerBounds[varIdx];
-											branchUpperBounds[rowTally] = (int)(currentLowerBounds[varIdx] + currentRanges[varIdx]);
-											if (rowTally < auxIndex)
+											branchLowerBounds[branchDepth] = (int)currentLowerBounds[varIdx];
+											branchUpperBounds[branchDepth] = (int)(currentLowerBounds[varIdx] + currentRanges[varIdx]);
+											if (branchDepth < auxIndex)
 											{
 												if (currentLowerBounds[varIdx] > weightRow[varIdx] ||
 													currentLowerBounds[varIdx] + currentRanges[varIdx] < weightRow[varIdx])
@@ -1529,23 +1529,23 @@ namespace Optimization
 										{
 											if (isContinuous)
 											{
-												costBase = currentRanges[varIdx];
+												savedRange = currentRanges[varIdx];
 												currentRanges[varIdx] = intPart;
 												selectedRow = basisRow;
 												selectedColumn = -20;
 												if (candidate <= stallCount)
 												{
-													auxTargetIndex = 20;
+													probeStepLimit = 20;
 												}
 												else
 												{
 													if (candidate <= pivotRiskIndex)
 													{
-														auxTargetIndex = scanLimit;
+														probeStepLimit = scanLimit;
 													}
 													else if (candidate > pivotRiskIndex)
 													{
-														auxTargetIndex = 3;
+														probeStepLimit = 3;
 													}
 												}
 												SolveBounded();
@@ -1570,7 +1570,7 @@ namespace Optimization
 												{
 													upEstimate = 100.0+integerInfeasibilityWeight*probeIntegerInfeasibility+boundViolationWeight*probeBoundViolation+degradationWeight*objectiveValue;
 												}
-												rounded = (int)(costBase + integerTolerance);
+												rounded = (int)(savedRange + integerTolerance);
 												currentRanges[varIdx] = rounded;
 												selectedRow = 0;
 												selectedColumn = 0;
@@ -1586,8 +1586,8 @@ namespace Optimization
 											}
 											if (auxStepIndex >= 1 && stallCount == 0)
 											{
-												costBase = currentRanges[varIdx];currentRanges[varIdx] = intPart;
-												selectedRow = basisRow;ProbeDualSteps(probeA,probeB);rounded = (int)(costBase + integerTolerance);
+												savedRange = currentRanges[varIdx];currentRanges[varIdx] = intPart;
+												selectedRow = basisRow;ProbeDualSteps(leavingVariables,enteringVariables);rounded = (int)(savedRange + integerTolerance);
 												currentRanges[varIdx] = rounded;selectedRow = 0;selectedColumn = 0;
 												if (probeObjectiveDrops[completedIterations]<previousObjective-boundTolerance || probeObjectiveDrops[completedIterations]>previousObjective+boundTolerance)
 												{
@@ -1653,14 +1653,14 @@ namespace Optimization
 											{
 												rounded=(int)(currentLowerBounds[varIdx]+integerTolerance);
 											}
-											branchSavedLowerBounds[rowTally+1]=rounded;
-											branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+integerTolerance);
+											branchSavedLowerBounds[branchDepth+1]=rounded;
+											branchSavedRanges[branchDepth+1]=(int)(currentRanges[varIdx]+integerTolerance);
 										}
 										if (upFixed==1)
 										{
 											columnTally=variablePositions[varIdx];
 										}
-										if (rowState[varIdx]>0)
+										if (variableStates[varIdx]>0)
 										{
 											boundShift=upShift;
 											currentLowerBounds[varIdx]+=upShift;
@@ -1690,13 +1690,13 @@ namespace Optimization
 											upperBound=Math.Max(upperBound,nodeBound);
 										}
 										if (upFixed==0){branchingCount+=1;}
-										rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
-										if (rowTally>=maxIterations)
+										branchDepth+=1;maxDepth=Math.Max(maxDepth,branchDepth);
+										if (branchDepth>=branchStackCapacity)
 										{
 											finished=true;
 											break;
 										}
-										iter=3;branchVariables[rowTally]= -varIdx;
+										iter=3;branchVariables[branchDepth]= -varIdx;
 										if (restoreMode==0)
 										{
 											if (boundShift>smallValueTolerance)
@@ -1707,11 +1707,11 @@ namespace Optimization
 											{
 												rounded=(int)(Math.Abs(boundShift)+integerTolerance);rounded= -rounded;
 											}
-											branchBoundShifts[rowTally]=rounded;
+											branchBoundShifts[branchDepth]=rounded;
 										}
-										branchNodeBounds[rowTally]=nodeBound;
-										branchLowerBounds[rowTally]=(int)currentLowerBounds[varIdx];branchUpperBounds[rowTally]=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
-										if (rowTally<auxIndex)
+										branchNodeBounds[branchDepth]=nodeBound;
+										branchLowerBounds[branchDepth]=(int)currentLowerBounds[varIdx];branchUpperBounds[branchDepth]=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
+										if (branchDepth<auxIndex)
 										{
 											if (currentLowerBounds[varIdx]>weightRow[varIdx] ||
 												currentLowerBounds[varIdx]+currentRanges[varIdx]<weightRow[varIdx])
@@ -1729,7 +1729,7 @@ namespace Optimization
 											if (auxFlagB)
 											{
 												infeasibility=Math.Min(fraction,1.0-fraction);
-												if (auxFlagA)
+												if (scaleInfeasibilityByRange)
 												{
 													ratio=Math.Min(originalUpperBounds[varIdx]-originalLowerBounds[varIdx],20.0);
 													range=Math.Min(currentRanges[varIdx],20.0);
@@ -1745,7 +1745,7 @@ namespace Optimization
 												}
 												if (infeasibility < fractionCutoff) { strongLimit = candidate; continue; }
 											}
-											if (refactorCount < 20)
+											if (relaxationCount < 20)
 											{
 												costScale = Math.Max(costScale, maxPenalty * 0.005);
 											}
@@ -1753,7 +1753,7 @@ namespace Optimization
 											tieBreak = largerPenalty / Math.Pow(2.0, 10.0);
 											smallerPenalty = Math.Min(upPenalty, downPenalty);
 											spread = largerPenalty - smallerPenalty;
-											if (basicCount == 0)
+											if (branchingRule == 0)
 											{
 												ratio = Math.Min(upEstimate, downEstimate);
 												if (ratio <= bestEstimate)
@@ -1764,14 +1764,14 @@ namespace Optimization
 											}
 											else
 											{
-												if (basicCount == 1) { ratio = 1.3 * largerPenalty - smallerPenalty; }
-												if (basicCount == 2) { ratio = largerPenalty - 0.01 * smallerPenalty; }
-												if (basicCount == 3) { ratio = largerPenalty*spread; }
-												if (basicCount == 4) { ratio = largerPenalty*(smallerPenalty+1.0); }
-												if (basicCount == 5) { ratio = (largerPenalty+smallerPenalty)*spread; }
-												if (basicCount == 6) { ratio = Math.Pow(largerPenalty+smallerPenalty,1.5)*spread; }
-												if (basicCount == 7) { ratio = Math.Pow(smallerPenalty,0.3)*(smallerPenalty+largerPenalty);}
-												if (basicCount == 8) { ratio = Math.Pow(smallerPenalty,0.5)*(smallerPenalty+largerPenalty);}
+												if (branchingRule == 1) { ratio = 1.3 * largerPenalty - smallerPenalty; }
+												if (branchingRule == 2) { ratio = largerPenalty - 0.01 * smallerPenalty; }
+												if (branchingRule == 3) { ratio = largerPenalty*spread; }
+												if (branchingRule == 4) { ratio = largerPenalty*(smallerPenalty+1.0); }
+												if (branchingRule == 5) { ratio = (largerPenalty+smallerPenalty)*spread; }
+												if (branchingRule == 6) { ratio = Math.Pow(largerPenalty+smallerPenalty,1.5)*spread; }
+												if (branchingRule == 7) { ratio = Math.Pow(smallerPenalty,0.3)*(smallerPenalty+largerPenalty);}
+												if (branchingRule == 8) { ratio = Math.Pow(smallerPenalty,0.5)*(smallerPenalty+largerPenalty);}
 												ratio+=tieBreak;
 												if (ratio > bestScore)
 												{
@@ -1828,7 +1828,7 @@ namespace Optimization
 												upCost = 99999.99;downCost = 99999.99;
 												rowPrices[varIdx] = factor;fraction = 0.0;
 											}
-											else if (rowState[varIdx] > 0)
+											else if (variableStates[varIdx] > 0)
 											{
 												upCost = upPenalties[varIdx]*costDamping;downCost = downPenalties[varIdx]*costDamping;
 												value = rowPrices[varIdx] + 100000.0;
@@ -1905,11 +1905,11 @@ namespace Optimization
 											{
 												rounded=(int)(currentLowerBounds[varIdx]+integerTolerance);
 											}
-											branchSavedLowerBounds[rowTally+1]=rounded;
-											branchSavedRanges[rowTally+1]=(int)(currentRanges[varIdx]+integerTolerance);
+											branchSavedLowerBounds[branchDepth+1]=rounded;
+											branchSavedRanges[branchDepth+1]=(int)(currentRanges[varIdx]+integerTolerance);
 										}
 										selectedColumn= 0; rowOffset=columnTally*stride; value=tableauCells[rowOffset+1];intPart=(int)(value+integerTolerance);
-										if (basicCount==0)
+										if (branchingRule==0)
 										{
 											if (chosenVar<0){direction= -1;}else{direction=1;}
 											chosenVar=Math.Abs(chosenVar);
@@ -1925,7 +1925,7 @@ namespace Optimization
 										if (direction>0)
 										{
 											upShift=intPart+1;degradation=Math.Max(bestUp,maxPenalty);
-											if (rowState[varIdx]>0)
+											if (variableStates[varIdx]>0)
 											{
 												boundShift=upShift;
 												currentLowerBounds[varIdx]+=upShift; rounded=(int)(currentRanges[varIdx]-upShift+integerTolerance);
@@ -1949,7 +1949,7 @@ namespace Optimization
 										else
 										{
 											downBound=intPart;degradation=Math.Max(bestDown,maxPenalty);
-											if (rowState[varIdx]>0)
+											if (variableStates[varIdx]>0)
 											{
 												boundShift=downBound-currentRanges[varIdx];
 												if (boundCount<=1 || lateSearch==1)
@@ -1968,14 +1968,14 @@ namespace Optimization
 											rounded=(int)(downBound+integerTolerance);currentRanges[varIdx]=rounded;
 										}
 										if (upFixed==0){branchingCount+=1;}
-										rowTally+=1;maxDepth=Math.Max(maxDepth,rowTally);
-										if (rowTally>=maxIterations)
+										branchDepth+=1;maxDepth=Math.Max(maxDepth,branchDepth);
+										if (branchDepth>=branchStackCapacity)
 										{
 											finished=true;
 										}
 										else
 										{
-											branchVariables[rowTally]=varIdx;
+											branchVariables[branchDepth]=varIdx;
 											if (restoreMode==0)
 											{
 												if (boundShift>smallValueTolerance)
@@ -1987,16 +1987,16 @@ namespace Optimization
 													rounded=(int)(Math.Abs(boundShift)+integerTolerance);
 													rounded= -rounded;
 												}
-												branchBoundShifts[rowTally]=rounded;
+												branchBoundShifts[branchDepth]=rounded;
 											}
-											branchNodeBounds[rowTally]=relaxationObjective-degradation;
-											branchLowerBounds[rowTally]=(int)currentLowerBounds[varIdx];branchUpperBounds[rowTally]=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
-											if (rowTally<auxIndex)
+											branchNodeBounds[branchDepth]=relaxationObjective-degradation;
+											branchLowerBounds[branchDepth]=(int)currentLowerBounds[varIdx];branchUpperBounds[branchDepth]=(int)(currentLowerBounds[varIdx]+currentRanges[varIdx]);
+											if (branchDepth<auxIndex)
 											{
 												if (currentLowerBounds[varIdx]>weightRow[varIdx] ||
 													currentLowerBounds[varIdx]+currentRanges[varIdx]<weightRow[varIdx])
 												{
-													auxIndex=rowTally;ratio=branchNodeBounds[rowTally];
+													auxIndex=branchDepth;ratio=branchNodeBounds[branchDepth];
 													if (ratio<referenceObjective || ratio<objectiveCutoff)
 													{
 														boundCount=0;tableRounds= -100;tableStart=1;continue;
@@ -2066,28 +2066,28 @@ namespace Optimization
 								rowWeights[1]=value;
 								tableVars[1]=0;
 								tableBounds[1]=(int)scaledGap;
-								rowCounter=1;
-								chunkEnd=Math.Min(rowTally,chunkSize-1);
+								columnCounter=1;
+								chunkEnd=Math.Min(branchDepth,chunkSize-1);
 								valueEnd=chunkEnd+1;
 							}
 							else
 							{
-								chunkEnd=Math.Min(tableStart+chunkSize-1,rowTally);
+								chunkEnd=Math.Min(tableStart+chunkSize-1,branchDepth);
 								valueEnd=chunkEnd;
-								rowCounter=0;
+								columnCounter=0;
 							}
 							pass=1;
 							for(;pass<=999999;pass++)
 							{
-								if (rowTally>0 || chunkStart>1)
+								if (branchDepth>0 || chunkStart>1)
 								{
 									pos=chunkStart;
 									for(;pos<=chunkEnd;pos++)
 									{
-										rowCounter+=1;
+										columnCounter+=1;
 										entry=branchVariables[pos];
-										tableVars[rowCounter]=Math.Abs(entry);
-										tableBounds[rowCounter]=branchUpperBounds[pos];
+										tableVars[columnCounter]=Math.Abs(entry);
+										tableBounds[columnCounter]=branchUpperBounds[pos];
 										bool useLower;
 										if (restoreMode==0)
 										{
@@ -2099,11 +2099,11 @@ namespace Optimization
 										}
 										if (useLower)
 										{
-											tableBounds[rowCounter]=branchLowerBounds[pos];
+											tableBounds[columnCounter]=branchLowerBounds[pos];
 										}
 									}
 								}
-								candidateLimit=8+9*(rowCounter-1);iter=0;temp=valueEnd-1;
+								candidateLimit=8+9*(columnCounter-1);iter=0;temp=valueEnd-1;
 								count=valueEnd+1-chunkStart;weightPos=0;
 								if (chunkStart==1){weightPos=1;}
 								rowIdx=chunkStart;
@@ -2136,29 +2136,29 @@ namespace Optimization
 									weightPos+=1;
 									rowWeights[weightPos]=value;
 								}
-								if (chunkEnd >= rowTally){break;}
+								if (chunkEnd >= branchDepth){break;}
 								chunkStart=chunkEnd+1;
-								valueEnd=Math.Min(rowTally,chunkEnd+chunkSize);
+								valueEnd=Math.Min(branchDepth,chunkEnd+chunkSize);
 								chunkEnd=valueEnd;
-								rowCounter=0;
+								columnCounter=0;
 							}
 						}
 						if (tableRounds==-99){return;}
-						if (rowTally==0 || primalSteps==boundIndex){break;}
-						count=rowTally;
+						if (branchDepth==0 || integerSolutionCount==solutionLimit){break;}
+						count=branchDepth;
 						insertPos=1;
 						for(;insertPos<=count;insertPos++)
 						{
-							varIdx=branchVariables[rowTally];
+							varIdx=branchVariables[branchDepth];
 							if (restoreMode==0)
 							{
-								boundShift=branchBoundShifts[rowTally];
+								boundShift=branchBoundShifts[branchDepth];
 							}
-							if (varIdx>0 && branchNodeBounds[rowTally]>=objectiveCutoff)
+							if (varIdx>0 && branchNodeBounds[branchDepth]>=objectiveCutoff)
 							{
 								break;
 							}
-							if (rowTally==auxIndex)
+							if (branchDepth==auxIndex)
 							{
 								iter=1;
 								boundCount=0;tableRounds= -100;tableStart=1;
@@ -2178,10 +2178,10 @@ namespace Optimization
 							}
 							else if (restoreMode==1)
 							{
-								currentLowerBounds[varIdx]=branchSavedLowerBounds[rowTally];currentRanges[varIdx]=branchSavedRanges[rowTally];
+								currentLowerBounds[varIdx]=branchSavedLowerBounds[branchDepth];currentRanges[varIdx]=branchSavedRanges[branchDepth];
 							}
-							rowTally-=1;
-							if (rowTally==0){backtrackDone=true;break;}
+							branchDepth-=1;
+							if (branchDepth==0){backtrackDone=true;break;}
 						}
 						if (backtrackDone)
 						{
@@ -2191,43 +2191,43 @@ namespace Optimization
 						{
 							if (boundShift>0.0)
 							{
-								branchBoundShifts[rowTally] = (int)(-(currentRanges[varIdx]+1.0));
+								branchBoundShifts[branchDepth] = (int)(-(currentRanges[varIdx]+1.0));
 								rounded=(int)(boundShift-1.0+integerTolerance);currentRanges[varIdx]=rounded;
 								currentLowerBounds[varIdx]-=boundShift;
 							}
 							else
 							{
-								branchBoundShifts[rowTally] = (int)(currentRanges[varIdx] + 1.0);
+								branchBoundShifts[branchDepth] = (int)(currentRanges[varIdx] + 1.0);
 								currentLowerBounds[varIdx] += currentRanges[varIdx]+1.0;
 								rounded=(int)(-(boundShift+1.0)+integerTolerance);currentRanges[varIdx]=rounded;
 							}
 						}
 						else if (restoreMode == 1)
 						{
-							if (currentLowerBounds[varIdx] > branchSavedLowerBounds[rowTally]+0.5)
+							if (currentLowerBounds[varIdx] > branchSavedLowerBounds[branchDepth]+0.5)
 							{
-								rounded = (int)(currentLowerBounds[varIdx] - branchSavedLowerBounds[rowTally] - 1.0 + integerTolerance);
+								rounded = (int)(currentLowerBounds[varIdx] - branchSavedLowerBounds[branchDepth] - 1.0 + integerTolerance);
 								currentRanges[varIdx] = rounded;
-								currentLowerBounds[varIdx] = branchSavedLowerBounds[rowTally];
+								currentLowerBounds[varIdx] = branchSavedLowerBounds[branchDepth];
 							}
 							else
 							{
 								rounded = (int)(currentRanges[varIdx] + 1.0 + integerTolerance);
-								currentLowerBounds[varIdx] = branchSavedLowerBounds[rowTally] + rounded;
-								currentRanges[varIdx] = branchSavedRanges[rowTally] - rounded;
+								currentLowerBounds[varIdx] = branchSavedLowerBounds[branchDepth] + rounded;
+								currentRanges[varIdx] = branchSavedRanges[branchDepth] - rounded;
 							}
 						}
-						branchVariables[rowTally] = -varIdx;
-						branchNodeBounds[rowTally] = -PositiveInfinity;
-						branchLowerBounds[rowTally] = (int)currentLowerBounds[varIdx];
-						branchUpperBounds[rowTally] = (int)(currentLowerBounds[varIdx] + currentRanges[varIdx]);
-						tableStart = rowTally;
+						branchVariables[branchDepth] = -varIdx;
+						branchNodeBounds[branchDepth] = -PositiveInfinity;
+						branchLowerBounds[branchDepth] = (int)currentLowerBounds[varIdx];
+						branchUpperBounds[branchDepth] = (int)(currentLowerBounds[varIdx] + currentRanges[varIdx]);
+						tableStart = branchDepth;
 						backtrackCount += 1;
-						if (rowTally == auxIndex)
+						if (branchDepth == auxIndex)
 						{
 							auxIndex = pivotCountLimit;
 						}
-						else if (rowTally < auxIndex && incumbentObjective < referenceObjective - tolPivot)
+						else if (branchDepth < auxIndex && incumbentObjective < referenceObjective - tolPivot)
 						{
 							iter = 2;
 							boundCount = 0;
@@ -2254,11 +2254,11 @@ namespace Optimization
 					if (auxStepIndex>=1 && stallCount==0){temp=recoveryCount+basisSwapCount+innerLoopCounter+sweepCount;}
 				}
 			}
-			if (primalSteps>0){phase=2;}else{phase=0;}
-			if (refactorCount==1){return;}
+			if (integerSolutionCount>0){phase=2;}else{phase=0;}
+			if (relaxationCount==1){return;}
 			boundMax=upperBound;
 			if (boundMax>firstObjective && integralObjective==0){boundMax=firstObjective;}
-			if (primalSteps==boundIndex){boundMax=bestTally;}
+			if (integerSolutionCount==solutionLimit){boundMax=bestTally;}
 			if (integralObjective==1)
 			{
 				if (boundMax<0.0){intPart=(int)(boundMax-1.0+tolPivot/2.0);}else{intPart=(int)(boundMax+tolPivot/2.0);}

@@ -21,8 +21,8 @@ namespace Optimization
 					bool original = v <= variableCount;
 					originalLowerBounds[v] = currentLowerBounds[v] = original ? lowerLimits[v] : 0.0;
 					originalUpperBounds[v] = original ? upperLimits[v] : PositiveInfinity;
-					rowState[v] = original && integerMarks[v] ? 2 : 1;
-					if (rowState[v] == 2)
+					variableStates[v] = original && integerMarks[v] ? 2 : 1;
+					if (variableStates[v] == 2)
 					{
 						integerVariableList[++integerCount] = v;
 					}
@@ -31,7 +31,7 @@ namespace Optimization
 				{
 					currentLowerBounds[v] = 0.0;
 					originalUpperBounds[v] = v - n <= constraintCount && constraintTypes[v - n] == 1 ? 0.0 : PositiveInfinity;
-					rowState[v] = 1;
+					variableStates[v] = 1;
 				}
 				currentRanges[v] = originalUpperBounds[v] - currentLowerBounds[v];
 			}
@@ -64,8 +64,8 @@ namespace Optimization
 			}
 			for (int v = 1; v <= vars; v++)
 			{
-				double sign = rowState[v] < 0 ? -1.0 : 1.0;
-				double anchor = rowState[v] < 0 ? currentLowerBounds[v] + currentRanges[v] : currentLowerBounds[v];
+				double sign = variableStates[v] < 0 ? -1.0 : 1.0;
+				double anchor = variableStates[v] < 0 ? currentLowerBounds[v] + currentRanges[v] : currentLowerBounds[v];
 				for (int i = 1; i <= rows; i++)
 				{
 					double a = v <= n ? rowSign[i] * CoefficientAt(i, v) : v - n == i ? 1.0 : 0.0;
@@ -215,12 +215,12 @@ namespace Optimization
 		/// Probe: the first auxTargetIndex dual steps from row selectedRow, undone afterwards; probeObjectiveDrops[k] is the fall of the
 		/// objective after k steps (PositiveInfinity if stuck), probeA[k]/probeB[k] the leaving/entering variable of step k.
 		/// </summary>
-		private void ProbeDualSteps(int[] probeA, int[] probeB)
+		private void ProbeDualSteps(int[] leavingVariables, int[] enteringVariables)
 		{
 			double[] tableau = (double[])tableauCells.Clone();
 			int[] rows = (int[])basisIndex.Clone(), cols = (int[])columnIndex.Clone();
-			int[] places = (int[])variablePositions.Clone(), states = (int[])rowState.Clone();
-			int pivots = pivotCount, steps = Math.Min(auxTargetIndex, 9), row = selectedRow;
+			int[] places = (int[])variablePositions.Clone(), states = (int[])variableStates.Clone();
+			int pivots = pivotCount, steps = Math.Min(probeStepLimit, 9), row = selectedRow;
 			probeObjectiveDrops[0] = 0.0;
 			completedIterations = steps;
 			for (int k = 1; k <= steps; k++)
@@ -233,15 +233,15 @@ namespace Optimization
 					probeObjectiveDrops[k] = PositiveInfinity;
 					break;
 				}
-				probeA[k] = columnIndex[selectedColumn];
-				probeB[k] = basisIndex[selectedRow];
+				leavingVariables[k] = columnIndex[selectedColumn];
+				enteringVariables[k] = basisIndex[selectedRow];
 				probeObjectiveDrops[k] = tableau[tableauStride + 1] - tableauCells[tableauStride + 1];
 			}
 			tableauCells = tableau;
 			basisIndex = rows;
 			columnIndex = cols;
 			variablePositions = places;
-			rowState = states;
+			variableStates = states;
 			pivotCount = pivots;
 		}
 
@@ -271,7 +271,7 @@ namespace Optimization
 				columnIndex[col] = firstOptimalBasisColumns[col];
 				variablePositions[firstOptimalBasisColumns[col]] = -col;
 			}
-			Array.Copy(firstOptimalStates, rowState, totalVariableCount + 1);
+			Array.Copy(firstOptimalStates, variableStates, totalVariableCount + 1);
 			RebuildTableau();
 		}
 
@@ -384,7 +384,7 @@ namespace Optimization
 				tableauCells[offset + c] = -tableauCells[offset + c];
 			}
 			tableauCells[offset + 1] = UpperLimitOf(variable) - tableauCells[offset + 1];
-			rowState[variable] = -rowState[variable];
+			variableStates[variable] = -variableStates[variable];
 		}
 
 		/// <summary>Turns the nonbasic variable of a column to its other side: it moves to its upper limit.</summary>
@@ -398,7 +398,7 @@ namespace Optimization
 				tableauCells[offset + 1] -= tableauCells[offset + col] * limit;
 				tableauCells[offset + col] = -tableauCells[offset + col];
 			}
-			rowState[variable] = -rowState[variable];
+			variableStates[variable] = -variableStates[variable];
 		}
 	}
 }

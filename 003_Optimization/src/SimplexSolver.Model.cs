@@ -32,41 +32,41 @@ namespace Optimization
 		// variable v (structurals 1..n, then one slack per row): basic in row variablePositions[v] > 0 or nonbasic in
 		// column -variablePositions[v]; it lies in [currentLowerBounds[v], currentLowerBounds[v] + currentRanges[v]]; |rowState[v]| is 2 for an
 		// integer, and rowState[v] < 0 when the tableau holds currentLowerBounds + currentRanges - x instead of x - currentLowerBounds
-		private int[] variablePositions, basisIndex, columnIndex, rowState, sideTags, integerVariableList, firstOptimalBasisRows, firstOptimalBasisColumns, firstOptimalStates;
+		private int[] variablePositions, basisIndex, columnIndex, variableStates, sideTags, integerVariableList, firstOptimalBasisRows, firstOptimalBasisColumns, firstOptimalStates;
 		private double[] currentRanges, currentLowerBounds, originalUpperBounds, originalLowerBounds, weightRow, incumbentValues, incumbentValuesCopy;
 		// branch and bound: the stack of bound changes, the candidates, their penalties
 		private int[] branchVariables, branchBoundShifts, branchUpperBounds, branchLowerBounds, branchSavedLowerBounds, branchSavedRanges, branchCandidates, overflowCandidates;
 		private int[] orderPriority, leavingRow, enteringRow;
 		private double[] branchNodeBounds, rowPrices, downPenalties, upPenalties, rowWeights, probeObjectiveDrops;
 		// SolveBounded's work arrays
-		private double[] basicValue, pivotColumn, columnBuffer, colBuffer2, auxValues, pivotCoeffs, basisInverse, bufferPivot;
+		private double[] basicValue, pivotRowCells, objectiveRowCells, pivotColumnCells, auxValues, pivotCoeffs, basisInverse, bufferPivot;
 
 #pragma warning disable CS0414, CS0649 // settings that the engine leaves at their defaults, and counters kept for traces
-		private int branchingCount, branchingCountAtLastSolution, pivotCountAtFirstRelaxation, pivotCountLimit = 1000000, auxIndex, auxLimit, auxPointer, auxRiskIndex, auxStepIndex, auxSweep, auxTargetIndex;
-		private int basicCount = 1, basisSwapCount, bestColumn, bestRow, pivotCount, boundCount, boundIndex = -1, colPointer;
+		private int branchingCount, branchingCountAtLastSolution, pivotCountAtFirstRelaxation, pivotCountLimit = 1000000, auxIndex, auxLimit, auxPointer, auxRiskIndex, auxStepIndex, auxSweep, probeStepLimit;
+		private int branchingRule = 1, basisSwapCount, bestColumn, bestRow, pivotCount, boundCount, solutionLimit = -1, colPointer;
 		private int colRefIndex = 10, colSweep, colTargetIndex, columnSearchPos = 20, columnTally, completedIterations, cutCount = 10;
 		private int dualSteps, selectedRow, hasInfeasibility = 1, hasUpperBounds, infeasibleCount, innerLoopCounter, iterationCap;
 		private int lastColumnIndex, lastPivotIndex, selectedColumn, limitIndex, limitPivot = 500000, loopCounter, lowerIndex, markCount;
-		private int maxIterations, noProgressCount, pendingCount, phase, pivotRiskIndex = 5, pivotRowSave, pivotStep, pricingMode;
-		private int primalSteps, printLimit, ratioCount, recoveryCount, refactorCount, replayIndex = int.MaxValue, mainLoopCount, riskFlag;
-		private int riskLimit = 1000000, riskThreshold, rowCounter, rowSweep, rowTally, mainLoopLimit = 1000000, scanLimit = 9, shiftCount;
+		private int branchStackCapacity, noProgressCount, pendingCount, phase, pivotRiskIndex = 5, pivotRowSave, pivotStep, pricingMode;
+		private int integerSolutionCount, printLimit, ratioCount, recoveryCount, relaxationCount, replayIndex = int.MaxValue, mainLoopCount, riskFlag;
+		private int riskLimit = 1000000, riskThreshold, columnCounter, rowSweep, branchDepth, mainLoopLimit = 1000000, scanLimit = 9, shiftCount;
 		private int solveMode, stallCount, stepTargetIndex, stopRow = -1, swapCount, sweepCount, targetCount, tieCount = 10;
 		private int integerCount, companionVariable, useAuxColumns = 1, integralObjective, zeroPivotCount;
 		private double objectiveDivisor = 1.0, scaledRequiredObjective, relaxationObjective, unitStep = 1.0, halfUnit = 0.5, allowedDegradation, unusedResetValue, largestSkippedD, boundShift, stepRoundingTolerance = 1.0e-6, referenceObjective, currentLoopSetting, firstLoopSetting, laterLoopSetting, integerInfeasibilityWeight, boundViolationWeight, degradationWeight;
 		private double roundingOffset = 0.5, roundingErrorTolerance = 1.0e-4, infinitePenaltyThreshold = ObjectiveThreshold, probeIntegerInfeasibility, gapFloorBase, gapFloorReduction, ratioTieTolerance, basisThreshold = 1.0e-9;
-		private double integerTolerance = 1.0e-6, optimalityGap, boundTolerance = 1.0e-7, costBase, costScale, probeBoundViolation, cutTolerance = 1.0e-6;
+		private double integerTolerance = 1.0e-6, optimalityGap, boundTolerance = 1.0e-7, savedRange, costScale, probeBoundViolation, cutTolerance = 1.0e-6;
 		private double dualTolerance = 1.0e-11, feasTolerance = 1.0e-7, ineligibleTolerance = 1.0e-9, largestSkippedA, largestSkippedB;
 		private double largestSkippedC, negativeTolerance = 1.0e-8, objectiveSlack, objectiveValue, pivotScale, previousObjective;
 		private double ratioValue, scaleFactor, smallValueTolerance = 1.0e-6, objectiveCutoff, incumbentObjective, tolPivot = 1.0e-6, requiredObjective, tolRatio;
 		private double upperFeasibility = 1.0e-7;
-		private bool useGapFloor, traceGap, traceSteps, auxFlagA, auxFlagB, checkObjective, hasRangeBounds, hasRetried, hasSolution, isContinuous = true;
-		private bool isFixedRun, isRestarted, skipRowCheck, stopRequested, traceAll, traceRisk, useAuxPath, useDualPath, verbose;
+		private bool useGapFloor, traceGap, traceSteps, scaleInfeasibilityByRange, auxFlagB, checkObjective, hasRangeBounds, hasRetried, hasSolution, isContinuous = true;
+		private bool isFixedRun, isRestarted, storeFirstOptimalTableau, integerSolutionFound, traceAll, traceRisk, useAuxPath, useDualPath, verbose;
 #pragma warning restore CS0414, CS0649
 
 		internal SimplexSolver(RandomGenerator random, string name)
 		{
 			this.random = random;
-			tolSlack = 1.0e-9;
+			zeroTolerance = 1.0e-9;
 		}
 
 		internal virtual void SetVariableCount(int count)
@@ -151,29 +151,29 @@ namespace Optimization
 			colLimitPlusOne = n + 1;
 			tableauStride = n + 2;
 			constraintRows = m + 2;
-			maxIterations = 50 * (n + 10);
+			branchStackCapacity = 50 * (n + 10);
 			iterationCap = tieCount + n;
 			tableauCells = new double[(m + 2) * tableauStride];
 			firstOptimalTableau = new double[(m + 2) * tableauStride];
 			basisInverse = new double[21 * tableauStride];
 			bufferPivot = new double[21 * constraintRows];
-			variablePositions = new int[vars + 3]; rowState = new int[vars + 3]; sideTags = new int[vars + 3]; firstOptimalStates = new int[vars + 3];
+			variablePositions = new int[vars + 3]; variableStates = new int[vars + 3]; sideTags = new int[vars + 3]; firstOptimalStates = new int[vars + 3];
 			orderPriority = new int[vars + 3]; leavingRow = new int[vars + 3]; enteringRow = new int[vars + 3]; integerVariableList = new int[vars + 3];
 			currentRanges = new double[vars + 3]; currentLowerBounds = new double[vars + 3]; originalUpperBounds = new double[vars + 3]; originalLowerBounds = new double[vars + 3];
 			weightRow = new double[vars + 3]; incumbentValues = new double[vars + 3]; incumbentValuesCopy = new double[vars + 3]; rowPrices = new double[vars + 3];
 			downPenalties = new double[vars + 3]; upPenalties = new double[vars + 3];
 			basisIndex = new int[m + 2]; firstOptimalBasisRows = new int[m + 2];
-			basicValue = new double[m + 2]; colBuffer2 = new double[m + 2]; auxValues = new double[m + 2];
+			basicValue = new double[m + 2]; pivotColumnCells = new double[m + 2]; auxValues = new double[m + 2];
 			columnIndex = new int[n + 2]; firstOptimalBasisColumns = new int[n + 2];
-			pivotColumn = new double[n + 2]; columnBuffer = new double[n + 2]; pivotCoeffs = new double[n + 2];
-			branchVariables = new int[maxIterations + 2]; branchBoundShifts = new int[maxIterations + 2]; branchUpperBounds = new int[maxIterations + 2];
-			branchLowerBounds = new int[maxIterations + 2]; branchSavedLowerBounds = new int[maxIterations + 2]; branchSavedRanges = new int[maxIterations + 2];
-			branchNodeBounds = new double[maxIterations + 2];
+			pivotRowCells = new double[n + 2]; objectiveRowCells = new double[n + 2]; pivotCoeffs = new double[n + 2];
+			branchVariables = new int[branchStackCapacity + 2]; branchBoundShifts = new int[branchStackCapacity + 2]; branchUpperBounds = new int[branchStackCapacity + 2];
+			branchLowerBounds = new int[branchStackCapacity + 2]; branchSavedLowerBounds = new int[branchStackCapacity + 2]; branchSavedRanges = new int[branchStackCapacity + 2];
+			branchNodeBounds = new double[branchStackCapacity + 2];
 			branchCandidates = new int[iterationCap + 1]; overflowCandidates = new int[iterationCap + 1];
 			rowWeights = new double[21]; probeObjectiveDrops = new double[21];
 			// settings that SolveMip changes while it runs
 			boundCount = 6; limitIndex = 50; dualSteps = 0; ratioTieTolerance = 1.0e-9; phase = 0;
-			hasSolution = false; unbounded = false; stopRequested = false;
+			hasSolution = false; unbounded = false; integerSolutionFound = false;
 			SolveMip();
 		}
 

@@ -4,7 +4,7 @@ namespace Optimization
 {
     partial class SimplexSolver
     {
-        private double tolSlack;
+        private double zeroTolerance;
 
         private void SolveBounded()
         {
@@ -27,7 +27,7 @@ namespace Optimization
                 trackBasis = pivotCount >= lowerIndex && pivotCount <= stopRow;
             }
             phase = 1;
-            auxTargetIndex = Math.Min(auxTargetIndex, 9);
+            probeStepLimit = Math.Min(probeStepLimit, 9);
             int offset = 0;
             for (int row = 1; row <= rowLimitPlusOne; row++)
             {
@@ -35,12 +35,12 @@ namespace Optimization
                 basicValue[row] = tableauCells[offset + 1];
             }
             offset = selectedRow * stride;
-            for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
+            for (columnCounter = 1; columnCounter <= colLimitPlusOne; columnCounter++)
             {
-                pivotColumn[rowCounter] = tableauCells[offset + rowCounter];
-                columnBuffer[rowCounter] = tableauCells[stride + rowCounter];
+                pivotRowCells[columnCounter] = tableauCells[offset + columnCounter];
+                objectiveRowCells[columnCounter] = tableauCells[stride + columnCounter];
             }
-            columnBuffer[1] = 0.0;
+            objectiveRowCells[1] = 0.0;
             basicValue[1] = 0.0;
             if (trackBasis)
             {
@@ -51,16 +51,16 @@ namespace Optimization
                     auxValues[row] = basicValue[row];
                     savedRowVars[row] = basisIndex[row];
                 }
-                for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
+                for (columnCounter = 1; columnCounter <= colLimitPlusOne; columnCounter++)
                 {
-                    pivotCoeffs[rowCounter] = columnBuffer[rowCounter];
-                    savedColVars[rowCounter] = columnIndex[rowCounter];
+                    pivotCoeffs[columnCounter] = objectiveRowCells[columnCounter];
+                    savedColVars[columnCounter] = columnIndex[columnCounter];
                 }
             }
             int pendingRow = selectedRow;
-            completedIterations = auxTargetIndex;
-            int stepCount = auxTargetIndex + 1;
-            for (int step = 1; step <= auxTargetIndex; step++)
+            completedIterations = probeStepLimit;
+            int stepCount = probeStepLimit + 1;
+            for (int step = 1; step <= probeStepLimit; step++)
             {
                 if (pendingRow == 0)
                 {
@@ -109,7 +109,7 @@ namespace Optimization
                         completedIterations = step - 1;
                         break;
                     }
-                    int state = Math.Abs(rowState[basisIndex[selectedRow]]);
+                    int state = Math.Abs(variableStates[basisIndex[selectedRow]]);
                     if ((state == 2 || state == 3) && bestValue >= -upperFeasibility)
                     {
                         selectedRow = 0;
@@ -122,11 +122,11 @@ namespace Optimization
                 pendingRow = 0;
                 int leaving = basisIndex[selectedRow];
                 leavingVars[step] = leaving;
-                savedStates[step] = rowState[leaving];
+                savedStates[step] = variableStates[leaving];
                 leavingRows[step] = selectedRow;
                 int cached = FindStep(enteringVars, leaving, step);
                 BuildPivotColumn(cached, step, stride, enteringCols);
-                if (Differs(pivotColumn[1], basicValue[selectedRow], pivotColumn[1]))
+                if (Differs(pivotRowCells[1], basicValue[selectedRow], pivotRowCells[1]))
                 {
                     mismatchCount++;
                 }
@@ -134,30 +134,30 @@ namespace Optimization
                 double bestRatio = -InitialRatioBound;
                 double rowValue = basicValue[selectedRow];
                 bool flip = !(rowValue < 0.0);
-                for (rowCounter = 2; rowCounter <= colLimitPlusOne; rowCounter++)
+                for (columnCounter = 2; columnCounter <= colLimitPlusOne; columnCounter++)
                 {
-                    double coefficient = pivotColumn[rowCounter];
+                    double coefficient = pivotRowCells[columnCounter];
                     if (flip)
                     {
                         coefficient = -coefficient;
-                        pivotColumn[rowCounter] = coefficient;
+                        pivotRowCells[columnCounter] = coefficient;
                     }
-                    if (!(currentRanges[columnIndex[rowCounter]] < basisThreshold))
+                    if (!(currentRanges[columnIndex[columnCounter]] < basisThreshold))
                     {
                         if (coefficient < -negativeTolerance)
                         {
-                            double ratio = Math.Abs(columnBuffer[rowCounter]) / coefficient;
+                            double ratio = Math.Abs(objectiveRowCells[columnCounter]) / coefficient;
                             if (ratio > bestRatio - ratioTieTolerance)
                             {
                                 if (ratio > bestRatio + ratioTieTolerance)
                                 {
                                     bestRatio = ratio;
-                                    selectedColumn = rowCounter;
+                                    selectedColumn = columnCounter;
                                     bestCoefficient = coefficient;
                                 }
                                 else if (coefficient < bestCoefficient)
                                 {
-                                    selectedColumn = rowCounter;
+                                    selectedColumn = columnCounter;
                                     bestCoefficient = coefficient;
                                 }
                             }
@@ -177,9 +177,9 @@ namespace Optimization
                 }
                 if (flip)
                 {
-                    rowState[leaving] = -rowState[leaving];
+                    variableStates[leaving] = -variableStates[leaving];
                     rowValue = UpperLimitOf(leaving) - rowValue;
-                    pivotColumn[1] = rowValue;
+                    pivotRowCells[1] = rowValue;
                     basicValue[selectedRow] = rowValue;
                 }
                 flipped[step] = flip;
@@ -193,7 +193,7 @@ namespace Optimization
                     for (int row = 1; row <= rowLimitPlusOne; row++)
                     {
                         offset += stride;
-                        colBuffer2[row] = tableauCells[offset + selectedColumn];
+                        pivotColumnCells[row] = tableauCells[offset + selectedColumn];
                     }
                 }
                 else
@@ -201,15 +201,15 @@ namespace Optimization
                     offset = (cached - 1) * rowStride;
                     for (int row = 1; row <= rowLimitPlusOne; row++)
                     {
-                        colBuffer2[row] = bufferPivot[offset + row];
+                        pivotColumnCells[row] = bufferPivot[offset + row];
                     }
                 }
                 for (int inner = cached + 1; inner <= step - 1; inner++)
                 {
                     offset = (inner - 1) * rowStride;
                     int pivotRow = leavingRows[inner];
-                    double factor = colBuffer2[pivotRow];
-                    if (Math.Abs(factor) > tolSlack)
+                    double factor = pivotColumnCells[pivotRow];
+                    if (Math.Abs(factor) > zeroTolerance)
                     {
                         if (flipped[inner])
                         {
@@ -217,11 +217,11 @@ namespace Optimization
                         }
                         for (int row = 1; row <= rowLimitPlusOne; row++)
                         {
-                            colBuffer2[row] = colBuffer2[row] + factor * bufferPivot[offset + row];
+                            pivotColumnCells[row] = pivotColumnCells[row] + factor * bufferPivot[offset + row];
                         }
-                        colBuffer2[pivotRow] = factor * bufferPivot[offset + pivotRow];
+                        pivotColumnCells[pivotRow] = factor * bufferPivot[offset + pivotRow];
                         offset = (inner - 1) * stride;
-                        if (Differs(basisInverse[offset + selectedColumn], colBuffer2[pivotRow], colBuffer2[pivotRow]))
+                        if (Differs(basisInverse[offset + selectedColumn], pivotColumnCells[pivotRow], pivotColumnCells[pivotRow]))
                         {
                             mismatchCount++;
                         }
@@ -229,41 +229,41 @@ namespace Optimization
                 }
                 if (flipped[step])
                 {
-                    colBuffer2[selectedRow] = -colBuffer2[selectedRow];
+                    pivotColumnCells[selectedRow] = -pivotColumnCells[selectedRow];
                 }
-                if (Differs(colBuffer2[1], columnBuffer[selectedColumn], colBuffer2[1]))
+                if (Differs(pivotColumnCells[1], objectiveRowCells[selectedColumn], pivotColumnCells[1]))
                 {
                     mismatchCount++;
                 }
-                if (Differs(pivotColumn[selectedColumn], colBuffer2[selectedRow], pivotColumn[selectedColumn]))
+                if (Differs(pivotRowCells[selectedColumn], pivotColumnCells[selectedRow], pivotRowCells[selectedColumn]))
                 {
                     mismatchCount++;
                 }
-                double pivot = pivotColumn[selectedColumn];
-                double costFactor = -columnBuffer[selectedColumn];
-                bool updateCosts = Math.Abs(costFactor) > tolSlack;
+                double pivot = pivotRowCells[selectedColumn];
+                double costFactor = -objectiveRowCells[selectedColumn];
+                bool updateCosts = Math.Abs(costFactor) > zeroTolerance;
                 offset = (step - 1) * stride;
-                for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
+                for (columnCounter = 1; columnCounter <= colLimitPlusOne; columnCounter++)
                 {
-                    double scaled = pivotColumn[rowCounter] / pivot;
-                    basisInverse[offset + rowCounter] = scaled;
+                    double scaled = pivotRowCells[columnCounter] / pivot;
+                    basisInverse[offset + columnCounter] = scaled;
                     if (updateCosts)
                     {
-                        columnBuffer[rowCounter] = columnBuffer[rowCounter] + costFactor * scaled;
+                        objectiveRowCells[columnCounter] = objectiveRowCells[columnCounter] + costFactor * scaled;
                     }
                 }
                 basisInverse[offset + selectedColumn] = 1.0 / pivot;
                 if (updateCosts)
                 {
-                    columnBuffer[selectedColumn] = costFactor / pivot;
+                    objectiveRowCells[selectedColumn] = costFactor / pivot;
                 }
-                pivot = colBuffer2[selectedRow];
+                pivot = pivotColumnCells[selectedRow];
                 double rowFactor = basicValue[selectedRow];
-                bool updateValues = Math.Abs(rowFactor) > tolSlack;
+                bool updateValues = Math.Abs(rowFactor) > zeroTolerance;
                 offset = (step - 1) * rowStride;
                 for (int row = 1; row <= rowLimitPlusOne; row++)
                 {
-                    double scaled = colBuffer2[row] / -pivot;
+                    double scaled = pivotColumnCells[row] / -pivot;
                     bufferPivot[offset + row] = scaled;
                     if (updateValues)
                     {
@@ -275,11 +275,11 @@ namespace Optimization
                 {
                     basicValue[selectedRow] = rowFactor / pivot;
                 }
-                if (Differs(basicValue[1], columnBuffer[1], basicValue[1]))
+                if (Differs(basicValue[1], objectiveRowCells[1], basicValue[1]))
                 {
                     mismatchCount++;
                 }
-                if (Differs(pivotColumn[selectedColumn], colBuffer2[selectedRow], pivotColumn[selectedColumn]))
+                if (Differs(pivotRowCells[selectedColumn], pivotColumnCells[selectedRow], pivotRowCells[selectedColumn]))
                 {
                     mismatchCount++;
                 }
@@ -297,13 +297,13 @@ namespace Optimization
             }
             else
             {
-                objectiveValue = -columnBuffer[1];
+                objectiveValue = -objectiveRowCells[1];
             }
             previousObjective = objectiveValue;
             if (selectedRow == 0 && objectiveValue < ObjectiveThreshold)
             {
                 double fraction = 0.0;
-                if (Math.Abs(rowState[lastEntering]) == 2)
+                if (Math.Abs(variableStates[lastEntering]) == 2)
                 {
                     int candidateRow = variablePositions[lastEntering];
                     double value = basicValue[candidateRow];
@@ -311,7 +311,7 @@ namespace Optimization
                     double distance = Math.Min(frac, 1.0 - frac);
                     if (distance > integerTolerance)
                     {
-                        if (auxFlagA)
+                        if (scaleInfeasibilityByRange)
                         {
                             double range = Math.Min(originalUpperBounds[lastEntering] - originalLowerBounds[lastEntering], 20.0);
                             double limit = Math.Min(currentRanges[lastEntering], 20.0);
@@ -336,20 +336,20 @@ namespace Optimization
                 {
                     int steps = stepCount;
                     BuildPivotColumn(FindStep(enteringVars, basisIndex[selectedRow], steps), steps, stride, enteringCols);
-                    if (Differs(pivotColumn[1], basicValue[selectedRow], pivotColumn[1]))
+                    if (Differs(pivotRowCells[1], basicValue[selectedRow], pivotRowCells[1]))
                     {
                         mismatchCount++;
                     }
                     double downRatio = PositiveInfinity;
                     double upRatio = PositiveInfinity;
                     double threshold = fraction - 1.0;
-                    for (rowCounter = 2; rowCounter <= colLimitPlusOne; rowCounter++)
+                    for (columnCounter = 2; columnCounter <= colLimitPlusOne; columnCounter++)
                     {
-                        int variable = columnIndex[rowCounter];
+                        int variable = columnIndex[columnCounter];
                         if (currentRanges[variable] > basisThreshold)
                         {
-                            double coefficient = pivotColumn[rowCounter];
-                            int state = Math.Abs(rowState[variable]);
+                            double coefficient = pivotRowCells[columnCounter];
+                            int state = Math.Abs(variableStates[variable]);
                             if (pricingMode != 0 && (state == 2 || state == 3))
                             {
                                 if (coefficient < 0.0)
@@ -361,7 +361,7 @@ namespace Optimization
                                 {
                                     if (coefficient < -cutTolerance)
                                     {
-                                        double ratio = -Math.Abs(columnBuffer[rowCounter]) / coefficient;
+                                        double ratio = -Math.Abs(objectiveRowCells[columnCounter]) / coefficient;
                                         if (ratio < downRatio)
                                         {
                                             downRatio = ratio;
@@ -376,7 +376,7 @@ namespace Optimization
                                 else
                                 {
                                     coefficient = 1.0 + coefficient;
-                                    double ratio = Math.Abs(columnBuffer[rowCounter]) / coefficient;
+                                    double ratio = Math.Abs(objectiveRowCells[columnCounter]) / coefficient;
                                     if (ratio < upRatio)
                                     {
                                         upRatio = ratio;
@@ -385,7 +385,7 @@ namespace Optimization
                             }
                             else if (coefficient < -negativeTolerance)
                             {
-                                double ratio = -Math.Abs(columnBuffer[rowCounter]) / coefficient;
+                                double ratio = -Math.Abs(objectiveRowCells[columnCounter]) / coefficient;
                                 if (ratio < downRatio)
                                 {
                                     downRatio = ratio;
@@ -398,7 +398,7 @@ namespace Optimization
                             }
                             else if (coefficient > negativeTolerance)
                             {
-                                double ratio = Math.Abs(columnBuffer[rowCounter]) / coefficient;
+                                double ratio = Math.Abs(objectiveRowCells[columnCounter]) / coefficient;
                                 if (ratio < upRatio)
                                 {
                                     upRatio = ratio;
@@ -448,7 +448,7 @@ namespace Optimization
             {
                 probeBoundViolation = 0.0;
                 probeIntegerInfeasibility = 0.0;
-                if (basicCount == 0 && checkObjective)
+                if (branchingRule == 0 && checkObjective)
                 {
                     for (int row = 2; row <= rowLimitPlusOne; row++)
                     {
@@ -465,7 +465,7 @@ namespace Optimization
                             {
                                 probeBoundViolation -= slack;
                             }
-                            else if (Math.Abs(rowState[variable]) == 2)
+                            else if (Math.Abs(variableStates[variable]) == 2)
                             {
                                 double frac = value - (int)(value + integerTolerance);
                                 if (frac > integerTolerance)
@@ -493,7 +493,7 @@ namespace Optimization
                 columnIndex[restoredCol] = entering;
                 variablePositions[leaving] = restoredRow;
                 variablePositions[entering] = -restoredCol;
-                rowState[leaving] = savedStates[back];
+                variableStates[leaving] = savedStates[back];
             }
             if (trackBasis)
             {
@@ -504,9 +504,9 @@ namespace Optimization
                         mismatchCount++;
                     }
                 }
-                for (rowCounter = 2; rowCounter <= colLimitPlusOne; rowCounter++)
+                for (columnCounter = 2; columnCounter <= colLimitPlusOne; columnCounter++)
                 {
-                    if (columnIndex[rowCounter] != savedColVars[rowCounter])
+                    if (columnIndex[columnCounter] != savedColVars[columnCounter])
                     {
                         mismatchCount++;
                     }
@@ -523,9 +523,9 @@ namespace Optimization
                     {
                         int variable = basisIndex[selectedRow];
                         offset = selectedRow * stride;
-                        for (rowCounter = 2; rowCounter <= colLimitPlusOne; rowCounter++)
+                        for (columnCounter = 2; columnCounter <= colLimitPlusOne; columnCounter++)
                         {
-                            tableauCells[offset + rowCounter] = -tableauCells[offset + rowCounter];
+                            tableauCells[offset + columnCounter] = -tableauCells[offset + columnCounter];
                         }
                         tableauCells[offset + 1] = currentRanges[variable] - tableauCells[offset + 1];
                     }
@@ -539,31 +539,31 @@ namespace Optimization
             if (cachedStep == 0)
             {
                 offset = selectedRow * stride;
-                for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
+                for (columnCounter = 1; columnCounter <= colLimitPlusOne; columnCounter++)
                 {
-                    pivotColumn[rowCounter] = tableauCells[offset + rowCounter];
+                    pivotRowCells[columnCounter] = tableauCells[offset + columnCounter];
                 }
             }
             else
             {
                 offset = (cachedStep - 1) * stride;
-                for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
+                for (columnCounter = 1; columnCounter <= colLimitPlusOne; columnCounter++)
                 {
-                    pivotColumn[rowCounter] = basisInverse[offset + rowCounter];
+                    pivotRowCells[columnCounter] = basisInverse[offset + columnCounter];
                 }
             }
             for (int inner = cachedStep + 1; inner <= stepLimit - 1; inner++)
             {
                 offset = (inner - 1) * stride;
                 int col = enteringCols[inner];
-                double factor = -pivotColumn[col];
-                if (Math.Abs(factor) > tolSlack)
+                double factor = -pivotRowCells[col];
+                if (Math.Abs(factor) > zeroTolerance)
                 {
-                    for (rowCounter = 1; rowCounter <= colLimitPlusOne; rowCounter++)
+                    for (columnCounter = 1; columnCounter <= colLimitPlusOne; columnCounter++)
                     {
-                        pivotColumn[rowCounter] = pivotColumn[rowCounter] + factor * basisInverse[offset + rowCounter];
+                        pivotRowCells[columnCounter] = pivotRowCells[columnCounter] + factor * basisInverse[offset + columnCounter];
                     }
-                    pivotColumn[col] = factor * basisInverse[offset + col];
+                    pivotRowCells[col] = factor * basisInverse[offset + col];
                 }
             }
         }
@@ -592,7 +592,7 @@ namespace Optimization
         private bool Differs(double first, double second, double scaleBase)
         {
             double difference = (first - second) / Math.Max(1.0, Math.Abs(scaleBase));
-            return Math.Abs(difference) > tolSlack;
+            return Math.Abs(difference) > zeroTolerance;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Optimization
     /// CSearchParameters is a data structure that contains the parameter information, 
     /// necessary for the search.
     /// </summary>
-    internal class SimplexState : EmptyHelper
+    internal class SimplexState : GeneratorOwnerState
     {
         internal SimplexState(SearchEngine def)
             : base()
@@ -30,7 +30,7 @@ namespace Optimization
         /// <summary> When this flag is true, the objective function is included
         /// in the search evaluation.
         /// </summary>
-        internal bool IsMinimizing = true;
+        internal bool IncludeObjective = true;
         /// <summary> When this flag is true, the requirement error is included
         /// in the search evaluation.
         /// </summary>

@@ -77,7 +77,7 @@ namespace Optimization
 
 		private int evaluationIndex = -1; // index in the queue of solutions, -1 means not in the parallel process
 
-		private ObjectiveBounds multiObjectiveComponents = null; // the multi-objective components of this solution
+		private MultiObjectiveComponents multiObjectiveComponents = null; // the multi-objective components of this solution
 
 		private int processId = -1; // process id corresponding to this solution
 
@@ -911,14 +911,14 @@ namespace Optimization
 						mapToFeasibleWithoutMIP();
 						if (isValidSolution())
 						{
-							engine.Config.TabuRepairSuccesses++;
-							engine.StartTicks += Clock.CurrentTimeMillis() - startTime;
+							engine.SolutionStatistics.TabuRepairSuccesses++;
+							engine.TabuRepairMilliseconds += Clock.CurrentTimeMillis() - startTime;
 							return true;
 						}
 						else
 						{
-							engine.Config.TabuRepairFailures++;
-							engine.StartTicks += Clock.CurrentTimeMillis() - startTime;
+							engine.SolutionStatistics.TabuRepairFailures++;
+							engine.TabuRepairMilliseconds += Clock.CurrentTimeMillis() - startTime;
 							return false;
 						}
 					}
@@ -947,8 +947,8 @@ namespace Optimization
 				}
 			} // end while
 
-			engine.Config.TabuRepairFailures++;
-			engine.StartTicks += Clock.CurrentTimeMillis() - startTime;
+			engine.SolutionStatistics.TabuRepairFailures++;
+			engine.TabuRepairMilliseconds += Clock.CurrentTimeMillis() - startTime;
 			if (engine.AllowNonEnumeration && repairByRounding(varPrecision))
 			{
 				return true;
@@ -1039,21 +1039,21 @@ namespace Optimization
 				tabus = new List<TabuEntry>();
 			}
 
-			int varMa = 0;
+			int tenureBase = 0;
 			if (var is COptQuestEnumerationVariable)
 			{
-				varMa = ((COptQuestEnumerationVariable) var).GetValueCount();
+				tenureBase = ((COptQuestEnumerationVariable) var).GetValueCount();
 			}
 			else
 			{
-				varMa = engine.GetVariableCount();
+				tenureBase = engine.GetVariableCount();
 			}
 
-			if (varMa < 8)
+			if (tenureBase < 8)
 			{
-				varMa = 8;
+				tenureBase = 8;
 			}
-			TabuEntry tabu = new TabuEntry(this, var, val, iter + (engine.RandomSource.NextInt(varMa / 4, varMa / 2)));
+			TabuEntry tabu = new TabuEntry(this, var, val, iter + (engine.RandomSource.NextInt(tenureBase / 4, tenureBase / 2)));
 			tabus.Add(tabu);
 		}
 
@@ -1079,7 +1079,7 @@ namespace Optimization
 		private InfeasibleConstraintInfo findMostInfeasibleConstraint(Solution sol)
 		{
 			double infeasConstInfeas = -1;
-			double infeasConstRhs = -1;
+			double infeasConstLhs = -1;
 			COptQuestConstraint infeasCons = null;
 			foreach (COptQuestConstraint con in engine.GetConstraints())
 			{
@@ -1108,12 +1108,12 @@ namespace Optimization
 				if (distance > infeasConstInfeas)
 				{
 					infeasConstInfeas = distance;
-					infeasConstRhs = lhs;
+					infeasConstLhs = lhs;
 					infeasCons = con;
 				}
 			}
 
-			return new InfeasibleConstraintInfo(this, infeasCons, infeasConstInfeas, infeasConstRhs);
+			return new InfeasibleConstraintInfo(this, infeasCons, infeasConstInfeas, infeasConstLhs);
 
 		}
 
@@ -1145,7 +1145,7 @@ namespace Optimization
 					return false;
 				}
 
-				foreach (ConstraintTerm var in cons.getConstraintVariables())
+				foreach (ConstraintTerm var in cons.getTerms())
 				{
 					if (!SearchEngine.IsNear(var.getCoefficient(), 0))
 					{
@@ -1212,7 +1212,7 @@ namespace Optimization
 			// First Pass - bound the constrained variables and fix each violated constraint
 			foreach (COptQuestConstraint con in this.engine.GetConstraints())
 			{
-				foreach (ConstraintTerm var in con.getConstraintVariables())
+				foreach (ConstraintTerm var in con.getTerms())
 				{
 					COptQuestVariable optqVar = var.getVariable();
 
@@ -1263,12 +1263,12 @@ namespace Optimization
 			// if still not valid, fall back to rounding and the solution mapper
 			if (isValidSolution())
 			{
-				engine.Config.ResourceMappingRepairSuccesses++;
+				engine.SolutionStatistics.ResourceMappingRepairSuccesses++;
 			}
 			else
 			{
 				isValidSolution();
-				engine.Config.BoundaryHits++;
+				engine.SolutionStatistics.ResourceMappingRepairFailures++;
 				returnResult = repairByRounding(varPrecision);
 
 			}
@@ -1298,7 +1298,7 @@ namespace Optimization
 			}
 			double totalRoom = 0;
 
-			foreach (ConstraintTerm var in con.getConstraintVariables())
+			foreach (ConstraintTerm var in con.getTerms())
 			{
 				double coeff = var.getCoefficient();
 
@@ -1365,7 +1365,7 @@ namespace Optimization
 
 			int i;
 			SeededPermutation gen = new SeededPermutation(3489 * engine.CurrentIteration);
-			gen.Reset(0, con.GetNumberOfVariables() - 1);
+			gen.InitRandom(0, con.GetNumberOfVariables() - 1);
 			while ((i = gen.DrawRandom()) >= 0)
 			{
 				if (!SearchEngine.IsNear(con.GetCoefficientAt(i), 0))
@@ -1376,8 +1376,8 @@ namespace Optimization
 					{
 						double lb = var.RoundDownToStep(variableValues[var.getID()]);
 						double ub = var.RoundUpToStep(variableValues[var.getID()]);
-						double lind = Math.Abs(variableValues[var.getID()] - lb);
-						double uind = Math.Abs(variableValues[var.getID()] - ub);
+						double lowerDistance = Math.Abs(variableValues[var.getID()] - lb);
+						double upperDistance = Math.Abs(variableValues[var.getID()] - ub);
 						double lhs = con.getLHSValue(this);
 
 						if (con is COptQuestEQConstraint)
@@ -1394,7 +1394,7 @@ namespace Optimization
 
 						if (con is COptQuestLEConstraint)
 						{
-							if (lind < uind)
+							if (lowerDistance < upperDistance)
 							{
 								if (lhs + ((lb - variableValues[var.getID()]) * coeff) <= rhs + 0.00001)
 								{
@@ -1413,7 +1413,7 @@ namespace Optimization
 
 						if (con is COptQuestGEConstraint)
 						{
-							if (uind < lind)
+							if (upperDistance < lowerDistance)
 							{
 								// only round up if the constraint stays satisfied
 								if (lhs - ((variableValues[var.getID()] - ub) * coeff) >= rhs - 0.00001)
@@ -1449,34 +1449,34 @@ namespace Optimization
 		{
 			int numVars = engine.GetVariableCount();
 
-			SearchState info = engine.GetRunStatistics();
-			if (info.counts == null)
+			SelectionRepairState info = engine.GetSelectionRepairState();
+			if (info.sortedIndices == null)
 			{
-				info.counts = new int[numVars];
-				info.flags = new bool[numVars];
-				info.active = new bool[numVars];
+				info.sortedIndices = new int[numVars];
+				info.zeroOneVariables = new bool[numVars];
+				info.setToOne = new bool[numVars];
 
 
 				for (int i = 0; i < numVars; i++)
 				{
 					if (engine.GetVariableAt(i).isZeroOne())
 					{
-						info.flags[i] = true;
+						info.zeroOneVariables[i] = true;
 					}
 					else
 					{
-						info.flags[i] = false;
+						info.zeroOneVariables[i] = false;
 					}
 				}
 			}
 
 			for (int i = 0; i < numVars; i++)
 			{
-				info.counts[i] = i;
-				info.active[i] = false;
+				info.sortedIndices[i] = i;
+				info.setToOne[i] = false;
 			}
 
-			IndexSorter.SortIndicesDescending(0, numVars - 1, info.counts, variableValues);
+			IndexSorter.SortIndicesDescending(0, numVars - 1, info.sortedIndices, variableValues);
 
 			bool firstTime = true;
 			double curVal = 0;
@@ -1485,7 +1485,7 @@ namespace Optimization
 
 			for (int i = 0; i < numVars; i++)
 			{
-				double theVal = variableValues[info.counts[i]];
+				double theVal = variableValues[info.sortedIndices[i]];
 
 				if (firstTime)
 				{
@@ -1502,7 +1502,7 @@ namespace Optimization
 					if (curIndex != lastIndex)
 					{
 						SeededPermutation gen = new SeededPermutation((234 * info.seed++));
-						gen.Permute(curIndex, lastIndex, info.counts);
+						gen.Permute(curIndex, lastIndex, info.sortedIndices);
 					}
 				}
 
@@ -1512,7 +1512,7 @@ namespace Optimization
 					if (curIndex != lastIndex)
 					{
 						SeededPermutation gen = new SeededPermutation((234 * info.seed++));
-						gen.Permute(curIndex, lastIndex, info.counts);
+						gen.Permute(curIndex, lastIndex, info.sortedIndices);
 					}
 
 				}
@@ -1521,7 +1521,7 @@ namespace Optimization
 			Solution solution = new Solution(engine);
 			for (int i = 0; i < numVars; i++)
 			{
-				if (!info.flags[i])
+				if (!info.zeroOneVariables[i])
 				{
 					solution.setVariableValue(i, variableValues[i]);
 				}
@@ -1533,8 +1533,8 @@ namespace Optimization
 
 			for (int i = 0; i < numVars; i++)
 			{
-				int j = info.counts[i];
-				if (!info.flags[j])
+				int j = info.sortedIndices[i];
+				if (!info.zeroOneVariables[j])
 				{
 					solution.setVariableValue(j, variableValues[j]);
 				}
@@ -1545,7 +1545,7 @@ namespace Optimization
 					{
 						copyValuesFrom(solution);
 						mapToFeasibleWithoutMIP();
-						engine.Config.PickOrSelectionRepairSuccesses++;
+						engine.SolutionStatistics.PickOrSelectionRepairSuccesses++;
 						return true;
 					}
 				}
@@ -1557,14 +1557,14 @@ namespace Optimization
 		{
 			int numVars = engine.GetVariableCount();
 
-			SearchState info = engine.GetRunStatistics();
-			if (info.counts == null)
+			SelectionRepairState info = engine.GetSelectionRepairState();
+			if (info.sortedIndices == null)
 			{
-				info.counts = new int[numVars];
-				info.flags = new bool[numVars];
-				info.active = new bool[numVars];
+				info.sortedIndices = new int[numVars];
+				info.zeroOneVariables = new bool[numVars];
+				info.setToOne = new bool[numVars];
 
-				info.tables = new int[numVars][][];
+				info.selectionCandidates = new int[numVars][][];
 				foreach (COptQuestConstraint con in engine.GetConstraints())
 				{
 					if (con.getClassification() == 11 || con.getClassification() == 12)
@@ -1572,7 +1572,7 @@ namespace Optimization
 						int[] rBarCandidates = new int[con.GetNumberOfVariables() - 1];
 						int rXi0Index = -1;
 						int candidatesIdx = 0;
-						foreach (ConstraintTerm var in con.getConstraintVariables())
+						foreach (ConstraintTerm var in con.getTerms())
 						{
 							int idx = var.getVariable().getID();
 							if (SearchEngine.IsNear(var.getCoefficient(), 1))
@@ -1585,21 +1585,21 @@ namespace Optimization
 							}
 						}
 
-						if (info.tables[rXi0Index] == null)
+						if (info.selectionCandidates[rXi0Index] == null)
 						{
-							info.tables[rXi0Index] = new int[1][];
-							info.tables[rXi0Index][0] = rBarCandidates;
+							info.selectionCandidates[rXi0Index] = new int[1][];
+							info.selectionCandidates[rXi0Index][0] = rBarCandidates;
 						}
 						else
 						{
-							int arLen = info.tables[rXi0Index].Length;
-							int[][] oldArray = info.tables[rXi0Index];
-							info.tables[rXi0Index] = new int[arLen + 1][];
+							int arLen = info.selectionCandidates[rXi0Index].Length;
+							int[][] oldArray = info.selectionCandidates[rXi0Index];
+							info.selectionCandidates[rXi0Index] = new int[arLen + 1][];
 							for (int j = 0; j < arLen; j++)
 							{
-								info.tables[rXi0Index][j] = oldArray[j];
+								info.selectionCandidates[rXi0Index][j] = oldArray[j];
 							}
-							info.tables[rXi0Index][arLen] = rBarCandidates;
+							info.selectionCandidates[rXi0Index][arLen] = rBarCandidates;
 						}
 					}
 				}
@@ -1623,23 +1623,23 @@ namespace Optimization
 				{
 					if (engine.GetVariableAt(i).isZeroOne())
 					{
-						info.flags[i] = true;
+						info.zeroOneVariables[i] = true;
 					}
 					else
 					{
-						info.flags[i] = false;
+						info.zeroOneVariables[i] = false;
 					}
 				}
 			}
 
 			for (int i = 0; i < numVars; i++)
 			{
-				info.counts[i] = i;
-				info.active[i] = false;
+				info.sortedIndices[i] = i;
+				info.setToOne[i] = false;
 			}
 
 
-			IndexSorter.SortIndicesDescending(0, numVars - 1, info.counts, variableValues);
+			IndexSorter.SortIndicesDescending(0, numVars - 1, info.sortedIndices, variableValues);
 			bool firstTime = true;
 			double curVal = 0;
 			int curIndex = -1;
@@ -1647,7 +1647,7 @@ namespace Optimization
 
 			for (int i = 0; i < numVars; i++)
 			{
-				double theVal = variableValues[info.counts[i]];
+				double theVal = variableValues[info.sortedIndices[i]];
 
 				if (firstTime)
 				{
@@ -1664,7 +1664,7 @@ namespace Optimization
 					if (curIndex != lastIndex)
 					{
 						SeededPermutation gen = new SeededPermutation((234 * info.seed++));
-						gen.Permute(curIndex, lastIndex, info.counts);
+						gen.Permute(curIndex, lastIndex, info.sortedIndices);
 					}
 				}
 
@@ -1674,7 +1674,7 @@ namespace Optimization
 					if (curIndex != lastIndex)
 					{
 						SeededPermutation gen = new SeededPermutation((234 * info.seed++));
-						gen.Permute(curIndex, lastIndex, info.counts);
+						gen.Permute(curIndex, lastIndex, info.sortedIndices);
 					}
 
 				}
@@ -1683,8 +1683,8 @@ namespace Optimization
 			Solution solution = new Solution(engine);
 			for (int ii = 0; ii < numVars; ii++)
 			{
-				int i = info.counts[ii];
-				if (!info.flags[i])
+				int i = info.sortedIndices[ii];
+				if (!info.zeroOneVariables[i])
 				{
 					solution.setVariableValue(i, variableValues[i]);
 				}
@@ -1701,17 +1701,17 @@ namespace Optimization
 					else
 					{
 						solution.setVariableValue(i, 1);
-						info.active[i] = true;
-						if (info.tables[i] != null)
+						info.setToOne[i] = true;
+						if (info.selectionCandidates[i] != null)
 						{
 							// 2. Outer Loop
-							for (int ind = 0; ind < info.tables[i].Length; ind++)
+							for (int ind = 0; ind < info.selectionCandidates[i].Length; ind++)
 							{
 								bool brk = false;
 
-								for (int k = 0; k < info.tables[i][ind].Length; k++)
+								for (int k = 0; k < info.selectionCandidates[i][ind].Length; k++)
 								{
-									int yiInd = info.tables[i][ind][k];
+									int yiInd = info.selectionCandidates[i][ind][k];
 									if (!SearchEngine.IsNear(solution.getVariableValue(yiInd), 1))
 									{
 										brk = true;
@@ -1725,9 +1725,9 @@ namespace Optimization
 
 								double maxVal = -1e25;
 								int maxIdx = -1;
-								for (int k = 0; k < info.tables[i][ind].Length; k++)
+								for (int k = 0; k < info.selectionCandidates[i][ind].Length; k++)
 								{
-									int idx = info.tables[i][ind][k];
+									int idx = info.selectionCandidates[i][ind][k];
 									if (maxIdx == -1 || variableValues[idx] > maxVal)
 									{
 										maxIdx = idx;
@@ -1735,7 +1735,7 @@ namespace Optimization
 									}
 								}
 								solution.setVariableValue(maxIdx, 1);
-								info.active[maxIdx] = true;
+								info.setToOne[maxIdx] = true;
 							}
 						}
 
@@ -1743,10 +1743,10 @@ namespace Optimization
 						{
 							for (int ii2 = 0; ii2 < numVars; ii2++)
 							{
-								if (info.active[ii2])
+								if (info.setToOne[ii2])
 								{
 									solution.setVariableValue(ii2, 0);
-									info.active[ii2] = false;
+									info.setToOne[ii2] = false;
 								}
 							}
 						}
@@ -1758,7 +1758,7 @@ namespace Optimization
 			copyValuesFrom(solution);
 			mapToFeasibleWithoutMIP();
 
-			engine.Config.PickOrSelectionRepairSuccesses++;
+			engine.SolutionStatistics.PickOrSelectionRepairSuccesses++;
 			return true;
 		}
 
@@ -1880,7 +1880,7 @@ namespace Optimization
 		/// Truncates values of integer / discrete variables. It makes continuous variables feasible. After
 		/// this method the values will be exactly on the lower boundary, upper boundary or in between.
 		/// </summary>
-		private void mapToBounds(bool discreteDown)
+		private void mapToBounds(bool roundDiscreteUp)
 		{
 			this.mapSelectionGroup();
 
@@ -1894,7 +1894,7 @@ namespace Optimization
 					if (var is COptQuestDiscreteVariable)
 					{
 						COptQuestDiscreteVariable disVar = (COptQuestDiscreteVariable) var;
-						if (discreteDown)
+						if (roundDiscreteUp)
 						{
 							variableValues[id] = disVar.RoundUpToStep(variableValues[id]);
 						}
@@ -1941,30 +1941,30 @@ namespace Optimization
 			// the backup method
 			if (!engine.SolutionMapper.TryMapSolution(this, null))
 			{ // make this solution valid
-				engine.Config.RoundingMapperFailures += 1;
+				engine.SolutionStatistics.RoundingMapperFailures += 1;
 				return false;
 			}
 
 			if (isValidSolution())
 			{
-				engine.Config.RoundingRepairSuccesses += 1;
+				engine.SolutionStatistics.RoundingRepairSuccesses += 1;
 				return true;
 			}
 
 			// second attempt
 			if (!engine.SolutionMapper.TryMapSolution(this, null))
 			{ // make this solution valid
-				engine.Config.RoundingMapperFailures += 1;
+				engine.SolutionStatistics.RoundingMapperFailures += 1;
 				return false;
 			}
 
 			if (isValidSolution())
 			{
-				engine.Config.RoundingRepairSuccesses += 1;
+				engine.SolutionStatistics.RoundingRepairSuccesses += 1;
 				return true;
 			}
 
-			engine.Config.RoundingRepairFailures++;
+			engine.SolutionStatistics.RoundingRepairFailures++;
 			return false;
 		}
 
@@ -2284,7 +2284,7 @@ namespace Optimization
 			this.evaluationIndex = index.Value;
 		}
 
-		internal virtual int? getParallelIndex()
+		internal virtual int? getEvaluationIndex()
 		{
 			return new int?(evaluationIndex);
 		}
@@ -2330,13 +2330,13 @@ namespace Optimization
 		/// For multi-objective optimization, this sets the individual components
 		/// for each objective.
 		/// </summary>
-		internal virtual void addMultiObjectiveComponents(ObjectiveBounds comp)
+		internal virtual void addMultiObjectiveComponents(MultiObjectiveComponents comp)
 		{
 			multiObjectiveComponents = comp;
 
 		}
 
-		internal virtual string getMultiComponentsXML()
+		internal virtual string getMultiObjectiveComponentsCsv()
 		{
 			if (multiObjectiveComponents == null)
 			{
@@ -2348,8 +2348,8 @@ namespace Optimization
 			{
 				xml += multiObjectiveComponents.ObjectiveValues[i] + "," + multiObjectiveComponents.ObjectiveWeights[i] + ",";
 			}
-			xml += multiObjectiveComponents.Spread + "," + multiObjectiveComponents.MaximumValue + "," + multiObjectiveComponents.MinimumValue + "," + multiObjectiveComponents.ScaleFactor + "," + multiObjectiveComponents.OffsetValue;
-			xml += "," + multiObjectiveComponents.IterationMarker + "," + multiObjectiveComponents.BestIndex;
+			xml += multiObjectiveComponents.DistanceToFrontier + "," + multiObjectiveComponents.WeightedSum + "," + multiObjectiveComponents.MinimumRatio + "," + multiObjectiveComponents.ResidualSum + "," + multiObjectiveComponents.WeightedResidualSum;
+			xml += "," + multiObjectiveComponents.Phase + "," + multiObjectiveComponents.FrontierSize;
 			return xml;
 		}
 
@@ -2564,9 +2564,9 @@ namespace Optimization
 		/// or string constraint values. Also, aggregate determines the correct order of
 		/// aggregation.
 		/// </summary>
-		internal virtual void aggregrateReplicationSolutions(Solution sol)
+		internal virtual void aggregateReplicationSolutions(Solution sol)
 		{
-			if (engine.IsFreshSearch)
+			if (engine.UseReplications)
 			{
 				int replicationIndex = sol.getReplicationId();
 				completionOrders[replicationIndex] = sol.completionOrder;
@@ -2778,11 +2778,11 @@ namespace Optimization
 				{
 					if (interval.getConfidenceType() == ReplicationConfidence.ConfidenceType.ConfidenceOrWorseThanBest)
 					{
-						double simMeanVal = engine.GetEliteBest().getObjectiveValue(obj);
-						double currBestVal = ((SolutionReplications) objectiveValues[obj]).GetSolutionValue();
-						if ((engine.GetObjective().IsMinimize() && currBestVal > simMeanVal) || (engine.GetObjective().IsMaximize() && currBestVal < simMeanVal))
+						double bestValue = engine.GetEliteBest().getObjectiveValue(obj);
+						double currentValue = ((SolutionReplications) objectiveValues[obj]).GetSolutionValue();
+						if ((engine.GetObjective().IsMinimize() && currentValue > bestValue) || (engine.GetObjective().IsMaximize() && currentValue < bestValue))
 						{
-							double difference = Math.Abs(currBestVal - simMeanVal);
+							double difference = Math.Abs(currentValue - bestValue);
 							double size = interval.getConfidenceWidth(((SolutionReplications) objectiveValues[obj]).GetReplicationValues());
 							if (difference > size)
 							{ // this stochastic value is worse by more than the confidence width
@@ -2808,12 +2808,12 @@ namespace Optimization
 				outer = outerInstance;
 			}
 
-			internal InfeasibleConstraintInfo(Solution outerInstance, COptQuestConstraint constraint, double distFromFeas, double solutionRhs)
+			internal InfeasibleConstraintInfo(Solution outerInstance, COptQuestConstraint constraint, double distFromFeas, double solutionLhs)
 			{
 				outer = outerInstance;
 				this.constraint = constraint;
 				distance = distFromFeas;
-				lhsValue = solutionRhs;
+				lhsValue = solutionLhs;
 			}
 
 			internal virtual void CopyFrom(InfeasibleConstraintInfo infeasibleConstInfo)

@@ -5,13 +5,13 @@ namespace Optimization
     // Abstract class for a solution generator
     internal abstract class SolutionGenerator
     {
-        protected internal EmptyHelper ownerSearch;
+        protected internal GeneratorOwnerState ownerSearch;
         protected internal SearchEngine definition;
         internal readonly SolutionList historyPool;
         internal readonly ReferenceSetManager solutionPool;
         internal System.Collections.Generic.IList<com.qualavan.optquest.COptQuestVariable> variables;
         private bool addAtHead;
-        protected internal bool isRestricted;
+        protected internal bool traceEnabled;
         private List<Solution> generatedSolutions = new List<Solution>();
         protected internal double variablePrecision;
         protected internal com.qualavan.optquest.COptQuestSearchParameters searchParameters;
@@ -25,28 +25,28 @@ namespace Optimization
             problemVariables = def.VariableGroups;
             variables = problemVariables.GetVariables(VariableClassifier.RealVariables);
 
-            historyPool = definition.GetWorkerFactory().GetHistoryPool();
-            solutionPool = definition.GetWorkerFactory().GetSolutionPool();
+            historyPool = definition.GetSearchAlgorithm().GetHistoryPool();
+            solutionPool = definition.GetSearchAlgorithm().GetSolutionPool();
         }
-        public void SetOwner (EmptyHelper d)
+        public void SetOwner (GeneratorOwnerState d)
         {
             ownerSearch = d;
         }
 
         public bool TryAddSolution (Solution newSol)
         {
-            Solution duplicate = PrepareSolution(newSol);
+            Solution prepared = PrepareSolution(newSol);
 
-            if (duplicate != null)
+            if (prepared != null)
             {
-                if (IsDuplicate(duplicate))
+                if (IsDuplicate(prepared))
                 {
-                    definition.Config.DuplicateCount++;
-                    generatedSolutions.Add(FindDuplicate(duplicate));
+                    definition.SolutionStatistics.DuplicateCount++;
+                    generatedSolutions.Add(FindDuplicate(prepared));
                 }
                 else
                 {
-                    StoreSolution(duplicate);
+                    StoreSolution(prepared);
                     return true;
                 }
             }
@@ -79,11 +79,11 @@ namespace Optimization
                     }
 
                     SeededPermutation ord = new SeededPermutation();
-                    ord.Reset(0, definition.GetVariableCount() - 1);
-                    int con;
-                    while ((con = ord.DrawRandom()) >= 0)
+                    ord.InitRandom(0, definition.GetVariableCount() - 1);
+                    int variableIndex;
+                    while ((variableIndex = ord.DrawRandom()) >= 0)
                     {
-                        sol2.mapToConstraints(con);
+                        sol2.mapToConstraints(variableIndex);
                     }
 
                     if (sol2.isValidSolution())
@@ -124,7 +124,7 @@ namespace Optimization
                 }
                 else
                 {
-                    definition.Config.DuplicateCount++;
+                    definition.SolutionStatistics.DuplicateCount++;
                 }
             }
 
@@ -225,7 +225,7 @@ namespace Optimization
         protected internal bool RepairConstraint (Solution sol, int iteration, com.qualavan.optquest.COptQuestVariable var)
         {
             SeededPermutation ord = new SeededPermutation(3489 * iteration);
-            ord.Reset(0, definition.GetConstraintCount() - 1);
+            ord.InitRandom(0, definition.GetConstraintCount() - 1);
             int con;
             while ((con = ord.DrawRandom()) >= 0)
             {
@@ -239,7 +239,7 @@ namespace Optimization
                 double rhs = c.GetRHS();
 
                 // Calculate the lhs
-                foreach (ConstraintTerm i in c.getConstraintVariables())
+                foreach (ConstraintTerm i in c.getTerms())
                 {
                     com.qualavan.optquest.COptQuestVariable theVar = i.getVariable();
                     lhs += (i.getCoefficient() * sol.getVariableValue(theVar));
@@ -249,7 +249,7 @@ namespace Optimization
                 {
                     if (lhs > (rhs + 0.00001))
                     {
-                        ord.Reset(0, c.GetNumberOfVariables() - 1);
+                        ord.InitRandom(0, c.GetNumberOfVariables() - 1);
                         int varIndex;
                         while ((varIndex = ord.DrawRandom()) >= 0)
                         {
@@ -280,7 +280,7 @@ namespace Optimization
                 {
                     if (lhs < (rhs - 0.00001))
                     {
-                        ord.Reset(0, c.GetNumberOfVariables() - 1);
+                        ord.InitRandom(0, c.GetNumberOfVariables() - 1);
                         int varIndex;
                         while ((varIndex = ord.DrawRandom()) >= 0)
                         {
@@ -423,7 +423,7 @@ namespace Optimization
             int count1 = definition.GetUnevaluatedSolutions().CountEqualSolutions(sol);
             int count2 = definition.GetSuggestedSolutions().CountEqualSolutions(sol);
             int count3 = definition.GetElitePool().GetStoredReplicationCount(sol);
-            int count4 = definition.GetSolutionIndex(sol);
+            int count4 = definition.CountMatchingSolutions(sol);
 
             return (count1 + count2 + count3 + count4);
         }
@@ -482,7 +482,7 @@ namespace Optimization
             {
                 definition.GetUnevaluatedSolutions().AddSolution(sol);
             }
-            definition.Config.StoredSolutionCount++;
+            definition.SolutionStatistics.StoredSolutionCount++;
             generatedSolutions.Add(sol);
         }
 
@@ -496,6 +496,6 @@ namespace Optimization
         }
 
         public abstract void Generate ();
-        protected internal abstract bool TryGenerate ();
+        protected internal abstract bool IsEnabled ();
     }
 }

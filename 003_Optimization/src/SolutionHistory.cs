@@ -166,7 +166,7 @@ namespace Optimization {
 			/// <param name="sol"> Solution to add </param>
 			/// <param name="useInfeasibilityIndex">        Whether or not to compare infeasibilities </param>
 			internal virtual void Update(Solution sol, bool useInfeasibilityIndex) {
-				bool reqInfeas;
+				bool requirementsFeasible;
 
 				// Check for constraint feasibility
 				for (int k = 0; k < ConstraintRecords.Count; k++) {
@@ -175,19 +175,19 @@ namespace Optimization {
 					}
 				}
 				// Check for requirement feasibility
-				reqInfeas = true;
+				requirementsFeasible = true;
 
 				for (int k = 0; k < RequirementRecords.Count; k++) {
 					if (!RequirementRecords[k].Requirement.isFeasible(sol, RequirementRecords[k].LowerBound, RequirementRecords[k].UpperBound)) {
-						reqInfeas = false;
+						requirementsFeasible = false;
 					}
 				}
 				// If the best solution was feasible and sol is infeasible...  return
-				if (Feasible && !reqInfeas) {
+				if (Feasible && !requirementsFeasible) {
 					return;
 				}
 				// If the best solution was infeasible and this sol is feasible...
-				if (!Feasible & reqInfeas) {
+				if (!Feasible & requirementsFeasible) {
 					Solution = sol;
 					Feasible = true;
 					Infeasibility = 0;
@@ -195,13 +195,13 @@ namespace Optimization {
 				}
 				// If the best solution was feasible and this sol is feasible,
 				// we accept the solution by the objective function
-				if (Feasible & reqInfeas && sol.isBetterObjectiveValue(Solution)) {
+				if (Feasible & requirementsFeasible && sol.isBetterObjectiveValue(Solution)) {
 					Solution = sol;
 					Feasible = true;
 					Infeasibility = 0;
 				}
 				// If the best solution was infeasible and this solution is infeasible, compare the infeasibility
-				if (!Feasible && !reqInfeas) {
+				if (!Feasible && !requirementsFeasible) {
 					if (useInfeasibilityIndex) {
 						double dVal = ComputeInfeasibility(sol);
 						if (dVal < Infeasibility) {
@@ -225,12 +225,12 @@ namespace Optimization {
 			/// </summary>
 			/// <param name="sol"> the solution to measure </param>
 			internal virtual double ComputeInfeasibility(Solution sol) {
-				double avgPerDeviation = 0;
+				double totalPercentDeviation = 0;
 				for (int i = 0; i < RequirementRecords.Count; i++) {
 					COptQuestRequirement req = RequirementRecords[i].Requirement;
-					avgPerDeviation += sol.getPercentDeviation(req, RequirementRecords[i].LowerBound, RequirementRecords[i].UpperBound);
+					totalPercentDeviation += sol.getPercentDeviation(req, RequirementRecords[i].LowerBound, RequirementRecords[i].UpperBound);
 				}
-				return avgPerDeviation;
+				return totalPercentDeviation;
 			}
 		}
 

@@ -191,7 +191,7 @@ namespace Optimization
         /// Set the partial algorithm needed to regenerate this solution
         /// </summary>
         /// <param name="algorithm"> Code representing the algorithm to use </param>
-        internal virtual void SetParentAlgorithm(int algorithm)
+        internal virtual void SetPartialAlgorithm(int algorithm)
         {
             partialAlgorithm = algorithm;
         }
@@ -232,7 +232,7 @@ namespace Optimization
         /// Gets the partial algorithm needed to regenerate this solution
         /// </summary>
         /// <returns> Code representing the partial algorithm to use </returns>
-        internal virtual int GetParentAlgorithm ()
+        internal virtual int GetPartialAlgorithm ()
         {
             return partialAlgorithm;
         }

@@ -183,14 +183,14 @@ namespace Optimization
 			}
 		}
 
-		private void InsertAt(Solution addSol, int isol)
+		private void InsertAt(Solution addSol, int index)
 		{
 			SolutionInfo solInfo = addSol.getSolutionInfo();
 			if (solInfo != null)
 			{
-				solInfo.SetPosition(isol);
+				solInfo.SetPosition(index);
 			}
-			solutions.Insert(isol, addSol);
+			solutions.Insert(index, addSol);
 			TrackIteration(addSol);
 		}
 
@@ -235,7 +235,7 @@ namespace Optimization
 			}
 		}
 
-		internal virtual Solution RemoveSolutionFromHead2()
+		internal virtual Solution RemoveSolutionFromHead()
 		{
 			lock (this)
 			{
@@ -250,7 +250,7 @@ namespace Optimization
 			}
 		}
 
-		internal virtual Solution RemoveSolutionAt2(int index)
+		internal virtual Solution RemoveSolutionAt(int index)
 		{
 			lock (this)
 			{
@@ -265,7 +265,7 @@ namespace Optimization
 			}
 		}
 
-		internal virtual void RemoveSolution2(Solution sol)
+		internal virtual void RemoveSolution(Solution sol)
 		{
 			lock (this)
 			{
@@ -330,7 +330,7 @@ namespace Optimization
 					Solution solutionTest = solutions[i];
 					if (solutionTest.getIteration() > 0)
 					{
-						return RemoveSolutionAt2(i);
+						return RemoveSolutionAt(i);
 					}
 				}
 				return null;

@@ -29,17 +29,6 @@ namespace Optimization
 		/// <summary>
 		/// Get the solution count </summary>
 		/// <returns> The number of solutions </returns>
-		public virtual int Size()
-		{
-			lock (this)
-			{
-				return solutions.GetCount();
-			}
-		}
-
-		/// <summary>
-		/// Get the solution count </summary>
-		/// <returns> The number of solutions </returns>
 		public virtual int GetCount()
 		{
 			lock (this)
@@ -78,7 +67,7 @@ namespace Optimization
 		{
 			lock (this)
 			{
-				return solutions.RemoveSolutionFromHead2();
+				return solutions.RemoveSolutionFromHead();
 			}
 		}
 
@@ -121,7 +110,7 @@ namespace Optimization
 		{
 			if (index < solutions.GetCount())
 			{
-				return solutions.RemoveSolutionAt2(index);
+				return solutions.RemoveSolutionAt(index);
 			}
 			else
 			{

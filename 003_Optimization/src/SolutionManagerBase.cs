@@ -27,9 +27,9 @@ namespace Optimization
 		internal SolutionManagerBase(SearchEngine oqDefinition)
 		{
 			definition = oqDefinition;
-			int num = definition.GetEvaluatorCount();
+			int evaluatorCount = definition.GetEvaluatorCount();
 			finalized = definition.IsEvaluatorCountSet();
-			maxParallel = System.Math.Max(1, num);
+			maxParallel = System.Math.Max(1, evaluatorCount);
 			if (maxParallel > 1)
 			{
 				staggeredReplication = definition.IsSemaphoreDisabled();
@@ -51,7 +51,7 @@ namespace Optimization
 
 			searchMode = OptimizationWrapper.RunPhase.Search;
 			replicatingSolutions = new ConcurrentDictionary<int, Solution>();
-			if (definition.IsFreshSearch)
+			if (definition.UseReplications)
 			{
 				replicationCount = definition.GetReplicationSettings().GetMinReplications();
 			}
@@ -142,8 +142,8 @@ namespace Optimization
 				return null;
 			}
 
-			int? num = NextFreeIndex();
-			if (!num.HasValue)
+			int? freeSlot = NextFreeIndex();
+			if (!freeSlot.HasValue)
 			{
 				return null;
 			}
@@ -165,9 +165,9 @@ namespace Optimization
 				definition.CurrentIteration++;
 				candidate.setReplicationId(1);
 				candidate.setIteration(definition.CurrentIteration);
-				for (int num2 = replicationCount; num2 >= 2; num2--)
+				for (int replicationId = replicationCount; replicationId >= 2; replicationId--)
 				{
-					Solution solution = CreateReplication(candidate, num2);
+					Solution solution = CreateReplication(candidate, replicationId);
 					QueueSolution(solution);
 				}
 			}
@@ -176,8 +176,8 @@ namespace Optimization
 				definition.CurrentIteration = candidate.getIteration();
 			}
 
-			candidate.setEvaluationIndex(num);
-			evaluatingSolutions[num.Value] = candidate;
+			candidate.setEvaluationIndex(freeSlot);
+			evaluatingSolutions[freeSlot.Value] = candidate;
 			com.qualavan.optquest.COptQuestSolution oQSolution = new com.qualavan.optquest.COptQuestSolution(candidate);
 			LogState("getNewSolution():");
 			return oQSolution;
@@ -195,31 +195,31 @@ namespace Optimization
 				return;
 			}
 
-			evaluatingSolutions[solution.getParallelIndex().Value] = null;
+			evaluatingSolutions[solution.getEvaluationIndex().Value] = null;
 			solution.completeEvaluation();
-			Solution val = null;
-			replicatingSolutions.TryGetValue(solution.getIteration(), out val);
-			if (val == null)
+			Solution aggregate = null;
+			replicatingSolutions.TryGetValue(solution.getIteration(), out aggregate);
+			if (aggregate == null)
 			{
 				replicatingSolutions.Add(solution.getIteration(), solution);
-				val = solution;
+				aggregate = solution;
 			}
 
-			val.aggregrateReplicationSolutions(solution);
+			aggregate.aggregateReplicationSolutions(solution);
 			com.qualavan.optquest.COptQuestSolution oQSolution;
-			if (AllReplicationsDone(val))
+			if (AllReplicationsDone(aggregate))
 			{
-				if (IsReplicationComplete(val))
+				if (IsReplicationComplete(aggregate))
 				{
-					val.setEvaluated();
-					val.setReplicationId(val.replicationCount());
-					StoreCompleted(val);
-					AddToBest(val);
-					CheckCompleted(val);
-					replicatingSolutions.Remove(val.getIteration());
+					aggregate.setEvaluated();
+					aggregate.setReplicationId(aggregate.replicationCount());
+					StoreCompleted(aggregate);
+					AddToBest(aggregate);
+					CheckCompleted(aggregate);
+					replicatingSolutions.Remove(aggregate.getIteration());
 					if (definition.GetObjective() is COptQuestFrontierMultiObjective)
 					{
-						((COptQuestFrontierMultiObjective)definition.GetObjective()).UpdateFrontier(val);
+						((COptQuestFrontierMultiObjective)definition.GetObjective()).UpdateFrontier(aggregate);
 					}
 
 					ReleaseCompleted();
@@ -227,13 +227,13 @@ namespace Optimization
 				}
 				else
 				{
-					Solution value = CreateReplication(val, val.replicationCount() + 1);
+					Solution value = CreateReplication(aggregate, aggregate.replicationCount() + 1);
 					QueueSolution(value);
 				}
 			}
 
-			val.setReplicationId(solution.getReplicationId());
-			oQSolution = new com.qualavan.optquest.COptQuestSolution(val);
+			aggregate.setReplicationId(solution.getReplicationId());
+			oQSolution = new com.qualavan.optquest.COptQuestSolution(aggregate);
 			optQuest.ReportStatus(oQSolution);
 		}
 
@@ -293,7 +293,7 @@ namespace Optimization
 				{
 					if (item.getReplicationId() == sol.getReplicationId())
 					{
-						list.Add(sol.getParallelIndex().Value);
+						list.Add(sol.getEvaluationIndex().Value);
 					}
 					else
 					{
@@ -307,13 +307,13 @@ namespace Optimization
 				evaluatingSolutions[item2] = null;
 			}
 
-			Solution val = null;
-			replicatingSolutions.TryGetValue(sol.getIteration(), out val);
-			if (val != null)
+			Solution aggregate = null;
+			replicatingSolutions.TryGetValue(sol.getIteration(), out aggregate);
+			if (aggregate != null)
 			{
 				replicatingSolutions.Remove(sol.getIteration());
-				val.setEvaluated();
-				StoreCompleted(val);
+				aggregate.setEvaluated();
+				StoreCompleted(aggregate);
 			}
 			else
 			{
@@ -393,9 +393,9 @@ namespace Optimization
 
 		protected internal virtual bool AllReplicationsDone(Solution sol)
 		{
-			Solution val = null;
-			replicatingSolutions.TryGetValue(sol.getIteration(), out val);
-			if (val == null)
+			Solution aggregate = null;
+			replicatingSolutions.TryGetValue(sol.getIteration(), out aggregate);
+			if (aggregate == null)
 			{
 				if (debugging)
 				{
@@ -405,7 +405,7 @@ namespace Optimization
 				return false;
 			}
 
-			return val.replicationCount() >= replicationCount;
+			return aggregate.replicationCount() >= replicationCount;
 		}
 
 		internal virtual Solution FindDuplicate(Solution newSol, double precision)
@@ -444,12 +444,12 @@ namespace Optimization
 
 		internal virtual int CountMatching(Solution sol)
 		{
-			int num = 0;
+			int count = 0;
 			foreach (Solution item in evaluatingSolutions)
 			{
 				if (item != null && definition.AreSolutionsEqual(item, sol, 0d))
 				{
-					num++;
+					count++;
 				}
 			}
 
@@ -457,7 +457,7 @@ namespace Optimization
 			{
 				if (item2 != null && definition.AreSolutionsEqual(item2, sol, 0d) && definition.AreSolutionsEqual(item2, sol, 0d))
 				{
-					num++;
+					count++;
 				}
 			}
 
@@ -465,11 +465,11 @@ namespace Optimization
 			{
 				if (definition.AreSolutionsEqual(value, sol, 0d))
 				{
-					num += value.replicationCount();
+					count += value.replicationCount();
 				}
 			}
 
-			return num;
+			return count;
 		}
 
 		internal virtual bool HasActiveSolutions()
@@ -515,12 +515,12 @@ namespace Optimization
 
 		protected internal virtual Solution NextSolutionToEvaluate()
 		{
-			if (definition.GetSuggestedSolutions().Size() > 0)
+			if (definition.GetSuggestedSolutions().GetCount() > 0)
 			{
 				return definition.GetSuggestedSolutions().RemoveFirstSolution();
 			}
 
-			if (definition.GetUnevaluatedSolutions().Size() > 0)
+			if (definition.GetUnevaluatedSolutions().GetCount() > 0)
 			{
 				Solution val = definition.GetUnevaluatedSolutions().RemoveFirstNonInitialSolution();
 				if (val != null)
@@ -591,12 +591,12 @@ namespace Optimization
 
 		internal virtual bool HasMoreIterations()
 		{
-			if (definition.GetSuggestedSolutions().Size() > 0)
+			if (definition.GetSuggestedSolutions().GetCount() > 0)
 			{
 				return false;
 			}
 
-			if (definition.GetUnevaluatedSolutions().Size() > 0)
+			if (definition.GetUnevaluatedSolutions().GetCount() > 0)
 			{
 				return false;
 			}
@@ -621,7 +621,7 @@ namespace Optimization
 			{
 				if (ShouldReport(item))
 				{
-					definition.GetWorkerFactory().ProcessSolution(item);
+					definition.GetSearchAlgorithm().ProcessSolution(item);
 				}
 			}
 
@@ -630,7 +630,7 @@ namespace Optimization
 
 		protected internal virtual bool ShouldReport(Solution theSolution)
 		{
-			return !definition.IsFreshSearch || theSolution.getTerminationReason() != 0;
+			return !definition.UseReplications || theSolution.getTerminationReason() != 0;
 		}
 
 		protected internal virtual void ReleaseCompleted()
@@ -641,7 +641,7 @@ namespace Optimization
 				{
 					foreach (Solution item in CollectCompletedInOrder(completedSolutions))
 					{
-						definition.GetWorkerFactory().ProcessSolution(item);
+						definition.GetSearchAlgorithm().ProcessSolution(item);
 					}
 
 					ClearCompleted();
@@ -649,7 +649,7 @@ namespace Optimization
 					upperIteration += maxParallel;
 					if (finishRequested)
 					{
-						definition.GetWorkerFactory().OnCleanup();
+						definition.GetSearchAlgorithm().OnCleanup();
 						finishRequested = false;
 					}
 				}
@@ -662,22 +662,22 @@ namespace Optimization
 				Solution val = completedSolutions[i];
 				if (val != null)
 				{
-					definition.GetWorkerFactory().ProcessSolution(val);
+					definition.GetSearchAlgorithm().ProcessSolution(val);
 					completedSolutions[i] = null;
 				}
 			}
 		}
 
-		private IList<Solution> CollectCompletedInOrder(IList<Solution> completedSolutions2)
+		private IList<Solution> CollectCompletedInOrder(IList<Solution> solutions)
 		{
-			IList<Solution> list = new List<Solution>(completedSolutions2.Count);
-			int num = lowestIteration;
-			Solution val = FindCompleted(num);
+			IList<Solution> list = new List<Solution>(solutions.Count);
+			int iteration = lowestIteration;
+			Solution val = FindCompleted(iteration);
 			while (val != null)
 			{
 				list.Add(val);
-				num++;
-				val = FindCompleted(num);
+				iteration++;
+				val = FindCompleted(iteration);
 			}
 
 			return list;
@@ -721,9 +721,9 @@ namespace Optimization
 		internal virtual bool AllEvaluationsCompleted()
 		{
 			LogDebugState("allEvalsCompleted()");
-			int num = CountCompleted();
-			int num2 = definition.GetIterationLimit() - definition.GetWorkerFactory().GetHistoryPool().GetSolutionCount();
-			if (num >= num2 || num == completedSolutions.Count)
+			int completedCount = CountCompleted();
+			int remainingIterations = definition.GetIterationLimit() - definition.GetSearchAlgorithm().GetHistoryPool().GetSolutionCount();
+			if (completedCount >= remainingIterations || completedCount == completedSolutions.Count)
 			{
 				return true;
 			}
@@ -738,16 +738,16 @@ namespace Optimization
 
 		private int CountCompleted()
 		{
-			int num = 0;
+			int count = 0;
 			foreach (Solution item in completedSolutions)
 			{
 				if (item != null)
 				{
-					num++;
+					count++;
 				}
 			}
 
-			return num;
+			return count;
 		}
 
 		internal virtual void RequestFinish()

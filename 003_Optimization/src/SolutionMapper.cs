@@ -17,7 +17,7 @@ namespace Optimization
 		/// <summary>
 		/// Scale factor. This number should be less than 1.0.
 		/// </summary>
-		private static double scaleFactor = 0.01;
+		private static double optimalityGapPerVariable = 0.01;
 
 		protected internal SearchEngine problem;
 
@@ -71,13 +71,13 @@ namespace Optimization
 		{
 			SetVariableCount(variables.Count + extraVars);
 
-			if (problem.PreferSingleThread && problem.IsLinearProblem())
+			if (problem.StopOnSuccessfulMILP && problem.IsLinearProblem())
 			{
 				SetOptimalityGap(this.problem.SearchParameters.IP_GAP * this.variables.Count);
 			}
 			else
 			{
-				SetOptimalityGap(scaleFactor * this.variables.Count);
+				SetOptimalityGap(optimalityGapPerVariable * this.variables.Count);
 			}
 		}
 
@@ -288,7 +288,7 @@ namespace Optimization
 			}
 			SetRightHandSide(theConstraint.getNetlipID(), theConstraint.getNetlipRHS()/calculatedPart);
 
-			foreach (ConstraintTerm aVarField in theConstraint.getConstraintVariables())
+			foreach (ConstraintTerm aVarField in theConstraint.getTerms())
 			{
 				calcVariable = aVarField.getVariable();
 				coefficient = aVarField.getCoefficient();

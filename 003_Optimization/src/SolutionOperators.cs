@@ -32,8 +32,8 @@ namespace Optimization
 			for (int i = 0; i < def.PermutationGroups.Count; i++)
 			{
 				group = new PermutationGroupReader(def.PermutationGroups[i]);
-				scrambler = new SeededPermutation((def.SearchDepthLimit++) * 266732);
-				scrambler.Reset(1, group.GetVariableCount());
+				scrambler = new SeededPermutation((def.PermutationSeed++) * 266732);
+				scrambler.InitRandom(1, group.GetVariableCount());
 				group.Rewind();
 
 				while (group.HasNext())
@@ -289,8 +289,8 @@ namespace Optimization
 				pos1 = pos2;
 				pos2 = temp;
 			}
-			SeededPermutation scrambler = new SeededPermutation((def.SearchDepthLimit++) * 266732); // Random Values
-			scrambler.Reset(pos1, pos2);
+			SeededPermutation scrambler = new SeededPermutation((def.PermutationSeed++) * 266732); // Random Values
+			scrambler.InitRandom(pos1, pos2);
 
 			// scramble the positions. If the range of position is the length of a tour,
 			// it makes some perturbation to a tour.

@@ -52,7 +52,7 @@ namespace Optimization
             return solutions.Count;
         }
 
-        internal virtual void Remove2 (Solution sol)
+        internal virtual void Remove (Solution sol)
         {
             solutions.Remove(sol);
 
@@ -184,7 +184,7 @@ namespace Optimization
 
         internal virtual void ComputeBucketStatistics ()
         {
-            definition.Config.ComputeBucketStatistics(hashBuckets, definition);
+            definition.SolutionStatistics.ComputeBucketStatistics(hashBuckets, definition);
         }
     }
 }

@@ -23,12 +23,12 @@ internal class SolutionStatistics
   private double[] minValues = null;
   private double[] maxValues = null;
   internal long[] StepTimings = null;
-  internal int[] StepCountsA = null;
-  internal int[] StepCountsB = null;
-  internal int[] StepCountsC = null;
-  internal int[] SlotCountsA = null;
-  internal int[] SlotCountsB = null;
-  internal int[] SlotCountsC = null;
+  internal int[] AlgorithmSolutionCounts = null;
+  internal int[] AlgorithmReferenceSetCounts = null;
+  internal int[] AlgorithmNewBestCounts = null;
+  internal int[] ModifierSolutionCounts = null;
+  internal int[] ModifierReferenceSetCounts = null;
+  internal int[] ModifierNewBestCounts = null;
   internal int NonlinearRepairSuccesses = 0;
   internal int NonlinearRepairFailures = 0;
   internal int RoundingRepairSuccesses = 0;
@@ -43,7 +43,7 @@ internal class SolutionStatistics
   internal int PickOrSelectionRepairSuccesses = 0;
   internal int RejectHits = 0;
   internal int ResourceMappingRepairSuccesses = 0;
-  internal int BoundaryHits = 0;
+  internal int ResourceMappingRepairFailures = 0;
   internal int TabuRepairSuccesses = 0;
   internal int TabuRepairFailures = 0;
   internal int FeasibleBoundChecks = 0;
@@ -177,34 +177,34 @@ internal class SolutionStatistics
     return StepTimings;
   }
 
-  public virtual int[] GetStepCountsA()
+  public virtual int[] GetAlgorithmSolutionCounts()
   {
-    return StepCountsA;
+    return AlgorithmSolutionCounts;
   }
 
-  public virtual int[] GetStepCountsB()
+  public virtual int[] GetAlgorithmReferenceSetCounts()
   {
-    return StepCountsB;
+    return AlgorithmReferenceSetCounts;
   }
 
-  public virtual int[] GetStepCountsC()
+  public virtual int[] GetAlgorithmNewBestCounts()
   {
-    return StepCountsC;
+    return AlgorithmNewBestCounts;
   }
 
-  public virtual int[] GetSlotCountsA()
+  public virtual int[] GetModifierSolutionCounts()
   {
-    return SlotCountsA;
+    return ModifierSolutionCounts;
   }
 
-  public virtual int[] GetSlotCountsB()
+  public virtual int[] GetModifierReferenceSetCounts()
   {
-    return SlotCountsB;
+    return ModifierReferenceSetCounts;
   }
 
-  public virtual int[] GetSlotCountsC()
+  public virtual int[] GetModifierNewBestCounts()
   {
-    return SlotCountsC;
+    return ModifierNewBestCounts;
   }
 
   internal virtual void AllocateCounterArrays()
@@ -213,29 +213,29 @@ internal class SolutionStatistics
     {
       StepTimings = new long[68];
     }
-    if (StepCountsA == null)
+    if (AlgorithmSolutionCounts == null)
     {
-      StepCountsA = new int[68];
+      AlgorithmSolutionCounts = new int[68];
     }
-    if (StepCountsB == null)
+    if (AlgorithmReferenceSetCounts == null)
     {
-      StepCountsB = new int[68];
+      AlgorithmReferenceSetCounts = new int[68];
     }
-    if (StepCountsC == null)
+    if (AlgorithmNewBestCounts == null)
     {
-      StepCountsC = new int[68];
+      AlgorithmNewBestCounts = new int[68];
     }
-    if (SlotCountsA == null)
+    if (ModifierSolutionCounts == null)
     {
-      SlotCountsA = new int[22];
+      ModifierSolutionCounts = new int[22];
     }
-    if (SlotCountsB == null)
+    if (ModifierReferenceSetCounts == null)
     {
-      SlotCountsB = new int[22];
+      ModifierReferenceSetCounts = new int[22];
     }
-    if (SlotCountsC == null)
+    if (ModifierNewBestCounts == null)
     {
-      SlotCountsC = new int[22];
+      ModifierNewBestCounts = new int[22];
     }
   }
 
@@ -299,9 +299,9 @@ internal class SolutionStatistics
     return ResourceMappingRepairSuccesses;
   }
 
-  public virtual int GetBoundaryHits()
+  public virtual int GetResourceMappingRepairFailures()
   {
-    return BoundaryHits;
+    return ResourceMappingRepairFailures;
   }
 
   public virtual int GetPickOrSelectionRepairSuccesses()

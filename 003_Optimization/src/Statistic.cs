@@ -84,8 +84,8 @@ namespace Optimization
 			{
 				return;
 			}
-			double simEngineState = Compute(statisticKind, statisticParameter, theValues.GetReplicationValues());
-			theValues.SetSolutionValue(simEngineState);
+			double solutionValue = Compute(statisticKind, statisticParameter, theValues.GetReplicationValues());
+			theValues.SetSolutionValue(solutionValue);
 		}
 
 		internal static double Compute(int statistic, double statValue, System.Collections.Generic.IList<double> values)

@@ -322,7 +322,7 @@ namespace Optimization
 		/// <returns></returns>
 		internal static double LowerSemivariance(double[] input, int begIndex, int endIndex, double mean)
 		{
-			double Power = 0;
+			double sumOfSquares = 0;
 			int size = endIndex - begIndex + 1;
 			if(size <= 1)
 			{
@@ -335,10 +335,10 @@ namespace Optimization
 				// see if it is below mean
 				if(input[i] < mean)
 				{
-					Power = Power + (mean - input[i])*(mean - input[i]);
+					sumOfSquares = sumOfSquares + (mean - input[i])*(mean - input[i]);
 				}
 			}
-			return Power/(size - 1);
+			return sumOfSquares/(size - 1);
 		}
 
 		internal static double LowerSemivariance(double[] input, double mean)
@@ -356,7 +356,7 @@ namespace Optimization
 		/// <returns></returns>
 		internal static double LowerPartialVariance(double[] input, int begIndex, int endIndex, double mean)
 		{
-			double Power = 0;
+			double sumOfSquares = 0;
 			int size = endIndex - begIndex + 1;
 			if(size <= 1)
 			{
@@ -370,7 +370,7 @@ namespace Optimization
 				// see if it is below mean
 				if(input[i] < mean)
 				{
-					Power = Power + (mean - input[i])*(mean - input[i]);
+					sumOfSquares = sumOfSquares + (mean - input[i])*(mean - input[i]);
 					++size;
 				}
 			}
@@ -380,7 +380,7 @@ namespace Optimization
 			{
 				return 0.0; // avoid divide by zero
 			}
-			return Power/(size - 1);
+			return sumOfSquares/(size - 1);
 		}
 
 		internal static double LowerPartialVariance(double[] input, double mean)

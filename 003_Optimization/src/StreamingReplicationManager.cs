@@ -17,8 +17,8 @@ namespace Optimization
 				return null;
 			}
 
-			int? num = NextFreeIndex();
-			if (!num.HasValue)
+			int? freeIndex = NextFreeIndex();
+			if (!freeIndex.HasValue)
 			{
 				return null;
 			}
@@ -48,9 +48,9 @@ namespace Optimization
 				candidate.setIteration(definition.CurrentIteration);
 			}
 
-			candidate.setEvaluationIndex(num);
-			candidate.setPID(num.Value + 1);
-			evaluatingSolutions[num.Value] = candidate;
+			candidate.setEvaluationIndex(freeIndex);
+			candidate.setPID(freeIndex.Value + 1);
+			evaluatingSolutions[freeIndex.Value] = candidate;
 			com.qualavan.optquest.COptQuestSolution oQSolution = new com.qualavan.optquest.COptQuestSolution(candidate);
 			LogState("getNewSolution():");
 			return oQSolution;
@@ -69,57 +69,57 @@ namespace Optimization
 			}
 
 			solution.completeEvaluation();
-			evaluatingSolutions[solution.getParallelIndex().Value] = null;
-			Solution val = null;
-			replicatingSolutions.TryGetValue(solution.getIteration(), out val);
-			if (val == null)
+			evaluatingSolutions[solution.getEvaluationIndex().Value] = null;
+			Solution aggregateSolution = null;
+			replicatingSolutions.TryGetValue(solution.getIteration(), out aggregateSolution);
+			if (aggregateSolution == null)
 			{
 				replicatingSolutions.Add(solution.getIteration(), solution);
-				val = solution;
+				aggregateSolution = solution;
 			}
 
-			val.aggregrateReplicationSolutions(solution);
+			aggregateSolution.aggregateReplicationSolutions(solution);
 			com.qualavan.optquest.COptQuestSolution oQSolution;
-			if (IsReplicationComplete(val))
+			if (IsReplicationComplete(aggregateSolution))
 			{
-				val.setEvaluated();
-				val.setReplicationId(val.replicationCount());
-				StoreCompleted(val);
-				AddToBest(val);
-				CheckCompleted(val);
-				replicatingSolutions.Remove(val.getIteration());
+				aggregateSolution.setEvaluated();
+				aggregateSolution.setReplicationId(aggregateSolution.replicationCount());
+				StoreCompleted(aggregateSolution);
+				AddToBest(aggregateSolution);
+				CheckCompleted(aggregateSolution);
+				replicatingSolutions.Remove(aggregateSolution.getIteration());
 				ReleaseCompleted();
 				LogState("completeEvaluation(): ");
 			}
 			else
 			{
-				Solution replication = new Solution(definition, val);
+				Solution replication = new Solution(definition, aggregateSolution);
 				replication.setIteration(solution.getIteration());
-				replication.setReplicationId(val.replicationCount() + 1);
+				replication.setReplicationId(aggregateSolution.replicationCount() + 1);
 				replication.setPID(solution.getPID().Value);
-				if (val.getSolutionInfo() != null)
+				if (aggregateSolution.getSolutionInfo() != null)
 				{
-					replication.setSolutionInfo(new SolutionInfo(val.getSolutionInfo().GetAlgorithm()));
+					replication.setSolutionInfo(new SolutionInfo(aggregateSolution.getSolutionInfo().GetAlgorithm()));
 				}
 
 				QueueSolution(replication);
 			}
 
-			val.setReplicationId(solution.getReplicationId());
-			oQSolution = new com.qualavan.optquest.COptQuestSolution(val);
+			aggregateSolution.setReplicationId(solution.getReplicationId());
+			oQSolution = new com.qualavan.optquest.COptQuestSolution(aggregateSolution);
 			optQuest.ReportStatus(oQSolution);
 		}
 
 		protected internal override bool IsReplicationComplete(Solution repSol)
 		{
-			bool flag = repSol.replicationsComplete();
-			if (flag && repSol.getTerminationReason() == 2 && repSol.replicationCount() % batchSize != 0)
+			bool complete = repSol.replicationsComplete();
+			if (complete && repSol.getTerminationReason() == 2 && repSol.replicationCount() % batchSize != 0)
 			{
 				repSol.setTerminationReason(0);
-				flag = false;
+				complete = false;
 			}
 
-			return flag;
+			return complete;
 		}
 	}
 }

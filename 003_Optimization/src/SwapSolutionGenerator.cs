@@ -25,7 +25,7 @@ namespace Optimization
 		/// <summary>
 		/// Should this solver be called? </summary>
 		/// <returns> true if the solver should be called; false otherwise </returns>
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			return true;
 		}
@@ -35,7 +35,7 @@ namespace Optimization
 		/// allow the solver to do any preliminary work that it needs to do. </summary>
 		public override void Generate()
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 			{
 				return;
 			}
@@ -55,8 +55,8 @@ namespace Optimization
 				return;
 			}
 
-			double maxUB;
-			double minLB;
+			double firstUpperBound;
+			double firstLowerBound;
 			bool doInterchange;
 			int listSize = variables.Count;
 
@@ -70,7 +70,7 @@ namespace Optimization
 					Solution ns = new Solution(definition);
 					ns.copyValuesFrom(s);
 					SolutionInfo si = new SolutionInfo(22, definition.CurrentIteration, solutionPool.GetSolutions());
-					si.SetParentAlgorithm(1009);
+					si.SetPartialAlgorithm(1009);
 					si.AddPathIteration(s.getIteration());
 					ns.setSolutionInfo(si);
 					SolutionOperators.MutatePermutation(definition, ns);
@@ -79,8 +79,8 @@ namespace Optimization
 				return;
 			}
 
-			maxUB = variables[0].GetUpperBound();
-			minLB = variables[0].GetLowerBound();
+			firstUpperBound = variables[0].GetUpperBound();
+			firstLowerBound = variables[0].GetLowerBound();
 
 			/* find minimum of min bounds and max of ubs. in addition,
 			 * make sure that they are all of the same type
@@ -97,7 +97,7 @@ namespace Optimization
 				}
 				else
 				{
-					if (SearchEngine.IsNear(var.GetLowerBound(), minLB) && SearchEngine.IsNear(var.GetUpperBound(), maxUB))
+					if (SearchEngine.IsNear(var.GetLowerBound(), firstLowerBound) && SearchEngine.IsNear(var.GetUpperBound(), firstUpperBound))
 					{
 						// empty
 					}

@@ -57,7 +57,7 @@ namespace Optimization
 		private IList<com.qualavan.optquest.COptQuestVariable> allVariables;
 		/// <summary>
 		/// List of variables which has everything except for identifier variables </summary>
-		private IList<com.qualavan.optquest.COptQuestVariable> exceptIdVariables;
+		private IList<com.qualavan.optquest.COptQuestVariable> realVariables;
 		/// <summary>
 		/// List of project variables </summary>
 		private IList<com.qualavan.optquest.COptQuestVariable> projectVariables;
@@ -78,10 +78,10 @@ namespace Optimization
 		private IList<com.qualavan.optquest.COptQuestVariable> userControlledVariables;
 		/// <summary>
 		/// List of permutated variables </summary>
-		private IList<com.qualavan.optquest.COptQuestVariable> permutatedVariables;
+		private IList<com.qualavan.optquest.COptQuestVariable> searchVariables;
 		/// <summary>
 		/// List of permutated variables without DesignVariables </summary>
-		private IList<com.qualavan.optquest.COptQuestVariable> permutatedExceptDesignVariables;
+		private IList<com.qualavan.optquest.COptQuestVariable> optimizableVariables;
 		/// <summary>
 		/// True, if identifier variables exist. </summary>
 		private bool hasIdVariables;
@@ -117,15 +117,15 @@ namespace Optimization
 		internal VariableClassifier(SearchEngine def)
 		{
 			allVariables = new List<com.qualavan.optquest.COptQuestVariable>();
-			exceptIdVariables = new List<com.qualavan.optquest.COptQuestVariable>();
+			realVariables = new List<com.qualavan.optquest.COptQuestVariable>();
 			projectVariables = new List<com.qualavan.optquest.COptQuestVariable>();
 			idVariables = new List<com.qualavan.optquest.COptQuestVariable>();
 			nonUserVariables = new List<com.qualavan.optquest.COptQuestVariable>();
 			nonIdVariables = new List<com.qualavan.optquest.COptQuestVariable>();
 			designVariables = new List<com.qualavan.optquest.COptQuestVariable>();
 			userControlledVariables = new List<com.qualavan.optquest.COptQuestVariable>();
-			permutatedVariables = new List<com.qualavan.optquest.COptQuestVariable>();
-			permutatedExceptDesignVariables = new List<com.qualavan.optquest.COptQuestVariable>();
+			searchVariables = new List<com.qualavan.optquest.COptQuestVariable>();
+			optimizableVariables = new List<com.qualavan.optquest.COptQuestVariable>();
 
 			foreach (com.qualavan.optquest.COptQuestVariable v in def.GetVariables())
 			{
@@ -139,27 +139,27 @@ namespace Optimization
 				}
 				if (v is COptQuestContinuousVariable)
 				{
-					exceptIdVariables.Add(v);
+					realVariables.Add(v);
 					allVariables.Add(v);
-					permutatedExceptDesignVariables.Add(v);
+					optimizableVariables.Add(v);
 					if (v is COptQuestEnumerationVariable || v.isFixed())
 					{
-						permutatedVariables.Add(v);
+						searchVariables.Add(v);
 					}
 				}
 				if (v is COptQuestDiscreteVariable)
 				{
 					hasDiscreteVariables = true;
-					exceptIdVariables.Add(v);
+					realVariables.Add(v);
 					allVariables.Add(v);
-					permutatedExceptDesignVariables.Add(v);
-					permutatedVariables.Add(v);
+					optimizableVariables.Add(v);
+					searchVariables.Add(v);
 				}
 
 				if (v is OrConstraintVariable)
 				{
 					hasIdVariables = true;
-					exceptIdVariables.Add(v);
+					realVariables.Add(v);
 					idVariables.Add(v);
 				}
 
@@ -191,8 +191,8 @@ namespace Optimization
 
 				if (v is COptQuestPermutationVariable)
 				{
-					permutatedExceptDesignVariables.Add(v);
-					permutatedVariables.Add(v);
+					optimizableVariables.Add(v);
+					searchVariables.Add(v);
 					hasPermutationVariables = true;
 				}
 			}
@@ -218,7 +218,7 @@ namespace Optimization
 				case AllVariables:
 					return allVariables;
 				case RealVariables:
-					return exceptIdVariables;
+					return realVariables;
 				case ProjectVariables:
 					return projectVariables;
 				case IdVariables:
@@ -230,9 +230,9 @@ namespace Optimization
 				case UserControlledVariables:
 					return userControlledVariables;
 				case SearchVariables:
-					return permutatedVariables;
+					return searchVariables;
 				case OptimizableVariables:
-					return permutatedExceptDesignVariables;
+					return optimizableVariables;
 				case NonIdVariables:
 					return nonIdVariables;
 				default:

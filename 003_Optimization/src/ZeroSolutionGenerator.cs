@@ -19,7 +19,7 @@ namespace Optimization
 		/// <summary>
 		/// Should this solver be called? </summary>
 		/// <returns> true if the solver should be called; false otherwise </returns>
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			return true;
 		}
@@ -29,7 +29,7 @@ namespace Optimization
 		/// allow the solver to do any preliminary work that it needs to do. </summary>
 		public override void Generate()
 		{
-			if (!TryGenerate())
+			if (!IsEnabled())
 			{
 				return;
 			}
@@ -46,7 +46,7 @@ namespace Optimization
 
 			if (problemVariables.HasPermutationVariables())
 			{
-				si.SetParentAlgorithm(1002);
+				si.SetPartialAlgorithm(1002);
 				SolutionOperators.AssignAscending(definition, s);
 			}
 

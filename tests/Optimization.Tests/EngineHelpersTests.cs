@@ -258,14 +258,14 @@ namespace Optimization.Tests
 			// 5 binaries, at most 2 ones; 32 points > 20 iterations, so subsets of 1, then 2 ones are enumerated
 			SearchEngine engine = Enumeration.Binaries(5, 5, new COptQuestLEConstraint("c", 2), 20);
 			EnumerationSearch search = new EnumerationSearch(engine, 0.0001, new EnumerationState { IsEnabled = true });
-			int duplicates = engine.Config.DuplicateCount;
+			int duplicates = engine.SolutionStatistics.DuplicateCount;
 			for (int round = 0; round < 3; round++)
 			{
 				search.Generate();
 			}
-			Assert.True(engine.IsStarted);
+			Assert.True(engine.IsEnumerationComplete);
 			Assert.Equal(15, search.GetGeneratedSolutions().Count);
-			Assert.Equal(duplicates, engine.Config.DuplicateCount);
+			Assert.Equal(duplicates, engine.SolutionStatistics.DuplicateCount);
 		}
 	}
 
@@ -280,7 +280,7 @@ namespace Optimization.Tests
 			Assert.Equal(0, engine.LowerBound);
 			EnumerationSearch search = new EnumerationSearch(engine, 0.0001, new EnumerationState { IsEnabled = true });
 			search.Generate();
-			Assert.True(engine.IsStarted);
+			Assert.True(engine.IsEnumerationComplete);
 		}
 	}
 

@@ -63,7 +63,7 @@ namespace Optimization.Tests
 			Assert.Equal(6, range.GetUpperLimit());
 			range.ReparseSides();
 			Assert.Equal(3, range.GetParsedTermCount());
-			Assert.Equal(3, range.GetLeftTermCount());
+			Assert.Equal(3, range.GetListTermCount());
 			Assert.Equal(3, range.GetLowerLimit());
 			Assert.Equal(7, range.GetUpperLimit());
 

@@ -201,10 +201,10 @@ namespace Optimization.Tests
 			SearchEngine context = BehindLicence.Context(wrapper);
 			MethodInfo update = typeof(OptimizationWrapper).GetMethod("UpdateModel", BindingFlags.Instance | BindingFlags.NonPublic);
 			update.Invoke(wrapper, null);
-			Assert.False(context.IsStarted);
-			context.IsStarted = true;
+			Assert.False(context.IsEnumerationComplete);
+			context.IsEnumerationComplete = true;
 			update.Invoke(wrapper, null);
-			Assert.True(context.IsStarted);
+			Assert.True(context.IsEnumerationComplete);
 		}
 	}
 

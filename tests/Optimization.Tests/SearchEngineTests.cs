@@ -12,7 +12,7 @@ namespace Optimization.Tests
 			foreach (COptQuestVariable variable in variables)
 			{
 				variable.setID(engine.GetVariableCount());
-				engine.AddVariable2(variable);
+				engine.AddVariable(variable);
 			}
 			return engine;
 		}
@@ -97,7 +97,7 @@ namespace Optimization.Tests
 			// 100 * 100 integer combinations and 9! = 362880 orders, each under the limit; the product is past int
 			SearchEngine engine = Engine(Permutation("p", 9));
 			foreach (string name in new[] { "a", "b" })
-				engine.AddVariable2(new COptQuestIntegerVariable(name, 0, 99));
+				engine.AddVariable(new COptQuestIntegerVariable(name, 0, 99));
 			engine.PrepareVariables();
 			engine.AssignPermutationGroups();
 			engine.SetIterationLimit(1000000);

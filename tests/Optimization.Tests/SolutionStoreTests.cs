@@ -12,7 +12,7 @@ namespace Optimization.Tests
 		{
 			SearchEngine engine = new SearchEngine(new COptQuestSearchParameters());
 			x.setID(0);
-			engine.AddVariable2(x);
+			engine.AddVariable(x);
 			engine.SetObjective(objective);
 			objective.setEngine(engine);
 			engine.CollectObjectives();

@@ -32,7 +32,7 @@ namespace Evaluation
 		/// <summary>
 		/// Should this solver be called? </summary>
 		/// <returns> Always true </returns>
-		protected internal override bool TryGenerate()
+		protected internal override bool IsEnabled()
 		{
 			return true;
 		}

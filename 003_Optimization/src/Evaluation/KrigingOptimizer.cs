@@ -28,24 +28,24 @@ namespace Evaluation
 		/// Called when the algorithm begins. </summary>
 		protected internal override void OnBegin()
 		{
-			if (!isSuspended)
+			if (!isSeeded)
 			{
-				isSuspended = true;
+				isSeeded = true;
 				new BoundarySeedHeuristic(definition, variablePrecision).Generate();
-				new PopulationInitializer(definition, searchParameters.DIVERSITY_MEGA_INIT, searchParameters.DIVERSITY_NUMSOLUTIONS, variablePrecision, sequenceGenerator).Generate();
+				new PopulationInitializer(definition, searchParameters.DIVERSITY_MEGA_INIT, searchParameters.DIVERSITY_NUMSOLUTIONS, variablePrecision, populationData).Generate();
 			}
 			else
 			{
-				CreateKrigingEvaluator().Generate();
+				GetKrigingEvaluator().Generate();
 			}
 			// the model found nothing new: a diverse solution, or the rest of a small discrete space
 			if (definition.GetUnevaluatedSolutions().GetCount() <= 0)
 			{
-				new PopulationInitializer(definition, searchParameters.DIVERSITY_MEGA_INIT, 1, variablePrecision, sequenceGenerator).Generate();
+				new PopulationInitializer(definition, searchParameters.DIVERSITY_MEGA_INIT, 1, variablePrecision, populationData).Generate();
 			}
 			if (definition.GetUnevaluatedSolutions().GetCount() <= 0 && AreAllVariablesValid())
 			{
-				new EnumerationSearch(definition, variablePrecision, moveTracker).Generate();
+				new EnumerationSearch(definition, variablePrecision, enumerationState).Generate();
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace Evaluation
 		/// <summary>
 		/// Create the kriging evaluator. </summary>
 		/// <returns> The evaluator the algorithm and the replication manager share </returns>
-		public virtual KrigingEvaluator CreateKrigingEvaluator()
+		public virtual KrigingEvaluator GetKrigingEvaluator()
 		{
 			if (evaluator == null)
 			{

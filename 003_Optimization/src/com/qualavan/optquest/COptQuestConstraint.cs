@@ -78,11 +78,6 @@ namespace com.qualavan.optquest
             changed = true;
         }
 
-        internal virtual void addVariableForExclusive(COptQuestVariable var, double coefficient)
-        {
-            AddVariable(var, coefficient);
-        }
-
         public virtual int GetNumberOfVariables()
         {
             return terms.Count;
@@ -98,7 +93,7 @@ namespace com.qualavan.optquest
             return terms[index].getCoefficient();
         }
 
-        internal virtual List<ConstraintTerm> getConstraintVariables()
+        internal virtual List<ConstraintTerm> getTerms()
         {
             return terms;
         }

@@ -171,17 +171,17 @@ namespace com.qualavan.optquest
 
         public virtual void StopOptimization()
         {
-            Wrapper.Restart();
+            Wrapper.StopOptimization();
         }
 
         public virtual void SetUserControlledStop(bool onOff)
         {
-            Wrapper.SetStopRequested(onOff);
+            Wrapper.SetUserControlledStop(onOff);
         }
 
         public virtual void ContinueOptimize()
         {
-            Wrapper.ContinueReplications();
+            Wrapper.ContinueOptimization();
             Wrapper.FlushLog();
         }
 
@@ -197,7 +197,7 @@ namespace com.qualavan.optquest
 
         public virtual void OptimizeAdditional()
         {
-            Wrapper.Resume();
+            Wrapper.OptimizeAdditional();
             Wrapper.FlushLog();
         }
 
@@ -252,12 +252,12 @@ namespace com.qualavan.optquest
 
         public virtual void SetCannotGenerateAsTermReason(bool onOff)
         {
-            Wrapper.SetSolutionsExhausted(onOff);
+            Wrapper.SetCannotGenerateAsTerminationReason(onOff);
         }
 
         public virtual void SetUseInfeasibilityIndex(bool onOff)
         {
-            Wrapper.SetSurrogateUsed(onOff);
+            Wrapper.SetInfeasibilityIndexUsed(onOff);
         }
 
         /// <summary>No engine setting holds it.</summary>
@@ -267,22 +267,22 @@ namespace com.qualavan.optquest
 
         public virtual void StopOnSuccessfulMILP(bool onOff)
         {
-            Wrapper.SetStopWhenFeasible(onOff);
+            Wrapper.SetStopOnSuccessfulMILP(onOff);
         }
 
         public virtual void UseEnglishOnly(bool onOff)
         {
-            Wrapper.SetCacheEnabled(onOff);
+            Wrapper.SetEnglishOnly(onOff);
         }
 
         public virtual void SetUserControlledVariableConstraint(bool onOff)
         {
-            Wrapper.SetModelFinalized(onOff);
+            Wrapper.SetUserControlledVariableConstraint(onOff);
         }
 
         public virtual void ChangeVariableConstraint()
         {
-            Wrapper.PrepareConstraints();
+            Wrapper.MoveVariableConstraintsToNextBound();
         }
 
         public virtual void LogSetup(string logFilePath)
@@ -334,17 +334,17 @@ namespace com.qualavan.optquest
 
         public virtual int GetNumberEfficientFrontier()
         {
-            return Wrapper.GetIterationCount();
+            return Wrapper.GetArchiveCount();
         }
 
         public virtual COptQuestSolution GetNthEfficientFrontier(int nth)
         {
-            return Wrapper.GetSolutionAt(nth);
+            return Wrapper.GetEfficientFrontierSolution(nth);
         }
 
         public virtual bool IsNthEfficientFrontierFeasible(int nth)
         {
-            return Wrapper.HasSolutionAt(nth);
+            return Wrapper.IsArchivedSolutionFeasible(nth);
         }
 
         public virtual List<COptQuestSolution> GetPatternFrontier()

@@ -171,7 +171,7 @@ namespace com.qualavan.optquest
 
         public virtual bool SolutionMetConfidence(COptQuestSingleObjective objective)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -184,7 +184,7 @@ namespace com.qualavan.optquest
 	
         public virtual bool SolutionMetConfidence(COptQuestRequirement theReq)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -198,7 +198,7 @@ namespace com.qualavan.optquest
 
         public virtual double GetConfidenceWidth(COptQuestSingleObjective objective)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -240,7 +240,7 @@ namespace com.qualavan.optquest
 
         public virtual int GetReplication()
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 return 1;
             }
@@ -258,7 +258,7 @@ namespace com.qualavan.optquest
 	
         public virtual int GetReplicationTerminationReason()
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -267,7 +267,7 @@ namespace com.qualavan.optquest
 	
         public virtual String GetReplicationTerminationReasonString()
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -326,13 +326,13 @@ namespace com.qualavan.optquest
 	
         public virtual bool IsUsingReplications()
         {
-            return this.solution.engine.IsFreshSearch;
+            return this.solution.engine.UseReplications;
         }
 
 	//Replications Methods
         public virtual IList<double> GetReplicationValues(COptQuestSingleObjective objective)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -341,7 +341,7 @@ namespace com.qualavan.optquest
 	
         public virtual IList<double> GetReplicationValues(COptQuestUserControlledObjective userObj)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -350,7 +350,7 @@ namespace com.qualavan.optquest
 	
         public virtual IList<double> GetReplicationValues(COptQuestStringObjective stringObj)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -359,7 +359,7 @@ namespace com.qualavan.optquest
 	
         public virtual IList<double> GetReplicationValues(COptQuestWeightedMultiObjective objective)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -368,7 +368,7 @@ namespace com.qualavan.optquest
 	
         public virtual IList<double> GetReplicationValues(COptQuestRequirement requirement)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -391,7 +391,7 @@ namespace com.qualavan.optquest
 
         public virtual double GetReplicationStandardDeviation(COptQuestObjective objective)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -408,7 +408,7 @@ namespace com.qualavan.optquest
 	
         public virtual int GetReplicationCount()
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -417,7 +417,7 @@ namespace com.qualavan.optquest
 	
         public virtual double? GetReplicationValue(COptQuestSingleObjective objective, int replication)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -426,7 +426,7 @@ namespace com.qualavan.optquest
 	
         public virtual double? GetReplicationValue(COptQuestUserControlledObjective userObj, int replication)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -435,7 +435,7 @@ namespace com.qualavan.optquest
 	
         public virtual double? GetReplicationValue(COptQuestStringObjective stringObj, int replication)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -444,7 +444,7 @@ namespace com.qualavan.optquest
 	
         public virtual double? GetReplicationValue(COptQuestWeightedMultiObjective objective, int replication)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -453,7 +453,7 @@ namespace com.qualavan.optquest
 	
         public virtual double? GetReplicationValue(COptQuestRequirement requirement, int replication)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }
@@ -462,7 +462,7 @@ namespace com.qualavan.optquest
 	
         public virtual double? GetReplicationValue(COptQuestUserControlledVariable userVar, int replication)
         {
-            if (solution.engine.IsFreshSearch == false)
+            if (solution.engine.UseReplications == false)
             {
                 throw new COptQuestException(- 11092);
             }

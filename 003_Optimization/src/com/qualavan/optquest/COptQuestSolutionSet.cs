@@ -259,18 +259,18 @@ namespace com.qualavan.optquest
                 }
             }
             Optimization.EvaluatedSolutionManager solSet = searchEngine.GetElitePool();
-            int numRuns = solSet.GetFeasibleCount();
-            int numWarmups = solSet.GetInfeasibleCount();
-            Optimization.Solution dsol;
+            int feasibleCount = solSet.GetFeasibleCount();
+            int infeasibleCount = solSet.GetInfeasibleCount();
+            Optimization.Solution worstSolution;
             if (containsInfeasible)
             {
-                dsol = solSet.GetNthBest(numRuns + numWarmups);
+                worstSolution = solSet.GetNthBest(feasibleCount + infeasibleCount);
             }
             else
             {
-                dsol = solSet.GetNthBest(numRuns);
+                worstSolution = solSet.GetNthBest(feasibleCount);
             }
-            COptQuestSolution diffSol = new COptQuestSolution(dsol);
+            COptQuestSolution diffSol = new COptQuestSolution(worstSolution);
             range = max - diffSol.GetObjectiveValue(obj);
             if (range == 0.0)
             {

@@ -394,7 +394,7 @@ namespace com.qualavan.optquest
                 return false;
             foreach (Clause clause in Clauses())
             {
-                if (clause.HasMoreTerms() && progress >= (long) limit * clause.parser.GetParsedTermCount() / clause.parser.GetLeftTermCount())
+                if (clause.HasMoreTerms() && progress >= (long) limit * clause.parser.GetParsedTermCount() / clause.parser.GetListTermCount())
                     return true;
             }
             return false;
@@ -489,12 +489,12 @@ namespace com.qualavan.optquest
 
             internal bool IsList()
             {
-                return parser.GetLeftTermCount() > 1;
+                return parser.GetListTermCount() > 1;
             }
 
             internal bool HasMoreTerms()
             {
-                return IsList() && parser.GetParsedTermCount() < parser.GetLeftTermCount();
+                return IsList() && parser.GetParsedTermCount() < parser.GetListTermCount();
             }
         }
     }

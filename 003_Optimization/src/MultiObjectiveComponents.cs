@@ -7,24 +7,24 @@ using System.Timers;
 
 namespace Optimization
 {
-	internal class ObjectiveBounds
+	internal class MultiObjectiveComponents
 	{
-		internal double ScaleFactor = 0;
-		internal double OffsetValue = 0;
+		internal double ResidualSum = 0;
+		internal double WeightedResidualSum = 0;
 
-		internal double MinimumValue = 0;
+		internal double MinimumRatio = 0;
 
-		internal double MaximumValue = 0;
-		internal double Spread = 0;
+		internal double WeightedSum = 0;
+		internal double DistanceToFrontier = 0;
 
 		internal double[] ObjectiveValues;
 		internal double[] ObjectiveWeights;
 
-		internal int IterationMarker = -999;
+		internal int Phase = -999;
 
-		internal int BestIndex = - 1;
+		internal int FrontierSize = - 1;
 
-		internal ObjectiveBounds(int numObj)
+		internal MultiObjectiveComponents(int numObj)
 		{
 			ObjectiveValues = new double[numObj];
 			ObjectiveWeights = new double[numObj];

@@ -1,6 +1,0 @@
-namespace Optimization
-{
-internal class EmptyHelper
-{
-}
-}

@@ -1,0 +1,6 @@
+namespace Optimization
+{
+internal class GeneratorOwnerState
+{
+}
+}
