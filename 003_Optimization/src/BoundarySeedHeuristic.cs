@@ -62,11 +62,11 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       binaryTester.SetZeroOneVariablesInteger(true);
       if (binaryTester.TryMapSolution(sol, null))
       {
-        solInfo = new SolutionInfo(4, definition.CurrentIteration, solutionPool.GetSolutions());
+        solInfo = new SolutionInfo(SolutionInfo.Low, definition.CurrentIteration, solutionPool.GetSolutions());
         sol.setSolutionInfo(solInfo);
         if (problemVariables.HasPermutationVariables())
         {
-          solInfo.SetPartialAlgorithm(1002);
+          solInfo.SetPartialAlgorithm(SolutionInfo.OneToN);
         }
         TryAddSolution(sol);
       }
@@ -84,11 +84,11 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       }
       if (binaryTester.TryMapSolution(sol, null))
       {
-        solInfo = new SolutionInfo(1, definition.CurrentIteration, solutionPool.GetSolutions());
+        solInfo = new SolutionInfo(SolutionInfo.High, definition.CurrentIteration, solutionPool.GetSolutions());
         sol.setSolutionInfo(solInfo);
         if (problemVariables.HasPermutationVariables())
         {
-          solInfo.SetPartialAlgorithm(1002);
+          solInfo.SetPartialAlgorithm(SolutionInfo.OneToN);
         }
         TryAddSolution(sol);
       }
@@ -110,12 +110,12 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       newSol.setVariableValue(varOpt, varOpt.GetLowerBound());
     }
 
-    SolutionInfo solInfo = new SolutionInfo(4, definition.CurrentIteration, solutionPool.GetSolutions());
+    SolutionInfo solInfo = new SolutionInfo(SolutionInfo.Low, definition.CurrentIteration, solutionPool.GetSolutions());
     newSol.setSolutionInfo(solInfo);
 
     if (problemVariables.HasPermutationVariables())
     {
-      solInfo.SetPartialAlgorithm(1002);
+      solInfo.SetPartialAlgorithm(SolutionInfo.OneToN);
       SolutionOperators.AssignAscending(definition, newSol);
     }
 
@@ -135,12 +135,12 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       newSol.setVariableValue(varOpt, varOpt.GetUpperBound());
     }
 
-    SolutionInfo solInfo = new SolutionInfo(1, definition.CurrentIteration, solutionPool.GetSolutions());
+    SolutionInfo solInfo = new SolutionInfo(SolutionInfo.High, definition.CurrentIteration, solutionPool.GetSolutions());
     newSol.setSolutionInfo(solInfo);
 
     if (problemVariables.HasPermutationVariables())
     {
-      solInfo.SetPartialAlgorithm(1001);
+      solInfo.SetPartialAlgorithm(SolutionInfo.NToOne);
       SolutionOperators.AssignDescending(definition, newSol);
     }
 
@@ -161,12 +161,12 @@ internal class BoundarySeedHeuristic : SolutionGenerator
       newSol.setVariableValue(varOpt, val);
     }
 
-    SolutionInfo solInfo = new SolutionInfo(2, definition.CurrentIteration, solutionPool.GetSolutions());
+    SolutionInfo solInfo = new SolutionInfo(SolutionInfo.MidOriginalBounds, definition.CurrentIteration, solutionPool.GetSolutions());
     newSol.setSolutionInfo(solInfo);
 
     if (problemVariables.HasPermutationVariables())
     {
-      solInfo.SetPartialAlgorithm(1003);
+      solInfo.SetPartialAlgorithm(SolutionInfo.OneTwoNMinusOne);
       SolutionOperators.AssignZigzag(definition, newSol);
     }
 

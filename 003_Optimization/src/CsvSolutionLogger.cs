@@ -24,7 +24,7 @@ namespace Optimization
 		{
 			engine = definition;
 			solutionFilePath = filePath;
-			file = new TextFileHandler(solutionFilePath, 1);
+			file = new TextFileHandler(solutionFilePath, TextFileHandler.ModeWrite);
 
 			StringBuilder optQuestVersion = new StringBuilder();
 

@@ -198,7 +198,7 @@ namespace Optimization
 
         private static void OpenLog()
         {
-            logFile = new TextFileHandler("debug.txt", 1);
+            logFile = new TextFileHandler("debug.txt", TextFileHandler.ModeWrite);
         }
     }
 }

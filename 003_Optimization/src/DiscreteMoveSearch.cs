@@ -138,7 +138,7 @@ namespace Optimization
 				{
 					if (newSol.isValidSolution())
 					{
-                        SolutionInfo info = new SolutionInfo(28);
+                        SolutionInfo info = new SolutionInfo(SolutionInfo.DiscreteMove);
                         info.AddPathIteration(bestSolution.getIteration());
 						newSol.setSolutionInfo(info);
 						TryAddSolution(newSol);
@@ -157,7 +157,7 @@ namespace Optimization
                 }
 				return ;
             }
-			SolutionInfo info2 = new SolutionInfo(28);
+			SolutionInfo info2 = new SolutionInfo(SolutionInfo.DiscreteMove);
 			info2.AddPathIteration(bestSolution.getIteration());
 			newSol.setSolutionInfo(info2);
 			TryAddSolution(newSol);

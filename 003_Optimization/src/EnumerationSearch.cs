@@ -401,8 +401,7 @@ namespace Optimization
                         valueCounts[valIndex]++;
 
                         // track bucket counts for variables
-                        int? res = varsBucketNumMap[var];
-                        varsBucketNumMap[var] = res.Value + 1;
+                        varsBucketNumMap[var] = varsBucketNumMap[var] + 1;
                     }
                 } //end for each var
 

@@ -44,8 +44,8 @@ namespace Optimization {
 						startArray = new List<int>();
 					if (endArray == null)
 						endArray = new List<int>();
-					startArray.Add(Convert.ToInt32(start));
-					endArray.Add(Convert.ToInt32(end));
+					startArray.Add(start);
+					endArray.Add(end);
 				}
 			}
 			
@@ -126,8 +126,8 @@ namespace Optimization {
 						startArray = new List<int>();
 					if (endArray == null)
 						endArray = new List<int>();
-					startArray.Add(Convert.ToInt32(start));
-					endArray.Add(Convert.ToInt32(end));
+					startArray.Add(start);
+					endArray.Add(end);
 				}
 			}
 			

@@ -16,10 +16,6 @@ namespace Optimization
 		public const int FunctionFlag = 4194304;
 		
 		public const int OperatorFlag = 8388608;
-		
-		public const int SpareFlagOne = 16777216;
-		
-		public const int SpareFlagTwo = 33554432;
 		public const int FunctionAbs = 1;
 		public const int FunctionSqrt = 2;
 		public const int FunctionSin = 3;
@@ -168,7 +164,7 @@ namespace Optimization
 
 		private void  InitFunctions()
 		{
-			functions = new FunctionEntry[]{new FunctionEntry(this, "sumproduct", - 1, 27), new FunctionEntry(this, "average", - 1, 28), new FunctionEntry(this, "floor", 1, 10), new FunctionEntry(this, "atan2", 2, 11), new FunctionEntry(this, "log10", 1, 12), new FunctionEntry(this, "array", - 1, 26), new FunctionEntry(this, "fmod", 2, 13), new FunctionEntry(this, "sqrt", 1, 2), new FunctionEntry(this, "acos", 1, 16), new FunctionEntry(this, "asin", 1, 17), new FunctionEntry(this, "atan", 1, 18), new FunctionEntry(this, "ceil", 1, 19), new FunctionEntry(this, "sinh", 1, 15), new FunctionEntry(this, "cosh", 1, 9), new FunctionEntry(this, "tanh", 1, 14), new FunctionEntry(this, "dtor", 1, 22), new FunctionEntry(this, "rtod", 1, 23), new FunctionEntry(this, "rand", 0, 24), new FunctionEntry(this, "abs", 1, 1), new FunctionEntry(this, "cos", 1, 4), new FunctionEntry(this, "exp", 1, 5), new FunctionEntry(this, "max", 2, 8), new FunctionEntry(this, "min", 2, 7), new FunctionEntry(this, "pow", 2, 6), new FunctionEntry(this, "sin", 1, 3), new FunctionEntry(this, "log", 1, 20), new FunctionEntry(this, "tan", 1, 21), new FunctionEntry(this, "sum", - 1, 25)};
+			functions = new FunctionEntry[]{new FunctionEntry(this, "sumproduct", - 1, FunctionSumProduct), new FunctionEntry(this, "average", - 1, FunctionAverage), new FunctionEntry(this, "floor", 1, FunctionFloor), new FunctionEntry(this, "atan2", 2, FunctionAtan2), new FunctionEntry(this, "log10", 1, FunctionLog10), new FunctionEntry(this, "array", - 1, FunctionArray), new FunctionEntry(this, "fmod", 2, FunctionFmod), new FunctionEntry(this, "sqrt", 1, FunctionSqrt), new FunctionEntry(this, "acos", 1, FunctionAcos), new FunctionEntry(this, "asin", 1, FunctionAsin), new FunctionEntry(this, "atan", 1, FunctionAtan), new FunctionEntry(this, "ceil", 1, FunctionCeil), new FunctionEntry(this, "sinh", 1, FunctionSinh), new FunctionEntry(this, "cosh", 1, FunctionCosh), new FunctionEntry(this, "tanh", 1, FunctionTanh), new FunctionEntry(this, "dtor", 1, FunctionDtor), new FunctionEntry(this, "rtod", 1, FunctionRtod), new FunctionEntry(this, "rand", 0, FunctionRand), new FunctionEntry(this, "abs", 1, FunctionAbs), new FunctionEntry(this, "cos", 1, FunctionCos), new FunctionEntry(this, "exp", 1, FunctionExp), new FunctionEntry(this, "max", 2, FunctionMax), new FunctionEntry(this, "min", 2, FunctionMin), new FunctionEntry(this, "pow", 2, FunctionPow), new FunctionEntry(this, "sin", 1, FunctionSin), new FunctionEntry(this, "log", 1, FunctionLog), new FunctionEntry(this, "tan", 1, FunctionTan), new FunctionEntry(this, "sum", - 1, FunctionSum)};
 		}
 
 		internal EquationParser2(SearchEngine def)
@@ -297,7 +293,7 @@ namespace Optimization
 					bool allConstants = true;
 					for (int i = 0; i <= opcodePointer; i++)
 					{
-						if (((opcodes[i] & 1048576) == 0))
+						if (((opcodes[i] & ConstantFlag) == 0))
 							allConstants = false;
 					}
 					if (allConstants)
@@ -374,7 +370,7 @@ namespace Optimization
 			if (collectingNames & colon)
 			{
 				collectedNames.Add(num.ToString());
-				EmitOpcode(2097152, 1);
+				EmitOpcode(VariableFlag, 1);
 			}
 			else
 			{
@@ -390,24 +386,24 @@ namespace Optimization
 				
 				if (Char.IsLetter(ch) || ch == '(' || ch == '[' || ch == '{')
 					remaining = "*" + remaining;
-				EmitOpcode(1048576 + constantPointer, 1); //1048576: constant opcode
+				EmitOpcode(ConstantFlag + constantPointer, 1);
 			}
 			return true;
 		}
 
-		// *** Parse Operand ***
+		// *** Parse Operator ***
 		
 		private bool ParseOperator(char c, bool unary)
 		{
 			if ((c == '-') & unary)
 			{
 				AddConstant(0);
-				EmitOpcode(1048576 + constantPointer, 1);
+				EmitOpcode(ConstantFlag + constantPointer, 1);
 			}
 			if (c == '%')
 			{
 				AddConstant(0.01);
-				EmitOpcode(1048576 + constantPointer, 1);
+				EmitOpcode(ConstantFlag + constantPointer, 1);
 			}
 			if (c == '*' && remaining.Length > 1 && remaining[1] == '*')
 			{
@@ -440,23 +436,23 @@ namespace Optimization
 			{
 				
 				case '+': 
-					EmitOpcode(8388608 + 1, - 1);
+					EmitOpcode(OperatorFlag + 1, - 1);
 					break;
 				case '*': 
-					EmitOpcode(8388608 + 2, - 1);
+					EmitOpcode(OperatorFlag + 2, - 1);
 					break;
 				case '-': 
-					EmitOpcode(8388608 + 3, - 1);
+					EmitOpcode(OperatorFlag + 3, - 1);
 					break;
 				case '/': 
-					EmitOpcode(8388608 + 4, - 1);
+					EmitOpcode(OperatorFlag + 4, - 1);
 					break;
 				case '^': 
-					EmitOpcode(8388608 + 5, - 1);
+					EmitOpcode(OperatorFlag + 5, - 1);
 					break;
 				case '%': 
 					// percentage: multiply by 0.01
-					EmitOpcode(8388608 + 2, - 1);  
+					EmitOpcode(OperatorFlag + 2, - 1);  
 					break;
 
 				case ',': 
@@ -529,16 +525,16 @@ namespace Optimization
 				needsParamCount = true;
 				reqParams = stackPointer - stackBegin;
 				AddConstant(reqParams);
-				EmitOpcode(1048576 + constantPointer, 1);
+				EmitOpcode(ConstantFlag + constantPointer, 1);
 			}
 			
-			if (kind == 26)  //array
+			if (kind == FunctionArray)
 				arrayCount++;
 			
 			int changeStack = 1 - reqParams;
 			if (needsParamCount)
 				changeStack--;
-			EmitOpcode(4194304 + kind, changeStack);
+			EmitOpcode(FunctionFlag + kind, changeStack);
 			return true;
 		}
 		
@@ -604,7 +600,7 @@ namespace Optimization
 
 			if (varLength > functionNameLength && varLength > piLength)
 			{
-				EmitOpcode(2097152 + tempV.getID(), 1);
+				EmitOpcode(VariableFlag + tempV.getID(), 1);
 				remaining = remaining.Substring(varLength);
 			}
 			else if (functionNameLength > varLength && functionNameLength > piLength)
@@ -616,18 +612,18 @@ namespace Optimization
 				remaining = remaining.Substring(2);
 				//push pi
 				AddConstant(3.14159265358979d);
-				EmitOpcode(1048576 + constantPointer, 1);
+				EmitOpcode(ConstantFlag + constantPointer, 1);
 			}
 			else if (eLength > 0)
 			{
 				remaining = remaining.Substring(1);
 				//push e
 				AddConstant(2.71828182845905d);
-				EmitOpcode(1048576 + constantPointer, 1);
+				EmitOpcode(ConstantFlag + constantPointer, 1);
 			}
 			else if (collectedNameLength > 0)
 			{
-				EmitOpcode(2097152, 1);
+				EmitOpcode(VariableFlag, 1);
 				remaining = remaining.Substring(collectedNameLength);
 			}
 			else
@@ -867,9 +863,9 @@ namespace Optimization
 			double maxConstant = 0.0;
 			for (int index = 0; index <= opcodePointer; index++)
 			{
-				if ((opcodes[index] & 1048576) > 0)
+				if ((opcodes[index] & ConstantFlag) > 0)
 				{
-					formulaID = opcodes[index] & - 1048577;
+					formulaID = opcodes[index] & ~ConstantFlag;
 					if (System.Math.Abs(constants[formulaID]) > maxConstant)
 						maxConstant = System.Math.Abs(constants[formulaID]);
 				}
@@ -900,27 +896,27 @@ namespace Optimization
 						stackPointer = - 1;
 						for (int i = 0; i <= opcodePointer; i++)
 						{
-							if ((opcodes[i] & 1048576) > 0) //constant
+							if ((opcodes[i] & ConstantFlag) > 0) //constant
 							{
-								formulaID = opcodes[i] & - 1048577;
+								formulaID = opcodes[i] & ~ConstantFlag;
 								Push(constants[formulaID]);
 							}
-							else if ((opcodes[i] & 2097152) > 0) //variable
+							else if ((opcodes[i] & VariableFlag) > 0) //variable
 							{
-								formulaID = opcodes[i] & - 2097153;
+								formulaID = opcodes[i] & ~VariableFlag;
 								if (sol != null)
 									Push(sol.getVariableValue(formulaID));
 								else
 									Push(0.0);
 							}
-							else if ((opcodes[i] & 4194304) > 0) //function
+							else if ((opcodes[i] & FunctionFlag) > 0) //function
 							{
-								formulaID = opcodes[i] & - 4194305;
+								formulaID = opcodes[i] & ~FunctionFlag;
 								ApplyFunction(formulaID);
 							}
-							else if ((opcodes[i] & 8388608) > 0) //standard operators
+							else if ((opcodes[i] & OperatorFlag) > 0) //standard operators
 							{
-								formulaID = opcodes[i] & - 8388609;
+								formulaID = opcodes[i] & ~OperatorFlag;
 								double doubleArrayLastElement = Pop();
 								double doubleArrayNextToLast = Pop();
 								switch (formulaID)
@@ -1409,7 +1405,7 @@ namespace Optimization
 						}
 						
 						constraintExpression = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
-						SetConstraintKind(3);
+						SetConstraintKind(ConstraintKindRangeLowerFirst);
 					}
 					else if (op == '>')
 					{
@@ -1448,7 +1444,7 @@ namespace Optimization
 						}
 						
 						constraintExpression = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
-						SetConstraintKind(4);
+						SetConstraintKind(ConstraintKindRangeUpperFirst);
 					}
 					
 					// two list bounds move together: one term for both
@@ -1523,7 +1519,7 @@ namespace Optimization
 					if (op == '>')
 					{
 						lowerLimit = System.Int32.MinValue;
-						SetConstraintKind(0);
+						SetConstraintKind(ConstraintKindUpper);
 						upperIsList = leftHasSeparator;
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
 						listTermCount = CountTerms(myS);
@@ -1537,7 +1533,7 @@ namespace Optimization
 					else if (op == '<')
 					{
 						upperLimit = System.Int32.MaxValue;
-						SetConstraintKind(2);
+						SetConstraintKind(ConstraintKindLower);
 						lowerIsList = leftHasSeparator;
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
 						listTermCount = CountTerms(myS);
@@ -1550,7 +1546,7 @@ namespace Optimization
 					}
 					else
 					{
-						SetConstraintKind(1);
+						SetConstraintKind(ConstraintKindEqual);
 						upperIsList = leftHasSeparator;
 						System.String myS = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart));
 						listTermCount = CountTerms(myS);
@@ -1578,7 +1574,7 @@ namespace Optimization
 					if (op == '>')
 					{
 						upperLimit = System.Int32.MaxValue;
-						SetConstraintKind(2);
+						SetConstraintKind(ConstraintKindLower);
 						lowerIsList = middleHasListSeparator;
 						System.String myS = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
 						listTermCount = CountTerms(myS);
@@ -1592,7 +1588,7 @@ namespace Optimization
 					else if (op == '<')
 					{
 						lowerLimit = System.Int32.MinValue;
-						SetConstraintKind(0);
+						SetConstraintKind(ConstraintKindUpper);
 						upperIsList = middleHasListSeparator;
 						System.String myS = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
 						listTermCount = CountTerms(myS);
@@ -1605,7 +1601,7 @@ namespace Optimization
 					}
 					else
 					{
-						SetConstraintKind(1);
+						SetConstraintKind(ConstraintKindEqual);
 						upperIsList = middleHasListSeparator;
 						System.String myS = Equation.Substring(middleStart, (middleEnd + 1) - (middleStart));
 						listTermCount = CountTerms(myS);
@@ -1630,18 +1626,18 @@ namespace Optimization
 				if (op == '<')
 				{
 					upperLimit = 0.0f;
-					SetConstraintKind(0);
+					SetConstraintKind(ConstraintKindUpper);
 				}
 				else if (op == '>')
 				{
 					lowerLimit = 0.0f;
-					SetConstraintKind(2);
+					SetConstraintKind(ConstraintKindLower);
 				}
 				else
 				{
 					lowerLimit = 0.0f;
 					upperLimit = 0.0f;
-					SetConstraintKind(1);
+					SetConstraintKind(ConstraintKindEqual);
 				}
 				constraintExpression = Equation.Substring(leftStart, (leftEnd + 1) - (leftStart)) + "-(" + Equation.Substring(middleStart, (middleEnd + 1) - (middleStart)) + ")";
 			}
@@ -1662,9 +1658,9 @@ namespace Optimization
 		{
 			for (int i = 0; i <= opcodePointer; i++)
 			{
-				if ((opcodes[i] & 2097152) > 0)
+				if ((opcodes[i] & VariableFlag) > 0)
 				{
-					int id = opcodes[i] & - 2097153;
+					int id = opcodes[i] & ~VariableFlag;
 					if (variables[id] is COptQuestUserControlledVariable)
 					{
 						return true;
@@ -1693,16 +1689,16 @@ namespace Optimization
 				switch (type)
 				{
 					
-					case 2:
+					case BoundsShrink:
 						up = lo + 0.9 * (up - lo);
 						break;
 					
-					case 3:
+					case BoundsHalfNegative:
 						if (lo < 0)
 							up = lo / 2.0;
 						break;
 					
-					case 1:
+					case BoundsDefault:
 						break;
 				}
 				
@@ -1796,7 +1792,7 @@ namespace Optimization
 
 				linearCoefficients = new double[variables.Count + 1];
 
-				SetProbeBounds(lowerProbe, upperProbe, 1);
+				SetProbeBounds(lowerProbe, upperProbe, BoundsDefault);
 
 				Solution scratch = new Solution(engine);
 				scratch.copyValuesFrom(lowerProbe);
@@ -1807,7 +1803,7 @@ namespace Optimization
 				}
 				double[] checkCoefficients = new double[variables.Count];
 				
-				SetProbeBounds(lowerProbe, upperProbe, 2);
+				SetProbeBounds(lowerProbe, upperProbe, BoundsShrink);
 				
 				scratch.copyValuesFrom(upperProbe);
 
@@ -1821,7 +1817,7 @@ namespace Optimization
 				}
 
 
-				SetProbeBounds(lowerProbe, upperProbe, 3);
+				SetProbeBounds(lowerProbe, upperProbe, BoundsHalfNegative);
 				scratch.copyValuesFrom(upperProbe);
 
 				if (!EstimateCoefficients(lowerProbe, upperProbe, scratch, checkCoefficients, 3))
@@ -1832,7 +1828,7 @@ namespace Optimization
 				{
 					return false;
 				}
-				SetProbeBounds(lowerProbe, upperProbe, 1);
+				SetProbeBounds(lowerProbe, upperProbe, BoundsDefault);
 
 				//  Get bounds
 				scratch.copyValuesFrom(lowerProbe);
@@ -1885,9 +1881,9 @@ namespace Optimization
 			int formulaID;
 			for (int index = 0; index <= opcodePointer; index++)
 			{
-				if ((opcodes[index] & 4194304) > 0)
+				if ((opcodes[index] & FunctionFlag) > 0)
 				{
-					formulaID = opcodes[index] & - 4194305;
+					formulaID = opcodes[index] & ~FunctionFlag;
 					switch (formulaID)
 					{
 						
@@ -1917,9 +1913,9 @@ namespace Optimization
 		{
 			for (int i = 0; i <= opcodePointer; i++)
 			{
-				if ((opcodes[i] & 2097152) > 0)
+				if ((opcodes[i] & VariableFlag) > 0)
 				{
-					int id = opcodes[i] & - 2097153;
+					int id = opcodes[i] & ~VariableFlag;
 					if (variables[id] is COptQuestUserControlledVariable)
 					{
 						return true;
@@ -2245,10 +2241,6 @@ namespace Optimization
 		public const int BoundsDefault = 1;
 		public const int BoundsShrink = 2;
 		public const int BoundsHalfNegative = 3;
-		public const int BoundsModeFour = 4;
-		public const int BoundsModeFive = 5;
-		public const int IntMinValue = - 2147483648;
-		public const int IntMaxValue = 2147483647;
 
 		private class FunctionEntry
 		{

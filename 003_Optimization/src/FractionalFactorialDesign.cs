@@ -43,7 +43,7 @@ namespace Optimization {
 			}
 			for (int i = 0; i < exp.GetRowCount(); i++) {
 				Solution sol = new Solution(definition);
-				sol.setSolutionInfo(new SolutionInfo(30));
+				sol.setSolutionInfo(new SolutionInfo(SolutionInfo.Doe));
 				int[] levels = GetLevels(exp, i);
 				for (int j = 0; j < levels.Length; j++) {
 					COptQuestVariable var = factors[j];
@@ -101,13 +101,12 @@ namespace Optimization {
 					}
 				}
 			}
-			du_placeholder:;
 			Solution factSolUpper = new Solution(definition);
-			factSolUpper.setSolutionInfo(new SolutionInfo(31));
+			factSolUpper.setSolutionInfo(new SolutionInfo(SolutionInfo.DoeRuleOne));
 			Solution factSolLower = new Solution(definition);
-			factSolLower.setSolutionInfo(new SolutionInfo(32));
+			factSolLower.setSolutionInfo(new SolutionInfo(SolutionInfo.DoeRuleTwo));
 			Solution factSolAvg = new Solution(definition);
-			factSolAvg.setSolutionInfo(new SolutionInfo(33));
+			factSolAvg.setSolutionInfo(new SolutionInfo(SolutionInfo.DoeRuleThree));
 			// FACTORIAL CALCULATIONS
 			double avgEffectAvg = 0;
 			double[] lAvg = new double[varCount];
@@ -194,7 +193,7 @@ namespace Optimization {
 				// Last point, but get next solution in list
 				int point = lastPoint + 1;
 				Solution sol = new Solution(definition);
-				sol.setSolutionInfo(new SolutionInfo(30));
+				sol.setSolutionInfo(new SolutionInfo(SolutionInfo.Doe));
 				foreach (COptQuestVariable var in variables) {
 					int val = point % numFactorialLevels;
 					double rVal = GetLevelValue(var, val, numFactorialLevels);
@@ -267,9 +266,9 @@ namespace Optimization {
 			numcol1 = 1;
 			for (; numcol1 <= numruns; numcol1++) {
 				Solution sol1 = new Solution(definition);
-				sol1.setSolutionInfo(new SolutionInfo(30));
+				sol1.setSolutionInfo(new SolutionInfo(SolutionInfo.Doe));
 				Solution sol2 = new Solution(definition);
-				sol2.setSolutionInfo(new SolutionInfo(30));
+				sol2.setSolutionInfo(new SolutionInfo(SolutionInfo.Doe));
 				int col = 0;
 				for (int row = 1; row <= numcol; row++) {
 					if (col >= factors.Count) {

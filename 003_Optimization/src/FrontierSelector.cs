@@ -46,7 +46,7 @@ namespace Optimization
 				}
 				catch (COptQuestException)
 				{
-					return 0.CompareTo(0);
+					return 0;
 				}
 			}
 

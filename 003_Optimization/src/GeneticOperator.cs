@@ -191,7 +191,7 @@ namespace Optimization
 		
 		private void OrderCrossover1(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetPartialAlgorithm(1014);
+			info.SetPartialAlgorithm(SolutionInfo.GaCrossOrderOne);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -258,7 +258,7 @@ namespace Optimization
 		
 		private void OrderCrossover2(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetPartialAlgorithm(1018);
+			info.SetPartialAlgorithm(SolutionInfo.GaCrossOrderTwo);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -322,7 +322,7 @@ namespace Optimization
 		
 		private void PartiallyMappedCrossover(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetPartialAlgorithm(1019);
+			info.SetPartialAlgorithm(SolutionInfo.Pmx);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -399,7 +399,7 @@ namespace Optimization
 		
 		private void CycleCrossover(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetPartialAlgorithm(1020);
+			info.SetPartialAlgorithm(SolutionInfo.Cycle);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader c = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -448,7 +448,7 @@ namespace Optimization
 		
 		private void PositionCrossover(Solution newSol, SolutionInfo info, Solution s1, Solution s2)
 		{
-			info.SetPartialAlgorithm(1021);
+			info.SetPartialAlgorithm(SolutionInfo.Position);
 			for (int i = 0; i < definition.PermutationGroups.Count; i++)
 			{
 				PermutationGroupReader x1 = new PermutationGroupReader(definition.PermutationGroups[i]);
@@ -527,7 +527,7 @@ namespace Optimization
 						double val2 = s2.getVariableValue(var);
 						double newValue = (vWeight * val1 + (1.0 - vWeight) * val2);
 						newSol.setVariableValue(var, newValue);
-						info.SetAlgorithm(37);
+						info.SetAlgorithm(SolutionInfo.ArithmeticCrossover);
                     }
 					else
 					{
@@ -539,7 +539,7 @@ namespace Optimization
 						{
 							newSol.setVariableValue(var, s2.getVariableValue(var));
                         }
-						info.SetAlgorithm(38);
+						info.SetAlgorithm(SolutionInfo.UniformCrossover);
                     }
                 }
             }
@@ -571,7 +571,7 @@ namespace Optimization
 						{
 							newSol.setVariableValue(var, s2.getVariableValue(var));
                         }
-						info.SetAlgorithm(38);
+						info.SetAlgorithm(SolutionInfo.UniformCrossover);
 						continue;
                     }
 					if (definition.RandomSource.NextChance(searchParameters.GA_ARITHMETICPROBABILITY))
@@ -581,7 +581,7 @@ namespace Optimization
 						double val2 = s2.getVariableValue(var);
 						double newValue = (vWeight * val1 + (1.0 - vWeight) * val2);
 						newSol.setVariableValue(var, newValue);
-						info.SetAlgorithm(37);
+						info.SetAlgorithm(SolutionInfo.ArithmeticCrossover);
 						continue;
                     }
 					if (definition.RandomSource.NextBit() == 1)
@@ -592,7 +592,7 @@ namespace Optimization
 					{
 						newSol.setVariableValue(var, s2.getVariableValue(var));
                     }
-					info.SetAlgorithm(38);
+					info.SetAlgorithm(SolutionInfo.UniformCrossover);
                 }
             }
 			if (problemVariables.HasPermutationVariables())
@@ -618,7 +618,7 @@ namespace Optimization
 					newSol.setVariableValue(var, s2.getVariableValue(var));
                 }
             }
-			SolutionInfo info = new SolutionInfo(14, definition.CurrentIteration, solutionPool.GetSolutions());
+			SolutionInfo info = new SolutionInfo(SolutionInfo.Crossover, definition.CurrentIteration, solutionPool.GetSolutions());
 			info.AddPathIteration(s1.getIteration());
 			info.AddPathIteration(s2.getIteration());
 			newSol.setSolutionInfo(info);
@@ -645,24 +645,24 @@ namespace Optimization
 					newSol2.setVariableValue(var, s1.getVariableValue(var));
                 }
             }
-			SolutionInfo info1 = new SolutionInfo(14, definition.CurrentIteration, solutionPool.GetSolutions());
+			SolutionInfo info1 = new SolutionInfo(SolutionInfo.Crossover, definition.CurrentIteration, solutionPool.GetSolutions());
 			info1.AddPathIteration(s1.getIteration());
 			info1.AddPathIteration(s2.getIteration());
 			newSol1.setSolutionInfo(info1);
-			SolutionInfo info2 = new SolutionInfo(14, definition.CurrentIteration, solutionPool.GetSolutions());
+			SolutionInfo info2 = new SolutionInfo(SolutionInfo.Crossover, definition.CurrentIteration, solutionPool.GetSolutions());
 			info2.AddPathIteration(s1.getIteration());
 			info2.AddPathIteration(s2.getIteration());
 			newSol2.setSolutionInfo(info2);
 			if (problemVariables.HasPermutationVariables())
 			{
-				info1.SetPartialAlgorithm(1007);
+				info1.SetPartialAlgorithm(SolutionInfo.CrossoverOrder);
 				SolutionOperators.CrossoverPermutations(definition, newSol1, s1, s2, 0.5, 0.5, true, false);
-				info2.SetPartialAlgorithm(1007);
+				info2.SetPartialAlgorithm(SolutionInfo.CrossoverOrder);
 				SolutionOperators.CrossoverPermutations(definition, newSol2, s1, s2, 0.5, 0.5, true, false);
             }
 			TryAddSolution(newSol1);
 			TryAddSolution(newSol2);
-			definition.SolutionStatistics.StepTimings[14] += Clock.CurrentTimeMillis() - beginTime;
+			definition.SolutionStatistics.StepTimings[SolutionInfo.Crossover] += Clock.CurrentTimeMillis() - beginTime;
 		}
 		
 		internal virtual void MutateLimit(Solution s)
@@ -677,7 +677,7 @@ namespace Optimization
 			{
 				int varToMutate = SelectVariableIndex();
 				MutateLimitValue(newSol, s, varToMutate);
-				info.SetAlgorithm(41);
+				info.SetAlgorithm(SolutionInfo.CentralLimitMutate);
             }
 			TryAddSolution(newSol);
 		}
@@ -694,7 +694,7 @@ namespace Optimization
 			{
 				int varToMutate = SelectVariableIndex();
 				MutateNormalValue(newSol, s, varToMutate);
-				info.SetAlgorithm(42);
+				info.SetAlgorithm(SolutionInfo.NormalMutate);
             }
 			TryAddSolution(newSol);
 		}
@@ -711,7 +711,7 @@ namespace Optimization
 			{
 				int varToMutate = SelectVariableIndex();
 				MutateUniformValue(newSol, varToMutate);
-				info.SetAlgorithm(43);
+				info.SetAlgorithm(SolutionInfo.UniformMutate);
             }
 			TryAddSolution(newSol);
 		}
@@ -731,12 +731,12 @@ namespace Optimization
 				if (variable.isZeroOne())
                 {
 					FlipBinary(newSol, s, varToMutate);
-					info.SetAlgorithm(39);
+					info.SetAlgorithm(SolutionInfo.InvertBinaryMutate);
                 }
 				else if (variable is COptQuestDesignVariable)
 				{
 					MutateDesign(newSol, varToMutate);
-					info.SetAlgorithm(40);
+					info.SetAlgorithm(SolutionInfo.RandomDesignMutate);
                 }
 				else
 				{
@@ -745,7 +745,7 @@ namespace Optimization
 					if (val < acum)
 					{
 						MutateLimitValue(newSol, s, varToMutate);
-						info.SetAlgorithm(41);
+						info.SetAlgorithm(SolutionInfo.CentralLimitMutate);
                     }
 					else
 					{
@@ -753,7 +753,7 @@ namespace Optimization
 						if (val < acum)
 						{
 							MutateNormalValue(newSol, s, varToMutate);
-							info.SetAlgorithm(42);
+							info.SetAlgorithm(SolutionInfo.NormalMutate);
 						}
 						else
 						{
@@ -761,7 +761,7 @@ namespace Optimization
 							if (val < acum)
 							{
 								MutateUniformValue(newSol, varToMutate);
-								info.SetAlgorithm(43);
+								info.SetAlgorithm(SolutionInfo.UniformMutate);
 							}
 						}
                     }
@@ -828,7 +828,7 @@ namespace Optimization
 		
 		private void SwapValues(Solution newSol, SolutionInfo info, Solution s)
 		{
-			info.SetPartialAlgorithm(1017);
+			info.SetPartialAlgorithm(SolutionInfo.GaMutateSwap);
 			for (int g = 0; g < definition.PermutationGroups.Count; g++)
 			{
 				SelectPositions(s, g);
@@ -839,7 +839,7 @@ namespace Optimization
 		
 		private void MoveAndInsert(Solution newSol, SolutionInfo info, Solution s)
 		{
-			info.SetPartialAlgorithm(1016);
+			info.SetPartialAlgorithm(SolutionInfo.GaMutateMove);
 			for (int g = 0; g < definition.PermutationGroups.Count; g++)
 			{
 				SelectPositions(s, g);
@@ -857,7 +857,7 @@ namespace Optimization
 		
 		private void ReverseSubsequence(Solution newSol, SolutionInfo info, Solution s)
 		{
-			info.SetPartialAlgorithm(1015);
+			info.SetPartialAlgorithm(SolutionInfo.GaMutateReverse);
 			for (int g = 0; g < definition.PermutationGroups.Count; g++)
 			{
 				SelectPositions(s, g);

@@ -61,7 +61,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
 
     CreateGradientSolution(bestSolution);
 
-    definition.SolutionStatistics.StepTimings[21] = definition.SolutionStatistics.StepTimings[21] + (Clock.CurrentTimeMillis() - startTime);
+    definition.SolutionStatistics.StepTimings[SolutionInfo.GradientAnalysis] = definition.SolutionStatistics.StepTimings[SolutionInfo.GradientAnalysis] + (Clock.CurrentTimeMillis() - startTime);
   }
 
   /// <summary>
@@ -121,7 +121,7 @@ internal class GradientAnalysisHeuristic : SolutionGenerator
       }
 
       // Add solution info type Gradient Analysis
-      SolutionInfo solInfo = new SolutionInfo(21);
+      SolutionInfo solInfo = new SolutionInfo(SolutionInfo.GradientAnalysis);
       solInfo.AddPathIteration(bestSolution.getIteration());
       solInfo.AddPathIteration(otherSolution.getIteration());
 

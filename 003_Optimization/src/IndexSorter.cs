@@ -121,6 +121,6 @@ namespace Optimization {
 				indices[i + va] = rri;
 			}
 		}
-	} // end of utilities
+	}
 
 }

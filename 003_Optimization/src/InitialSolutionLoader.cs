@@ -50,14 +50,14 @@ namespace Optimization
 				{
 					throw new COptQuestException(- 11070);
 				}
-				theSolution.setSolutionInfo(new SolutionInfo(27));
+				theSolution.setSolutionInfo(new SolutionInfo(SolutionInfo.UserSuggested));
 				theSolution.calculateHashValue();
 				ProcessInitialSolution(theSolution);
 			}
 
 			definition.PendingSuggestedSolutions.Clear();
 			processedIterations = null;
-		} // end of ProcessSetSolutions
+		}
 
 
 		private bool ProcessInitialSolution(Solution newSol)

@@ -47,7 +47,7 @@ namespace Optimization
 				}
 
 				newSol = new Solution(definition, sol.GetRawSolution());
-				newSol.setSolutionInfo(new SolutionInfo(66));
+				newSol.setSolutionInfo(new SolutionInfo(SolutionInfo.Krig));
 
 				if (TryAddSolution(newSol))
 				{

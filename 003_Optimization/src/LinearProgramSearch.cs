@@ -34,7 +34,7 @@ namespace Optimization
 				throw new COptQuestException(-1201);
 			}
 
-			x.setSolutionInfo(new SolutionInfo(50));
+			x.setSolutionInfo(new SolutionInfo(SolutionInfo.LpGenerated));
 			if (TryAddSolution(x) && !solver.IsNotProvenOptimal())
 			{
 				definition.SolvedByLinearProgram = true;

@@ -264,7 +264,7 @@ namespace Optimization
 					}
 				}
 				SolutionOperators.BuildFromReferenceSet(definition, elite, sol);
-				sol.setSolutionInfo(new SolutionInfo(35, definition.CurrentIteration, elite));
+				sol.setSolutionInfo(new SolutionInfo(SolutionInfo.CrossEntropy, definition.CurrentIteration, elite));
 				generator.TryAddSolution(sol);
 			}
 		}

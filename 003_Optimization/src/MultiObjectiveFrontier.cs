@@ -754,8 +754,7 @@ namespace Optimization
 		{
 			foreach (int key in this.phaseCounts.Keys)
 			{
-				int? k = key;
-				System.Console.WriteLine("Phase " + k + ": " + this.phaseCounts[k.Value]);
+				System.Console.WriteLine("Phase " + key + ": " + this.phaseCounts[key]);
 			}
 		}
 	}

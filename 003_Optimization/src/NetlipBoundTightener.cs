@@ -108,7 +108,7 @@ namespace Optimization
            IList<COptQuestVariable> vars, double[] newLowerBound, double[] newUpperBound, BoundType boundType)
         {
             /* If it's enumeration or this bound has been checked before, don't check it*/
-            if ((System.Object)theVar is COptQuestEnumerationVariable)
+            if (theVar is COptQuestEnumerationVariable)
             {
                 if (boundType == BoundType.Upper)
                 {
@@ -143,13 +143,13 @@ namespace Optimization
                 problem.SolutionStatistics.FeasibleBoundChecks++;
                 foreach (COptQuestVariable tempVar in vars)
                 {
-                    if ((System.Object)theVar != (System.Object)tempVar)
+                    if (theVar != tempVar)
                     {
                         int otherVariableNumber = tempVar.getNetlipID();
                         double value = GetVariableValue(otherVariableNumber);
 
                         /* Make sure we're only dealing in continuous space */
-                        if ((System.Object)tempVar is COptQuestDiscreteVariable)
+                        if (tempVar is COptQuestDiscreteVariable)
                         {
                             value = value * tempVar.GetStepSize() + tempVar.GetLowerBound();
                         }
@@ -248,21 +248,21 @@ namespace Optimization
                             }
 
                             /* Lower region bound in the 'exclusive' range? */
-                            if ((newLowerBound[variableNumber] > (lowBound + 1e-05))
-                               && (newLowerBound[variableNumber] < (highBound - 1e-05)))
+                            if ((newLowerBound[variableNumber] > (lowBound + SearchEngine.Tolerance))
+                               && (newLowerBound[variableNumber] < (highBound - SearchEngine.Tolerance)))
                             {
                                 newLowerBound[variableNumber] = highBound;
                             }
 
                             /* Upper region bound in the 'exclusive' range? */
-                            if ((newUpperBound[variableNumber] > (lowBound + 1e-05))
-                               && (newUpperBound[variableNumber] < (highBound - 1e-05)))
+                            if ((newUpperBound[variableNumber] > (lowBound + SearchEngine.Tolerance))
+                               && (newUpperBound[variableNumber] < (highBound - SearchEngine.Tolerance)))
                             {
                                 newUpperBound[variableNumber] = lowBound;
                             }
                         }
 
-                        if (newLowerBound[variableNumber] > newUpperBound[variableNumber] + 1e-05)
+                        if (newLowerBound[variableNumber] > newUpperBound[variableNumber] + SearchEngine.Tolerance)
                         {
                             throw new COptQuestException(-1202);
                         }
@@ -277,7 +277,7 @@ namespace Optimization
         private double ToLowerBound(COptQuestVariable variable, double currentValue)
         {
             double newLower = currentValue;
-            if ((System.Object)variable is COptQuestDiscreteVariable)
+            if (variable is COptQuestDiscreteVariable)
             {
                 newLower = newLower * variable.GetStepSize() + variable.GetLowerBound();
             }
@@ -292,7 +292,7 @@ namespace Optimization
         private double ToUpperBound(COptQuestVariable variable, double currentValue)
         {
             double newUpper = currentValue;
-            if ((System.Object)variable is COptQuestDiscreteVariable)
+            if (variable is COptQuestDiscreteVariable)
             {
                 newUpper = newUpper * variable.GetStepSize() + variable.GetLowerBound();
             }
@@ -342,7 +342,7 @@ namespace Optimization
             {
                 int vNum = variable.getNetlipID();
                 newLowerBound[vNum] = variable.GetLowerBound();
-                if (variable.isZeroOne() || (System.Object)variable is COptQuestEnumerationVariable)
+                if (variable.isZeroOne() || variable is COptQuestEnumerationVariable)
                 {
                     /* Just use the upper bound because it's feasible (we checked it in order for this to be feasible) */
                     newUpperBound[vNum] = variable.GetUpperBound();

@@ -108,7 +108,7 @@ namespace Optimization
 					newSol.setVariableValue(var, value);
 				}
 
-				solutionInformation = new SolutionInfo(6, definition.CurrentIteration, solutionPool.GetSolutions());
+				solutionInformation = new SolutionInfo(SolutionInfo.Populate, definition.CurrentIteration, solutionPool.GetSolutions());
 				newSol.setSolutionInfo(solutionInformation);
 
 				if (problemVariables.HasExclusiveVariables())
@@ -119,7 +119,7 @@ namespace Optimization
 				// create permutation value
 				if (problemVariables.HasPermutationVariables())
 				{
-					solutionInformation.SetPartialAlgorithm(1004);
+					solutionInformation.SetPartialAlgorithm(SolutionInfo.RandomOrder);
 					SolutionOperators.AssignRandomValues(definition, newSol);
 				}
 
@@ -134,7 +134,7 @@ namespace Optimization
 				}
 			}
 			// accumulate the time spent
-			definition.SolutionStatistics.StepTimings[6] += Clock.CurrentTimeMillis() - startTime;
+			definition.SolutionStatistics.StepTimings[SolutionInfo.Populate] += Clock.CurrentTimeMillis() - startTime;
 		}
 	}
 }

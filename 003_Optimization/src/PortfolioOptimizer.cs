@@ -320,7 +320,7 @@ namespace Optimization
 					{
 						solution.printSolution();
 					}
-					solution.setSolutionInfo(new SolutionInfo(24));
+					solution.setSolutionInfo(new SolutionInfo(SolutionInfo.OptFolioStarting));
 					if (TryAddSolution(solution))
 					{
 						if (verbose)
@@ -819,7 +819,7 @@ namespace Optimization
 					}
 				}
 				solver.ReadSolutionFromModel(solution);
-				solution.setSolutionInfo(new SolutionInfo(24));
+				solution.setSolutionInfo(new SolutionInfo(SolutionInfo.OptFolioStarting));
 				TryAddSolution(solution);
 				added++;
 				ComputePortfolioReturns(weights, returns);

@@ -30,7 +30,7 @@ namespace Optimization
 		{
 			engine = definition;
 			problemFilePath = filePath;
-			file = new TextFileHandler(filePath, 1);
+			file = new TextFileHandler(filePath, TextFileHandler.ModeWrite);
 
 			StringBuilder xml = new StringBuilder(256);
 			xml.Append(XmlHelper.OpenTag("OptQuestProblem"));
@@ -90,7 +90,7 @@ namespace Optimization
 				return;
 			}
 
-			file = new TextFileHandler(problemFilePath, 2);
+			file = new TextFileHandler(problemFilePath, TextFileHandler.ModeAppend);
 		}
 
 

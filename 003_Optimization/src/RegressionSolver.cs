@@ -103,7 +103,7 @@ namespace Optimization
 				// if unique and feasible
 				if (definition.SolutionMapper.TryMapSolution(sol, coefficients))
 				{
-					sol.setSolutionInfo(new SolutionInfo(23, definition.CurrentIteration, solutionPool.GetSolutions()));
+					sol.setSolutionInfo(new SolutionInfo(SolutionInfo.Regression, definition.CurrentIteration, solutionPool.GetSolutions()));
 					TryAddSolution(sol);
 					if (traceEnabled)
 					{

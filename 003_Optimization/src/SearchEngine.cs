@@ -987,7 +987,7 @@ namespace Optimization {
 		/// </param>
         public static bool IsNear(double x, double v)
         {
-            return (((v - 0.000010) < x) && (x < (v + 0.000010)));
+            return (((v - Tolerance) < x) && (x < (v + Tolerance)));
 		}
 
 		/// <summary>

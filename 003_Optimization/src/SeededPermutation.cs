@@ -85,7 +85,7 @@ namespace Optimization
 			{
 				array[i -min] = i;
 			}
-			// We don't change values of randomArray[]
+			// We don't change values of permutation[]
 			lowerBound = min;
 			upperBound = max;
 		}

@@ -72,12 +72,12 @@ namespace Optimization
                             req = definition.GetRequirements()[i];
                             value = state.CurrentSolution.getRequirementValue(req);
 
-                            if (value > req.GetUpperBound() + 1e-05)
+                            if (value > req.GetUpperBound() + SearchEngine.Tolerance)
                             {
                                 tempReqError += (value - req.GetUpperBound());
                             }
 
-                            if (value + 1e-05 < req.GetLowerBound())
+                            if (value + SearchEngine.Tolerance < req.GetLowerBound())
                             {
                                 tempReqError += (req.GetLowerBound() - value);
                             }
@@ -100,12 +100,12 @@ namespace Optimization
 
                 //Setup state for a new phase
                 newSolution = new Solution(definition, state.BaseSolution);
-                //Next_Phase_Search should return true if it succeeds
+                //NextPhaseSearch should return true if it succeeds
                 if (!NextPhaseSearch(state.Objective, newSolution, state.BaseSolution))
                 {
                     break;
                 }
-                SolutionInfo solInfo = new SolutionInfo(48);
+                SolutionInfo solInfo = new SolutionInfo(SolutionInfo.NelderAndMead);
                 solInfo.AddPathIteration(state.BaseSolution.getIteration());
                 newSolution.setSolutionInfo(solInfo);
                 state.IterationCount++;

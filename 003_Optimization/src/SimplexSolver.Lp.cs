@@ -49,7 +49,7 @@ namespace Optimization
 			RebuildTableau();
 		}
 
-		/// <summary>Inversion: the tableau of the current basis afresh from the model, the bounds and rowState.</summary>
+		/// <summary>Inversion: the tableau of the current basis afresh from the model, the bounds and variableStates.</summary>
 		private void RebuildTableau()
 		{
 			int rows = rowLimitPlusOne - 1, vars = totalVariableCount, n = structuralCount, stride = tableauStride;
@@ -212,8 +212,8 @@ namespace Optimization
 		}
 
 		/// <summary>
-		/// Probe: the first auxTargetIndex dual steps from row selectedRow, undone afterwards; probeObjectiveDrops[k] is the fall of the
-		/// objective after k steps (PositiveInfinity if stuck), probeA[k]/probeB[k] the leaving/entering variable of step k.
+		/// Probe: the first probeStepLimit dual steps from row selectedRow, undone afterwards; probeObjectiveDrops[k] is the fall of the
+		/// objective after k steps (PositiveInfinity if stuck), leavingVariables[k]/enteringVariables[k] the leaving/entering variable of step k.
 		/// </summary>
 		private void ProbeDualSteps(int[] leavingVariables, int[] enteringVariables)
 		{

@@ -30,8 +30,8 @@ namespace Optimization
 		private double[] tableauCells, firstOptimalTableau;
 		private int tableauStride, constraintRows, rowLimitPlusOne, colLimitPlusOne, structuralCount, baseColumns, totalVariableCount;
 		// variable v (structurals 1..n, then one slack per row): basic in row variablePositions[v] > 0 or nonbasic in
-		// column -variablePositions[v]; it lies in [currentLowerBounds[v], currentLowerBounds[v] + currentRanges[v]]; |rowState[v]| is 2 for an
-		// integer, and rowState[v] < 0 when the tableau holds currentLowerBounds + currentRanges - x instead of x - currentLowerBounds
+		// column -variablePositions[v]; it lies in [currentLowerBounds[v], currentLowerBounds[v] + currentRanges[v]]; |variableStates[v]| is 2 for an
+		// integer, and variableStates[v] < 0 when the tableau holds currentLowerBounds + currentRanges - x instead of x - currentLowerBounds
 		private int[] variablePositions, basisIndex, columnIndex, variableStates, sideTags, integerVariableList, firstOptimalBasisRows, firstOptimalBasisColumns, firstOptimalStates;
 		private double[] currentRanges, currentLowerBounds, originalUpperBounds, originalLowerBounds, weightRow, incumbentValues, incumbentValuesCopy;
 		// branch and bound: the stack of bound changes, the candidates, their penalties

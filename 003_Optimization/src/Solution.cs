@@ -1973,7 +1973,6 @@ namespace Optimization
 			COptQuestSearchParameters prams = new COptQuestSearchParameters();
 			prams.bHANDLE_NONLINEAR = false;
 			prams.bKRIG_GENERATOR = false;
-			prams.bHANDLE_NONLINEAR = false;
 			if (varPrecision > 0.0001)
 			{
 				prams.ENDING_VARIABLE_PRECISION = varPrecision;

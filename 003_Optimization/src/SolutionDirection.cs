@@ -115,7 +115,7 @@ namespace Optimization {
 		/// </summary>
 		internal virtual bool IsZeroDirection() {
 			foreach (COptQuestVariable v in variables) {
-				if (Math.Abs(Deltas[v.getID()]) > 1e-05) {
+				if (Math.Abs(Deltas[v.getID()]) > SearchEngine.Tolerance) {
 					return false;
 				}
 			}

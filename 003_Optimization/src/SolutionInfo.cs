@@ -75,7 +75,6 @@ namespace Optimization
         internal const int BinaryPopulateSingle = 65;
         internal const int Krig = 66;
         public const int KrigForHeatmap = 67;
-        public const int KrigHeatmapVariant = 67;
         internal const int NToOne = 1001;
         internal const int OneToN = 1002;
         internal const int OneTwoNMinusOne = 1003;
@@ -97,8 +96,6 @@ namespace Optimization
         internal const int Pmx = 1019;
         internal const int Cycle = 1020;
         internal const int Position = 1021;
-
-        internal const int GradientAnalysisLegacy = 21;
 
         private int[] refSetIterations;
         /// <summary>

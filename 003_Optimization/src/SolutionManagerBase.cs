@@ -455,7 +455,7 @@ namespace Optimization
 
 			foreach (Solution item2 in completedSolutions)
 			{
-				if (item2 != null && definition.AreSolutionsEqual(item2, sol, 0d) && definition.AreSolutionsEqual(item2, sol, 0d))
+				if (item2 != null && definition.AreSolutionsEqual(item2, sol, 0d))
 				{
 					count++;
 				}

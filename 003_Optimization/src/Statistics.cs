@@ -152,7 +152,7 @@ namespace Optimization
 				}
 			}
 			return ((double) countBetter)/((double) total);
-		} // end of Probability
+		}
 
 		internal static double FractionMeetingTarget(double[] input, double target, bool maximize)
 		{
@@ -184,7 +184,7 @@ namespace Optimization
 				}
 			}
 			return ((double) countBetter)/((double) total);
-		} // end of Probability
+		}
 
 		internal static double FractionAtOrAbove(double[] input, double target)
 		{
@@ -216,7 +216,7 @@ namespace Optimization
 				}
 			}
 			return ((double) countBetter)/((double) total);
-		} // end of Probability
+		}
 
 		internal static double FractionAtOrBelow(double[] input, double target)
 		{
@@ -549,5 +549,5 @@ namespace Optimization
 			return largest;
 		}
 		
-	} // end of Statistical
+	}
 }

@@ -69,8 +69,8 @@ namespace Optimization
 				{
 					Solution ns = new Solution(definition);
 					ns.copyValuesFrom(s);
-					SolutionInfo si = new SolutionInfo(22, definition.CurrentIteration, solutionPool.GetSolutions());
-					si.SetPartialAlgorithm(1009);
+					SolutionInfo si = new SolutionInfo(SolutionInfo.VariableSwap, definition.CurrentIteration, solutionPool.GetSolutions());
+					si.SetPartialAlgorithm(SolutionInfo.SwapOrder);
 					si.AddPathIteration(s.getIteration());
 					ns.setSolutionInfo(si);
 					SolutionOperators.MutatePermutation(definition, ns);
@@ -149,7 +149,7 @@ namespace Optimization
 					ns.setVariableValue(tVar2, s.getVariableValue(tVar1));
 					ns.setVariableValue(tVar1, s.getVariableValue(tVar2));
 
-					SolutionInfo si = new SolutionInfo(22, definition.CurrentIteration, solutionPool.GetSolutions());
+					SolutionInfo si = new SolutionInfo(SolutionInfo.VariableSwap, definition.CurrentIteration, solutionPool.GetSolutions());
 					si.AddPathIteration(s.getIteration());
 					ns.setSolutionInfo(si);
 					TryAddSolution(ns);

@@ -41,12 +41,12 @@ namespace Optimization
 			{
 				s.setVariableValue(var, 0.0);
 			}
-			si = new SolutionInfo(5, definition.CurrentIteration, solutionPool.GetSolutions());
+			si = new SolutionInfo(SolutionInfo.Zero, definition.CurrentIteration, solutionPool.GetSolutions());
 			s.setSolutionInfo(si);
 
 			if (problemVariables.HasPermutationVariables())
 			{
-				si.SetPartialAlgorithm(1002);
+				si.SetPartialAlgorithm(SolutionInfo.OneToN);
 				SolutionOperators.AssignAscending(definition, s);
 			}
 

@@ -75,7 +75,7 @@ namespace com.qualavan.optquest
         {
             foreach (double v in values)
             {
-                if (v > value + 0.00001)
+                if (v > value + SearchEngine.Tolerance)
                 {
                     return v;
                 }
@@ -88,7 +88,7 @@ namespace com.qualavan.optquest
         {
             for (int i = values.Count - 1; i >= 0; i--)
             {
-                if (values[i] < value - 0.00001)
+                if (values[i] < value - SearchEngine.Tolerance)
                 {
                     return values[i];
                 }

@@ -223,8 +223,7 @@ namespace com.qualavan.optquest
             }
             double min = double.MaxValue;
             double max = double.MinValue;
-            double range = 1.0;
-            range = var.getVarRange();
+            double range = var.getVarRange();
             if (Optimization.SearchEngine.IsNear(range, 0.0))
             {
                 return - 1.0;

@@ -170,9 +170,9 @@ namespace com.qualavan.optquest
                 else
                 {
                     int kind = clause.Kind();
-                    if (kind == 0)
+                    if (kind == EquationParser2.ConstraintKindUpper)
                         clause.requirement = new COptQuestUpperRequirement(name, clause.Upper());
-                    else if (kind == 2)
+                    else if (kind == EquationParser2.ConstraintKindLower)
                         clause.requirement = new COptQuestLowerRequirement(name, clause.Lower());
                     else
                         clause.requirement = new COptQuestDualRequirement(name, clause.Lower(), clause.Upper());
@@ -207,11 +207,11 @@ namespace com.qualavan.optquest
         private void AddLinearConstraints(Clause clause)
         {
             int kind = clause.Kind();
-            if (kind == 1)
+            if (kind == EquationParser2.ConstraintKindEqual)
                 clause.constraints.Add(new COptQuestEQConstraint(name, clause.LinearUpper()));
-            if (kind == 0 || kind == 3 || kind == 4)
+            if (kind == EquationParser2.ConstraintKindUpper || kind == EquationParser2.ConstraintKindRangeLowerFirst || kind == EquationParser2.ConstraintKindRangeUpperFirst)
                 clause.constraints.Add(new COptQuestLEConstraint(name, clause.LinearUpper()));
-            if (kind == 2 || kind == 3 || kind == 4)
+            if (kind == EquationParser2.ConstraintKindLower || kind == EquationParser2.ConstraintKindRangeLowerFirst || kind == EquationParser2.ConstraintKindRangeUpperFirst)
                 clause.constraints.Add(new COptQuestGEConstraint(name, clause.LinearLower()));
 
             foreach (COptQuestConstraint constraint in clause.constraints)
@@ -245,9 +245,9 @@ namespace com.qualavan.optquest
                 }
                 if (clause.requirement != null)
                 {
-                    if (clause.Kind() != 0)
+                    if (clause.Kind() != EquationParser2.ConstraintKindUpper)
                         clause.requirement.SetLowerBound(clause.Lower());
-                    if (clause.Kind() != 2)
+                    if (clause.Kind() != EquationParser2.ConstraintKindLower)
                         clause.requirement.SetUpperBound(clause.Upper());
                 }
             }
@@ -321,7 +321,7 @@ namespace com.qualavan.optquest
             double value = c.parser.Evaluate(sol), rhs = bounds[0], tightest = double.MaxValue;
             foreach (double bound in bounds)
             {
-                double slack = (c.Kind() == 2 || c.Kind() == 4) ? value - bound : bound - value;
+                double slack = (c.Kind() == EquationParser2.ConstraintKindLower || c.Kind() == EquationParser2.ConstraintKindRangeUpperFirst) ? value - bound : bound - value;
                 if (slack >= -tolerance && slack < tightest)
                 {
                     tightest = slack;
@@ -449,13 +449,13 @@ namespace com.qualavan.optquest
 
             internal bool IsRange()
             {
-                return Kind() == 3 || Kind() == 4;
+                return Kind() == EquationParser2.ConstraintKindRangeLowerFirst || Kind() == EquationParser2.ConstraintKindRangeUpperFirst;
             }
 
             // an equality keeps its value in the upper limit
             internal double Lower()
             {
-                return Kind() == 1 ? parser.GetUpperLimit() : parser.GetLowerLimit();
+                return Kind() == EquationParser2.ConstraintKindEqual ? parser.GetUpperLimit() : parser.GetLowerLimit();
             }
 
             internal double Upper()
@@ -465,7 +465,7 @@ namespace com.qualavan.optquest
 
             internal double LinearLower()
             {
-                return Kind() == 1 ? parser.GetUpperLinearBound() : parser.GetLowerLinearBound();
+                return Kind() == EquationParser2.ConstraintKindEqual ? parser.GetUpperLinearBound() : parser.GetLowerLinearBound();
             }
 
             internal double LinearUpper()
@@ -475,14 +475,14 @@ namespace com.qualavan.optquest
 
             internal double Rhs()
             {
-                return (Kind() == 2 || Kind() == 4) ? Lower() : Upper();
+                return (Kind() == EquationParser2.ConstraintKindLower || Kind() == EquationParser2.ConstraintKindRangeUpperFirst) ? Lower() : Upper();
             }
 
             internal bool Holds(double value, double tolerance)
             {
-                if (Kind() != 0 && value < Lower() - tolerance)
+                if (Kind() != EquationParser2.ConstraintKindUpper && value < Lower() - tolerance)
                     return false;
-                if (Kind() != 2 && value > Upper() + tolerance)
+                if (Kind() != EquationParser2.ConstraintKindLower && value > Upper() + tolerance)
                     return false;
                 return true;
             }

@@ -269,7 +269,7 @@ namespace com.qualavan.optquest
 
         internal virtual bool IsOnStep(double value)
         {
-            return IsOnStep(value, 0.00001);
+            return IsOnStep(value, SearchEngine.Tolerance);
         }
 
         private bool IsOnStep(double value, double tolerance)
