@@ -88,7 +88,7 @@ namespace Optimization {
 	    private System.Collections.Generic.IList<COptQuestSingleObjective> singleObjectiveList = new System.Collections.Generic.List<COptQuestSingleObjective>();
 
 	    /// <summary>
-	    /// A structure to hold the best solutions found from the run.
+	    /// A structure to hold the suggested solutions that wait to be loaded.
 	    /// </summary>
 	    internal System.Collections.Generic.IList<Solution> PendingSuggestedSolutions = new System.Collections.Generic.List<Solution>();
 
