@@ -101,18 +101,7 @@ namespace Optimization
 			mismatchCount=0;
 			branchDepth=0;tableStart=1;maxDepth=0;relaxationCount=0;integerSolutionCount=0;isFixedRun=false;pivotCount=0;prevPivot=0;
 			backtrackCount=0;branchCount=0;upperBound=PositiveInfinity;columnTally=0;selectedRow=0;selectedColumn=0;
-			if (hasRetried)
-			{
-				InitializeFromModel();
-			}
-			else if (hasUpperBounds<=0)
-			{
-				InitializeFromModel();
-			}
-			else
-			{
-				InitializeFromModel();
-			}
+			InitializeFromModel();
 			varIdx=1;
 			for(;varIdx<=totalVariableCount+1;varIdx++){leavingRow[varIdx]=0;enteringRow[varIdx]=0;}
 			storeFirstOptimalTableau=true; useAuxPath=true;

@@ -59,7 +59,7 @@ namespace Optimization
 		private double largestSkippedC, negativeTolerance = 1.0e-8, objectiveSlack, objectiveValue, pivotScale, previousObjective;
 		private double ratioValue, scaleFactor, smallValueTolerance = 1.0e-6, objectiveCutoff, incumbentObjective, tolPivot = 1.0e-6, requiredObjective, tolRatio;
 		private double upperFeasibility = 1.0e-7;
-		private bool useGapFloor, traceGap, traceSteps, scaleInfeasibilityByRange, auxFlagB, checkObjective, hasRangeBounds, hasRetried, hasSolution, isContinuous = true;
+		private bool useGapFloor, traceGap, traceSteps, scaleInfeasibilityByRange, auxFlagB, checkObjective, hasRangeBounds, hasSolution, isContinuous = true;
 		private bool isFixedRun, isRestarted, storeFirstOptimalTableau, integerSolutionFound, traceAll, traceRisk, useAuxPath, useDualPath, verbose;
 #pragma warning restore CS0414, CS0649
 
